@@ -1,0 +1,20 @@
+using Newtonsoft.Json;
+
+using ObvaVex.Core.Serializable;
+using ObvaVex.Components;
+
+namespace ObvaVex.CloudServices
+{
+    public class ExtraUploadResponse
+    {
+        public string Error { get; }
+        public string Success { get; }
+
+        [JsonConstructor]
+        public ExtraUploadResponse(string error, string success)
+        {
+            Error = error;
+            Success = success;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+namespace ObvaVex.Commissioning.Mobile.NFC
+{
+    public enum NFCOperation
+    {
+        ReadHeader,
+        ReadParametersData,
+        ReadHeaderAndCacheData,
+        ReadCachedParametersData,
+        Write,
+        WriteHeader,
+        WriteAllData,
+        ReadHeaderPerformed,
+        ReadParametersDataPerformed,
+        ReadHeaderAndCacheDataPerformed,
+        ReadCachedParametersDataPerformed,
+        WritePerformed,
+        WriteHeaderPerformed,
+        WriteAllDataPerformed
+    }
+}

@@ -1,0 +1,7 @@
+namespace ObvaVex.Commissioning.Mobile.Services.Contracts
+{
+    public interface IBaseUrl
+    {
+        string Get();
+    }
+}

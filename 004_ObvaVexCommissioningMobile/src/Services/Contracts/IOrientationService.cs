@@ -1,0 +1,11 @@
+namespace ObvaVex.Commissioning.Mobile.Services.Contracts
+{
+    public interface IOrientationService
+    {
+        void ChangeOrientation(ScreenOrientationRequest orientation, bool allowRotation = true);
+
+        void FullscreenFlag(bool hideStatusBar);
+
+        ScreenOrientationRequest GetOrientation();
+    }
+}

@@ -1,0 +1,9 @@
+namespace ObvaVex.Commissioning.Mobile.Services.Contracts
+{
+    public interface IWakeLockService
+    {
+        void Acquire(string tag);
+
+        void Release(string tag);
+    }
+}

@@ -1,0 +1,12 @@
+namespace ObvaVex.Commissioning.Mobile.Services.Contracts
+{
+    public enum TargetIdiom
+    {
+        Unsupported,
+        Phone,
+        Tablet,
+        Desktop,
+        TV,
+        Watch
+    }
+}

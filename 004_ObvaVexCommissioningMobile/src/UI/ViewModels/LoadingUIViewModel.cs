@@ -1,0 +1,11 @@
+using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
+
+namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
+{
+    public class LoadingUIViewModel : BaseMobileNavigableViewModel
+    {
+        public LoadingUIViewModel()
+        {
+        }
+    }
+}

@@ -1,0 +1,111 @@
+using ObvaVex.Commissioning.Mobile.NFC;
+using ObvaVex.Commissioning.Mobile.NFC.Events;
+using ObvaVex.Commissioning.Mobile.Resources;
+using ObvaVex.Commissioning.Mobile.Services;
+using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
+using ObvaVex.Commissioning.Services.Contracts;
+using ObvaVex.Components.Services;
+using ObvaVex.Mobile.Services;
+using System;
+
+namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
+{
+    public class NfcPopupViewModel : CustomPopupViewModel
+    {
+        NfcRequest nfcRequest;
+
+        public NfcRequest NfcRequest
+        {
+            get => nfcRequest;
+            set
+            {
+                if (SetProperty(ref nfcRequest, value))
+                {
+                    switch (nfcRequest)
+                    {
+                        case NfcRequest.Read:
+                            MobileWorkspace.Current.NfcManager.ReadRequest();
+                            break;
+                        case NfcRequest.Write:
+                            MobileWorkspace.Current.NfcManager.WriteRequest();
+                            break;
+                    }
+                }
+            }
+        }
+
+        public Action CancelAction { get; set; }
+        public event EventHandler OperationCompleted;
+
+        public NfcPopupViewModel()
+        {
+            CancelText = ApplicaStrings.Cancel;
+            MobileWorkspace.Current.NfcManager.NfcReadDataCompleted += NfcService_NfcReadDataCompleted;
+            MobileWorkspace.Current.NfcManager.NfcWriteCompleted += NfcService_NfcOperationCompleted;
+            MobileWorkspace.Current.NfcManager.NfcWriteHeaderCompleted += NfcService_NfcOperationCompleted;
+            MobileWorkspace.Current.NfcManager.NfcReadNeededBeforeWrite += NFCManager_NfcReadNeededBeforeWrite;
+            MobileWorkspace.Current.NfcManager.ProjectChanged += NFCManager_ProjectChanged;
+        }
+
+        protected override void OnDispose()
+        {
+            MobileWorkspace.Current.NfcManager.NfcReadDataCompleted -= NfcService_NfcReadDataCompleted;
+            MobileWorkspace.Current.NfcManager.NfcWriteCompleted -= NfcService_NfcOperationCompleted;
+            MobileWorkspace.Current.NfcManager.NfcWriteHeaderCompleted -= NfcService_NfcOperationCompleted;
+            MobileWorkspace.Current.NfcManager.NfcReadNeededBeforeWrite -= NFCManager_NfcReadNeededBeforeWrite;
+            MobileWorkspace.Current.NfcManager.ProjectChanged -= NFCManager_ProjectChanged;
+            base.OnDispose();
+        }
+
+        public override void Disappear()
+        {
+            MobileWorkspace.Current.NfcManager.NfcReadDataCompleted -= NfcService_NfcReadDataCompleted;
+            MobileWorkspace.Current.NfcManager.NfcWriteCompleted -= NfcService_NfcOperationCompleted;
+            MobileWorkspace.Current.NfcManager.NfcWriteHeaderCompleted -= NfcService_NfcOperationCompleted;
+            MobileWorkspace.Current.NfcManager.NfcReadNeededBeforeWrite -= NFCManager_NfcReadNeededBeforeWrite;
+            MobileWorkspace.Current.NfcManager.ProjectChanged -= NFCManager_ProjectChanged;
+            base.Disappear();
+        }
+
+        protected override void ExecuteOnCancel()
+        {
+            IoC.Instance.Resolve<BaseNFCManager>().Stop();
+            CancelAction?.Invoke();
+            MobileWorkspace.Current.NfcManager.ClearPendingRequest();
+            base.ExecuteOnCancel();
+        }
+
+        private void NFCManager_NfcReadNeededBeforeWrite(object sender, EventArgs e)
+        {
+            var alertResult = DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.DataHasChanged + ApplicaStrings.ANewReadIsRquired, ApplicaStrings.Error, DialogMessageType.Warning, DialogButton.OK));
+            if (alertResult == DialogResult.OK)
+            {
+                ExecuteOnCancel();
+                var vm = IoC.Instance.Resolve<NfcPopupViewModel>();
+                vm.Title = ApplicaStrings.ApproachNFCToRead;
+                vm.NfcRequest = NfcRequest.Read;
+                vm.Appear();
+            }
+        }
+
+        private void NfcService_NfcReadDataCompleted(object sender, byte[] e)
+        {
+            NfcService_NfcOperationCompleted(sender, EventArgs.Empty);
+        }
+
+        private void NfcService_NfcOperationCompleted(object sender, EventArgs e)
+        {
+            IoC.Instance.Resolve<BaseNFCManager>().Stop();
+            IoC.Instance.Resolve<IFirebaseAnalyticsService>()?.LogEvent($"Action_NFC{NfcRequest}_V2");
+
+            Disappear();
+            OperationCompleted?.Invoke(this, EventArgs.Empty);
+        }
+
+        private void NFCManager_ProjectChanged(object sender, NFCHeaderEventArg e)
+        {
+            NFCManager.ProjectChanged -= NFCManager_ProjectChanged;
+            NfcService_NfcOperationCompleted(sender, null);
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace ObvaVex.Commissioning.Mobile.ViewModels.DataModel
+{
+    public enum ExtentType
+    {
+        Auto,
+        Manual
+    }
+
+    public class Extent
+    {
+        public (double? minimum, double? maximum)? Extents { get; set; } = null;
+        public ExtentType Type { get; set; } = ExtentType.Auto;
+    }
+}

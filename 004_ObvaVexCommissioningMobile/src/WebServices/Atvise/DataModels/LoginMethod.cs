@@ -1,0 +1,4 @@
+namespace ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataModels
+{
+    public enum LoginMethod { http, form, none }
+}

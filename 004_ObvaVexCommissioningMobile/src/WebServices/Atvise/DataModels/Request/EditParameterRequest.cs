@@ -1,0 +1,7 @@
+namespace ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataModels.Request
+{
+    public class EditParameterRequest : AtviseRequest
+    {
+        public string paramName { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataModels.Request
+{
+    public class GetAppConfigRequest : AtviseRequest
+    {
+        public string key { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataModels.Response
+{
+    public class GetCapabilitiesResponse
+    {
+        public bool result { get; set; }
+    }
+}

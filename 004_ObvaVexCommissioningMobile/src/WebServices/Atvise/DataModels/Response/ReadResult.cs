@@ -1,0 +1,25 @@
+using System;
+using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataAccessLayer.Converters;
+using Newtonsoft.Json;
+
+namespace ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataModels.Response
+{
+    public class ReadResult
+    {
+        [JsonConverter(typeof(AtviseValueConverter))]
+        public object value { get; set; }
+
+        [JsonConverter(typeof(AtviseDateConverter))]
+        public DateTime timestamp { get; set; }
+
+        public ReadStatus status { get; set; }
+
+        public string description { get; set; }
+
+        public string username { get; set; }
+
+        public int error { get; set; }
+
+        public string errorstring { get; set; }
+    }
+}

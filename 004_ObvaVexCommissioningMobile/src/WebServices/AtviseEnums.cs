@@ -1,0 +1,66 @@
+namespace ObvaVex.Commissioning.Mobile.WebServices
+{
+    public enum AtviseWebMiRequest
+    {
+        Null,
+        info,
+        authorize,
+        read,
+        write,
+        subscribedata,
+        publish,
+        subscribefilter,
+        createsubscription,
+        createsession,
+        invokecommand,
+        navigateto,
+        paraminfo,
+        editparam,
+        editmultistateparam,
+        currentstatus,
+        opendisplay,
+        get_access_right,
+        getalarms,
+        getlastnfcstatus,
+        connectionstatus,
+        getdeviceinfo,
+        getserverinfo,
+        opendocument,
+        getenumdescription,
+        getappconfig,
+        setappconfig,
+        getconnectionchannel,
+        setenvvar,
+        getenvvar,
+        exportdeviceinfo,
+        readformatted,
+        getcapability
+    }
+
+    public enum NavigateToPage
+    {
+        None,
+        info,
+        documents,
+        configuration,
+        dateTime,
+        nfcRead,
+        nfcWrite,
+        changesList,
+        paramsList,
+        home,
+        setDevName,
+        setDevPass,
+        updateFW,
+        cloneParams,
+        saveParams,
+        alarms,
+        alarmsHistory,
+        packetsManager,
+        disconnect,
+        data,
+        settings,
+        dataFullscreen,
+        compareConfiguration
+    }
+}

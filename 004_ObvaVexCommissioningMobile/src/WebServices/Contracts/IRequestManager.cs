@@ -1,0 +1,10 @@
+using System;
+using System.Net;
+
+namespace ObvaVex.Commissioning.Mobile.WebServices.Contracts
+{
+    public interface IRequestManager : IDisposable
+    {
+        bool ManageRequest(HttpListenerContext context);
+    }
+}

@@ -1,0 +1,8 @@
+namespace ObvaVex.Commissioning.Mobile.Droid.Receivers
+{
+    public interface INFCStateReceiverListner
+    {
+        void NFCAvailable();
+        void NFCUnavailable();
+    }
+}

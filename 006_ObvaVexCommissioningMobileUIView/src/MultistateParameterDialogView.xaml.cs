@@ -1,0 +1,74 @@
+using ObvaVex.Commissioning.Mobile.Resources;
+using ObvaVex.Commissioning.Mobile.UI.ViewModels;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using System;
+using System.Linq;
+using Xamarin.CommunityToolkit.Extensions;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace ObvaVex.Commissioning.Mobile.UI.Views
+{
+    public partial class MultistateParameterDialogView : PopupPage
+    {
+        public MultistateParameterDialogViewModel ViewModel => BindingContext as MultistateParameterDialogViewModel;
+
+        private readonly double defaultLineSpacing = 1.5;
+        public MultistateParameterDialogView() : base()
+        {
+            InitializeComponent();
+            CloseWhenBackgroundIsClicked = false;
+            Dialog.WidthRequest = Math.Min(Application.Current.MainPage.Width, UIConstants.DIALOGS_MAX_WIDTH);
+            DescriptionScroll.SizeChanged += (sender, e) => {
+                var height = (Description.FontSize + defaultLineSpacing * 2) * 5;
+                var calculatedHeight = Math.Min(Description.Height, height);
+                DescriptionScroll.MinimumHeightRequest = calculatedHeight;
+                DescriptionScroll.HeightRequest = calculatedHeight;
+            };
+        }
+
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+            if (ViewModel is not null)
+            {
+                if (ViewModel.IsNotReadOnly)
+                    buttonsGrid.ColumnDefinitions[0].Width = 0;
+                else
+                    buttonsGrid.ColumnDefinitions[1].Width = 0;
+
+                ForceLayout();
+            }
+        }
+
+        private async void Ok_Clicked(object sender, EventArgs args)
+        {
+            ViewModel.SetVariableFromView();
+            if (PopupNavigation.Instance.PopupStack.Contains(this))
+            {
+                await PopupNavigation.Instance.RemovePageAsync(this);
+            }
+            ViewModel?.ManualResetEvent?.Set();
+
+            if (ViewModel.OnOk != null)
+            {
+                await ViewModel.OnOk.Invoke();
+            }
+        }
+
+        private async void Cancel_Clicked(object sender, EventArgs args)
+        {
+            if (PopupNavigation.Instance.PopupStack.Contains(this))
+            {
+                await PopupNavigation.Instance.RemovePageAsync(this);
+            }
+            ViewModel?.ManualResetEvent?.Set();
+        }
+
+        private void Star_TapGestureRecognizer_Tapped(object sender, EventArgs e)
+        {
+            ViewModel.IsStarred = !ViewModel.IsStarred;
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using ObvaVex.Commissioning.Mobile.Services.Interfaces;
+using ObvaVex.Commissioning.Mobile.Services;
+using ObvaVex.Commissioning.Mobile.ViewModels;
+using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
+using System;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace ObvaVex.Commissioning.Mobile.UI.CustomControls
+{
+  [XamlCompilation(XamlCompilationOptions.Compile)]
+  public partial class RemotePlantsView : ContentView
+  {
+    bool isPerformingAction;
+
+    public RemotePlantsView()
+    {
+      InitializeComponent();
+    }
+
+    void OptionListView_ItemSelected(object sender, EventArgs e)
+    {
+      // Get selected remote communication device
+      OptionAdapter comDevice = (sender as VisualElement)?.BindingContext as OptionAdapter;
+      if (comDevice != null)
+      {
+        Task.Run(async () =>
+        {
+          // Check whether no action is already being executed
+          if (!isPerformingAction)
+          {
+            // Update status
+            isPerformingAction = true;
+
+            // Check whether a new action has been requested
+            if (comDevice?.OnClickAsync != null)
+              await comDevice?.OnClickAsync(comDevice);
+
+            // Update status
+            isPerformingAction = false;
+          }
+        });
+      }
+    }
+  }
+}

@@ -1,0 +1,11 @@
+namespace ObvaVex.Components.Services
+{
+    public enum LoadingState
+    {
+        None,
+        Indeterminate,
+        Normal,
+        Error,
+        Paused
+    }
+}

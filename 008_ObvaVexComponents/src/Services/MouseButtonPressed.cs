@@ -1,0 +1,10 @@
+namespace ObvaVex.Components.Services
+{
+    public enum MouseButtonPressed
+    {
+        None,
+        Left,
+        Center,
+        Right
+    }
+}

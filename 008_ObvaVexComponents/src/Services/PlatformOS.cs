@@ -1,0 +1,12 @@
+namespace ObvaVex.Components.Services
+{
+    public enum PlatformOS
+    {
+        Windows,
+        Linux,
+        MacOS,
+        Android,
+        iOS,
+        WinPhone
+    }
+}

@@ -1,0 +1,7 @@
+namespace ObvaVex.Components.ViewModels
+{
+    public interface INavigable
+    {
+        string BindId { get; set; }
+    }    
+}

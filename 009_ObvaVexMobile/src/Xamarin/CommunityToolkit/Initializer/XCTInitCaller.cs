@@ -1,0 +1,15 @@
+/*
+ * Triggers Xamarin.CommunityToolkit setup by calling XCT.Init from one instance method.
+ */
+using Xamarin.CommunityToolkit.Helpers;
+
+namespace Xamarin.CommunityToolkit.Initializer
+{
+    internal sealed class XCTInitCaller
+    {
+        public void CallInit()
+        {
+            XCT.Init();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ObvaVex.Mobile.NFC {
+    public enum SyteriaNFCTech {
+        Unknown,
+        MifareUltralight,
+        NfcV
+    }
+}

@@ -1,0 +1,18 @@
+using ObvaVex.Components.Contracts;
+using ObvaVex.Components.Contracts.Types;
+
+namespace ObvaVex.Targeting.BusinessModels
+{
+    /// <summary>
+    /// Identifies the type of the dialog.
+    /// </summary>
+    public enum InteractDialogTypes
+    {
+        Message,
+        NonModalMessage,
+        Input,
+        InputInteger,
+        SaveFile,
+        BrowseFile
+    }
+}

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 
-using ObvaVex.Core.Serializable;
 using ObvaVex.Components;
 
 namespace ObvaVex.CloudServices

@@ -1,4 +1,3 @@
-using ObvaVex.Components.Presentation.Mvp;
 
 namespace ObvaVex.Targeting
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 
-using ObvaVex.Core.Serializable;
 using ObvaVex.Components;
 
 namespace ObvaVex.CloudServices.Utils

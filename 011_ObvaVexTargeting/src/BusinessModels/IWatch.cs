@@ -1,9 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Zalmerio.Builder;
-using ObvaVex.Utils.Graphics;
-using ObvaVex.Communication.Cip;
 using ObvaVex.Components.Contracts;
 using System.Collections;
 using ObvaVex.Targeting.BusinessModels;

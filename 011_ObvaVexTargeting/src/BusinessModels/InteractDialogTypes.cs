@@ -1,5 +1,4 @@
 using ObvaVex.Components.Contracts;
-using ObvaVex.Components.Contracts.Types;
 
 namespace ObvaVex.Targeting.BusinessModels
 {

@@ -51,7 +51,7 @@ namespace ObvaVex.Targeting.DataLogs
         /// <param name="timeAdjustment">The time adjustment.</param>
         /// <param name="operation">The operation.</param>
         /// <returns>The error, if any, and the log records.</returns>
-        public override (string error, DataLogRecordsCollection Records) TryGetLogRecords(ReadLogData readDataFunc, long timeAdjustment, LoadingOperation operation)
+        public override (string error, DataLogRecordsCollection logRecords) TryGetLogRecords(ReadLogData readDataFunc, long timeAdjustment, LoadingOperation operation)
         {
             // An empty collection, not null, is the result when the log holds no samples.
             DataLogRecordsCollection logRecords = new DataLogRecordsCollection();

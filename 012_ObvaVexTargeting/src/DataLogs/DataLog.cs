@@ -105,7 +105,7 @@ namespace ObvaVex.Targeting.DataLogs
             List<DataLogRecord> records;
             if (cacheTimeStamp)
             {
-                RegistryService.TryGetValue(RegistryKey, out uint cachedTimeStamp, defaultValue: 0);
+                RegistryService.TryGetValue(RegistryKey, out uint cachedTimeStamp, defaultValue: 0u);
                 timeStamp = cachedTimeStamp > timeStamp ? cachedTimeStamp : timeStamp;
             }
             records = logRecords.Where(item => item.Timestamp > timeStamp).ToList();
@@ -156,7 +156,7 @@ namespace ObvaVex.Targeting.DataLogs
 
         public override bool TryCheckForUpdates(ReadLogData readDataFunc, long timeAdjustment, LoadingOperation operation, out string error)
         {
-            RegistryService.TryGetValue(RegistryKey, out uint lastCacheTimeStamp, defaultValue: 0);
+            RegistryService.TryGetValue(RegistryKey, out uint lastCacheTimeStamp, defaultValue: 0u);
             (error, DataLogRecordsCollection records) = TryGetLogRecords(readDataFunc, timeAdjustment, operation);
             if (!string.IsNullOrWhiteSpace(error))
             {

@@ -366,7 +366,7 @@ namespace ObvaVex.Targeting.DataLogs
             header.LogsCRC = BitConverter.ToUInt32(data, offset);
             offset += 4;
             int spareLen = header.HeaderLength - offset - 2;
-            header.SpareBytes = new byte[spareLen];
+            header.SpareBytes = data.Skip(offset).Take(spareLen).ToArray();
             offset += header.SpareBytes.Length;
 
             header.CRC = BitConverter.ToUInt16(data, offset);

@@ -1,0 +1,50 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace ObvaVex.Utils
+{
+    /// <summary>Task helpers.</summary>
+    public static class TaskUtils
+    {
+        /// <summary>Blocks the calling thread for <paramref name="milliseconds"/>.</summary>
+        public static void Delay(int milliseconds)
+        {
+            if (milliseconds > 0)
+                Thread.Sleep(milliseconds);
+        }
+
+        /// <summary>Runs <paramref name="action"/> on the thread pool; an exception it throws is traced under <paramref name="name"/> and ends the task.</summary>
+        public static Task DoAction(Action action, string name = null)
+        {
+            return Task.Run(() =>
+            {
+                try
+                {
+                    action();
+                }
+                catch (Exception ex)
+                {
+                    Trace.TraceError($"{name ?? action.Method.Name}: {ex}");
+                }
+            });
+        }
+
+        /// <summary>Runs <paramref name="action"/> on the thread pool; an exception it throws is traced under <paramref name="name"/> and ends the task.</summary>
+        public static Task DoAction(Func<Task> action, string name = null)
+        {
+            return Task.Run(async () =>
+            {
+                try
+                {
+                    await action();
+                }
+                catch (Exception ex)
+                {
+                    Trace.TraceError($"{name ?? action.Method.Name}: {ex}");
+                }
+            });
+        }
+    }
+}

@@ -1,0 +1,10 @@
+
+namespace ObvaVex.Components.Contracts
+{
+    /// <summary>
+    /// Marks an element that belongs to a hierarchy, such as a node of a tree.
+    /// </summary>
+    public interface IHierarchyElement
+    {
+    }
+}

@@ -1,0 +1,30 @@
+
+namespace ObvaVex.Components.Services
+{
+	/// <summary>
+	/// The buttons a message dialog shows.
+	/// </summary>
+	public enum DialogButton
+	{
+		OK,
+		OkCancel,
+		YesNo,
+		YesNoCancel,
+		/// <summary>Yes, No and their "to all" variants.</summary>
+		YesNoToAll,
+		/// <summary>No first, then Yes.</summary>
+		NoYes,
+		RetryCancel,
+		OkHelp,
+		/// <summary>OK and a button that opens the troubleshooting message.</summary>
+		OKTroubleshooting,
+		/// <summary>OK and a button that contacts support.</summary>
+		OKSupport,
+		/// <summary>Yes, No and a "don't ask again" option.</summary>
+		DontAskAgainYesNo,
+		/// <summary>Cancel, Now and Later.</summary>
+		CancelNowLater,
+		/// <summary>Buttons whose texts <see cref="DialogMessageSettings.ButtonsTexts"/> gives.</summary>
+		Custom
+	}
+}

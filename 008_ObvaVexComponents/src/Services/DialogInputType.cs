@@ -1,0 +1,19 @@
+
+namespace ObvaVex.Components.Services
+{
+	/// <summary>
+	/// The kind of value an input dialog asks for, which sets its keyboard.
+	/// </summary>
+	public enum DialogInputType
+	{
+		/// <summary>Free text.</summary>
+		Default,
+		Password,
+		/// <summary>A password that can also come from an NFC tag.</summary>
+		PasswordNFC,
+		Email,
+		/// <summary>An integer number.</summary>
+		NumberOnly,
+		NumberDecimal
+	}
+}

@@ -1,0 +1,14 @@
+
+namespace ObvaVex.Components.Services
+{
+	/// <summary>
+	/// The application theme, kept in the registry under "DarkTheme".
+	/// </summary>
+	public enum ThemeEnum
+	{
+		/// <summary>No theme chosen yet.</summary>
+		NotDefined,
+		Light,
+		Dark
+	}
+}

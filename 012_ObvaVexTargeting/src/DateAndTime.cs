@@ -1,0 +1,11 @@
+using System;
+
+namespace ObvaVex.Targeting
+{
+    /// <summary>The DATE_AND_TIME of a device: seconds since 1970-01-01.</summary>
+    public static class DateAndTime
+    {
+        /// <summary>The time a device's count of seconds starts from.</summary>
+        public static readonly DateTime MinValue = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+    }
+}

@@ -16,6 +16,13 @@ namespace ObvaVex
         /// <summary>Whether the collection is null or has no item.</summary>
         public static bool IsNullOrEmpty<T>(this ICollection<T> items) => items == null || items.Count == 0;
 
+        /// <summary>Sets every item to <paramref name="value"/>.</summary>
+        public static void Fill<T>(this T[] items, T value)
+        {
+            for (int i = 0; i < items.Length; i++)
+                items[i] = value;
+        }
+
         /// <summary>A copy of the items from <paramref name="offset"/> to the end.</summary>
         public static T[] Slice<T>(this T[] items, int offset) => Slice(items, offset, items.Length - offset);
 

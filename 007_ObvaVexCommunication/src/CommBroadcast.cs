@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static ObvaVex.Communication.CommMasterTypes;
+using ObvaVex.Communication.CommMasterTypes;
 
 namespace ObvaVex.Communication
 {

@@ -1,6 +1,6 @@
 using System;
-using static ObvaVex.Communication.CommMasterTypes;
-using ObvaVex.Core;
+using ObvaVex.Communication.CommMasterTypes;
+using ObvaVex.Components.Entities;
 using ObvaVex.Services;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;

@@ -8,6 +8,7 @@
  * switched on by a marker file and kept in memory from connect to disconnect.
  */
 using ObvaVex.Services;
+using ObvaVex.Components.Entities;
 using ObvaVex.Utils;
 using System;
 using System.Diagnostics;

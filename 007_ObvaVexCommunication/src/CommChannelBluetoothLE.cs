@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using ObvaVex.Components.Entities;
 using ObvaVex.Utils;
 using Plugin.BluetoothLE;
 

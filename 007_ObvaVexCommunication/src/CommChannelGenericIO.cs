@@ -1,5 +1,6 @@
 using System;
 using System.Net.Sockets;
+using ObvaVex.Components.Entities;
 using ObvaVex.Utils;
 
 namespace ObvaVex.Communication

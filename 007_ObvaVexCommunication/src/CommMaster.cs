@@ -1,5 +1,6 @@
 using ObvaVex.Compression;
 using ObvaVex.Services;
+using ObvaVex.Components.Entities;
 using ObvaVex.Utils;
 using System;
 using System.Collections.Generic;

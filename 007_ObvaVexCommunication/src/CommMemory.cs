@@ -1,4 +1,5 @@
 using ObvaVex.Communication.CommMasterTypes;
+using ObvaVex.Components.Entities;
 using ObvaVex.Utils;
 using System;
 using System.Collections.Generic;

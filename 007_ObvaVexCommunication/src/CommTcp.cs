@@ -1,4 +1,5 @@
 using ObvaVex.Components;
+using ObvaVex.Components.Entities;
 using ObvaVex.Utils;
 using System;
 using System.IO;
@@ -151,6 +152,10 @@ namespace ObvaVex.Communication
             catch (SocketException e)
             {
                 return CommErr.SetErr(Err.Tcp_Connect, e.Message);
+            }
+            catch (AggregateException e) when (e.InnerException is SocketException)
+            {
+                return CommErr.SetErr(Err.Tcp_Connect, e.InnerException.Message);
             }
 
             if (ConnectionStatusChanged != null) ConnectionStatusChanged(this, ConnectionStatus.Connected);

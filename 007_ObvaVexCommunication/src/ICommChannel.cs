@@ -69,9 +69,9 @@ namespace ObvaVex.Communication
 
 		Err Send(Byte[] buffer, Func<Int32, Int32, Err> onProgress);
 
-		Err Send(Byte[] buffer, Int32 offset, Int32 count, Func<Int32, Int32, Err> onProgress);
+		Err Send(Byte[] buffer, Int32 offset, Int32 count, Func<Int32, Int32, Err> onProgress = null);
 
-		Err Receive(Byte[] buffer, Int32 offset, Int32 count, Func<Int32, Int32, Err> onProgress);
+		Err Receive(Byte[] buffer, Int32 offset, Int32 count, Func<Int32, Int32, Err> onProgress = null);
 
 		Err Receive(Byte[] buffer, Int32 count, Func<Int32, Int32, Err> onProgress);
 

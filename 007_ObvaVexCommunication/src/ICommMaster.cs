@@ -347,7 +347,8 @@ namespace ObvaVex.Communication
 	public enum ProfilingMode : Byte
 	{
 		Exclusive,
-		Inclusive
+		Inclusive,
+		FullProfiling
 	}
 
 	public enum ProfilingStartStatus

@@ -15,8 +15,20 @@ namespace ObvaVex.Utils
                 Thread.Sleep(milliseconds);
         }
 
+        /// <summary>Blocks the calling thread for <paramref name="milliseconds"/>, or until <paramref name="cancellationToken"/> is cancelled.</summary>
+        public static void Delay(int milliseconds, CancellationToken cancellationToken)
+        {
+            cancellationToken.WaitHandle.WaitOne(Math.Max(milliseconds, 0));
+        }
+
         /// <summary>Runs <paramref name="action"/> on the thread pool; an exception it throws is traced under <paramref name="name"/> and ends the task.</summary>
         public static Task DoAction(Action action, string name = null)
+        {
+            return DoAction(action, CancellationToken.None, name);
+        }
+
+        /// <summary>Runs <paramref name="action"/> on the thread pool unless <paramref name="cancellationToken"/> is cancelled first; an exception it throws is traced under <paramref name="name"/> and ends the task.</summary>
+        public static Task DoAction(Action action, CancellationToken cancellationToken, string name = null)
         {
             return Task.Run(() =>
             {
@@ -28,7 +40,7 @@ namespace ObvaVex.Utils
                 {
                     Trace.TraceError($"{name ?? action.Method.Name}: {ex}");
                 }
-            });
+            }, cancellationToken);
         }
 
         /// <summary>Runs <paramref name="action"/> on the thread pool; an exception it throws is traced under <paramref name="name"/> and ends the task.</summary>

@@ -73,7 +73,9 @@ namespace ObvaVex.Communication.CommMasterTypes
 	{
 		Available,
 		NotAvailable,      // Supported, but failed to get the info (not downloaded?)
-		NotSupported       // Not supported
+		NotSupported,       // Not supported
+		NotReady,          // Supported, but the info is not ready yet
+		Success = Available  // The info is available
 	}
 
 	[Flags]

@@ -15,6 +15,11 @@ namespace ObvaVex.Components.Entities
         public bool IsDisposed { get; private set; }
 
         /// <summary>
+        /// The object that subclasses lock on to guard their state.
+        /// </summary>
+        protected object SyncRoot { get; } = new object();
+
+        /// <summary>
         /// Disposes this instance; later calls do nothing.
         /// </summary>
         public void Dispose()

@@ -72,6 +72,13 @@ namespace ObvaVex
             }
         }
 
+        /// <summary>The bytes that a text of <paramref name="capacity"/> characters takes in device memory, with its terminator (2 bytes a character for WSTRING).</summary>
+        public static uint GetStringSize(int capacity, DataKind kind)
+        {
+            uint characters = (uint)Math.Max(capacity, 0) + 1;
+            return kind.MatchWith(DataKind.WSTRING | DataKind.WCHAR) ? characters * 2 : characters;
+        }
+
         /// <summary>The range of an integer kind.</summary>
         internal static bool TryGetLimits(DataKind kind, out double low, out double high)
         {

@@ -498,16 +498,16 @@ namespace ObvaVex.Commissioning.BusinessModels
             // Aplicar archivo smart
             List<string> warnings = new List<string>();
             int tempTotal = 0;
-            Messenger.Instance.Send(new TargetMessage(TargetOperation.LostConnection, target));
-            Messenger.Instance.Send(new TargetMessage(TargetOperation.Connected, target));
+            Messenger.Instance.Send(new TargetMessage(TargetOperation.AfterDisconnection, target));
+            Messenger.Instance.Send(new TargetMessage(TargetOperation.Connection, target));
             string error = target.FullDownloadSmart(binaryPack, operation, warning => warnings.Add(warning), info =>
             {
                 switch (info.Status)
                 {
-                    case CommMasterTypes.DownloadStatus.ErasingFlash:
+                    case CommMasterTypes.DownloadStatus.DownloadStarted:
                         tempTotal = info.Amount;
                         break;
-                    case CommMasterTypes.DownloadStatus.FlashTransferSuccessful:
+                    case CommMasterTypes.DownloadStatus.DownloadProgress:
                         onProgress?.Invoke(info.Amount, tempTotal);
                         break;
                 }
@@ -530,9 +530,9 @@ namespace ObvaVex.Commissioning.BusinessModels
         public static uint GetAddress(ParameterInfo parInfo, ParameterLayoutInfo layoutInfo, ICommMaster master)
         {
             uint address = GetSegmentAddress(layoutInfo.Segment, master) + layoutInfo.Offset;
-            if (parInfo.DataKind == DataKinds.WORD)
+            if (parInfo.DataKind == DataKind.WORD)
                 address += 1;
-            if (parInfo.DataKind == DataKinds.DWORD)
+            if (parInfo.DataKind == DataKind.DWORD)
                 address += 2;
 
             return address;

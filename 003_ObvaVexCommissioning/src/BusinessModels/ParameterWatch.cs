@@ -109,14 +109,14 @@ namespace ObvaVex.Commissioning.BusinessModels
 			uint lenght = 0;
 			switch (parameterData.DataKind)
 			{
-				case DataKind.Boolean: lenght = 1; break;
-				case DataKind.String:
-				case DataKind.VString:
+				case DataKind.BOOL: lenght = 1; break;
+				case DataKind.STRING:
+				case DataKind.WSTRING:
 					lenght = DataTypeConverter.GetStringSize(Capacity, parameterData.DataKind); break;
 				default: lenght = parameterData.DataKind.GetSizeBit().DivideSize(8); break;
 			}
 
-			UpdateLayout(target, Expression, parameterData.DataKind, lenght, address, layoutInfo.Bit, (layoutInfo.Segment == SegmentKind.RetentiveRAM));
+			UpdateLayout(target, Expression, parameterData.DataKind, lenght, address, layoutInfo.Bit, (layoutInfo.Segment == SegmentKind.Retain));
 		}
 
 		/// <summary>

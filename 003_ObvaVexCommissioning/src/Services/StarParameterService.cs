@@ -5,7 +5,6 @@
  * stored value. Each name is stored as UTF-8 Base64, and the names are joined by "|".
  */
 using ObvaVex.Components.Services;
-using ObvaVex.Targeting.CTypes;
 using System;
 using System.Collections.Generic;
 using System.Linq;

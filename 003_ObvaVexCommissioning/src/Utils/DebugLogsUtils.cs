@@ -5,7 +5,7 @@ using ObvaVex.Utils;
 
 namespace ObvaVex.Commissioning.Utils
 {
-    public static class DebugLogsUtils
+    public static partial class DebugLogsUtils
     {
         #region Static Attributes
 

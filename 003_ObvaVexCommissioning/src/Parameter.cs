@@ -365,6 +365,21 @@ namespace ObvaVex.Commissioning
         }
 
         /// <summary>
+        /// Indicates whether the parameter is copied into a cloned configuration (it has <see cref="ParameterAttributes.Cloneable"/>)
+        /// </summary>
+        public bool Cloneable => HasAttribute(ParameterAttributes.Cloneable);
+
+        /// <summary>
+        /// Indicates whether the parameter has the tag (category) named <paramref name="tag"/>
+        /// </summary>
+        /// <param name="tag">Tag name</param>
+        /// <returns>True if it has it</returns>
+        public bool HasTag(string tag)
+        {
+            return Tags.Any(item => item?.Name?.Invoke() == tag);
+        }
+
+        /// <summary>
         /// Links the limits given by other parameters to those parameters
         /// </summary>
         /// <param name="getParameter">Returns a parameter by its name</param>

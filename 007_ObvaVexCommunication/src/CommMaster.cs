@@ -516,7 +516,7 @@ namespace ObvaVex.Communication
 
             // Get data from command
             if (err == Err.Ok)
-                status = new DeviceStatus(readBuffer);
+                status = new DeviceStatus(readBuffer) { SessionID = SessionID };
 
             //Remove connection security info to keep compatibility with older versions
             if ((compatibilityInfo.MajorCompatibilityVersion == 1) && (compatibilityInfo.MinorCompatibilityVersion <= 1))
@@ -3145,6 +3145,7 @@ namespace ObvaVex.Communication
                     return 4;
                 case RTOptions.Signature:
                     return 16;
+                case RTOptions.IsSafe:
                 case RTOptions.IsDefaultApp:
                     return sizeof(byte);
                 default:
@@ -3248,6 +3249,7 @@ namespace ObvaVex.Communication
                         return new SignatureInfo(data);
                     }
                     break;
+                case RTOptions.IsSafe:
                 case RTOptions.IsDefaultApp:
                     if (data.Length == 1)
                     {

@@ -180,7 +180,7 @@ namespace ObvaVex.Commissioning.ViewModels
                     }
                     if (fwNeeded)
                     {
-                        var sign = targetInfo.GetSignature(BinaryType.Firmware, this.core);
+                        var sign = targetInfo.GetSignature(BinaryType.OS, this.core);
 
                         SmartPacketBinaryStatus res = Packet.TryGetBinaryInfo(SmartPacketBinary.Firmware, sign.ToBinarySignatureInfo(), out BinaryFileInfo binaryFileInfo);
                         if (res == SmartPacketBinaryStatus.Ok)
@@ -190,9 +190,9 @@ namespace ObvaVex.Commissioning.ViewModels
                     }
                     if (bootNeeded)
                     {
-                        var sign = targetInfo.GetSignature(BinaryType.Bootloader, this.core);
+                        var sign = targetInfo.GetSignature(BinaryType.Boot, this.core);
 
-                        SmartPacketBinaryStatus res = Packet.TryGetBinaryInfo(SmartPacketBinary.Bootloader, sign.ToBinarySignatureInfo(), out BinaryFileInfo binaryFileInfo);
+                        SmartPacketBinaryStatus res = Packet.TryGetBinaryInfo(SmartPacketBinary.Boot, sign.ToBinarySignatureInfo(), out BinaryFileInfo binaryFileInfo);
                         if (res == SmartPacketBinaryStatus.Ok)
                             this.StatusBoot = ConfigurationManager.MatchBootVer(Configuration.Info, BinaryFileInfo.FormatVersion(binaryFileInfo.Version));
                         else
@@ -212,13 +212,13 @@ namespace ObvaVex.Commissioning.ViewModels
             else
             {                
                 if (!bootNeeded)
-                    this.Packet.Remove(SmartPacketBinary.Bootloader);
+                    this.Packet.Remove(SmartPacketBinary.Boot);
                 
                 if (!fwNeeded)
                     this.Packet.Remove(SmartPacketBinary.Firmware);
             }
 
-            this.Result = DialogResult.OK;
+            this.Result = DialogResult.Ok;
             Disappear();
         }
 

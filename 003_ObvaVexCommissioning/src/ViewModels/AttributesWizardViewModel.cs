@@ -3,8 +3,6 @@ using ObvaVex.Commissioning.Resources;
 using ObvaVex.Components.Commands;
 using ObvaVex.Components.Services;
 using ObvaVex.Components.ViewModels;
-using ObvaVex.Core;
-using ObvaVex.Core.IO;
 using ObvaVex.Targeting;
 using ObvaVex.Utils;
 using System.Collections.Generic;
@@ -157,7 +155,7 @@ namespace ObvaVex.Commissioning.ViewModels
         private void Initialize()
         {
             this.parameters = GetItemCollection(workspace.Parameters);
-            this.boolParameters = GetItemCollection(workspace.GetParametersByDataKind(ObvaVex.Targeting.DataKind.Bool));  
+            this.boolParameters = GetItemCollection(workspace.GetParametersByDataKind(ObvaVex.Targeting.DataKind.BOOL));  
             this.cloneableParameters = GetSelectableItemCollection(workspace.Parameters, ParameterAttributes.Cloneable);
             foreach(SelectableItemViewModel item in cloneableParameters)
             {
@@ -171,11 +169,11 @@ namespace ObvaVex.Commissioning.ViewModels
                 Parameter parameter = workspace.GetParameter(item.Text);
                 item.ReadOnly = parameter.ReadOnly;
             }
-            this.dateTimeParameters = GetItemCollection(workspace.GetParametersByDataKind(ObvaVex.Targeting.DataKind.Time));
-            this.passwordParameters = GetSelectableItemCollection(workspace.GetParametersByDataKind(ObvaVex.Targeting.DataKind.UNSIGN16), ParameterAttributes.PasswordUser);
-            this.stringParameters = GetItemCollection(workspace.GetParametersByDataKind(ObvaVex.Targeting.DataKind.String));
+            this.dateTimeParameters = GetItemCollection(workspace.GetParametersByDataKind(ObvaVex.Targeting.DataKind.TIME));
+            this.passwordParameters = GetSelectableItemCollection(workspace.GetParametersByDataKind(ObvaVex.Targeting.DataKind.UINT), ParameterAttributes.PasswordUser);
+            this.stringParameters = GetItemCollection(workspace.GetParametersByDataKind(ObvaVex.Targeting.DataKind.STRING));
             this.systemParameters = GetSelectableItemCollection(workspace.Parameters, ParameterAttributes.SystemVariable);
-            this.visibilityParameters = GetSelectableItemCollection(workspace.GetParametersByDataKind(ObvaVex.Targeting.DataKind.Bool), ParameterAttributes.Visible);
+            this.visibilityParameters = GetSelectableItemCollection(workspace.GetParametersByDataKind(ObvaVex.Targeting.DataKind.BOOL), ParameterAttributes.Visible);
 
             this.DateSet = workspace.GetParameterWithAttribute(ParameterAttributes.DateSet)?.Name;
             this.DateTrigger = workspace.GetParameterWithAttribute(ParameterAttributes.DateTrigger)?.Name;

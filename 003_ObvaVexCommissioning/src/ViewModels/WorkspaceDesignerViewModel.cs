@@ -9,35 +9,29 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using ObvaVex.CloudServices.Extensions.Contracts;
 using ObvaVex.Commissioning.BusinessModels;
-using ObvaVex.Commissioning.Communication;
 using ObvaVex.Commissioning.DataModels;
-using ObvaVex.Commissioning.DownloadableMedia;
 using ObvaVex.Commissioning.Extensions;
 using ObvaVex.Commissioning.Resources;
 using ObvaVex.Commissioning.Services;
 using ObvaVex.Commissioning.Services.Contracts;
 using ObvaVex.Commissioning.Utils;
 using ObvaVex.Communication;
+using ObvaVex.Communication.CommMasterTypes;
 using ObvaVex.Components;
 using ObvaVex.Components.Commands;
 using ObvaVex.Components.Resources;
 using ObvaVex.Components.Services;
 using ObvaVex.Components.ViewModels;
-using ObvaVex.Data;
-using ObvaVex.Evaluation;
 using ObvaVex.InternalErrors;
 using ObvaVex.Targeting;
 using ObvaVex.Targeting.BusinessModels;
-using ObvaVex.Targeting.Communication;
 using ObvaVex.Targeting.DataLogs;
-using ObvaVex.Targeting.NetCore;
 using ObvaVex.Utils;
 using Newtonsoft.Json;
 using Pribero.Compiler.DataModel;
 using Pribero.Compiler.Helpers;
 using System.ComponentModel;
 using ObvaVex.Services;
-using ObvaVex.Commissioning.Services.Models;
 using System.Globalization;
 
 namespace ObvaVex.Commissioning.ViewModels
@@ -537,7 +531,7 @@ namespace ObvaVex.Commissioning.ViewModels
                     SelectedProfile = profile
                 };
 
-                if (dialog.AppearDialog() != DialogResult.Primary)
+                if (dialog.AppearDialog() != DialogResult.Ok)
                 {
                     DebugLogsUtils.WriteLine(CommissioningStrings.AccessDenied + ":" + CommissioningStrings.LoginCanceled);
                     DialogService.ShowMessage(new DialogMessageSettings(CommissioningStrings.LoginCanceled, CommissioningStrings.AccessDenied, DialogMessageType.Error, DialogButton.OK, token));
@@ -820,7 +814,7 @@ namespace ObvaVex.Commissioning.ViewModels
                     ParameterInfo parInfo = commissioningInfo.GetParameter(item.Name);
                     if (parInfo is object)
                     {
-                        parInfo.Attributes |= ParameterAttributes.IsClonableParameter;
+                        parInfo.Attributes |= (ulong)ParameterAttributes.IsClonableParameter;
                     }
                 }
             }
@@ -894,7 +888,7 @@ namespace ObvaVex.Commissioning.ViewModels
                     currentTarget = target;
 
                     // Check FW sanity
-                    target.Master.GetRTOption(RTOptions.ocIsSafe, out object isSafeRT);
+                    target.Master.GetRTOption(RTOptions.IsSafe, out object isSafeRT);
                     if (isSafeRT is byte isSafe && isSafe != 0)
                     {
                         UpdateFirmware();
@@ -971,7 +965,7 @@ namespace ObvaVex.Commissioning.ViewModels
                         return;
                     }
 
-                    var sanityResult = currentTarget.Master.GetRTOption(RTOptions.ocOEM, out object oemInfoObj);
+                    var sanityResult = currentTarget.Master.GetRTOption(RTOptions.OemInfo, out object oemInfoObj);
                     if (!string.IsNullOrEmpty(sanityResult))
                     {
                         Close().ConfigureAwait(false);

@@ -30,7 +30,6 @@ using ObvaVex.Components.Services;
 using ObvaVex.Components.Utils;
 using ObvaVex.Components.ViewModels;
 
-using ObvaVex.CSV;
 
 using ObvaVex.InternalErrors;
 using ObvaVex.Services;
@@ -230,7 +229,7 @@ namespace ObvaVex.Commissioning.ViewModels
                 }
 
                 var vm = new ApplyCloneConfigurationViewModel(configuration, target.Master.DeviceVer, commInfo.Info, deviceTargetInfo, target.Master.DeviceVer.Core);
-                if (vm.AppearDialog() == DialogResult.OK)
+                if (vm.AppearDialog() == DialogResult.Ok)
                 {
                     var packet = vm.Packet;
                     DoActionSuspendingMonitoring(() =>
@@ -428,7 +427,7 @@ namespace ObvaVex.Commissioning.ViewModels
 
             LoadUserSettings();
 
-            return Errs.NONE;
+            return Errs.Ok;
         }
 
         protected virtual void OnActiveConfigurationChanged(Configuration configuration)
@@ -566,7 +565,7 @@ namespace ObvaVex.Commissioning.ViewModels
 
             switch (message.Operation)
             {
-                case TargetOperation.online:
+                case TargetOperation.Connection:
                     {
                         if (StandAloneEditing)
                             SendStatusMessage(new StatusMessage(target.Name, TargetStatus.Ok));
@@ -584,7 +583,7 @@ namespace ObvaVex.Commissioning.ViewModels
                         IsSnapshotPresent = GetNrOfSnapshotPresent(target) > 0;
                     }
                     break;
-                case TargetOperation.offline:
+                case TargetOperation.AfterDisconnection:
                     {
                         ProcessParametersOperation(() =>
                         {
@@ -601,7 +600,7 @@ namespace ObvaVex.Commissioning.ViewModels
                         });
 
                         if (StandAloneEditing)
-                            SendStatusMessage(new StatusMessage(string.Empty, TargetStatus.None));
+                            SendStatusMessage(new StatusMessage(string.Empty, TargetStatus.Offline));
                     }
                     break;
             }
@@ -1888,7 +1887,7 @@ namespace ObvaVex.Commissioning.ViewModels
 
         private int GetNrOfSnapshotPresent(RuntimeTarget target)
         {
-            string err = target.Master.GetRTOption(RTOptions.SnapshotInfo, out object value);
+            string err = target.Master.GetRTOption(RTOptions.SnapShotNumber, out object value);
             if (string.IsNullOrEmpty(err) && value != null)
             {
                 return (int)((SnapshotInfo)value).SnapshotNumber;
@@ -2081,7 +2080,7 @@ namespace ObvaVex.Commissioning.ViewModels
                     SelectedValue = liveValues.FirstOrDefault()
                 };
 
-                if (input.AppearDialog() != DialogResult.OK)
+                if (input.AppearDialog() != DialogResult.Ok)
                 {
                     IsComparingMode = !IsComparingMode;
                     return;
@@ -2162,7 +2161,7 @@ namespace ObvaVex.Commissioning.ViewModels
                     {
                         long diff = (long)((sw.ElapsedMilliseconds / (double)i) * (values.Count - i));
                         diff += 1000 - (diff % 1000);
-                        operation.Message = translatingMessage + " " + CommissioningStrings.EstimatedTime + " " + new Duration(diff).ToString();
+                        operation.Message = translatingMessage + " " + CommissioningStrings.EstimatedTime + " " + new Duration(TimeSpan.FromMilliseconds(diff)).ToString();
                     }
 
                     string tranlatedText = language.GetValue(values[i].Name);
@@ -2203,13 +2202,13 @@ namespace ObvaVex.Commissioning.ViewModels
             if (target?.OnLine != true)
                 return;
 
-            if (e.Status == ConfigurationManager.ProcessStatus.Starting)
+            if (e.Status == ConfigurationManager.ProcessStatus.BeginApplyingConfig)
             {
                 DateTime beginTime = System.DateTime.Now;
 
                 IDialog ansDialog = null;
-                SemaphoreStates state = SemaphoreStates.DENIED;
-                if (!string.IsNullOrEmpty(target.Master.StartIDEEvent(EventIds.Semaphore)))
+                SemaphoreStates state = SemaphoreStates.Denied;
+                if (!string.IsNullOrEmpty(target.Master.StartIDEEvent(EventIds.ApplyCfg)))
                     return;
 
                 do
@@ -2219,7 +2218,7 @@ namespace ObvaVex.Commissioning.ViewModels
                         if (DateTime.Now.Subtract(beginTime).TotalSeconds > 2)
                         {
                             var ans = new DialogMessageSettings(string.Format(CommissioningStrings.ApplyCfgPermissionWait_0_1, CommissioningStrings.ApplyCfgAbort, CommissioningStrings.ApplyCfgBypass),
-                                    CommissioningStrings.ApplyCfgPermissionWaitTitle, DialogMessageType.Exclamation, DialogButton.YesNo, null, CommissioningStrings.ApplyCfgBypass, CommissioningStrings.ApplyCfgAbort)
+                                    CommissioningStrings.ApplyCfgPermissionWaitTitle, DialogMessageType.Warning, DialogButton.YesNo, null, CommissioningStrings.ApplyCfgBypass, CommissioningStrings.ApplyCfgAbort)
                             {
                                 HasCloseButton = false
                             };
@@ -2235,16 +2234,16 @@ namespace ObvaVex.Commissioning.ViewModels
                         break;
                     }
 
-                    if (!semafores.TryGetValue((int)SemaphoreIds.OnlineChange, out state))
+                    if (!semafores.TryGetValue((int)SemaphoreIds.ApplyCfg, out state))
                         break;
 
-                    if (state == SemaphoreStates.ACTIVE)
+                    if (state == SemaphoreStates.Wait)
                     {
                         if (ansDialog is not null)
                         {
                             if (ansDialog.Result == DialogResult.Yes)
                                 break;
-                            else if (ansDialog.Result == DialogResult.Abort)
+                            else if (ansDialog.Result == DialogResult.No)
                             {
                                 e.Abort = true;
                                 break;
@@ -2253,30 +2252,30 @@ namespace ObvaVex.Commissioning.ViewModels
 
                         TaskUtils.Delay(1000);
                     }
-                } while (state == SemaphoreStates.ACTIVE);
+                } while (state == SemaphoreStates.Wait);
 
                 ansDialog?.Disappear();
 
-                if (state > SemaphoreStates.ACTIVE && state == SemaphoreStates.DENIED)
+                if (state > SemaphoreStates.Wait && state == SemaphoreStates.Denied)
                 {
                     var ans = new DialogMessageSettings(string.Format(CommissioningStrings.ApplyCfgPermissionDenied, CommissioningStrings.ApplyCfgAbort, CommissioningStrings.ApplyCfgBypass),
-                    CommissioningStrings.ApplyCfgPermissionDeniedTitle, DialogMessageType.Exclamation, DialogButton.YesNo, null, CommissioningStrings.ApplyCfgBypass, CommissioningStrings.ApplyCfgAbort)
+                    CommissioningStrings.ApplyCfgPermissionDeniedTitle, DialogMessageType.Warning, DialogButton.YesNo, null, CommissioningStrings.ApplyCfgBypass, CommissioningStrings.ApplyCfgAbort)
                     {
                         HasCloseButton = false
                     };
-                    if (DialogService.ShowMessage(ans) == DialogResult.Abort)
+                    if (DialogService.ShowMessage(ans) == DialogResult.No)
                         e.Abort = true;
                 }
             }
-            else if (e.Status == ConfigurationManager.ProcessStatus.Completed
-                  || e.Status == ConfigurationManager.ProcessStatus.Aborted
-                  || e.Status == ConfigurationManager.ProcessStatus.Failed)
+            else if (e.Status == ConfigurationManager.ProcessStatus.ConfigurationAppliedSuccessfully
+                  || e.Status == ConfigurationManager.ProcessStatus.ConfigurationAppliedWithWarning
+                  || e.Status == ConfigurationManager.ProcessStatus.ConfigurationNotAppliedSuccessfully)
             {
-                target.Master.EndIDEEvent(EventIds.Semaphore);
+                target.Master.EndIDEEvent(EventIds.ApplyCfg);
             }
 
             if (e.Abort)
-                target.Master.EndIDEEvent(EventIds.Semaphore);
+                target.Master.EndIDEEvent(EventIds.ApplyCfg);
         }
 
         private void InitChartsParameters()
@@ -2324,14 +2323,14 @@ namespace ObvaVex.Commissioning.ViewModels
             else
             {
                 byte[] fileContent = default;
-                string err = target.Master.FullUpload(UploadTypes.BINARY, ref fileContent, () => false,
+                string err = target.Master.FullUpload(UploadTypes.AppBlock, out fileContent, () => false,
                     (progress, total) =>
                     {
-                        return Err.NONE;
+                        return Err.Ok;
                     },
                     (progress, total) =>
                     {
-                        return Err.NONE;
+                        return Err.Ok;
                     },
                     0x03F9, 0x0E, 0, 0);
                 if (string.IsNullOrEmpty(err))
@@ -2343,7 +2342,7 @@ namespace ObvaVex.Commissioning.ViewModels
             }
 
             target.Master.GetSysErrLog(out SysErrLog sysErrLogInfo);
-            string err2 = target.Master.GetRTOption(RTOptions.LastSysErr, out object rtOptionLastSysErr);
+            string err2 = target.Master.GetRTOption(RTOptions.LastErrorInfo, out object rtOptionLastSysErr);
 
             var sysErr = new SystemErrorsData()
             {

@@ -26,5 +26,8 @@ namespace ObvaVex.Communication.CommMasterTypes
         }
 
         public StatusFlag DevStatus { get; set; }
+
+        /// <summary>The session the reply was received in (the protocol refuses replies of another session, so it is the master's one).</summary>
+        public ushort SessionID { get; set; }
     }
 }

@@ -19,7 +19,8 @@ namespace ObvaVex.Communication.CommMasterTypes
         Signature,
         DefaultConnection,
         DeviceSign,
-        IsDefaultApp
+        IsDefaultApp,
+        IsSafe
     }
 
     [TypeConverter(typeof(LocalizedEnumConverter))]

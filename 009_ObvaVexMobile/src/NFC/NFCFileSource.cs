@@ -6,6 +6,7 @@
  * operation opens and closes its own stream. A failed read or write raises SessionTerminated and
  * returns success false with the exception message instead of throwing.
  */
+using ObvaVex.Components.Entities;
 using ObvaVex.Mobile.NFC.Contracts;
 using System;
 using System.IO;

@@ -24,5 +24,12 @@ namespace ObvaVex.Commissioning.Services.Contracts
         /// <param name="key">The value's key.</param>
         /// <param name="value">The value, or null when it is not known.</param>
         void PutLong(string key, long? value);
+
+        /// <summary>
+        /// Puts a decimal number for the next event.
+        /// </summary>
+        /// <param name="key">The value's key.</param>
+        /// <param name="value">The value.</param>
+        void PutDouble(string key, double value);
     }
 }

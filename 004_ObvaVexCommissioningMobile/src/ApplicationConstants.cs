@@ -374,7 +374,7 @@ namespace ObvaVex.Commissioning.Mobile
         /// <summary>
         /// The default value for auto update packages.
         /// </summary>
-        public static AutoUpdatePackageStatus AutoUpdatePackageDefaultValue = AutoUpdatePackageStatus.Standard;
+        public static AutoUpdatePackageStatus AutoUpdatePackageDefaultValue = AutoUpdatePackageStatus.EnabledWiFi;
 
         /// <summary>
         /// Whether the app should automatically connect to a device on detection.

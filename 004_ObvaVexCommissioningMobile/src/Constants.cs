@@ -1,4 +1,5 @@
 using Xamarin.Forms;
+using App = Xamarin.Forms.Application;
 
 namespace ObvaVex.Commissioning.Mobile
 {

@@ -61,6 +61,15 @@ namespace Controller
         /// <summary>Id of the application on the device</summary>
         public Guid ProjectId { get; } = Guid.NewGuid();
 
+        /// <summary>The plain Modbus slave, over the same memory</summary>
+        public ControllerModbus Modbus { get; }
+
+        /// <summary>The device clock (set through the TimeUTC option)</summary>
+        public DateTime Now
+        {
+            get { lock (sync) return DateTime.Now + clockOffset; }
+        }
+
         public ControllerDevice(ControllerSettings settings)
         {
             Settings = settings;
@@ -80,6 +89,7 @@ namespace Controller
             options[OptIsDefaultApp] = new byte[1];
 
             ResetSession();
+            Modbus = new ControllerModbus(this);
         }
 
         /// <summary>Starts a new session, as the device does when it restarts: the app's session is then refused</summary>

@@ -1,20 +1,23 @@
-// Stands in for the controller device: one TCP connection, in the framing (encapsulation) the app chose.
+// Stands in for the controller device: one TCP connection, in the framing (encapsulation) the app chose, or plain Modbus.
 using System;
 using System.IO;
+using System.Linq;
 
 namespace Controller
 {
     /// <summary>
     /// Serves one connection until it closes. The framing is told by the first four bytes:
     /// FF FF 00 00 is the raw configuration probe (encapsulation None: bare command messages),
-    /// [seq][FF][02 00] a Frames Config frame, [transaction u16][00 00] Modbus TCP, [node][100] Modbus RTU.
+    /// [seq][FF][02 00] a Frames Config frame, [transaction u16][00 00] Modbus TCP, [node][100] Modbus RTU,
+    /// [node][function] plain Modbus RTU (a function <see cref="ControllerModbus"/> serves). Over Modbus TCP each frame
+    /// whose function is not 100 is a plain Modbus request, answered by <see cref="ControllerModbus"/>.
     /// The framed encapsulations split long messages in First/Middle/Last frames: the device acks each request
     /// First/Middle frame with an empty frame of that type, and sends a long reply frame by frame, each after the
     /// app's Continue frame. Replies carry the sequence id (and Modbus node and transaction id) of the last frame received.
     /// </summary>
     class ControllerLink
     {
-        enum Framing { None, Frames, ModbusRtu, ModbusTcp }
+        enum Framing { None, Frames, ModbusRtu, ModbusTcp, PlainRtu }
 
         enum FrameType : byte
         {
@@ -56,22 +59,80 @@ namespace Controller
 
             if (framing == Framing.None)
                 RunRaw();
+            else if (framing == Framing.PlainRtu)
+                RunPlainRtu();
             else
                 RunFrames();
         }
 
-        static Framing Detect(byte[] b)
+        Framing Detect(byte[] b)
         {
             if (b[0] == 0xFF && b[1] == 0xFF && b[2] == 0 && b[3] == 0)
                 return Framing.None;
             if (b[1] == 0xFF && b[2] == 2 && b[3] == 0)
                 return Framing.Frames;
             if (b[2] == 0 && b[3] == 0)
+            {
+                // an RTU read or single write from address 0 starts like an MBAP header: its 8 bytes end in their CRC
+                if (b[1] >= 1 && b[1] <= 6)
+                {
+                    pending = new byte[0];
+                    pending = b.Concat(ReadExactly(4)).ToArray();
+                    if (BitConverter.ToUInt16(pending, 6) == Crc16Modbus(pending, 6))
+                        return Framing.PlainRtu;
+                }
                 return Framing.ModbusTcp;
+            }
             if (b[1] == ModbusFunction)
                 return Framing.ModbusRtu;
+            if (ControllerModbus.Serves(b[1]))
+                return Framing.PlainRtu;
             return Framing.None;
         }
+
+        /// <summary>Serves plain Modbus RTU requests: the length of each follows from its function code</summary>
+        void RunPlainRtu()
+        {
+            while (true)
+            {
+                var head = ReadExactly(2);
+                byte[] rest;
+                switch (head[1])
+                {
+                    case ControllerModbus.ReadHolding:
+                    case ControllerModbus.ReadInput:
+                    case ControllerModbus.WriteSingle:
+                        rest = ReadExactly(4);
+                        break;
+                    case ControllerModbus.WriteMultiple:
+                        rest = ReadExactly(5);
+                        rest = rest.Concat(ReadExactly(rest[4])).ToArray();
+                        break;
+                    case ControllerModbus.ReadFileRecord:
+                        rest = ReadExactly(1);
+                        rest = rest.Concat(ReadExactly(rest[0])).ToArray();
+                        break;
+                    case ControllerModbus.ReportSlaveId:
+                    case ControllerModbus.DateTime:
+                        rest = new byte[0];
+                        break;
+                    default:
+                        // cannot tell where the frame ends: drop what has come
+                        pending = new byte[0];
+                        continue;
+                }
+
+                var body = head.Concat(rest).ToArray();
+                var crc = ReadExactly(2);
+                if (BitConverter.ToUInt16(crc, 0) != Crc16Modbus(body, body.Length) || !PlainAddressed(body[0]))
+                    continue;
+
+                var reply = new[] { body[0] }.Concat(device.Modbus.Execute(body[0], body.Skip(1).ToArray())).ToArray();
+                Write(reply.Concat(BitConverter.GetBytes(Crc16Modbus(reply, reply.Length))).ToArray());
+            }
+        }
+
+        bool PlainAddressed(byte address) => device.Settings.ModbusNode < 0 || address == device.Settings.ModbusNode;
 
         void RunRaw()
         {
@@ -229,6 +290,16 @@ namespace Controller
                 {
                     var mbap = ReadExactly(6);
                     var body = ReadExactly((mbap[4] << 8) | mbap[5]);
+                    if (body.Length >= 2 && body[1] != ModbusFunction)
+                    {
+                        // plain Modbus TCP: answer with the same transaction id and unit
+                        if (PlainAddressed(body[0]))
+                        {
+                            var pdu = device.Modbus.Execute(body[0], body.Skip(1).ToArray());
+                            Write(mbap.Take(4).Concat(new[] { (byte)((pdu.Length + 1) >> 8), (byte)(pdu.Length + 1), body[0] }).Concat(pdu).ToArray());
+                        }
+                        return null;
+                    }
                     if (body.Length < 5 || body.Length < 5 + body[4])
                         return null;
 

@@ -1,5 +1,6 @@
 // Stands in for the controller device: the settings of the stand-in (command line of Program.Main).
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 
 namespace Controller
@@ -33,8 +34,15 @@ namespace Controller
         /// <summary>Modbus node the device answers to; -1 answers every node</summary>
         public int ModbusNode { get; set; } = -1;
 
+        /// <summary>OEM id the device reports over plain Modbus (report slave id)</summary>
+        public Guid OemId { get; set; } = new Guid("0e0e0e0e-0000-4000-8000-000000000001");
+
+        /// <summary>Files served by Modbus read file record, by file number (11 commissioning info, 1000 logs, 3000 alarm history)</summary>
+        public Dictionary<ushort, string> Files { get; } = new Dictionary<ushort, string>();
+
         /// <summary>
-        /// Reads --host, --port, --memory-size, --frame-size, --max-message, --compat (x.y.z), --device-id, --node
+        /// Reads --host, --port, --memory-size, --frame-size, --max-message, --compat (x.y.z), --device-id, --node,
+        /// --oem-id (guid), --file N=path (repeatable)
         /// </summary>
         public static ControllerSettings Parse(string[] args)
         {
@@ -55,6 +63,13 @@ namespace Controller
                     case "--compat": settings.Compatibility = Version.Parse(value); break;
                     case "--device-id": settings.DeviceId = ulong.Parse(value, CultureInfo.InvariantCulture); break;
                     case "--node": settings.ModbusNode = int.Parse(value, CultureInfo.InvariantCulture); break;
+                    case "--oem-id": settings.OemId = Guid.Parse(value); break;
+                    case "--file":
+                        int equals = value.IndexOf('=');
+                        if (equals < 1) throw new ArgumentException("--file needs N=path");
+                        if (!System.IO.File.Exists(value.Substring(equals + 1))) throw new ArgumentException($"--file {value}: no such file");
+                        settings.Files[ushort.Parse(value.Substring(0, equals), CultureInfo.InvariantCulture)] = value.Substring(equals + 1);
+                        break;
                     default: throw new ArgumentException($"unknown option {name}");
                 }
             }

@@ -48,7 +48,7 @@ namespace ObvaVex.Commissioning.Mobile.Legacy
 
 			TaskUtils.Delay(200);
 
-			return Channel?.Disconnect() ?? Err.Success;
+			return Channel?.Disconnect() ?? Err.Ok;
 		}
 
 		public Err Connect(ICommChannel channel)
@@ -57,7 +57,7 @@ namespace ObvaVex.Commissioning.Mobile.Legacy
 
 			Err rs = Channel.Connect();
 
-			if(rs != Err.Success)
+			if(rs != Err.Ok)
 				return rs;
 
 			if(Channel is CommChannelTcp)
@@ -72,7 +72,7 @@ namespace ObvaVex.Commissioning.Mobile.Legacy
 				ModbusMaster = ModbusSerialMaster.CreateRtu(new ModbusChannelAdapter(Channel));
 			}
 
-			return Err.Success;
+			return Err.Ok;
 		}
 		
 		public ModbusDateTimeResponse GetDeviceDateTime(byte slaveAddress)
@@ -129,7 +129,7 @@ namespace ObvaVex.Commissioning.Mobile.Legacy
 					return null;
 				}
 
-				return RendarelStrings.UnableToRetrieveFileFromDevice;
+				return ApplicaStrings.UnableToRetrieveFileFromDevice;
 			}
 
 			return null;
@@ -177,14 +177,14 @@ namespace ObvaVex.Commissioning.Mobile.Legacy
 						}
 						catch
 						{
-							return RendarelStrings.UnableToRetrieveFileFromDevice;
+							return ApplicaStrings.UnableToRetrieveFileFromDevice;
 						}
 					}
 				}
 			}
 			else
 			{
-				return RendarelStrings.UnableToRetrieveFileFromDevice;
+				return ApplicaStrings.UnableToRetrieveFileFromDevice;
 			}
 
 			return null;
@@ -193,18 +193,18 @@ namespace ObvaVex.Commissioning.Mobile.Legacy
 		private string ReadDataBlocks(byte fileID, out byte[] result, LoadingOperation operation, int index, byte slaveAddress)
 		{
 			result = null;
-			FileCacheManager cacheManager = new FileCacheManager(PathUtils.Combine(PlatformService.RendareltionDataDirectory, "FileCache"), 30);
+			FileCacheManager cacheManager = new FileCacheManager(PathUtils.Combine(PlatformService.ApplicationDataDirectory, "FileCache"), 30);
 
 			ushort recordNumber = 0;
 			for(int i = 0; i <= index; i++)
 			{
 				ModbusReadFileResponse response = ModbusManager.ReadFileRecord(ModbusMaster, slaveAddress, fileID, recordNumber, 20);
 				if(response == null)
-					return RendarelStrings.UnableToRetrieveFileFromDevice; 
+					return ApplicaStrings.UnableToRetrieveFileFromDevice; 
 
 				CompressionHeader compressionHeader = CompressionHeader.Parse(response.FirstSubResponseData);
 				if(compressionHeader == null)
-					return RendarelStrings.UnableToRetrieveFileFromDevice;
+					return ApplicaStrings.UnableToRetrieveFileFromDevice;
 					
 				if(i < index)
 				{
@@ -256,7 +256,7 @@ namespace ObvaVex.Commissioning.Mobile.Legacy
 			if(result != null)
 				return null;
 
-			return RendarelStrings.UnableToRetrieveFileFromDevice;
+			return ApplicaStrings.UnableToRetrieveFileFromDevice;
 		}
 
 		private void ModbusManagerLegacy_ConnectionLost(object sender, (IModbusMessage request, Exception exception)? e)

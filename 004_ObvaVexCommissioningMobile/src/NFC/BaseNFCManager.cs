@@ -14,8 +14,7 @@ using ObvaVex.Commissioning.Services;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Components.Services;
 using ObvaVex.Communication;
-using ObvaVex.Core;
-using ObvaVex.Core.Extensions;
+using ObvaVex.Components.Entities;
 using ObvaVex.Mobile.NFC.Contracts;
 using ObvaVex.Mobile.Services;
 using ObvaVex.Mobile.Services.Contracts;
@@ -140,10 +139,10 @@ namespace ObvaVex.Commissioning.Mobile.NFC
             //Guarda flag en memoria
             if (readNFCHeader.GeneralNfcHeader.Version > 1)
             {
-                readNFCHeader.RendareltionNfcHeader.WrittenFromRF = 1;
+                readNFCHeader.ApplicationNfcHeader.WrittenFromRF = 1;
                 await this.NFCSource.Write(
                     GeneralNFCHeader.Size + DeviceInfoNFCHeader.Size + OEMInfoNFCHeader.Size + StoneNFCHeader.Size,
-                    readNFCHeader.RendareltionNfcHeader.GetBytes());
+                    readNFCHeader.ApplicationNfcHeader.GetBytes());
             }
 
             //Recalcular nuevo Crc
@@ -156,7 +155,7 @@ namespace ObvaVex.Commissioning.Mobile.NFC
             var writePendingRequest = this.pendingRequest as NFCWriteMessage;
 
             if (loadingOperation != null)
-                loadingOperation.Title = RendarelStrings.Writing;
+                loadingOperation.Title = ApplicaStrings.Writing;
 
             //Escribir en memoria
             foreach (var nfcData in writePendingRequest.NFCDatas)
@@ -283,7 +282,7 @@ namespace ObvaVex.Commissioning.Mobile.NFC
         {
             if (this.TryReadNFCHeader(out nfcHeader, data))
             {
-                if (nfcHeader.RendareltionNfcHeader?.RendareltionNFCDisabled == 1)
+                if (nfcHeader.ApplicationNfcHeader?.ApplicationNFCDisabled == 1)
                 {
                     this.NotifyBlockDetected(nfcHeader);
                     return false;
@@ -309,7 +308,7 @@ namespace ObvaVex.Commissioning.Mobile.NFC
                 if (this.pendingRequest is NFCReadMessage readPendingRequest == false) return false;
                 if (readPendingRequest.NFCData.Data.Length == 0)
                 {
-                    this.ShowError(RendarelStrings.NoDataReceived);
+                    this.ShowError(ApplicaStrings.NoDataReceived);
                     return false;
                 }
                 data = readPendingRequest.NFCData.Data;
@@ -346,12 +345,12 @@ namespace ObvaVex.Commissioning.Mobile.NFC
 
             if (readPendingRequest.NFCData.Data.Length == 0)
             {
-                this.ShowError(RendarelStrings.NoDataReceived);
+                this.ShowError(ApplicaStrings.NoDataReceived);
                 return false;
             }
             if (readPendingRequest.NFCData.Data.Length < NfcHeader.Size + this.DataSize + NFC_CRC_SIZE)
             {
-                this.ShowError(RendarelStrings.NotEnoughDataReceived);
+                this.ShowError(ApplicaStrings.NotEnoughDataReceived);
                 return false;
             }
 
@@ -364,7 +363,7 @@ namespace ObvaVex.Commissioning.Mobile.NFC
             byte[] CalculatedCrc = crc16.ComputeChecksumBytes(data, 0);
             if (!Enumerable.SequenceEqual(crc, CalculatedCrc))
             {
-                this.ShowError(RendarelStrings.WrongDataCRC);
+                this.ShowError(ApplicaStrings.WrongDataCRC);
                 return false;
             }
 
@@ -386,7 +385,7 @@ namespace ObvaVex.Commissioning.Mobile.NFC
             }
             catch (Exception)
             {
-                ShowError(RendarelStrings.ErrorParametersDataParsing);
+                ShowError(ApplicaStrings.ErrorParametersDataParsing);
                 return false;
             }
 
@@ -398,7 +397,7 @@ namespace ObvaVex.Commissioning.Mobile.NFC
 
         private void NotifyNfcWriteCompleted()
         {
-            this.CommunicationStatus.UpdateStatus(RendarelStrings.NfcStatusMemWrite);
+            this.CommunicationStatus.UpdateStatus(ApplicaStrings.NfcStatusMemWrite);
             this.NfcWriteCompleted?.Invoke(this, EventArgs.Empty);
         }
 
@@ -414,7 +413,7 @@ namespace ObvaVex.Commissioning.Mobile.NFC
 
         private void NotifyNfcReadDataCompleted(byte[] readedData)
         {
-            this.CommunicationStatus.UpdateStatus(RendarelStrings.NfcStatusMemRead);
+            this.CommunicationStatus.UpdateStatus(ApplicaStrings.NfcStatusMemRead);
             this.NfcReadDataCompleted?.Invoke(this, readedData);
         }
 
@@ -562,7 +561,7 @@ namespace ObvaVex.Commissioning.Mobile.NFC
                     case NFCOperation.ReadHeader: //Used for reading only the NFC Header, NO ISP supported
                         var readPendingRequest = this.pendingRequest as NFCReadMessage;
                         if (loadingOperation != null)
-                            loadingOperation.Title = RendarelStrings.Reading;
+                            loadingOperation.Title = ApplicaStrings.Reading;
 
                         //Obtener la cabecera general
                         var (success, readedData, error) = await this.NFCSource.Read(0, GeneralNFCHeader.Size);
@@ -590,7 +589,7 @@ namespace ObvaVex.Commissioning.Mobile.NFC
                     case NFCOperation.ReadParametersData: //Used on first reading, this monitoring
                         var readPendingRequest2 = this.pendingRequest as NFCReadMessage;
                         if (loadingOperation != null)
-                            loadingOperation.Title = RendarelStrings.Reading;
+                            loadingOperation.Title = ApplicaStrings.Reading;
 
 
                         //Obtener los datos de todos los parámetros en memoria
@@ -622,7 +621,7 @@ namespace ObvaVex.Commissioning.Mobile.NFC
                     case NFCOperation.ReadHeaderAndCacheData:
                         var readPendingRequest3 = this.pendingRequest as NFCReadMessage;
                         if (loadingOperation != null)
-                            loadingOperation.Title = RendarelStrings.Reading;
+                            loadingOperation.Title = ApplicaStrings.Reading;
 
                         //Obtener todos los datos en memoria
                         (success, readedData, error) = await this.NFCSource.ReadAll(progress =>
@@ -660,7 +659,7 @@ namespace ObvaVex.Commissioning.Mobile.NFC
 
                     case NFCOperation.ReadCachedParametersData:
                         var readPendingRequest4 = this.pendingRequest as NFCReadMessage;
-                        this.pendingRequest.Error = this.CachedData == null || this.CachedData.Length == 0 ? RendarelStrings.WrongLengthException : null;
+                        this.pendingRequest.Error = this.CachedData == null || this.CachedData.Length == 0 ? ApplicaStrings.WrongLengthException : null;
                         if (string.IsNullOrEmpty(this.pendingRequest.Error))
                         {
                             readPendingRequest4.NFCData.Data = this.CachedData.Slice(0, (int)readPendingRequest4.DataLen).ToArray();
@@ -749,7 +748,7 @@ namespace ObvaVex.Commissioning.Mobile.NFC
 
         public async Task ReadRequest()
         {
-            var loadingOperation = new LoadingOperation(RendarelStrings.PleaseWait, RendarelStrings.Loading, 100);
+            var loadingOperation = new LoadingOperation(ApplicaStrings.PleaseWait, ApplicaStrings.Loading, 100);
             await this.LoadingService.ExecuteOperationAsync(loadingOperation, async () =>
             {
                 if (this.NfcHeader != null)
@@ -779,7 +778,7 @@ namespace ObvaVex.Commissioning.Mobile.NFC
 
         public async Task ReadHeaderAndCacheDataRequest(Action<double, double> onProgress = null)
         {
-            var loadingOperation = new LoadingOperation(RendarelStrings.PleaseWait, RendarelStrings.Loading, 100);
+            var loadingOperation = new LoadingOperation(ApplicaStrings.PleaseWait, ApplicaStrings.Loading, 100);
             await this.LoadingService.ExecuteOperationAsync(loadingOperation, async () =>
             {
                 try
@@ -795,7 +794,7 @@ namespace ObvaVex.Commissioning.Mobile.NFC
 
         public async Task WriteRequest()
         {
-            var loadingOperation = new LoadingOperation(RendarelStrings.PleaseWait, RendarelStrings.Loading, 100);
+            var loadingOperation = new LoadingOperation(ApplicaStrings.PleaseWait, ApplicaStrings.Loading, 100);
             await this.LoadingService.ExecuteOperationAsync(loadingOperation, async () =>
             {
                 if (this.NfcHeader == null) return;

@@ -9,12 +9,14 @@ namespace ObvaVex.Commissioning.Mobile.NFC
         Write,
         WriteHeader,
         WriteAllData,
+        Validate,
         ReadHeaderPerformed,
         ReadParametersDataPerformed,
         ReadHeaderAndCacheDataPerformed,
         ReadCachedParametersDataPerformed,
         WritePerformed,
         WriteHeaderPerformed,
-        WriteAllDataPerformed
+        WriteAllDataPerformed,
+        ValidatePerformed
     }
 }

@@ -73,7 +73,7 @@ namespace ObvaVex.Commissioning.Mobile.Utils
                 {
                     autoUpdatePackageStatus = ApplicationConstants.AutoUpdatePackageDefaultValue;
                 }
-                settingsService.TrySetValue("AutoPacketUpdate", AutoUpdatePackageStatus.Active);
+                settingsService.TrySetValue("AutoPacketUpdate", AutoUpdatePackageStatus.Enabled);
             }
             return autoUpdatePackageStatus;
         }

@@ -21,7 +21,7 @@ namespace ObvaVex.Commissioning.Mobile.Utils
         public static bool IsValidValueForVariable(Parameter parameter, string parameterValue, bool conversionZoneUomApplied, out string validationError)
         {
             // Check for empty/null value
-            if ((parameterValue == null || !parameter.DataKind.MatchWith(DataKind.String | DataKind.IsStringLengthOnFirstByte)) && string.IsNullOrEmpty(parameterValue))
+            if ((parameterValue == null || !parameter.DataKind.MatchWith(DataKind.STRING | DataKind.WSTRING)) && string.IsNullOrEmpty(parameterValue))
             {
                 validationError = ApplicaStrings.EmptyValueIsInvalid;
                 return false;

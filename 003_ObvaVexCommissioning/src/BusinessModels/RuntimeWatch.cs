@@ -445,55 +445,7 @@ namespace ObvaVex.Commissioning.BusinessModels
         /// </summary>
         private ValueUnion? Decode(byte[] data)
         {
-            if (data.Length == 0)
-                return null;
-
-            if (DataKind == DataKind.BOOL)
-                return new ValueUnion((data[0] & mask) != 0);
-            if (DataKind.MatchWith(DataKind.STRING | DataKind.CHAR))
-                return new ValueUnion(ReadText(data, Encoding.UTF8, 1));
-            if (DataKind.MatchWith(DataKind.WSTRING | DataKind.WCHAR))
-                return new ValueUnion(ReadText(data, Encoding.Unicode, 2));
-
-            int size = Math.Min(data.Length, 8);
-            ulong raw = 0;
-            for (int i = size - 1; i >= 0; i--)
-                raw = (raw << 8) | data[i];
-
-            if (DataKind == DataKind.REAL)
-                return new ValueUnion((double)BitConverter.ToSingle(BitConverter.GetBytes((uint)raw), 0));
-            if (DataKind == DataKind.LREAL)
-                return new ValueUnion(BitConverter.Int64BitsToDouble(unchecked((long)raw)));
-            if (DataKind.MatchWith(DataKind.ALLINTTypes) && size < 8)
-            {
-                int shift = 64 - size * 8;
-                return new ValueUnion(unchecked((long)(raw << shift)) >> shift);
-            }
-            if (DataKind.MatchWith(DataKind.ALLINTTypes))
-                return new ValueUnion(unchecked((long)raw));
-            return new ValueUnion(raw);
-        }
-
-        /// <summary>
-        /// Reads a text up to its terminator
-        /// </summary>
-        private static string ReadText(byte[] data, Encoding encoding, int charSize)
-        {
-            int count = 0;
-            while (count + charSize <= data.Length && !IsTerminator(data, count, charSize))
-                count += charSize;
-            return encoding.GetString(data, 0, count);
-        }
-
-        /// <summary>
-        /// Indicates whether a character is the text terminator
-        /// </summary>
-        private static bool IsTerminator(byte[] data, int index, int charSize)
-        {
-            for (int i = 0; i < charSize; i++)
-                if (data[index + i] != 0)
-                    return false;
-            return true;
+            return data.Length == 0 ? (ValueUnion?)null : DataTypeConverter.FromBytes(data, DataKind, mask);
         }
 
         /// <summary>
@@ -501,35 +453,7 @@ namespace ObvaVex.Commissioning.BusinessModels
         /// </summary>
         private byte[] Encode(ValueUnion val)
         {
-            byte[] data = new byte[length];
-            if (DataKind == DataKind.BOOL)
-            {
-                data[0] = val.BOOL ? mask : (byte)0;
-                return data;
-            }
-            if (DataKind.MatchWith(DataKind.STRING | DataKind.CHAR | DataKind.WSTRING | DataKind.WCHAR))
-            {
-                bool wide = DataKind.MatchWith(DataKind.WSTRING | DataKind.WCHAR);
-                byte[] text = (wide ? Encoding.Unicode : Encoding.UTF8).GetBytes(val.STRING ?? string.Empty);
-                int terminator = wide ? 2 : 1;
-                int count = Math.Min(text.Length, Math.Max(data.Length - terminator, 0));
-                Array.Copy(text, data, count);
-                return data;
-            }
-
-            ulong raw;
-            if (DataKind == DataKind.REAL)
-                raw = BitConverter.ToUInt32(BitConverter.GetBytes(val.REAL), 0);
-            else if (DataKind == DataKind.LREAL)
-                raw = unchecked((ulong)BitConverter.DoubleToInt64Bits(val.LREAL));
-            else if (DataKind.MatchWith(DataKind.ALLINTTypes))
-                raw = unchecked((ulong)val.LINT);
-            else
-                raw = val.ULINT;
-
-            for (int i = 0; i < data.Length && i < 8; i++)
-                data[i] = (byte)(raw >> (8 * i));
-            return data;
+            return DataTypeConverter.ToBytes(val, DataKind, (int)length, mask);
         }
         #endregion
     }

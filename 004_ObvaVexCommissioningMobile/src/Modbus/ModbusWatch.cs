@@ -274,7 +274,7 @@ namespace ObvaVex.Commissioning.Mobile.Modbus
                 // texts go in reading order, the first character in the high byte unless the layout is little-endian
                 bool swapBytes = LayoutInfo.Endianness == Endianness.LittleEndian || LayoutInfo.Endianness == Endianness.LittleEndianSwapBytesByWord;
                 byte[] text = items.Take(Count).SelectMany(w => swapBytes ? new[] { (byte)w, (byte)(w >> 8) } : new[] { (byte)(w >> 8), (byte)w }).ToArray();
-                return new ValueUnion(DataKind == DataKind.WSTRING ? ReadText(text, Encoding.BigEndianUnicode, 2) : ReadText(text, Encoding.UTF8, 1));
+                return new ValueUnion(DataKind == DataKind.WSTRING ? DataTypeConverter.ReadText(text, Encoding.BigEndianUnicode, 2) : DataTypeConverter.ReadText(text, Encoding.UTF8, 1));
             }
 
             byte[] bytes = ToBigEndian(items.Take(Count).ToArray());
@@ -336,14 +336,6 @@ namespace ObvaVex.Commissioning.Mobile.Modbus
                 return unchecked((long)raw);
             int shift = 64 - bits;
             return unchecked((long)(raw << shift)) >> shift;
-        }
-
-        private static string ReadText(byte[] data, Encoding encoding, int charSize)
-        {
-            int count = 0;
-            while (count + charSize <= data.Length && data.Skip(count).Take(charSize).Any(b => b != 0))
-                count += charSize;
-            return encoding.GetString(data, 0, count);
         }
 
         private static double? ParseLimit(string text)

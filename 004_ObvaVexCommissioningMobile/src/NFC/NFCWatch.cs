@@ -253,79 +253,17 @@ namespace ObvaVex.Commissioning.Mobile.NFC
 
         private ValueUnion? Decode(byte[] data)
         {
-            if (DataKind == DataKind.BOOL)
-                return new ValueUnion((data[0] & (1 << (int)(section.BitOffset % 8))) != 0);
-            if (DataKind.MatchWith(DataKind.STRING | DataKind.CHAR))
-                return new ValueUnion(ReadText(data, Encoding.UTF8, 1));
-            if (DataKind.MatchWith(DataKind.WSTRING | DataKind.WCHAR))
-                return new ValueUnion(ReadText(data, Encoding.Unicode, 2));
-
-            byte[] little = ToLittleEndian(data);
-            int size = Math.Min(little.Length, 8);
-            ulong raw = 0;
-            for (int i = size - 1; i >= 0; i--)
-                raw = (raw << 8) | little[i];
-
-            if (DataKind == DataKind.REAL)
-                return new ValueUnion((double)BitConverter.ToSingle(BitConverter.GetBytes((uint)raw), 0));
-            if (DataKind == DataKind.LREAL)
-                return new ValueUnion(BitConverter.Int64BitsToDouble(unchecked((long)raw)));
-            if (DataKind.MatchWith(DataKind.ALLINTTypes) && size < 8)
-            {
-                int shift = 64 - size * 8;
-                return new ValueUnion(unchecked((long)(raw << shift)) >> shift);
-            }
-            if (DataKind.MatchWith(DataKind.ALLINTTypes))
-                return new ValueUnion(unchecked((long)raw));
-            return new ValueUnion(raw);
+            bool number = !DataKind.MatchWith(DataKind.BOOL | DataKind.STRING | DataKind.CHAR | DataKind.WSTRING | DataKind.WCHAR);
+            return DataTypeConverter.FromBytes(number ? ToLittleEndian(data) : data, DataKind, BitMask);
         }
 
         private byte[] Encode(ValueUnion val)
         {
-            var data = new byte[section.Memory?.Length > 0 ? section.Memory.Length : 1];
-            if (DataKind == DataKind.BOOL)
-            {
-                data[0] = val.BOOL ? (byte)(1 << (int)(section.BitOffset % 8)) : (byte)0;
-                return data;
-            }
-            if (DataKind.MatchWith(DataKind.STRING | DataKind.CHAR | DataKind.WSTRING | DataKind.WCHAR))
-            {
-                bool wide = DataKind.MatchWith(DataKind.WSTRING | DataKind.WCHAR);
-                byte[] text = (wide ? Encoding.Unicode : Encoding.UTF8).GetBytes(val.STRING ?? string.Empty);
-                int terminator = wide ? 2 : 1;
-                Array.Copy(text, data, Math.Min(text.Length, Math.Max(data.Length - terminator, 0)));
-                return data;
-            }
-
-            ulong raw;
-            if (DataKind == DataKind.REAL)
-                raw = BitConverter.ToUInt32(BitConverter.GetBytes(val.REAL), 0);
-            else if (DataKind == DataKind.LREAL)
-                raw = unchecked((ulong)BitConverter.DoubleToInt64Bits(val.LREAL));
-            else if (DataKind.MatchWith(DataKind.ALLINTTypes))
-                raw = unchecked((ulong)val.LINT);
-            else
-                raw = val.ULINT;
-
-            for (int i = 0; i < data.Length && i < 8; i++)
-                data[i] = (byte)(raw >> (8 * i));
-            return FromLittleEndian(data);
+            byte[] data = DataTypeConverter.ToBytes(val, DataKind, section.Memory?.Length > 0 ? section.Memory.Length : 1, BitMask);
+            bool number = !DataKind.MatchWith(DataKind.BOOL | DataKind.STRING | DataKind.CHAR | DataKind.WSTRING | DataKind.WCHAR);
+            return number ? FromLittleEndian(data) : data;
         }
 
-        private static string ReadText(byte[] data, Encoding encoding, int charSize)
-        {
-            int count = 0;
-            while (count + charSize <= data.Length && !IsTerminator(data, count, charSize))
-                count += charSize;
-            return encoding.GetString(data, 0, count);
-        }
-
-        private static bool IsTerminator(byte[] data, int index, int charSize)
-        {
-            for (int i = 0; i < charSize; i++)
-                if (data[index + i] != 0)
-                    return false;
-            return true;
-        }
+        private byte BitMask => (byte)(1 << (int)(section.BitOffset % 8));
     }
 }

@@ -29,6 +29,11 @@ namespace ObvaVex.Targeting
         [XmlArray("Units")]
         [XmlArrayItem("Unit")]
         public List<ConversionUnit> Units { get; set; } = new List<ConversionUnit>();
+
+        /// <summary>The conversion zones: for each, the unit that a value is shown in.</summary>
+        [XmlArray("Zones")]
+        [XmlArrayItem("Zone")]
+        public List<ConversionZone> Zones { get; set; } = new List<ConversionZone>();
     }
 
     /// <summary>A unit of measure and the reference unit of its quantity.</summary>
@@ -39,5 +44,17 @@ namespace ObvaVex.Targeting
 
         [XmlAttribute]
         public string RefId { get; set; }
+
+        /// <summary>A value in this unit times <see cref="Factor"/> plus <see cref="Offset"/> is the value in the reference unit.</summary>
+        [XmlAttribute]
+        public double Factor { get; set; } = 1;
+
+        /// <summary>See <see cref="Factor"/>.</summary>
+        [XmlAttribute]
+        public double Offset { get; set; }
+
+        /// <summary>The symbol shown after a value in this unit.</summary>
+        [XmlAttribute]
+        public string Symbol { get; set; }
     }
 }

@@ -7,5 +7,11 @@ namespace ObvaVex.Targeting
     {
         /// <summary>The time a device's count of seconds starts from.</summary>
         public static readonly DateTime MinValue = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+
+        /// <summary>The whole seconds from <see cref="MinValue"/> to <paramref name="date"/> (its clock time, whatever its kind).</summary>
+        public static long ToSeconds(DateTime date)
+        {
+            return (date.Ticks - MinValue.Ticks) / TimeSpan.TicksPerSecond;
+        }
     }
 }

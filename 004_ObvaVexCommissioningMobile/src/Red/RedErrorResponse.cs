@@ -77,49 +77,49 @@ namespace ObvaVex.Commissioning.Mobile.Red
             }).Distinct().ToList();
 
             if (codes.Count == 0 || !codes.Any(e => ErrorsCode.Contains(e)))//Unknown error
-                return RendarelStrings.RED_UNKNOWN;
+                return ApplicaStrings.RED_UNKNOWN;
 
-            var msg = RendarelStrings.RED_errorslistbase + Environment.NewLine;
+            var msg = ApplicaStrings.RED_errorslistbase + Environment.NewLine;
 
             foreach (var e in codes)
             {
                 switch (e)
                 {
                     case cgateccvnotcorrect:
-                        msg += Environment.NewLine + " - " + RendarelStrings.RED_cgateccvnotcorrect;
+                        msg += Environment.NewLine + " - " + ApplicaStrings.RED_cgateccvnotcorrect;
                         break;
                     case validationfieldlength:
-                        msg += Environment.NewLine + " - " + RendarelStrings.RED_validationfieldlength;
+                        msg += Environment.NewLine + " - " + ApplicaStrings.RED_validationfieldlength;
                         break;
                     case validationinvalidserialnumber:
-                        msg += Environment.NewLine + " - " + RendarelStrings.RED_validationinvalidserialnumber;
+                        msg += Environment.NewLine + " - " + ApplicaStrings.RED_validationinvalidserialnumber;
                         break;
                     case globalerrorcodefieldformat:
-                        msg += Environment.NewLine + " - " + RendarelStrings.RED_globalerrorcodefieldformat;
+                        msg += Environment.NewLine + " - " + ApplicaStrings.RED_globalerrorcodefieldformat;
                         break;
                     case apierrorplantcommunitiesincompatible:
-                        msg += Environment.NewLine + " - " + RendarelStrings.RED_apierrorplantcommunitiesincompatible;
+                        msg += Environment.NewLine + " - " + ApplicaStrings.RED_apierrorplantcommunitiesincompatible;
                         break;
                     case apierrorserviceinstancenotfound:
-                        msg += Environment.NewLine + " - " + RendarelStrings.RED_apierrorserviceinstancenotfound;
+                        msg += Environment.NewLine + " - " + ApplicaStrings.RED_apierrorserviceinstancenotfound;
                         break;
                     case apierrorusercommunitiescannotbeempty:
-                        msg += Environment.NewLine + " - " + RendarelStrings.RED_apierrorusercommunitiescannotbeempty;
+                        msg += Environment.NewLine + " - " + ApplicaStrings.RED_apierrorusercommunitiescannotbeempty;
                         break;
                     case invalidlineconfigurationexception:
-                        msg += Environment.NewLine + " - " + RendarelStrings.RED_invalidlineconfigurationexception;
+                        msg += Environment.NewLine + " - " + ApplicaStrings.RED_invalidlineconfigurationexception;
                         break;
                     case supervisorsipinvalid:
-                        msg += Environment.NewLine + " - " + RendarelStrings.RED_supervisorsipinvalid;
+                        msg += Environment.NewLine + " - " + ApplicaStrings.RED_supervisorsipinvalid;
                         break;
                     case validationfieldmaxlength_CUSTOM:
-                        msg += Environment.NewLine + " - " + RendarelStrings.RED_validationfieldmaxlength_CUSTOM;
+                        msg += Environment.NewLine + " - " + ApplicaStrings.RED_validationfieldmaxlength_CUSTOM;
                         break;
                     case validationinvalidline_CUSTOM:
-                        msg += Environment.NewLine + " - " + RendarelStrings.RED_validationinvalidline_CUSTOM;
+                        msg += Environment.NewLine + " - " + ApplicaStrings.RED_validationinvalidline_CUSTOM;
                         break;
                     case validationmandatoryfield_CUSTOM:
-                        msg += Environment.NewLine + " - " + RendarelStrings.RED_validationmandatoryfield_CUSTOM;
+                        msg += Environment.NewLine + " - " + ApplicaStrings.RED_validationmandatoryfield_CUSTOM;
                         break;
                 }
             }

@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight.Messaging;
 using ObvaVex.Commissioning.Mobile.Http;
-using ObvaVex.Commissioning.Mobile.Messages;
 using System;
 using System.Threading.Tasks;
 using System.Linq;
@@ -46,7 +45,7 @@ namespace ObvaVex.Commissioning.Mobile.Red
                 {
                     //En este caso no podemos controlar los vacíos a false, porque RED los devuelve.
                     if (values.All(m => m.Value == null))
-                        return (false, RendarelStrings.EmptyValueIsInvalid);
+                        return (false, ApplicaStrings.EmptyValueIsInvalid);
 
                     values.ForEach(v => sections.First(s => s.Name == v.Code).Value = v.Value);
 
@@ -61,15 +60,15 @@ namespace ObvaVex.Commissioning.Mobile.Red
             }
         }
 
-        public override async Task<(bool ok, string msg)> ReadSections(System.Collections.Generic.IEnumerable<HttpSection> sections) => await ReadSectionsBase(sections?.ToArray());
+        public override async Task<(bool result, string message)> ReadSections(System.Collections.Generic.IEnumerable<HttpSection> sections) => await ReadSectionsBase(sections?.ToArray());
 
-        public override async Task<(bool ok, string msg)> ReadSection(HttpSection section) => await ReadSectionsBase(new HttpSection[] { section });
+        public override async Task<(bool result, string message)> ReadSection(HttpSection section) => await ReadSectionsBase(new HttpSection[] { section });
 
         #endregion ReadSections
 
         #region WriteCoil
 
-        public override async Task<(bool ok, string msg)> WriteSection(HttpSection section)
+        public override async Task<(bool result, string message)> WriteSection(HttpSection section)
         {
             try
             {

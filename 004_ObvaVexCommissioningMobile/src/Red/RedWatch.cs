@@ -19,12 +19,12 @@ namespace ObvaVex.Commissioning.Mobile.Red
             if (val == null)
                 return true;
 
-            var rs = new ValueUnion();
+            var rs = new HttpValueUnion();
             try
             {
                 switch (DataKind)
                 {
-                    case DataKind.Bool:
+                    case DataKind.BOOL:
                         if (!bool.TryParse(val?.ToString(), out rs.BOOL))
                         {
                             //Pueden devolver un "1" como valor para un TRUE.
@@ -34,13 +34,13 @@ namespace ObvaVex.Commissioning.Mobile.Red
                                 return false;
                         }
                         break;
-                    case DataKind.Double:
+                    case DataKind.LREAL:
                         if (!double.TryParse(val?.ToString(), out rs.LREAL)) return false;
                         break;
-                    case DataKind.Int64:
+                    case DataKind.LINT:
                         if (!long.TryParse(val?.ToString(), out rs.LINT)) return false;
                         break;
-                    case DataKind.UTF8String:
+                    case DataKind.STRING:
                         rs.STRING = (string)val;
                         break;
                 }

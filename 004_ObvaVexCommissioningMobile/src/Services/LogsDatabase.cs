@@ -137,8 +137,8 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
                 switch(DataKind)
                 {
-                    case DataKind.Float:
-                    case DataKind.Double:
+                    case DataKind.REAL:
+                    case DataKind.LREAL:
                         return $"{ConvertedDoubleValue:F1}";
 
                     default:

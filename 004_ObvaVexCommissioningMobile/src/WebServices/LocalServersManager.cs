@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using ObvaVex.Components.Entities;
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise;
 using ObvaVex.Commissioning.Mobile.WebServices.PriberoCGI;
 using ObvaVex.Commissioning.Mobile.WebServices.Contracts;

@@ -72,7 +72,7 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
 
         #region Overrides
 
-        public override async Task<(bool success, string error)> ReadSections(IEnumerable<HttpSection> sections)
+        public override async Task<(bool result, string message)> ReadSections(IEnumerable<HttpSection> sections)
         {
             try
             {
@@ -103,7 +103,7 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
             }
         }
 
-        public override async Task<(bool success, string error)> ReadSection(HttpSection section)
+        public override async Task<(bool result, string message)> ReadSection(HttpSection section)
         {
             try
             {
@@ -126,7 +126,7 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
             }
         }
 
-        public override async Task<(bool success, string error)> WriteSection(HttpSection section)
+        public override async Task<(bool result, string message)> WriteSection(HttpSection section)
         {
             try
             {

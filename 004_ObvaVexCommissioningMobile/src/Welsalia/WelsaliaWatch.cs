@@ -21,7 +21,7 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
                 return true;
             }
 
-            ValueUnion aux = new ValueUnion();
+            HttpValueUnion aux = new HttpValueUnion();
 
             try
             {

@@ -70,12 +70,12 @@ namespace ObvaVex.Commissioning.Mobile.Services.Contracts
         /// <summary>
         /// Gets a boolean value indicating whether the variable defines a boolean value.
         /// </summary>
-        public bool IsBoolean => DataKind == DataKind.Boolean;
+        public bool IsBoolean => DataKind == DataKind.BOOL;
 
         /// <summary>
         /// Gets a boolean value indicating whether the variable defines an integer value.
         /// </summary>
-        public bool IsInteger => DataKind.MatchWith(DataKind.SignedInteger | DataKind.UnsignedInteger);
+        public bool IsInteger => DataKind.MatchWith(DataKind.ALLINTTypes | DataKind.ALLUINTTypesBitString);
 
         /// <summary>
         /// Gets the UoM symbol.
@@ -153,27 +153,27 @@ namespace ObvaVex.Commissioning.Mobile.Services.Contracts
         /// </summary>
         private static double? GetDoubleValue(ValueUnion? value, DataKind dataKind)
         {
-            if (dataKind == DataKind.Boolean)
+            if (dataKind == DataKind.BOOL)
             {
                 // A Boolean maps true to 1 and false to 0, while a null value stays null. For
                 // example, a true value with any unit gives 1.
                 return value != null ? value.Value.BOOL ? 1 : 0 : (double?)null;
             }
-            else if (dataKind.MatchWith(DataKind.SignedInteger))
+            else if (dataKind.MatchWith(DataKind.ALLINTTypes))
             {
                 return value?.LINT;
             }
-            else if (dataKind.MatchWith(DataKind.UnsignedInteger | DataKind.Bits))
+            else if (dataKind.MatchWith(DataKind.ALLUINTTypesBitString))
             {
                 // Bit-string kinds share this branch, so their raw pattern is shown as an unsigned
                 // integer.
                 return value?.ULINT;
             }
-            else if (dataKind.MatchWith(DataKind.Real32))
+            else if (dataKind.MatchWith(DataKind.REAL))
             {
                 return value?.REAL;
             }
-            else if (dataKind.MatchWith(DataKind.Real64))
+            else if (dataKind.MatchWith(DataKind.LREAL))
             {
                 return value?.LREAL;
             }

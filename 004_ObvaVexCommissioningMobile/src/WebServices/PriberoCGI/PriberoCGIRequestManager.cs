@@ -1,4 +1,5 @@
 using System.Net;
+using ObvaVex.Components.Entities;
 using ObvaVex.Commissioning.Mobile.WebServices.PriberoCGI.Services;
 using ObvaVex.Commissioning.Mobile.WebServices.Contracts;
 

@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataAccessLayer.Converters;
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataAccessLayer.Request;
-using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataAccessLayer.Response;
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataModels;
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataModels.Response;
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataModels.Request;

@@ -1,7 +1,6 @@
 using System.Net;
 
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataAccessLayer.Request;
-using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataAccessLayer.Response;
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataModels.Request;
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataModels.Response;
 using ObvaVex.Commissioning.Mobile.Services;

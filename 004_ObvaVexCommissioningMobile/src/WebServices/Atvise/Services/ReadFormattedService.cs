@@ -1,6 +1,5 @@
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataAccessLayer.Request;
-using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataAccessLayer.Response;
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataAccessLayer.Converters;
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataModels;
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataModels.Request;

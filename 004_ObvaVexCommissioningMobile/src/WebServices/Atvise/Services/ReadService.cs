@@ -5,7 +5,6 @@ using System.Net;
 using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataAccessLayer.Request;
-using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataAccessLayer.Response;
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataModels;
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataModels.Request;
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataModels.Response;

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataAccessLayer.Converters;
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataAccessLayer.Request;
-using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataAccessLayer.Response;
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataModels;
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataModels.Request;
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataModels.Response;

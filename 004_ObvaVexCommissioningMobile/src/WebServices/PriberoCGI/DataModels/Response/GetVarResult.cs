@@ -42,7 +42,7 @@ namespace ObvaVex.Commissioning.Mobile.WebServices.PriberoCGI.DataModels.Respons
             name = parameter.Name;
             id = PriberoCGIUtilities.GetParameterGeneratedId(parameter);
             desc = parameter.Description;
-            type = parameter.DataType;
+            type = parameter.DataKind.ToString();
             access = parameter.ReadOnly ? "R" : "RW";
             val = parameter.Value.ToString();
         }

@@ -46,7 +46,7 @@ namespace ObvaVex.Commissioning.Mobile.WebServices.PriberoCGI.DataModels.Respons
             name = parameter.Name;
             id = PriberoCGIUtilities.GetParameterGeneratedId(parameter);
             desc = parameter.Description;
-            type = parameter.DataType;
+            type = parameter.DataKind.ToString();
             access = parameter.ReadOnly ? "R" : "RW";
             val = parameter.Value.ToString();
             status = parameter.ReadOnly ? "ReadOnly" : "OK";

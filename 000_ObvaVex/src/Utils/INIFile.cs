@@ -79,6 +79,9 @@ namespace ObvaVex.Utils
             }
         }
 
+        /// <summary>Writes the sections back to the file this INI file was read from.</summary>
+        public void Save() => Save(filePath);
+
         /// <summary>Writes the file to <paramref name="path"/>.</summary>
         public void Save(string path)
         {

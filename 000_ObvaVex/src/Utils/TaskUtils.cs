@@ -58,5 +58,19 @@ namespace ObvaVex.Utils
                 }
             });
         }
+
+        /// <summary>Waits <paramref name="delay"/> milliseconds, then runs <paramref name="action"/> as <see cref="DoAction(Action, string)"/> does.</summary>
+        public static async Task DoActionDelayed(int delay, Action action, string name = null)
+        {
+            await Task.Delay(Math.Max(delay, 0)).ConfigureAwait(false);
+            await DoAction(action, name).ConfigureAwait(false);
+        }
+
+        /// <summary>Waits <paramref name="delay"/> milliseconds, then runs <paramref name="action"/> as <see cref="DoAction(Func{Task}, string)"/> does.</summary>
+        public static async Task DoActionDelayed(int delay, Func<Task> action, string name = null)
+        {
+            await Task.Delay(Math.Max(delay, 0)).ConfigureAwait(false);
+            await DoAction(action, name).ConfigureAwait(false);
+        }
     }
 }

@@ -1,41 +1,20 @@
 using ObvaVex.CloudServices.Extensions.Contracts;
 using ObvaVex.Commissioning.BusinessModels;
-using ObvaVex.Commissioning.Cloud;
 using ObvaVex.Commissioning.DataModels;
-using ObvaVex.Commissioning.DataModels.Extensions;
-using ObvaVex.Commissioning.Localization;
-using ObvaVex.Commissioning.Logging;
-using ObvaVex.Commissioning.Logging.LogElements;
-using ObvaVex.Commissioning.Logging.Serialization;
 using ObvaVex.Commissioning.Mobile.DataModels.NFC;
-using ObvaVex.Commissioning.Mobile.Extensions;
-using ObvaVex.Commissioning.Mobile.Localization;
 using ObvaVex.Commissioning.Mobile.Services;
-using ObvaVex.Commissioning.Mobile.UI.ViewModels;
-using ObvaVex.Commissioning.Mobile.UI.Views.Dialogs;
-using ObvaVex.Commissioning.Mobile.UI.Views.Pages;
 using ObvaVex.Commissioning.Resources;
 using ObvaVex.Commissioning.Services;
 using ObvaVex.Commissioning.Services.Contracts;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Communication;
-using ObvaVex.Communication.Ethernet;
 using ObvaVex.Components;
-using ObvaVex.Components.Properties;
 using ObvaVex.Components.Services;
-using ObvaVex.Components.Threading;
-using ObvaVex.Components.UI.Dialogs;
-using ObvaVex.Components.ValueConverters;
-using ObvaVex.Core.Extensions;
 using ObvaVex.Mobile;
-using ObvaVex.Mobile.CSharp.Extensions;
 using ObvaVex.Mobile.Services.Contracts;
 using ObvaVex.Modbus.IO;
-using ObvaVex.Modbus.Messages.Responses;
-using ObvaVex.Modbus.Protocols;
 using ObvaVex.Services;
 using ObvaVex.Targeting;
-using ObvaVex.Targeting.Language;
 using Newtonsoft.Json;
 using System;
 using System.Linq;
@@ -58,16 +37,16 @@ namespace ObvaVex.Commissioning.Mobile.Services
             }
             bool updated = false;
             DiagnosticsContainer diagnostics = null;
-            if (configuration.Type == ConfigurationType.Application)
+            if (configuration.Type == ConfigurationType.Cloned)
             {
                 if (await MatchApp(configuration))
                 {
-                    updated = ApplyConfiguration(configuration, out diagnostics, true, 2, compileAppProject: false, profileGenerated: true, onProgress: (progress, total) => operation?.UpdateProgress(progress, total));
+                    updated = ApplyConfiguration(configuration, out diagnostics, true, 2, onProgress: (progress, total) => operation?.UpdateProgress(progress, total));
                 }
             }
             else
             {
-                updated = ApplyConfiguration(configuration, out diagnostics, true, 2, compileAppProject: false, profileGenerated: true, onProgress: (progress, total) => operation?.UpdateProgress(progress, total));
+                updated = ApplyConfiguration(configuration, out diagnostics, true, 2, onProgress: (progress, total) => operation?.UpdateProgress(progress, total));
             }
             if (!IsConnectionAlive)
             {

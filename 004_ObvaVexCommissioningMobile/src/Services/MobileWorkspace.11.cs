@@ -1,5 +1,4 @@
 using ObvaVex.Commissioning.DataModels;
-using ObvaVex.Commissioning.DataModels.Core;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.ViewModels;
@@ -50,10 +49,10 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     OV_OemID = nfcHeader.OEMInfoHeader.OvOEMId.IsValid() ? nfcHeader.OEMInfoHeader.OvOEMId : nfcHeader.OEMInfoHeader.OEMId,
                     ProductionDate = CommUtils.FromDeviceTime(nfcHeader.OEMInfoHeader.OEMProductionDate),
                 };
-                DeviceInfo = new DataModels.DeviceInfoData
+                DeviceInfo = new DeviceInfoData
                 {
-                    FirmwareVersion = CommMasterTypes.DevVer.Format(nfcHeader.DeviceInfoNfcHeader.FirmwareVersion),
-                    BootloaderVersion = CommMasterTypes.DevVer.Format(nfcHeader.DeviceInfoNfcHeader.BootloaderVersion),
+                    FirmwareVersion = Communication.CommMasterTypes.DevVer.Format(nfcHeader.DeviceInfoNfcHeader.FirmwareVersion),
+                    BootloaderVersion = Communication.CommMasterTypes.DevVer.Format(nfcHeader.DeviceInfoNfcHeader.BootloaderVersion),
                     SerialNumber = $"{nfcHeader.DeviceInfoNfcHeader.SerialNumber:X16}",
                 };
                 HWCode = nfcHeader.DeviceInfoNfcHeader.HardwareCode;
@@ -67,7 +66,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     if (this.PlatformService.IsVerboseDebugEnabled)
                         DialogService.ShowMessage(new DialogMessageSettings(CommissioningStrings.MissingOrInvalidOemIDError, null, new Action[] { null, () => ConfigDebugAccount() }, DialogMessageType.Critical, DialogButton.OkCancel));
                     else
-                        DialogService.ShowMessage(new DialogMessageSettings(CommissioningStrings.MissingOrInvalidOemIDError, DialogMessageType.Critical, DialogButton.Ok));
+                        DialogService.ShowMessage(new DialogMessageSettings(CommissioningStrings.MissingOrInvalidOemIDError, DialogMessageType.Critical, DialogButton.OK));
                     Close(true).ConfigureAwait(false);
                     return false;
                 }
@@ -113,7 +112,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     if (this.PlatformService.IsVerboseDebugEnabled && workspacePackage.Contains(ApplicaStrings.DownloadFailed))
                         DialogService.ShowMessage(new DialogMessageSettings(workspacePackage, ComponentsStrings.Error, new Action[] { null, () => ConfigDebugAccount() }, DialogMessageType.Error, DialogButton.OkCancel)); // workspacePackage是错误原因
                     else
-                        DialogService.ShowMessage(new DialogMessageSettings(workspacePackage, ComponentsStrings.Error, DialogMessageType.Error, DialogButton.Ok)); // workspacePackage是错误原因
+                        DialogService.ShowMessage(new DialogMessageSettings(workspacePackage, ComponentsStrings.Error, DialogMessageType.Error, DialogButton.OK)); // workspacePackage是错误原因
                 }
                 else
                     SetProjectTopic(this.nfcHeader.StoneNfcHeader.ProjectGuid.ToString());
@@ -139,7 +138,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     if (this.PlatformService.IsVerboseDebugEnabled)
                         DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.UnableToLoadWorkspace, null, new Action[] { null, () => ConfigDebugAccount() }, DialogMessageType.Critical, DialogButton.OkCancel));
                     else
-                        DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.UnableToLoadWorkspace, DialogMessageType.Critical, DialogButton.Ok));
+                        DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.UnableToLoadWorkspace, DialogMessageType.Critical, DialogButton.OK));
                     Close(true).ConfigureAwait(false);
                     return false;
                 }
@@ -150,7 +149,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 if (workspaceData == null)
                 {
                     DebugLogsUtils.WriteLine(ApplicaStrings.DownloadFailed ?? "");
-                    this.DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.DownloadFailed, DialogMessageType.Critical, DialogButton.Ok));
+                    this.DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.DownloadFailed, DialogMessageType.Critical, DialogButton.OK));
                     Close(true).ConfigureAwait(false);
                     return false;
                 }
@@ -173,7 +172,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                             if (this.PlatformService.IsVerboseDebugEnabled)
                                 DialogService.ShowMessage(new DialogMessageSettings(error, CommissioningStrings.Error, new Action[] { null, () => ConfigDebugAccount() }, DialogMessageType.Error, DialogButton.OkCancel));
                             else
-                                DialogService.ShowMessage(new DialogMessageSettings(error, DialogMessageType.Critical, DialogButton.Ok));
+                                DialogService.ShowMessage(new DialogMessageSettings(error, DialogMessageType.Critical, DialogButton.OK));
                             Close(true).ConfigureAwait(false);
                             return false;
                         }
@@ -208,7 +207,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     if (this.PlatformService.IsVerboseDebugEnabled)
                         DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.MissingProfiles, null, new Action[] { null, () => ConfigDebugAccount() }, DialogMessageType.Critical, DialogButton.OkCancel));
                     else
-                        DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.MissingProfiles, DialogMessageType.Critical, DialogButton.Ok));
+                        DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.MissingProfiles, DialogMessageType.Critical, DialogButton.OK));
                     Close(true).ConfigureAwait(false);
                     return false;
                 }
@@ -228,7 +227,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     if (this.PlatformService.IsVerboseDebugEnabled)
                         DialogService.ShowMessage(new DialogMessageSettings(res.ToString(), CommissioningStrings.DiagnosisInfo, new Action[] { null, () => ConfigDebugAccount() }, DialogMessageType.Error, DialogButton.OkCancel));
                     else
-                        DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.UnableToLoadWorkspace, DialogMessageType.Critical, DialogButton.Ok));
+                        DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.UnableToLoadWorkspace, DialogMessageType.Critical, DialogButton.OK));
                     Close(true).ConfigureAwait(false);
                     return false;
                 }
@@ -261,7 +260,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     if (this.PlatformService.IsVerboseDebugEnabled)
                         DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.ProjectIDMatchError, null, new Action[] { null, () => ConfigDebugAccount() }, DialogMessageType.Critical, DialogButton.OkCancel));
                     else
-                        DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.ProjectIDMatchError, DialogMessageType.Critical, DialogButton.Ok));
+                        DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.ProjectIDMatchError, DialogMessageType.Critical, DialogButton.OK));
                     Close(true).ConfigureAwait(false);
                     return false;
                 }
@@ -273,7 +272,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     if (this.PlatformService.IsVerboseDebugEnabled)
                         DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.GeometryMatchError, null, new Action[] { null, () => ConfigDebugAccount() }, DialogMessageType.Critical, DialogButton.OkCancel));
                     else
-                        DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.GeometryMatchError, DialogMessageType.Critical, DialogButton.Ok));
+                        DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.GeometryMatchError, DialogMessageType.Critical, DialogButton.OK));
                     Close(true).ConfigureAwait(false);
                     return false;
                 }
@@ -290,7 +289,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 if (this.PlatformService.IsVerboseDebugEnabled)
                     DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.UnableToLoadWorkspace, ex.Message + Environment.NewLine + ex.StackTrace, new Action[] { null, () => ConfigDebugAccount() }, DialogMessageType.Error, DialogButton.OkCancel));
                 else
-                    DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.UnableToLoadWorkspace, DialogMessageType.Critical, DialogButton.Ok));
+                    DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.UnableToLoadWorkspace, DialogMessageType.Critical, DialogButton.OK));
                 Close(true).ConfigureAwait(false);
                 return false;
             }

@@ -8,10 +8,6 @@ using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.Mobile.Modbus;
 using ObvaVex.Commissioning.Mobile.Resources;
-using ObvaVex.Commissioning.Modbus;
-using ObvaVex.Commissioning.Modbus.BusinessModel;
-using ObvaVex.Commissioning.Modbus.Behaviours;
-using ObvaVex.Commissioning.Modbus.Extensions;
 using ObvaVex.Commissioning.Resources;
 using ObvaVex.Commissioning.Services.Contracts;
 using ObvaVex.Commissioning.Utils;
@@ -23,35 +19,20 @@ using ObvaVex.Communication.CommMasterTypes;
 using ObvaVex.Components.Resources;
 using ObvaVex.Components.Services;
 using ObvaVex.CloudServices.Extensions.Contracts;
-using ObvaVex.Components.Extensions;
-using ObvaVex.Core.Languages;
-using ObvaVex.Core.Services.Contracts;
-using ObvaVex.DataPack.Contracts.Services;
-using ObvaVex.Diagnostics.Services.Contracts;
 using ObvaVex.InternalErrors;
-using ObvaVex.Platform.Services.Contracts;
 using ObvaVex.Targeting;
 using ObvaVex.Targeting.BusinessModels;
 using File2CFHelper.HighLevel;
 using File2CFHelper.HighLevel.CT;
 using Pribero.Compiler.DataModel;
 using Pribero.Compiler.Helpers;
-using ObvaVex.Mobile.Core.Extensions;
-using ObvaVex.Commissioning.Mobile.Modbus.Behaviours;
-using ObvaVex.Commissioning.Helpers;
-using Pribero.SCI.Firmware;
-using ObvaVex.Modbus.Helpers;
 using ObvaVex.CloudServices.Extensions;
-using ObvaVex.Mobile.Core.Constants;
-using ObvaVex.Audio.Services;
-using ObvaVex.Communication.ModbusChannel;
-using ObvaVex.Mobile.Core.Services.Contracts;
 
 namespace ObvaVex.Commissioning.Mobile.Services
 {
     public partial class MobileWorkspace : WorkspaceDesignerViewModel
     {
-        public async Task Initialize(SlaveIDResponse slaveIDResponse, OperationProgress operation = null, bool useDelay = false, bool useDefaultProfile = false)
+        public async Task Initialize(ModbusReportSlaveResponse slaveIDResponse, LoadingOperation operation = null, bool useDelay = false, bool useDefaultProfile = false)
         {
             IFirebasePerformanceService performanceService = ObvaVex.IoC.Instance.Resolve<IFirebasePerformanceService>();
             try
@@ -84,7 +65,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                         DebugLogsUtils.WriteLine($"{CommissioningStrings.DiagnosisInfo}:{msg}");
                         DialogService.ShowMessage(new DialogMessageSettings(
                           $"{msg}",
-                          buttons: new Action[] { null, new Action(() =>
+                          new Action[] { null, new Action(() =>
                           {
                               DebugLogsUtils.CloseLogs(false);
 
@@ -159,7 +140,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                         DialogService.ShowMessage(new DialogMessageSettings(
                               ApplicaStrings.ConnectionLost,
                               null,
-                              buttons: new Action[] { null, new Action(() =>
+                              new Action[] { null, new Action(() =>
                               {
                                   DebugLogsUtils.CloseLogs(false);
 
@@ -196,7 +177,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                             DialogService.ShowMessage(new DialogMessageSettings(
                                   CommissioningStrings.MissingOrInvalidOemIDError,
                                   null,
-                                  buttons: new Action[] { null, new Action(() =>
+                                  new Action[] { null, new Action(() =>
                                   {
                                       DebugLogsUtils.CloseLogs(false);
 
@@ -252,7 +233,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                         DialogService.ShowMessage(new DialogMessageSettings(
                               ApplicaStrings.ConnectionLost,
                               null,
-                              buttons: new Action[] { null, new Action(() =>
+                              new Action[] { null, new Action(() =>
                               {
                                   DebugLogsUtils.CloseLogs(false);
 
@@ -308,7 +289,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                         DialogService.ShowMessage(new DialogMessageSettings(
                               validationResult,
                               ComponentsStrings.Error,
-                              buttons: new Action[] { null, new Action(() =>
+                              new Action[] { null, new Action(() =>
                               {
                                   DebugLogsUtils.CloseLogs(false);
 
@@ -317,12 +298,12 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
                                   Application.Current.Quit();
                               }) },
-                              DialogMessageType.Info,
-                              DialogButton.Ok));
+                              DialogMessageType.Information,
+                              DialogButton.OK));
                     }
                     else
                     {
-                        this.DialogService.ShowMessage(new DialogMessageSettings(validationResult, ComponentsStrings.Error, DialogMessageType.Info));
+                        this.DialogService.ShowMessage(new DialogMessageSettings(validationResult, ComponentsStrings.Error, DialogMessageType.Information));
                     }
                 }
 
@@ -383,7 +364,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                             DialogService.ShowMessage(new DialogMessageSettings(
                                   ApplicaStrings.UnableToLoadWorkspace,
                                   null,
-                                  buttons: new Action[] { null, new Action(() =>
+                                  new Action[] { null, new Action(() =>
                                   {
                                       DebugLogsUtils.CloseLogs(false);
 
@@ -415,7 +396,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     {
                         DialogService.ShowMessage(new DialogMessageSettings(
                               ApplicaStrings.GetParametersMetadataError,
-                              buttons: new Action[] { null, new Action(() =>
+                              new Action[] { null, new Action(() =>
                               {
                                   DebugLogsUtils.CloseLogs(false);
 
@@ -448,7 +429,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                         DialogService.ShowMessage(new DialogMessageSettings(
                               ApplicaStrings.UnableToLoadWorkspace,
                               null,
-                              buttons: new Action[] { null, new Action(() =>
+                              new Action[] { null, new Action(() =>
                               {
                                   DebugLogsUtils.CloseLogs(false);
 
@@ -557,7 +538,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                                 DialogService.ShowMessage(new DialogMessageSettings(
                                       validationResult,
                                       CommissioningStrings.Error,
-                                      buttons: new Action[] { null, new Action(() =>
+                                      new Action[] { null, new Action(() =>
                                       {
                                           DebugLogsUtils.CloseLogs(false);
 
@@ -608,7 +589,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                         DialogService.ShowMessage(new DialogMessageSettings(
                               ApplicaStrings.MissingProfiles,
                               null,
-                              buttons: new Action[] { null, new Action(() =>
+                              new Action[] { null, new Action(() =>
                               {
                                   DebugLogsUtils.CloseLogs(false);
 
@@ -642,7 +623,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                         DialogService.ShowMessage(new DialogMessageSettings(
                               ApplicaStrings.ConnectionLost,
                               null,
-                              buttons: new Action[] { null, new Action(() =>
+                              new Action[] { null, new Action(() =>
                               {
                                   DebugLogsUtils.CloseLogs(false);
 
@@ -703,7 +684,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                         DialogService.ShowMessage(new DialogMessageSettings(
                               ApplicaStrings.ConnectionLost,
                               null,
-                              buttons: new Action[] { null, new Action(() =>
+                              new Action[] { null, new Action(() =>
                               {
                                   DebugLogsUtils.CloseLogs(false);
 
@@ -737,7 +718,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                         DialogService.ShowMessage(new DialogMessageSettings(
                               loadWorkspaceResult.ToString(),
                               CommissioningStrings.DiagnosisInfo,
-                              buttons: new Action[] { null, new Action(() =>
+                              new Action[] { null, new Action(() =>
                               {
                                   DebugLogsUtils.CloseLogs(false);
 
@@ -784,7 +765,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     ParameterInfo parameterInfo = this.CurrentWorkspaceData?.Parameters?.Where(p => p.Name == parameter.Name)?.FirstOrDefault()?.ConvertParameter();
                     if (parameterLayoutInfo != null && parameterInfo != null)
                     {
-                        parameter.Watch = new ModbusWatch(this.LegacyManager.ModbusManager, parameterInfo, parameterLayoutInfo, useDelay ? parameter.DataKind == DataKind.REAL ? ModbusParameterPriority.Medium : ModbusParameterPriority.Low : default) { IsMonitored = true };
+                        parameter.Watch = new ModbusWatch(this.LegacyManager.ModbusManager, parameterInfo, parameterLayoutInfo, useDelay ? parameter.DataKind == DataKind.REAL ? ModbusParameterPriority.Default : ModbusParameterPriority.Low : default) { IsMonitored = true };
                     }
                 }
 
@@ -803,7 +784,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                         DialogService.ShowMessage(new DialogMessageSettings(
                               ApplicaStrings.MissingProfiles,
                               null,
-                              buttons: new Action[] { null, new Action(() =>
+                              new Action[] { null, new Action(() =>
                               {
                                   DebugLogsUtils.CloseLogs(false);
 
@@ -892,7 +873,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     DialogService.ShowMessage(new DialogMessageSettings(
                           ex.Message + Environment.NewLine + ex.StackTrace,
                           ApplicaStrings.UnableToLoadWorkspace,
-                          buttons: new Action[] { null, new Action(() =>
+                          new Action[] { null, new Action(() =>
                           {
                               DebugLogsUtils.CloseLogs(false);
 

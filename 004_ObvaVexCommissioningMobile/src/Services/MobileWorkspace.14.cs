@@ -5,20 +5,15 @@ using ObvaVex.CloudServices.Extensions.Contracts;
 using ObvaVex.Commissioning;
 using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.DataModels;
-using ObvaVex.Commissioning.DataModels.WizardStep;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
-using ObvaVex.Commissioning.Mobile.UI.ViewModels.DialogViewModels;
 using ObvaVex.Commissioning.Resources;
 using ObvaVex.Commissioning.Services.Contracts;
 using ObvaVex.Commissioning.Utils;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Components.Resources;
 using ObvaVex.Components.Services;
-using ObvaVex.Core;
-using ObvaVex.Core.HttpClient;
 using ObvaVex.InternalErrors;
-using ObvaVex.Mobile.Extensions;
 using ObvaVex.Targeting;
 using ObvaVex.Targeting.BusinessModels;
 using ObvaVex.Utils;
@@ -33,7 +28,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 {
     public partial class MobileWorkspace : WorkspaceDesignerViewModel
     {
-        protected async Task LoadAsync(string target, string oemID, string projectGUID, string version, string machineCode, ConnectionType connectionType, ParameterInfo[] parametersInfo = null, LoadingOperation operation = null, bool uiNeeded = true, string[] filterNames = null, Func<IComponentInfoBase, Watch> createWatch = null, LanguageData[] metricsLanguages = null)
+        protected async Task LoadAsync(string target, string oemID, string projectGUID, string version, string machineCode, ConnectionType connectionType, ParameterInfo[] parametersInfo = null, LoadingOperation operation = null, bool uiNeeded = true, string[] filterNames = null, Func<ParameterInfo, IWatch> createWatch = null, LanguageData[] metricsLanguages = null)
         {
             var perfService = IoC.Instance.Resolve<IFirebasePerformanceService>();
 
@@ -47,7 +42,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 {
                     if (PlatformService.IsVerboseDebugEnabled)
                     {
-                        DialogService.ShowMessage(new DialogMessageSettings(CommissioningStrings.MissingOrInvalidOemIDError, null, new Action[] { null, () => Close() }, DialogMessageType.Error, DialogButton.OKCancel));
+                        DialogService.ShowMessage(new DialogMessageSettings(CommissioningStrings.MissingOrInvalidOemIDError, null, new Action[] { null, () => Close() }, DialogMessageType.Error, DialogButton.OkCancel));
                     }
                     else
                     {
@@ -114,7 +109,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                         {
                             await StopDownloadingContentServices();
                         }
-                        tmpOperation.DoCancel();
+                        tmpOperation.Cancel();
                     }
 
                     errMsg = await WorkspacePackageProvider.EnsureWorkspacePackage(PlatformService, Paths, tmpOperation, IsEnabledAutoPacketUpdate(RegistryService, ConnectivityProfilesService),
@@ -137,7 +132,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 if (!string.IsNullOrEmpty(errMsg))
                 {
                     DebugLogsUtils.WriteLine($"{errMsg}");
-                    DialogService.ShowMessage(new DialogMessageSettings(errMsg, ComponentsStrings.Error, DialogMessageType.Info, DialogButton.OK));
+                    DialogService.ShowMessage(new DialogMessageSettings(errMsg, ComponentsStrings.Error, DialogMessageType.Information, DialogButton.OK));
                 }
                 else
                 {
@@ -159,10 +154,10 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 //****************** UI
                 if (uiNeeded && !File.Exists(PathUtils.Combine(GetCurrentUIFolderPath(), "index.htm")) && !IsPriberoUser)
                 {
-                    DialogService.ShowMessage(new DialogMessageSettings(CommissioningStrings.InvalidContent, ComponentsStrings.Error, DialogMessageType.Info, DialogButton.OK));
+                    DialogService.ShowMessage(new DialogMessageSettings(CommissioningStrings.InvalidContent, ComponentsStrings.Error, DialogMessageType.Information, DialogButton.OK));
                     if (PlatformService.IsVerboseDebugEnabled)
                     {
-                        DialogService.ShowMessage(new DialogMessageSettings("UI is needed", CommissioningStrings.DiagnosisInfo, DialogMessageType.Info, DialogButton.OK));
+                        DialogService.ShowMessage(new DialogMessageSettings("UI is needed", CommissioningStrings.DiagnosisInfo, DialogMessageType.Information, DialogButton.OK));
                     }
                     return;
                 }
@@ -202,7 +197,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     DebugLogsUtils.WriteLine($"Xml not found or invalid.");
                     if (PlatformService.IsVerboseDebugEnabled)
                     {
-                        DialogService.ShowMessage(new DialogMessageSettings($"Xml not found or invalid.", CommissioningStrings.DiagnosisInfo, DialogMessageType.Info, DialogButton.OK));
+                        DialogService.ShowMessage(new DialogMessageSettings($"Xml not found or invalid.", CommissioningStrings.DiagnosisInfo, DialogMessageType.Information, DialogButton.OK));
                     }
                     Close()
                         .ConfigureAwait(false);
@@ -214,7 +209,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
                     if (PlatformService.IsVerboseDebugEnabled)
                     {
-                        DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.GetParametersMetadataError, null, new Action[] { null, () => Close() }, DialogMessageType.Info, DialogButton.OKCancel));
+                        DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.GetParametersMetadataError, null, new Action[] { null, () => Close() }, DialogMessageType.Information, DialogButton.OkCancel));
                     }
                     else
                     {
@@ -233,7 +228,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     DebugLogsUtils.WriteLine($"{CommissioningStrings.DiagnosisInfo}:{ApplicaStrings.UnableToLoadWorkspace}");
                     if (PlatformService.IsVerboseDebugEnabled)
                     {
-                        DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.UnableToLoadWorkspace, null, new Action[] { null, () => Close() }, DialogMessageType.Error, DialogButton.OKCancel));
+                        DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.UnableToLoadWorkspace, null, new Action[] { null, () => Close() }, DialogMessageType.Error, DialogButton.OkCancel));
                     }
                     else
                     {
@@ -361,7 +356,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     DebugLogsUtils.WriteLine($"{CommissioningStrings.DiagnosisInfo}:{result.ToString()}");
                     if (PlatformService.IsVerboseDebugEnabled)
                     {
-                        DialogService.ShowMessage(new DialogMessageSettings(result.ToString(), CommissioningStrings.DiagnosisInfo, new Action[] { null, () => Close() }, DialogMessageType.Info, DialogButton.OKCancel));
+                        DialogService.ShowMessage(new DialogMessageSettings(result.ToString(), CommissioningStrings.DiagnosisInfo, new Action[] { null, () => Close() }, DialogMessageType.Information, DialogButton.OkCancel));
                     }
                     else
                     {
@@ -386,7 +381,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                                     .FirstOrDefault(p => p.Name.Equals(parameter.Name));
                         if (info != null)
                         {
-                            parameter.Watch = (Watch)createWatch(info);
+                            parameter.Watch = createWatch(info);
                         }
                     }
                 }
@@ -399,7 +394,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     DebugLogsUtils.WriteLine($"{ApplicaStrings.UnableToLoadWorkspace}:{resSets}");
                     if (PlatformService.IsVerboseDebugEnabled)
                     {
-                        DialogService.ShowMessage(new DialogMessageSettings(resSets, ApplicaStrings.UnableToLoadWorkspace, new Action[] { null, () => Close() }, DialogMessageType.Info, DialogButton.OKCancel));
+                        DialogService.ShowMessage(new DialogMessageSettings(resSets, ApplicaStrings.UnableToLoadWorkspace, new Action[] { null, () => Close() }, DialogMessageType.Information, DialogButton.OkCancel));
                     }
                     else
                     {
@@ -445,7 +440,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 }
 
                 (ErrorWizard, Wizard) = WizardHelper.LoadAndValidate(Paths.WizardPath);
-                if (ConnectionType == ConnectionType.Undefined)
+                if (ConnectionType == ConnectionType.NONE)
                 {
                     ConnectionType = connectionType;
                 }
@@ -489,7 +484,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 DebugLogsUtils.WriteLine($"{ApplicaStrings.UnableToLoadWorkspace} {ex.Message}:{ex.StackTrace}");
                 if (PlatformService.IsVerboseDebugEnabled)
                 {
-                    DialogService.ShowMessage(new DialogMessageSettings($"{ex.Message}:{Environment.NewLine}{ex.StackTrace}", ApplicaStrings.UnableToLoadWorkspace, new Action[] { null, () => Close() }, DialogMessageType.Info, DialogButton.OKCancel));
+                    DialogService.ShowMessage(new DialogMessageSettings($"{ex.Message}:{Environment.NewLine}{ex.StackTrace}", ApplicaStrings.UnableToLoadWorkspace, new Action[] { null, () => Close() }, DialogMessageType.Information, DialogButton.OkCancel));
                 }
                 else
                 {

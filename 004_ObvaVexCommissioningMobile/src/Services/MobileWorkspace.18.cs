@@ -1,6 +1,5 @@
 using Pribero.Compiler.DataModel;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
-using ObvaVex.Commissioning.Mobile.ViewModels;
 using ObvaVex.Commissioning.Services;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Targeting;

@@ -1,48 +1,22 @@
 using GalaSoft.MvvmLight.Views;
 using ObvaVex;
-using ObvaVex.Commissioning.Welsalia.Models;
-using ObvaVex.Commissioning.Constants;
-using ObvaVex.Commissioning.Controllers;
-using ObvaVex.Commissioning.Controllers.Cloud;
 using ObvaVex.Commissioning.DataModels;
-using ObvaVex.Commissioning.Events;
-using ObvaVex.Commissioning.Interfaces;
-using ObvaVex.Commissioning.Models.Commissioning;
-using ObvaVex.Commissioning.Models.Exporting;
 using ObvaVex.Commissioning.Mobile.Welsalia;
-using ObvaVex.Commissioning.Mobile.Constants;
 using ObvaVex.Commissioning.Mobile.CpcoWeb;
 using ObvaVex.Commissioning.Mobile.DataModels.NFC;
-using ObvaVex.Commissioning.Mobile.Framework;
-using ObvaVex.Commissioning.Mobile.Framework.Converters;
 using ObvaVex.Commissioning.Mobile.Legacy;
 using ObvaVex.Commissioning.Mobile.Modbus;
-using ObvaVex.Commissioning.Mobile.Pages;
-using ObvaVex.Commissioning.Mobile.Pages.Cloud;
-using ObvaVex.Commissioning.Mobile.Pages.Commissioning;
-using ObvaVex.Commissioning.Mobile.Pages.Commissioning.Firmware;
-using ObvaVex.Commissioning.Mobile.Pages.Commissioning.TextEditor;
-using ObvaVex.Commissioning.Mobile.Pages.Data;
-using ObvaVex.Commissioning.Mobile.Pages.Landing;
-using ObvaVex.Commissioning.Mobile.Pages.Landing.BLE;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Commissioning.Mobile.Utils;
-using ObvaVex.Commissioning.Models;
-using ObvaVex.Commissioning.PageModels;
-using ObvaVex.Commissioning.PageModels.Commissioning.DataPresentation;
 using ObvaVex.Commissioning.Resources;
 using ObvaVex.Commissioning.Services;
 using ObvaVex.Commissioning.Services.Contracts;
-using ObvaVex.Commissioning.Services.Maintenance;
 using ObvaVex.Commissioning.Utils;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Communication;
-using ObvaVex.Communication.CommMasterClasses;
 using ObvaVex.Components;
-using ObvaVex.Components.Balloon;
 using ObvaVex.Components.Services;
-using ObvaVex.Mobile.Core;
 using ObvaVex.Modbus;
 using ObvaVex.Utils;
 using Newtonsoft.Json;
@@ -60,7 +34,6 @@ using System.Windows.Input;
 using Xamarin.Essentials;
 using NetworkInterface = System.Net.NetworkInformation.NetworkInterface;
 using ObvaVex.Commissioning.Mobile.DataModels;
-using ObvaVex.Platform;
 using ObvaVex.Targeting;
 
 namespace ObvaVex.Commissioning.Mobile.Services
@@ -88,10 +61,10 @@ namespace ObvaVex.Commissioning.Mobile.Services
             {
                 if (!await platformService?.IsConnectedAsync(5000))
                 {
-                    dialogService?.ShowMessage(new ObvaVex.Components.Services.DialogMessageSettings(ObvaVex.Commissioning.Resources.CommissioningStrings.PleaseCheckYourInternetConnection, ObvaVex.Components.Services.DialogMessageType.INFO, ObvaVex.Components.Services.DialogButton.OK));
+                    dialogService?.ShowMessage(new ObvaVex.Components.Services.DialogMessageSettings(ObvaVex.Commissioning.Resources.CommissioningStrings.PleaseCheckYourInternetConnection, ObvaVex.Components.Services.DialogMessageType.Information, ObvaVex.Components.Services.DialogButton.OK));
                     return null;
                 }
-                using (HttpResponseMessage response = await WelsaliaAPI.PostWelsaliaToken(tenant: tenant, user: user, password: password))
+                using (HttpResponseMessage response = await WelsaliaAPI.PostWelsaliaToken(tenant: tenant, name: user, password: password))
                 {
                     if (response.StatusCode == System.Net.HttpStatusCode.OK)
                     {
@@ -108,7 +81,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                                 registryService?.TrySetValue<string>("ContentPassword", password);
                                 registryService?.TrySetValue<string>("ContentToken", token);
                             }
-                            using (HttpResponseMessage getUserResponse = await WelsaliaAPI.GetUser(tenant: tenant, user: user, token: token))
+                            using (HttpResponseMessage getUserResponse = await WelsaliaAPI.GetUser(tenant: tenant, name: user, token: token))
                             {
                                 if (getUserResponse.StatusCode == System.Net.HttpStatusCode.OK)
                                 {
@@ -206,7 +179,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                         if (responseApi.StatusCode != System.Net.HttpStatusCode.OK)
                         {
                             string fileName = PathUtils.Combine(CommissioningConstants.LogQueueDirectory, $"{DateTime.UtcNow:yyyy-MM-dd-HH.mm.ss.fff}_0x{DeviceInfo.SerialNumber}.ini");
-                            INIFile iniFileLog = new INIFile { Encoding = Encoding.UTF8 };
+                            INIFile iniFileLog = new INIFile(fileName) { Encoding = Encoding.UTF8 };
                             iniFileLog.Add("HEADER");
                             iniFileLog.Add("HEADER", "DeviceUUID", DeviceInfo.SerialNumber);
                             iniFileLog.Add("HEADER", "DeviceName", name);
@@ -231,7 +204,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             string password = null;
             do
             {
-                password = DialogService.RequestInput(new DialogInputSettings(ApplicaStrings.InsertBluetoothPasswordRequest, ApplicaStrings.Bluetooth));
+                password = DialogService.RequestInput(new DialogInputSettings(ApplicaStrings.InsertBluetoothPasswordRequest, ApplicaStrings.Bluetooth, (string)null));
                 if (password == null)
                 {
                     return false;
@@ -242,7 +215,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 }
                 else
                 {
-                    DialogService.ShowMessage(new DialogMessageSettings(string.Format(ApplicaStrings.PasswordMustBeOfNCharacters, 8), ApplicaStrings.Bluetooth, DialogMessageType.INFO, DialogButton.OK));
+                    DialogService.ShowMessage(new DialogMessageSettings(string.Format(ApplicaStrings.PasswordMustBeOfNCharacters, 8), ApplicaStrings.Bluetooth, DialogMessageType.Information, DialogButton.OK));
                 }
 
             } while (password != null);
@@ -317,9 +290,9 @@ namespace ObvaVex.Commissioning.Mobile.Services
             if (ApplicationConstants.DataSupport &&
                 DeviceInfo != null &&
                 ConnectionType != ConnectionType.CLOUD &&
-                File.Exists(PathUtils.Combine(Paths.DataPresentationFolder, Constants.Constants.DATA_INI_FILE_NAME)))
+                File.Exists(PathUtils.Combine(Paths.DataPresentationFolder, Constants.DATA_INI_FILE_NAME)))
             {
-                INIFile dataFile = new INIFile(PathUtils.Combine(Paths.DataPresentationFolder, Constants.Constants.DATA_INI_FILE_NAME))
+                INIFile dataFile = new INIFile(PathUtils.Combine(Paths.DataPresentationFolder, Constants.DATA_INI_FILE_NAME))
                 {
                     Encoding = System.Text.Encoding.UTF8
                 };
@@ -351,7 +324,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 $"OemField3 = {nfcHeader.OEMInfoHeader.OEMField3}",
                 $"OemId = {nfcHeader.OEMInfoHeader.OEMId}",
                 $"OV_OemID = {(nfcHeader.OEMInfoHeader.OvOEMId.IsValid() ? nfcHeader.OEMInfoHeader.OvOEMId : nfcHeader.OEMInfoHeader.OEMId)}",
-                $"ProductionDate = {global::ObvaVex.Communication.CommUtils.FromDeviceTime(nfcHeader.OEMInfoHeader.OEMProductionDate)}",
+                $"ProductionDate = {(global::ObvaVex.Communication.CommUtils.FromDeviceTime(nfcHeader.OEMInfoHeader.OEMProductionDate))}",
                 "FirmwareVersion = " + global::ObvaVex.Communication.CommMasterTypes.DevVer.Format(nfcHeader.DeviceInfoNfcHeader.FirmwareVersion),
                 "BootloaderVersion = " + global::ObvaVex.Communication.CommMasterTypes.DevVer.Format(nfcHeader.DeviceInfoNfcHeader.BootloaderVersion),
                 "SerialNumber = " + $"{nfcHeader.DeviceInfoNfcHeader.SerialNumber:X16}",
@@ -378,7 +351,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     string strInput = $"{option.GetType().Name}{Environment.NewLine}---------------{Environment.NewLine}{Environment.NewLine}{description}{Environment.NewLine}---------------{Environment.NewLine}{Environment.NewLine}";
                     DebugLogsUtils.WriteLine($"Diagnosis: device info:{strInput}");
                     return strInput;
-                })), "Diagnosis: device info", DialogMessageType.INFO, DialogButton.OK));
+                })), "Diagnosis: device info", DialogMessageType.Information, DialogButton.OK));
             }
         }
 
@@ -393,7 +366,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 DebugLogsUtils.WriteLine(CommissioningStrings.DiagnosisInfo + ":Cmd 17 = null");
                 if (PlatformService.IsVerboseDebugEnabled)
                 {
-                    DialogService.ShowMessage(new DialogMessageSettings("Cmd 17 = null", CommissioningStrings.DiagnosisInfo, DialogMessageType.INFO, DialogButton.OK));
+                    DialogService.ShowMessage(new DialogMessageSettings("Cmd 17 = null", CommissioningStrings.DiagnosisInfo, DialogMessageType.Information, DialogButton.OK));
                 }
                 return;
             }
@@ -428,7 +401,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             {
                 //Show a dialog with all the sections and their content
                 DialogService.ShowMessage(new DialogMessageSettings(
-                strInput, "Diagnosis: device info", DialogMessageType.INFO, DialogButton.OK));
+                strInput, "Diagnosis: device info", DialogMessageType.Information, DialogButton.OK));
             }
 
         }
@@ -449,7 +422,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     $"device: {device}";
                 DebugLogsUtils.WriteLine("Diagnosis: device info:" + strInput);
                 DialogService.ShowMessage(new DialogMessageSettings(
-                strInput, "Diagnosis: device info", DialogMessageType.INFO, DialogButton.OK));
+                strInput, "Diagnosis: device info", DialogMessageType.Information, DialogButton.OK));
             }
         }
 
@@ -466,7 +439,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             {
                 DebugLogsUtils.WriteLine($"Diagnosis: device info:{string.Join(Environment.NewLine, serviceData)}");
                 DialogService.ShowMessage(new DialogMessageSettings(
-                    string.Join(Environment.NewLine, serviceData), "Diagnosis: device info", DialogMessageType.INFO, DialogButton.OK));
+                    string.Join(Environment.NewLine, serviceData), "Diagnosis: device info", DialogMessageType.Information, DialogButton.OK));
             }
             LoggerTrace.Write(serviceData);
         }

@@ -10,11 +10,8 @@ using ObvaVex.CloudServices.Extensions.Contracts;
 using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.Extensions;
-using ObvaVex.Commissioning.Interfaces;
 using ObvaVex.Commissioning.Mobile.Welsalia;
 using ObvaVex.Commissioning.Mobile.CpcoWeb;
-using ObvaVex.Commissioning.Mobile.Database.Helpers;
-using ObvaVex.Commissioning.Mobile.Extensions;
 using ObvaVex.Commissioning.Mobile.Http;
 using ObvaVex.Commissioning.Mobile.Legacy;
 using ObvaVex.Commissioning.Mobile.Modbus;
@@ -28,13 +25,12 @@ using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Communication;
 using ObvaVex.Communication.CommMasterTypes;
 using ObvaVex.Components.Services;
-using ObvaVex.Core.Utils;
+using ObvaVex.Utils;
 using ObvaVex.Services;
 using ObvaVex.Targeting;
 using ObvaVex.Targeting.BusinessModels;
 using ObvaVex.Targeting.DataLogs;
 using Xamarin.Essentials;
-using WorkspaceCompilerViewModel = ObvaVex.Commissioning.Mobile.ViewModels.WorkspaceCompilerViewModel;
 
 namespace ObvaVex.Commissioning.Mobile.Services
 {
@@ -561,7 +557,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
                             var compressionHeader = CompressionHeader.Parse(buffer);
 
-                            if (compressionHeader != null && compressionHeader.CompressionType != CompressionType.NONE)
+                            if (compressionHeader != null && compressionHeader.CompressionType != CompressionType.None)
                             {
                                 return hasNewLogs;
                             }
@@ -683,7 +679,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
                     var compressionHeader = CompressionHeader.Parse(buffer);
 
-                    if (compressionHeader != null && compressionHeader.CompressionType != CompressionType.NONE)
+                    if (compressionHeader != null && compressionHeader.CompressionType != CompressionType.None)
                     {
                         return;
                     }

@@ -4,10 +4,8 @@ using GalaSoft.MvvmLight.Ioc;
 using ObvaVex;
 using ObvaVex.Commissioning.Mobile.CpcoWeb;
 using static ObvaVex.Commissioning.Mobile.CpcoWeb.CpcoWebApi_v2;
-using ObvaVex.Commissioning.Mobile.Dialogs;
 using ObvaVex.Commissioning.Mobile.Legacy;
 using ObvaVex.Commissioning.Mobile.Modbus;
-using ObvaVex.Commissioning.Mobile.Models;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
@@ -21,9 +19,7 @@ using ObvaVex.Components.Services;
 using ObvaVex.CloudServices.Extensions.Contracts;
 using ObvaVex.Services;
 using ObvaVex.Targeting;
-using ObvaVex.Targeting.Components;
 using ObvaVex.Targeting.DataLogs;
-using ObvaVex.Targeting.Monitoring;
 using ObvaVex.Utils;
 using Newtonsoft.Json;
 using Plugin.BluetoothLE;
@@ -193,7 +189,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                         return;
                     }
 
-                    if (DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.LogFeatureAskToSendExport, DialogMessageType.Confirmation, DialogButton.YesNo)) != Components.Services.DialogResult.Yes)
+                    if (DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.LogFeatureAskToSendExport, DialogMessageType.Question, DialogButton.YesNo)) != Components.Services.DialogResult.Yes)
                     {
                         return;
                     }
@@ -233,7 +229,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             string subject = $"{ApplicaStrings.DataExportMailSubject} {deviceName} [{reference} v{codeVersion}]";
             string mails = LogSettingsViewModel.GetDefaultMails();
 
-            SendAttachmentsViaMail(subject, attachments, mails: mails?.Split(','));
+            SendAttachmentsViaMail(subject, attachments, to: mails?.Split(','));
         }
 
         public void ResetLogPresets(IEnumerable<string> presetKeys)
@@ -277,7 +273,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
         {
             _ = Task.Run(async () =>
             {
-                if (DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.LogFeatureLogsWillBeDeletedDescription, ApplicaStrings.LogFeatureLogsWillBeDeletedQuestion, DialogMessageType.Confirmation, DialogButton.YesNo)) != Components.Services.DialogResult.Yes)
+                if (DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.LogFeatureLogsWillBeDeletedDescription, ApplicaStrings.LogFeatureLogsWillBeDeletedQuestion, DialogMessageType.Question, DialogButton.YesNo)) != Components.Services.DialogResult.Yes)
                 {
                     return;
                 }
@@ -491,7 +487,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 uint offset = 0;
 
                 // Read first block for PackType and Version alone, to build the BaseDataLog
-                (string Error, byte[] Bytes) = HandleReadLegacyAlarmsLogData(offset: offset, length: CompressionHeader.MinSize, indexInfo: null, writeTimeUtcTicks: 0, readTimeUtcTicks: 0);
+                (string Error, byte[] Bytes) = HandleReadLegacyAlarmsLogData(offset: offset, size: CompressionHeader.MinSize, operation: null, operationOffset: 0, operationTot: 0);
                 if (!string.IsNullOrWhiteSpace(Error))
                 {
                     // Error
@@ -505,7 +501,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 }
 
                 offset += CompressionHeader.MinSize;
-                deviceLogs.RetrieveLogs(HandleReadLegacyAlarmsLogData, offset, operation: operation);
+                deviceLogs.RetrieveLogs(HandleReadLegacyAlarmsLogData, offset, false, 0, operation: operation);
             }
             catch
             {

@@ -1,23 +1,14 @@
 using File2CFHelper;
 using ObvaVex.Commissioning.BusinessModels;
-using ObvaVex.Commissioning.Configuration;
 using ObvaVex.Commissioning.Contracts;
-using ObvaVex.Commissioning.Invokers;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
-using ObvaVex.Commissioning.Mobile.UI.Views.Popups;
 using ObvaVex.Commissioning.Mobile.Utils;
 using ObvaVex.Commissioning.Mobile.ViewModels;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
-using ObvaVex.Commissioning.Model;
-using ObvaVex.Commissioning.Model.Monitoring;
-using ObvaVex.Commissioning.Repository;
 using ObvaVex.Commissioning.Resources;
 using ObvaVex.Commissioning.Services.Contracts;
-using ObvaVex.Commissioning.Setup;
-using ObvaVex.Commissioning.Setup.Invokers;
-using ObvaVex.Commissioning.SplitBrand;
 using ObvaVex.Commissioning.Utils;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Compression;
@@ -36,18 +27,14 @@ using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
-using Tmds.MDns;
 using ObvaVex.Components.Services;
 using ObvaVex.Targeting;
-using ObvaVex.Commissioning.Mobile.Services.IAP;
 using ObvaVex.Commissioning.Mobile.UI.Views;
-using ObvaVex.Commissioning.Mobile.ViewModels.BaseModel;
 using ObvaVex.Utils;
 using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Timer = System.Timers.Timer;
@@ -332,7 +319,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                         case ExportType.SendEmail:
                             RegistryService.TryGetValue("LogExportDefaultMail", out string email, String.Empty);
                             string subject = ApplicaStrings.DataExportMailSubject + " " + deviceName + " [" + applicationName + " v" + applicationVersion + "]";
-                            this.SendAttachmentsViaMail(subject, new string[] { zipFilePath }, email: email?.Split(','));
+                            this.SendAttachmentsViaMail(subject, new string[] { zipFilePath }, to: email?.Split(','));
                             break;
                         case ExportType.ShareWith:
                             (IoC.Instance.Resolve<IDialogService>() as MobileDialogService).SaveFile(new string[] { zipFilePath });
@@ -388,8 +375,8 @@ namespace ObvaVex.Commissioning.Mobile.Services
             RegistryService.Remove("RedAuthToken");
             RegistryService.Remove("RedRefreshToken");
 
-            RegistryService.TryGetValue("AutoConnectType", out ConnectionType autoConnectType, ConnectionType.None);
-            if (autoConnectType == ConnectionType.RedsKY)
+            RegistryService.TryGetValue("AutoConnectType", out ConnectionType autoConnectType, ConnectionType.NONE);
+            if (autoConnectType == ConnectionType.RED)
             {
                 RegistryService.Remove("AutoConnectType");
                 RegistryService.Remove("AutoConnectDevice");

@@ -2,7 +2,6 @@ using Pribero.Compiler.DataModel;
 
 using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.Music;
-using ObvaVex.Commissioning.Mobile.Grading;
 using ObvaVex.Commissioning.Mobile.Legacy;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
@@ -14,8 +13,6 @@ using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Communication;
 using ObvaVex.Components;
 using ObvaVex.Components.Services;
-using ObvaVex.Mobile.Core;
-using ObvaVex.Mobile.Core.Services;
 using ObvaVex.Targeting;
 using ObvaVex.Targeting.Resources;
 using ObvaVex.Utils;
@@ -28,6 +25,7 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using TargetingBusinessModels = ObvaVex.Targeting.BusinessModels;
 using CommissioningResources = ObvaVex.Commissioning.Resources;
+using CommMasterTypes = ObvaVex.Communication.CommMasterTypes;
 
 namespace ObvaVex.Commissioning.Mobile.Services
 {
@@ -80,7 +78,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 				#region Firmware Part
 				if (packInfo.ContainsFirmware)
 				{
-                    Signature fwSignature = targetInfo.GetSignature(BinaryType.Firmware, coreVersion);
+                    Signature fwSignature = targetInfo.GetSignature(BinaryType.OS, coreVersion);
                     SmartPacketBinaryStatus fwStatus = packInfo.TryGetBinaryInfo(SmartPacketBinary.Firmware, fwSignature.ToBinarySignatureInfo(), out BinaryFileInfo fwInfo);
 
 					if (fwStatus == SmartPacketBinaryStatus.Ok)
@@ -177,7 +175,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 			if (!val)
 				return false;
 
-			if (new[] { ConnectionType.USBConnection, ConnectionType.BluetoothConnection }.Contains(ConnectionType) == false)
+			if (new[] { ConnectionType.SERIAL, ConnectionType.BLUETOOTH }.Contains(ConnectionType) == false)
 				return false;
 
 			try
@@ -338,7 +336,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 			if (!val)
 				return;
 
-			if (new[] { ConnectionType.SupportAssistanceConnection, ConnectionType.EmulatorConnection }.Contains(ConnectionType))
+			if (new[] { ConnectionType.SUPPORT_ASSISTANCE, ConnectionType.SIMULATION }.Contains(ConnectionType))
 				return;
 
 			int errorRange = 10;
@@ -355,7 +353,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 				{
 					if (!timeDomain.Value.ToUniversalTime().IsBetween(dateNow.AddMinutes(-errorRange), dateNow.AddMinutes(errorRange)))
 					{
-						switch (await IoC.Instance.Resolve<IPopupService>().ShowSetDateNotify(new DialogConfirmSettings(null, ApplicaStrings.AreYouSure, ApplicaStrings.Warning), CanSetTime((IParametersManager)ActiveProfile) == false))
+						switch (await IoC.Instance.Resolve<IPopupService>().ShowSetDateNotify(new DialogConfirmSettings(null, ApplicaStrings.AreYouSure, ApplicaStrings.Warning, null), CanSetTime((IParametersManager)ActiveProfile) == false))
 						{
 							case DialogResult.Cancel:
 								setStatus = true;
@@ -385,7 +383,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 		{
 			var conversionService = IoC.Instance.Resolve<ConversionService>();
             var values = conversionService.AvailableZones.Where(cz => cz.Id != "NO").ToArray();
-            var choice = await IoC.Instance.Resolve<IPopupService>().SelectInput(new DialogInputSettings<ConversionZone>(ApplicaStrings.NotifyUoMMessage, ApplicaStrings.UoM, values: values, valueTranslatorFunction: z => GetLocalizedStringForZone(z.Id)));
+            var choice = await IoC.Instance.Resolve<IPopupService>().SelectInput(new DialogInputSettings<ConversionZone>(ApplicaStrings.NotifyUoMMessage, ApplicaStrings.UoM, values: values, displayValue: z => GetLocalizedStringForZone(z.Id)));
 
             if (choice == null || choice.Length == 0)
 				return;
@@ -460,7 +458,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 		{
 			try
 			{
-				int slaveAddress = CurrentSlaveIdResponse.SlaveAddress;
+				byte slaveAddress = CurrentSlaveIdResponse.SlaveAddress;
 
 				var data = LegacyManager.ReadLog((int)size, (int)offset, slaveAddress, 1000, operation, operationOffset, operationTot);
 
@@ -476,7 +474,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 		{
 			try
 			{
-				int slaveAddress = CurrentSlaveIdResponse.SlaveAddress;
+				byte slaveAddress = CurrentSlaveIdResponse.SlaveAddress;
 
 				var data = LegacyManager.ReadLog((int)size, (int)offset, slaveAddress, 3000, operation, operationOffset, operationTot);
 

@@ -1,11 +1,6 @@
 using File2CFHelper.HighLevel.CF;
-using File2CFHelper.HighLevel.CF.Solar;
 using ObvaVex.CloudServices.Extensions.Contracts;
-using ObvaVex.CloudServices.MobileCommissioning;
-using ObvaVex.CloudServices.MobileCommissioning.Contracts;
-using ObvaVex.CloudServices.MobileCommissioning.DataModels;
 using ObvaVex.CloudServices.Utils;
-using ObvaVex.Commissioning.Authentication;
 using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
@@ -15,20 +10,13 @@ using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Components;
 using ObvaVex.Components.Resources;
 using ObvaVex.Components.Services;
-using ObvaVex.Core.Resources;
-using ObvaVex.Core.Services.Contracts;
-using ObvaVex.Mobile.Core.Services;
-using ObvaVex.Mobile.Core.Services.Contracts;
 using ObvaVex.Modbus;
 using ObvaVex.Modbus.Message;
 using ObvaVex.Modbus.IO;
-using New = ObvaVex.Modbus.Message.New;
-using ObvaVex.Modbus.Message.NonStandard;
 using ObvaVex.Utils;
 using ObvaVex.Commissioning.Mobile.Legacy;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Targeting;
-using ObvaVex.Utils.Extensions;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -56,17 +44,17 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     DebugLogsUtils.WriteLine($"{CommissioningStrings.Error}:{ApplicaStrings.ErrorModbusCode} 0x{e?.Item1.FunctionCode:X2}");
                     if (PlatformService.IsVerboseDebugEnabled)
                     {
-                        DialogService.ShowMessage(new DialogMessageSettings($"{ApplicaStrings.ErrorModbusCode} 0x{e?.Item1.FunctionCode:X2}", CommissioningStrings.Error, DialogMessageType.ERROR));
+                        DialogService.ShowMessage(new DialogMessageSettings($"{ApplicaStrings.ErrorModbusCode} 0x{e?.Item1.FunctionCode:X2}", CommissioningStrings.Error, DialogMessageType.Error));
                     }
                 }
             }
             if (e.HasValue && PlatformService.IsVerboseDebugEnabled)
             {
-                DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.ConnectionLost, null, new Action[] { null, () => DialogService.ShowTroubleshootingMessage(new DialogTroubleshootingSettings(TroubleshootingStrings.ConnectionLostCause, TroubleshootingStrings.ConnectionLostSuggestion)) }, DialogMessageType.ERROR));
+                DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.ConnectionLost, null, new Action[] { null, () => DialogService.ShowTroubleshootingMessage(new DialogTroubleshootingSettings(TroubleshootingStrings.ConnectionLostCause, TroubleshootingStrings.ConnectionLostSuggestion)) }, DialogMessageType.Error));
             }
             else if (e.HasValue)
             {
-                DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.ConnectionLost, DialogMessageType.ERROR));
+                DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.ConnectionLost, DialogMessageType.Error));
             }
             Close(true);
         }
@@ -76,12 +64,12 @@ namespace ObvaVex.Commissioning.Mobile.Services
             DebugLogsUtils.WriteLine($"{CommissioningStrings.Error}:{error}");
             if (PlatformService.IsVerboseDebugEnabled)
             {
-                DialogService.ShowMessage(new DialogMessageSettings("Unable to read all parameters.", CommissioningStrings.Error, DialogMessageType.ERROR));
-                DialogService.ShowMessage(new DialogMessageSettings("Unable to read all parameters." + Environment.NewLine + error, CommissioningStrings.Error, new Action[] { null, () => DialogService.ShowTroubleshootingMessage(new DialogTroubleshootingSettings(TroubleshootingStrings.ConnectionLostCause, TroubleshootingStrings.ConnectionLostSuggestion)) }, DialogMessageType.ERROR));
+                DialogService.ShowMessage(new DialogMessageSettings("Unable to read all parameters.", CommissioningStrings.Error, DialogMessageType.Error));
+                DialogService.ShowMessage(new DialogMessageSettings("Unable to read all parameters." + Environment.NewLine + error, CommissioningStrings.Error, new Action[] { null, () => DialogService.ShowTroubleshootingMessage(new DialogTroubleshootingSettings(TroubleshootingStrings.ConnectionLostCause, TroubleshootingStrings.ConnectionLostSuggestion)) }, DialogMessageType.Error));
             }
             else
             {
-                DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.ConnectionLost, DialogMessageType.ERROR));
+                DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.ConnectionLost, DialogMessageType.Error));
             }
             Close(true);
         }
@@ -90,12 +78,12 @@ namespace ObvaVex.Commissioning.Mobile.Services
         {
             if (PlatformService.IsVerboseDebugEnabled)
             {
-                DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.ConnectionLost, null, new Action[] { null, () => DialogService.ShowTroubleshootingMessage(new DialogTroubleshootingSettings(TroubleshootingStrings.ConnectionLostCause, TroubleshootingStrings.ConnectionLostSuggestion)) }, DialogMessageType.ERROR));
+                DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.ConnectionLost, null, new Action[] { null, () => DialogService.ShowTroubleshootingMessage(new DialogTroubleshootingSettings(TroubleshootingStrings.ConnectionLostCause, TroubleshootingStrings.ConnectionLostSuggestion)) }, DialogMessageType.Error));
 
             }
             else
             {
-                DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.ConnectionLost, DialogMessageType.ERROR));
+                DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.ConnectionLost, DialogMessageType.Error));
             }
             Close(true);
         }
@@ -104,7 +92,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             this.DialogService.ShowMessageAsync(new DialogMessageSettings(
                 ApplicaStrings.WriteCompleted,
                 null,
-                DialogMessageType.INFO), 2000);
+                DialogMessageType.Information), 2000);
         }
         public void NfcService_NfcReadDataCompleted(object sender, byte[] e)
         {
@@ -113,7 +101,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 this.DialogService.ShowMessageAsync(new DialogMessageSettings(
                     ApplicaStrings.ReadCompleted,
                     null,
-                    DialogMessageType.INFO), 2000);
+                    DialogMessageType.Information), 2000);
             }
         }
         public void Transport_WriteExecuted(object sender, ModbusWriteEventArgs e)
@@ -215,7 +203,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 }
                 catch (IOException)
                 {
-                    if (DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.OverwriteConfiguration, DialogMessageType.ERROR, DialogButton.YESNO, options: new[] { ApplicaStrings.Yes, ApplicaStrings.Cancel })) == DialogResult.BUTTON1)
+                    if (DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.OverwriteConfiguration, DialogMessageType.Error, DialogButton.YesNo, buttonsTexts: new[] { ApplicaStrings.Yes, ApplicaStrings.Cancel })) == DialogResult.Yes)
                     {
                         File.Replace(configurationPath, newPath, null);
                     }
@@ -245,7 +233,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             {
                 service.StartTrace("Perf_ConfCreate");
             }
-            string fileName = (name ?? configuration.Name) + (configuration.Type == ConfigurationType.CLONE ? ".stclone" : ".stconfiguration");
+            string fileName = (name ?? configuration.Name) + (configuration.Type == ConfigurationType.Cloned ? ".stclone" : ".stconfiguration");
             string configurationFilePath =
                 PathUtils.Combine(
                     PersonalPaths.ConfigurationsFolder,
@@ -285,8 +273,8 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 if (DialogService.ShowMessage(new DialogMessageSettings(
                     $"{string.Format(ApplicaStrings.LocalConfigurationAlreadyExist, CommissioningStrings.Configuration.ToLower(), configurationName)}" + Environment.NewLine + $"{ApplicaStrings.ReplaceRequest}",
                     null,
-                    DialogMessageType.WARNING,
-                    DialogButton.YESNO)) == DialogResult.BUTTON2)
+                    DialogMessageType.Warning,
+                    DialogButton.YesNo)) == DialogResult.No)
                 {
                     return;
                 }
@@ -303,7 +291,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     DialogService.ShowMessageAsync(new DialogMessageSettings(
                         operationResult ? ApplicaStrings.Saved : ApplicaStrings.SavingFailed,
                         null,
-                        DialogMessageType.INFO), 2000);
+                        DialogMessageType.Information), 2000);
                 });
         }
 
@@ -311,7 +299,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
         {
             Configuration configuration = new Configuration(new ConfigurationData(configurationName)
             {
-                Type = ConfigurationType.SEND,
+                Type = ConfigurationType.Send,
                 Parameters = Enumerable.Empty<ParameterData>().ToArray(),
                 Info = null
             }, Workspace);
@@ -326,17 +314,17 @@ namespace ObvaVex.Commissioning.Mobile.Services
             ParameterData[] cloneableParameters = SaveCloneableParameters();
             if (cloneableParameters.Any(p => String.IsNullOrEmpty(p.Value)))
             {
-                DialogService.ShowMessage(new DialogMessageSettings(CommissioningStrings.UnableToReadParametersRetry, ComponentsStrings.Error, DialogMessageType.ERROR));
+                DialogService.ShowMessage(new DialogMessageSettings(CommissioningStrings.UnableToReadParametersRetry, ComponentsStrings.Error, DialogMessageType.Error));
                 return;
             }
             if (cloneableParameters.Length == 0)
             {
                 DebugLogsUtils.WriteLine($"{CommissioningStrings.Error + ":"}{CommissioningStrings.NoCloneableParametersFound}");
-                DialogService.ShowMessage(new DialogMessageSettings(CommissioningStrings.NoCloneableParametersFound, ComponentsStrings.Error, DialogMessageType.ERROR));
+                DialogService.ShowMessage(new DialogMessageSettings(CommissioningStrings.NoCloneableParametersFound, ComponentsStrings.Error, DialogMessageType.Error));
                 return;
             }
 
-            AddConfiguration(path, cloneableParameters, null, ConfigurationType.CLONE);
+            AddConfiguration(path, cloneableParameters, null, ConfigurationType.Cloned);
             UpdateClonedConfigurationBootAndFirmware(ActiveConfiguration);
 
             string localFile = SaveLocalConfiguration(ActiveConfiguration);
@@ -344,7 +332,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             DialogService.ShowMessageAsync(new DialogMessageSettings(
                 String.IsNullOrWhiteSpace(localFile) ? ApplicaStrings.SavingFailed : ApplicaStrings.Saved,
                 null,
-                DialogMessageType.INFO), 2000);
+                DialogMessageType.Information), 2000);
         }
         public bool DeleteLocalConfiguration(string localConfigurationFilePath)
         {

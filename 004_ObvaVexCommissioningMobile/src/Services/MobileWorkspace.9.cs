@@ -1,26 +1,13 @@
 using File2CFHelper.HighLevel.CF;
 using ObvaVex.Commissioning.BusinessModels;
-using ObvaVex.Commissioning.Loader;
 using ObvaVex.Commissioning.Mobile.Modbus;
-using ObvaVex.Commissioning.Mobile.Services.DataLogs;
-using ObvaVex.Commissioning.Mobile.ViewModels.DataLogs;
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.Services;
-using ObvaVex.Commissioning.Parsers;
-using ObvaVex.Commissioning.Reports;
 using ObvaVex.Commissioning.Services;
-using ObvaVex.Commissioning.Services.DataLogs;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Targeting;
 using ObvaVex.Targeting.DataLogs;
-using ObvaVex.Targeting.DataLogs.ChannelData;
-using ObvaVex.Targeting.DataLogs.RuntimeData;
-using ObvaVex.Targeting.Reports;
-using ObvaVex.Targeting.Reports.Charts;
-using ObvaVex.Targeting.Reports.ExportFormats;
-using ObvaVex.Targeting.Reports.Tables;
 using System;
 using System.Linq;
-using static ObvaVex.Commissioning.Services.ProfilesManager;
 
 namespace ObvaVex.Commissioning.Mobile.Services
 {
@@ -376,21 +363,21 @@ namespace ObvaVex.Commissioning.Mobile.Services
             {
                 case SVVarType.DIGIT:
                 case SVVarType.BITMASK:
-                    p.DataKind = DataKind.Bool;
+                    p.DataKind = DataKind.BOOL;
                     break;
 
                 case SVVarType.FLOAT:
-                    p.DataKind = DataKind.Real;
+                    p.DataKind = DataKind.REAL;
                     break;
 
                 case SVVarType.INT:
                     if (variable.Signed)
                     {
-                        p.DataKind = DataKind.SignedInt;
+                        p.DataKind = DataKind.INT;
                     }
                     else
                     {
-                        p.DataKind = DataKind.UnsignedInt;
+                        p.DataKind = DataKind.UINT;
                     }
                     break;
 

@@ -20,15 +20,12 @@ using ObvaVex.Components.Services;
 using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.Utils;
 using ObvaVex.Commissioning.DataModels;
-using ObvaVex.Commissioning.Mobile.Data;
 using ObvaVex.Commissioning.Mobile.Http;
-using ObvaVex.Commissioning.Mobile.Http.Models;
 using ObvaVex.Commissioning.Mobile.Legacy;
 using ObvaVex.Commissioning.Mobile.Utils;
 using ObvaVex.Commissioning.Services;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Communication;
-using ObvaVex.Logic.Data;
 using ObvaVex.Modbus.Message;
 using ObvaVex.Targeting;
 using ObvaVex.Targeting.BusinessModels;
@@ -42,20 +39,9 @@ using Xamarin.Forms;
 using ApplicaServices = ObvaVex.Commissioning.Mobile.Services;
 using ApplicaServicesInterfaces = ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Commissioning.DataModels;
-using ObvaVex.Commissioning.Interfaces;
-using ObvaVex.Targeting.Interfaces;
-using ObvaVex.Configuration;
-using ObvaVex.Configuration.Configuration;
-using ObvaVex.Commissioning.Mobile.UI.Services.Contracts;
 using ObvaVex.Commissioning.Mobile.Resources;
-using ObvaVex.Commissioning.Resources.Workspace;
 using ObvaVex.Targeting.Messages;
-using ObvaVex.Commissioning.Mobile.UI.Pages.UserPages;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
-using ObvaVex.Targeting.Interfaces.DataLogger;
-using ObvaVex.Commissioning.Mobile.Camera;
-using ObvaVex.CloudServices.Welsalia.Services;
-using ObvaVex.Commissioning.Mobile.UI.Pages.MainMenu;
 using ObvaVex.Commissioning.Resources;
 using ObvaVex.Communication.CommMasterTypes;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
@@ -63,10 +49,6 @@ using ObvaVex.Commissioning.Mobile.Modbus;
 using ObvaVex.Commissioning.Mobile.NFC;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography;
-using ObvaVex.Commissioning.Mobile.Utils.Backup;
-using ObvaVex.Commissioning.Mobile.UI.Pages;
-using ObvaVex.Commissioning.Mobile.Plugin.BluetoothLE;
-using ObvaVex.Targeting.DataType;
 using Pribero.Compiler.DataModel;
 using Claim = System.Security.Claims.Claim;
 using JwtRegisteredClaimNames = Microsoft.IdentityModel.JsonWebTokens.JwtRegisteredClaimNames;
@@ -326,8 +308,8 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 return ApplicaStrings.UnknownError;
 
             //Notify operation start
-            Messenger.Instance.Send(new TargetMessage(TargetOperation.Program, target));
-            Messenger.Instance.Send(new TargetMessage(TargetOperation.Connect, target));
+            Messenger.Instance.Send(new TargetMessage(TargetOperation.BeforeFullDownload, target));
+            Messenger.Instance.Send(new TargetMessage(TargetOperation.Connection, target));
             return target.FullDownloadSmart(file, operation);
         }
 
@@ -413,7 +395,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 {
                     var msg = string.Join("\n", UnsupportedDataTypes);
                     DebugLogsUtils.WriteLine($"{ApplicaStrings.UnsupportedDataTypesFound}:{msg}");
-                    DialogService.ShowMessage(new DialogMessageSettings(msg, ApplicaStrings.UnsupportedDataTypesFound, DialogMessageType.Caution, DialogButton.OK));
+                    DialogService.ShowMessage(new DialogMessageSettings(msg, ApplicaStrings.UnsupportedDataTypesFound, DialogMessageType.Warning, DialogButton.OK));
                 }
 
                 // The unit-of-measure notice, the infrared log upload and the date notice run only

@@ -239,7 +239,7 @@ namespace ObvaVex.Commissioning.Mobile.Utils
         /// </summary>
         /// <param name="nameToCheck">The name to check.</param>
         /// <returns></returns>
-        public static string RemoveInvalidCharacters(string nameToCheck)
+        public static string RemoveInvalidCharacters(this string nameToCheck)
         {
             var invalidCharacters = new string(Path.GetInvalidFileNameChars()) + new string(Path.GetInvalidPathChars());
             Regex r = new Regex(String.Format("[{0}]", Regex.Escape(invalidCharacters)));

@@ -135,24 +135,7 @@ namespace ObvaVex.Targeting.DataLogs
             {
                 return null;
             }
-            int length = 0;
-            while (length + charSize <= count && !IsNul(data, start + length, charSize))
-            {
-                length += charSize;
-            }
-            return encoding.GetString(data, start, length);
-        }
-
-        private static bool IsNul(byte[] data, int index, int charSize)
-        {
-            for (int i = 0; i < charSize; i++)
-            {
-                if (data[index + i] != 0)
-                {
-                    return false;
-                }
-            }
-            return true;
+            return DataTypeConverter.ReadText(data.Slice(start, count), encoding, charSize);
         }
 
         private static ulong ReadBits(byte[] data, uint bitOffset, int width)

@@ -70,7 +70,7 @@ namespace ObvaVex.Commissioning
         /// <summary>
         /// The folder where the compressed backups are written.
         /// </summary>
-        public static string BackupCompressedDir => PathUtils.Combine(ApplicationDataDir, "Backups");
+        public static string BackupCompressedDir => Ensure(PathUtils.Combine(ApplicationDataDir, "Backups"));
 
         /// <summary>
         /// The manifest (INI) written into a backup.

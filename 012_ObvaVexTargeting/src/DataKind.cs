@@ -34,6 +34,8 @@ namespace ObvaVex.Targeting
         WCHAR = 1UL << 24,
         STRING = 1UL << 25,
         WSTRING = 1UL << 26,
+        /// <summary>Marks a value kept secret, as a profile password read from the device's tag; combined with its kind.</summary>
+        Protected = 1UL << 40,
 
         /// <summary>The signed integers.</summary>
         ALLINTTypes = SINT | INT | DINT | LINT,

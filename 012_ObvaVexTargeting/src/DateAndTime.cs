@@ -13,5 +13,18 @@ namespace ObvaVex.Targeting
         {
             return (date.Ticks - MinValue.Ticks) / TimeSpan.TicksPerSecond;
         }
+
+        /// <summary>
+        /// The local time that a date text gives (ISO 8601, RFC 1123 as in feeds, or a count of seconds since
+        /// <see cref="MinValue"/>); <see cref="MinValue"/> when the text is none of those.
+        /// </summary>
+        public static DateTime Parse(string text)
+        {
+            if (long.TryParse(text, out long seconds))
+                return MinValue.AddSeconds(seconds).ToLocalTime();
+            if (DateTimeOffset.TryParse(text, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal, out DateTimeOffset date))
+                return date.LocalDateTime;
+            return MinValue;
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using ICSharpCode.SharpZipLib.Zip;
 
@@ -13,6 +14,50 @@ namespace ObvaVex.Compression
 
         /// <summary>Removes every <see cref="Progress"/> subscriber.</summary>
         public static void ResetProgressSubscriptions() => Progress = null;
+
+        private static readonly ConditionalWeakTable<ZipOutputStream, StrongBox<long>> written = new ConditionalWeakTable<ZipOutputStream, StrongBox<long>>();
+
+        /// <summary>
+        /// Adds the file to the archive under its name, reading it with a buffer of <paramref name="bufferSizeKb"/> KB
+        /// (0 for the default), and reports the entries written so far to the archive out of <paramref name="totalEntries"/>.
+        /// </summary>
+        public static void CompressFile(ZipOutputStream zipStream, string filePath, int bufferSizeKb, int totalEntries)
+        {
+            AddEntry(zipStream, filePath, Path.GetFileName(filePath), bufferSizeKb, totalEntries);
+        }
+
+        /// <summary>
+        /// Adds every file under <paramref name="path"/> to the archive, named by the folder's name and the path below it,
+        /// as <see cref="CompressFile"/> does for one file.
+        /// </summary>
+        public static void CompressFolder(string path, ZipOutputStream zipStream, int bufferSizeKb, int totalEntries, CancellationToken token)
+        {
+            string root = Path.GetDirectoryName(Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar));
+            foreach (string file in Directory.GetFiles(path, "*", SearchOption.AllDirectories))
+            {
+                token.ThrowIfCancellationRequested();
+                string name = Path.GetFullPath(file).Substring(root.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+                AddEntry(zipStream, file, name, bufferSizeKb, totalEntries);
+            }
+        }
+
+        private static void AddEntry(ZipOutputStream zipStream, string filePath, string entryName, int bufferSizeKb, int totalEntries)
+        {
+            var file = new FileInfo(filePath);
+            var entry = new ZipEntry(ZipEntry.CleanName(entryName)) { DateTime = file.LastWriteTime, Size = file.Length };
+            zipStream.PutNextEntry(entry);
+            var buffer = new byte[(bufferSizeKb > 0 ? bufferSizeKb : 4) * 1024];
+            using (FileStream input = file.OpenRead())
+            {
+                int read;
+                while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
+                    zipStream.Write(buffer, 0, read);
+            }
+            zipStream.CloseEntry();
+            StrongBox<long> count = written.GetOrCreateValue(zipStream);
+            count.Value++;
+            Progress?.Invoke(null, new ZipProgressEventArgs(count.Value, totalEntries));
+        }
 
         /// <summary>Extracts the zip file at <paramref name="zipFilePath"/>; see <see cref="ExtractZipFile(Stream, string, CancellationToken, string, string)"/>.</summary>
         public static ZipExtract ExtractZipFile(string zipFilePath, string targetDirectory, CancellationToken token, string rootFolder = null, string password = null)

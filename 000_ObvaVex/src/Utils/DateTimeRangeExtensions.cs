@@ -2,13 +2,13 @@ using System;
 
 namespace ObvaVex.Utils
 {
-    /// <summary>Range checks on <see cref="DateTime"/>.</summary>
+    /// <summary>Range checks on comparable values (dates, numbers).</summary>
     public static class DateTimeRangeExtensions
     {
         /// <summary>Whether <paramref name="value"/> lies between <paramref name="start"/> and <paramref name="end"/>, both included.</summary>
-        public static bool IsBetween(this DateTime value, DateTime start, DateTime end)
+        public static bool IsBetween<T>(this T value, T start, T end) where T : IComparable<T>
         {
-            return value >= start && value <= end;
+            return value.CompareTo(start) >= 0 && value.CompareTo(end) <= 0;
         }
     }
 }

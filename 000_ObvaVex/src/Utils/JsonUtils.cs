@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 
 namespace ObvaVex.Utils
@@ -13,6 +14,12 @@ namespace ObvaVex.Utils
         public static string ToJson(this object value)
         {
             return JsonConvert.SerializeObject(value, Formatting.None);
+        }
+
+        /// <summary>The indented JSON text of <paramref name="value"/>, made on the thread pool.</summary>
+        public static Task<string> Serialize(object value)
+        {
+            return Task.Run(() => JsonConvert.SerializeObject(value, Formatting.Indented));
         }
     }
 }

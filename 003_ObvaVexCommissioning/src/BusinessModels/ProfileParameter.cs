@@ -29,7 +29,7 @@ namespace ObvaVex.Commissioning.BusinessModels
         public override string Value
         {
             get { return Parameter.Value; }
-            set { Parameter.Value = value; }
+            set { Parameter.Value = value; SetPropertyError(nameof(Value), Parameter.GetPropertyError(nameof(Value))); }
         }
 
         public override ValueUnion? ValueUnion { get => Parameter.ValueUnion; set => Parameter.ValueUnion = value; }

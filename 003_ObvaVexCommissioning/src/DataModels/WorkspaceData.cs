@@ -51,5 +51,10 @@ namespace ObvaVex.Commissioning.DataModels {
         /// The configurations.
         /// </summary>
         public ConfigurationData[] Configurations { get; set; } = new ConfigurationData[0];
+
+        /// <summary>
+        /// The Modbus commands the device supports (all, unless the workspace says otherwise).
+        /// </summary>
+        public ModbusCommandsInfo ModbusCommandsInfo { get; set; } = new ModbusCommandsInfo();
     }
 }

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using ObvaVex.Commissioning.Resources;
 using ObvaVex.Targeting;
 using Pribero.Compiler.DataModel;
 
@@ -19,6 +21,57 @@ namespace ObvaVex.Commissioning.Services
 
         /// <summary>The zone values are shown in; null shows every value in its own unit.</summary>
         public static ISAI_UoMZoneIndexT? ConversionZone { get; set; }
+
+        /// <summary>The zones the user can choose from, in file order; the first is null (every value in its own unit).</summary>
+        public static List<ISAI_UoMZoneIndexT?> AvailableZones { get; } = new List<ISAI_UoMZoneIndexT?>();
+
+        /// <summary>The name of each zone, as the ISAI project file gives it.</summary>
+        private static Dictionary<ISAI_UoMZoneIndexT, string> ZoneNames { get; } = new Dictionary<ISAI_UoMZoneIndexT, string>();
+
+        /// <summary>
+        /// Loads the units, symbols and conversion zones of the ISAI project <paramref name="isai"/> (its <c>isai_uom</c>
+        /// section), replacing those loaded before; the chosen zone is reset.
+        /// </summary>
+        public static void Load(ISAI_section_list isai)
+        {
+            Unload();
+
+            foreach (ISAI_UoMItemT unit in isai?.isai_uom?.u ?? new ISAI_UoMItemT[0])
+                Symbols[(ISAI_VarUoMT)unit.id] = unit.sym ?? string.Empty;
+
+            AvailableZones.Add(null);
+            foreach (ISAI_UoMZoneT zone in isai?.isai_uom?.z ?? new ISAI_UoMZoneT[0])
+            {
+                var index = (ISAI_UoMZoneIndexT)zone.idx;
+                if (Zones.ContainsKey(index))
+                    continue;
+
+                Zones[index] = (zone.c ?? new ISAI_UoMConversionT[0])
+                    .GroupBy(c => (ISAI_VarUoMT)c.from)
+                    .ToDictionary(g => g.Key, g => new ISAIUoMConversion { From = g.Key, To = (ISAI_VarUoMT)g.First().to, Factor = g.First().k, Offset = g.First().o });
+                ZoneNames[index] = zone.name;
+                AvailableZones.Add(index);
+            }
+        }
+
+        /// <summary>Forgets the units, symbols and zones loaded; values are shown in their own unit again.</summary>
+        public static void Unload()
+        {
+            Zones.Clear();
+            Symbols.Clear();
+            ZoneNames.Clear();
+            AvailableZones.Clear();
+            ConversionZone = null;
+        }
+
+        /// <summary>The name shown for <paramref name="zone"/>: its name in the project file, else its number; <c>UOM_NO</c> for null (no conversion).</summary>
+        public static string GetLocalizedString(ISAI_UoMZoneIndexT? zone)
+        {
+            if (!zone.HasValue)
+                return CommissioningStrings.UOM_NO;
+
+            return ZoneNames.TryGetValue(zone.Value, out string name) && !string.IsNullOrWhiteSpace(name) ? name : ((int)zone.Value).ToString();
+        }
 
         /// <summary>
         /// Converts <paramref name="value"/>, a value of <paramref name="dataKind"/> in <paramref name="uom"/>, to the unit the

@@ -47,7 +47,7 @@ namespace ObvaVex.Commissioning.Mobile.CpcoWeb
                     foreach (HttpSection section in sections)
                     {
                         object variableValue = myJObject.FirstOrDefault(pair => pair.Key == section.Name).Value;
-                        section.Value = string.IsNullOrWhiteSpace(variableValue.ToString()) ? null : variableValue;
+                        section.Value = string.IsNullOrWhiteSpace(variableValue?.ToString()) ? null : variableValue;
                     }
                     return (true, null);
                 }

@@ -19,7 +19,7 @@ namespace ObvaVex.Commissioning.Mobile.CpcoWeb
             try
             {
                 ValueUnion valParsed;
-                DataTypeConverter.TryParseValue((string)val, DataKind, out valParsed);
+                DataTypeConverter.TryParseValue(Convert.ToString(val, System.Globalization.CultureInfo.InvariantCulture), DataKind, out valParsed);
                 result = valParsed;
             }
             catch (Exception)

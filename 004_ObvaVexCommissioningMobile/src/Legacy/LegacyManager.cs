@@ -8,6 +8,7 @@ using ObvaVex.Components.Services;
 using ObvaVex.Modbus.Device;
 using ObvaVex.Modbus.Message;
 
+using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.Mobile.Modbus;
 using ObvaVex.Commissioning.Mobile.Resources;
 

@@ -45,13 +45,13 @@ namespace ObvaVex.Commissioning.Mobile.Red
         public string Description { get; set; }
 
         [JsonProperty("community")]
-        public RedCommunity Community { get; set; }
+        public Community Community { get; set; }
     }
 
     /// <summary>
     /// The community (group of users) a Red plant belongs to.
     /// </summary>
-    public class RedCommunity
+    public class Community
     {
         /// <summary>The community node identifier.</summary>
         [JsonProperty("node")]
@@ -60,7 +60,7 @@ namespace ObvaVex.Commissioning.Mobile.Red
         [JsonProperty("description")]
         public string Description { get; set; }
 
-        public override bool Equals(object obj) => obj is RedCommunity other && other.Node == Node;
+        public override bool Equals(object obj) => obj is Community other && other.Node == Node;
 
         public override int GetHashCode() => Node?.GetHashCode() ?? 0;
     }

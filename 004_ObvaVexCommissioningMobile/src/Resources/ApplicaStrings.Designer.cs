@@ -1310,5 +1310,20 @@ namespace ObvaVex.Commissioning.Mobile.Resources
 
         /// <summary>Looks up a localized string similar to Yes.</summary>
         public static string Yes => ResourceManager.GetString("Yes", Culture);
+
+        /// <summary>Looks up a localized string similar to The file was uploaded successfully.</summary>
+        public static string UploadFileSucceded => ResourceManager.GetString("UploadFileSucceded", Culture);
+
+        /// <summary>Looks up a localized string similar to Error uploading the zip file.</summary>
+        public static string ErrorUploadZipFile => ResourceManager.GetString("ErrorUploadZipFile", Culture);
+
+        /// <summary>Looks up a localized string similar to Deleting the old folder.</summary>
+        public static string DeletingOldFolder => ResourceManager.GetString("DeletingOldFolder", Culture);
+
+        /// <summary>Looks up a localized string similar to The file was downloaded successfully.</summary>
+        public static string DownloadFileSucceded => ResourceManager.GetString("DownloadFileSucceded", Culture);
+
+        /// <summary>Looks up a localized string similar to Error downloading the zip file.</summary>
+        public static string ErrorDownloadZipFile => ResourceManager.GetString("ErrorDownloadZipFile", Culture);
     }
 }

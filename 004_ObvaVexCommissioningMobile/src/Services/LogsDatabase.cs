@@ -255,7 +255,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
         /// <param name="dataKind">The DataKind of the Variable</param>
         /// <param name="uom">The unit of measure applied to the variable</param>
         /// <param name="isai_uom">The ISAI's value for the unit of measure applied to the variable</param>
-        public LogItem(DateTime date, ValueUnion? value, DataKind dataKind, UnitOfMeasure uom, ISAI_VarUoMT? isai_uom) : base(date, value, dataKind, uom, isai_uom)
+        public LogItem(DateTime date, ValueUnion? value, DataKind dataKind = default, UnitOfMeasure uom = null, ISAI_VarUoMT? isai_uom = null) : base(date, value, dataKind, uom, isai_uom)
         {
             TextValue = value?.ToText(DataKind);
         

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using ObvaVex.Commissioning.BusinessModels;
@@ -32,7 +33,8 @@ namespace ObvaVex.Commissioning.Mobile.Services
 {
     public partial class MobileWorkspace : WorkspaceDesignerViewModel
     {
-        public async Task Initialize(ModbusReportSlaveResponse slaveIDResponse, LoadingOperation operation = null, bool useDelay = false, bool useDefaultProfile = false)
+        public async Task Initialize(ModbusReportSlaveResponse slaveIDResponse, LoadingOperation operation = null, bool useDelay = false, bool useDefaultProfile = false,
+            CancellationTokenSource cts = null, string autoconnectingOperationMessage = "", string autoconnectingOperationTitle = "")
         {
             IFirebasePerformanceService performanceService = ObvaVex.IoC.Instance.Resolve<IFirebasePerformanceService>();
             try
@@ -64,7 +66,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
                         DebugLogsUtils.WriteLine($"{CommissioningStrings.DiagnosisInfo}:{msg}");
                         DialogService.ShowMessage(new DialogMessageSettings(
-                          $"{msg}",
+                          $"{msg}", null,
                           new Action[] { null, new Action(() =>
                           {
                               DebugLogsUtils.CloseLogs(false);
@@ -395,7 +397,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     if (this.PlatformService.IsVerboseDebugEnabled)
                     {
                         DialogService.ShowMessage(new DialogMessageSettings(
-                              ApplicaStrings.GetParametersMetadataError,
+                              ApplicaStrings.GetParametersMetadataError, null,
                               new Action[] { null, new Action(() =>
                               {
                                   DebugLogsUtils.CloseLogs(false);
@@ -804,7 +806,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 }
                 #endregion
 
-                validationResult = this.SetProfile(cts.Token);
+                validationResult = this.SetProfile(cts?.Token);
                 if (!string.IsNullOrEmpty(validationResult))
                 {
                     this.Close(true).ConfigureAwait(false);

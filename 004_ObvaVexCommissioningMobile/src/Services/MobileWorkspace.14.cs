@@ -99,16 +99,8 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
                     operation.Cancelled += OperationCancelled;
 
-                    async void OperationCancelled(object sender, EventArgs e)
+                    void OperationCancelled(object sender, EventArgs e)
                     {
-                        if (cts != null)
-                        {
-                            await cts.CancelAsync();
-                        }
-                        if (downloadServices != null && downloadServices.Count > 0)
-                        {
-                            await StopDownloadingContentServices();
-                        }
                         tmpOperation.Cancel();
                     }
 
@@ -178,7 +170,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
                     if (isaiFile != null)
                     {
-                        CurrentCommissioningInfo = LoadCommissioningInfoFromIsaiXml(isaiFile);
+                        CurrentCommissioningInfo = LoadCommissioningInfoFromIsaiXml(isaiFile, null);
                     }
 
                     if (CurrentCommissioningInfo != null && filterNames != null)
@@ -431,11 +423,11 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 {
                     if (isProcessingListMessage)
                     {
-                        ChangeDialogProgress(CommissioningStrings.PleaseWait);
+                        WritePending = true;
                     }
                     else
                     {
-                        ChangeDialogProgress();
+                        WritePending = false;
                     }
                 }
 

@@ -60,7 +60,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
                         //Percorre a lista de alarmes
                         codeGroup.OrderBy(a => a.TimeStamp.Value).ToList().ForEach(alarm =>
-                            FindIfExistingOnListAndUpdateIt(result, (AlarmStatus)(short)alarm.Status.ValueUnion.Value.INT, alarm.TimeStamp.ValueUnion?.DATE, codeGroup.Key, name, description));
+                            FindIfExistingOnListAndUpdateIt(result, (AlarmStatus)(short)alarm.Status.ValueUnion.Value.INT, alarm.TimeStamp.ValueUnion?.DATE is uint date ? DateAndTime.MinValue.AddSeconds(date).ToLocalTime() : (DateTime?)null, codeGroup.Key, name, description));
                     });
                 }
 

@@ -20,7 +20,6 @@ using ObvaVex.Targeting;
 using Pribero.Compiler.DataModel;
 using ObvaVex.Components.Services;
 using Xamarin.Essentials;
-using ObvaVex.Commissioning.Mobile.UI.Contracts;
 using ObvaVex.Commissioning.Mobile.Utils;
 using ObvaVex.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
@@ -31,7 +30,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 {
     public partial class MobileWorkspace : WorkspaceDesignerViewModel
     {
-        public async Task<(string, bool)> GetPDFReport(IList<UI.ViewModels.InfoViewModel.InfoAdapter> deviceInfo)
+        public async Task<(string, bool)> ExportDeviceInfo(IList<UI.ViewModels.InfoViewModel.InfoAdapter> deviceInfo)
         {
             bool addedPosition = false;
 
@@ -83,7 +82,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                         var lat = position.Latitude?.ToString();
                         var lon = position.Longitude?.ToString();
 
-                        deviceInfo.Add(new UI.ViewModels.InfoViewModel.InfoAdapter(ApplicaStrings.Position, address) { url = $"https://maps.google.com/maps?q={lat}%20{lon}&t=&z=11" });
+                        deviceInfo.Add(new UI.ViewModels.InfoViewModel.InfoAdapter(ApplicaStrings.Position, address, null, null) { url = $"https://maps.google.com/maps?q={lat}%20{lon}&t=&z=11" });
                         addedPosition = true;
                     }
                 }
@@ -129,7 +128,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     <th>{ApplicaStrings.Value}</th>
                 </tr>
             </thead>
-            <tbody>{string.Join(string.Empty, deviceInfo.Select(it => $"<tr><td>{it.Key} {(((it?.url?.StartsWith("https://maps.google.com")) == true)? "<div id=\"linkMap\">(<a href=\""+ it?.url + "\">Open map</a>)</div>" : "") }</td><td><time>{it.Value}</time></td></tr>")).Replace("'", "'").Replace("16#", "0x")}
+            <tbody>{string.Join(string.Empty, deviceInfo.Select(it => $"<tr><td>{it.Name} {(((it?.url?.StartsWith("https://maps.google.com")) == true)? "<div id=\"linkMap\">(<a href=\""+ it?.url + "\">Open map</a>)</div>" : "") }</td><td><time>{it.Value}</time></td></tr>")).Replace("'", "'").Replace("16#", "0x")}
             </tbody>
         </table>
         <div id='bottomLeft'><p>{ApplicationConstants.AppName} {ObvaVex.IoC.Instance.Resolve<IPlatformService>()?.AssemblyVersion}&nbsp;&nbsp;&nbsp;&nbsp;{(manifest.PackageMeaningufulName.Length > 35 ? manifest.PackageMeaningufulName.Substring(0, 30) + "..." : manifest.PackageMeaningufulName)} {manifest.ProjectVersion} r.{manifest.PackageRevision}</p></div>
@@ -204,6 +203,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             return time;
         }
 
+#if false // another product's API (binary sections read through a Modbus profile): nothing here has it, and nothing calls this
         public async Task<ISAI_section_list> GetSectionsList(string nomeApplica)
         {
             if (this.ActiveProfile.CanReadBinarySections)
@@ -217,5 +217,6 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
             return null;
         }
+#endif
     }
 }

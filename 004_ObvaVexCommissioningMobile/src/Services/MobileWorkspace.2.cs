@@ -530,7 +530,8 @@ namespace ObvaVex.Commissioning.Mobile.Services
             {
                 try
                 {
-
+                    this.nfcHeader = nfcHeader;
+                    return await EnsureWorkspace(operation);
                 }
                 catch (Exception e)
                 {

@@ -46,13 +46,12 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 {
                     DialogService.ShowMessage(new DialogMessageSettings(
                         Mobile.Resources.ApplicaStrings.UnableToLoadWorkspace, null,
-                        new DialogButton(CommissioningStrings.Ok),
-                        new DialogButton(CommissioningStrings.More,
-                            () => DialogService.ShowTroubleshootingMessage(new DialogTroubleshootingSettings(TroubleshootingStrings.UnableToLoadWorkspaceCause, TroubleshootingStrings.UnableToLoadWorkspaceDevSuggestion)))));
+                        new Action[] { null,
+                            () => DialogService.ShowTroubleshootingMessage(new DialogTroubleshootingSettings(TroubleshootingStrings.UnableToLoadWorkspaceCause, TroubleshootingStrings.UnableToLoadWorkspaceDevSuggestion)) }, DialogMessageType.Error, DialogButton.OKTroubleshooting));
                 }
                 else
                 {
-                    DialogService.ShowMessage(new DialogMessageSettings(Mobile.Resources.ApplicaStrings.UnableToLoadWorkspace, DialogMessageType.Information, new DialogButton(CommissioningStrings.Continue)));
+                    DialogService.ShowMessage(new DialogMessageSettings(Mobile.Resources.ApplicaStrings.UnableToLoadWorkspace, DialogMessageType.Information, DialogButton.Custom, null, CommissioningStrings.Continue));
                 }
 
                 Close(true).ConfigureAwait(false);
@@ -96,9 +95,11 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
                     if (!string.IsNullOrWhiteSpace(resultMessage))
                     {
-                        DialogService.ShowMessage(new DialogMessageSettings(resultMessage, messageType: DialogMessageType.Warning));
+                        DialogService.ShowMessage(new DialogMessageSettings(resultMessage, type: DialogMessageType.Warning));
                     }
                 }
+
+                await Initialize(slaveIDResponse, operation, useDelay, useDefaultProfile, cts, autoconnectingOperationMessage, autoconnectingOperationTitle);
             });
         }
 
@@ -147,14 +148,13 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     DebugLogsUtils.WriteLine(CommissioningStrings.DiagnosisInfo + ":" + message);
                     DialogService.ShowMessage(new DialogMessageSettings(
                         message, null,
-                        new DialogButton(CommissioningStrings.Ok),
-                        new DialogButton(CommissioningStrings.More,
-                            () => DialogService.ShowTroubleshootingMessage(new DialogTroubleshootingSettings(TroubleshootingStrings.UnableToLoadWorkspaceCause, TroubleshootingStrings.UnableToLoadWorkspaceDevSuggestion)))));
+                        new Action[] { null,
+                            () => DialogService.ShowTroubleshootingMessage(new DialogTroubleshootingSettings(TroubleshootingStrings.UnableToLoadWorkspaceCause, TroubleshootingStrings.UnableToLoadWorkspaceDevSuggestion)) }, DialogMessageType.Error, DialogButton.OKTroubleshooting));
                 }
                 else
                 {
                     DebugLogsUtils.WriteLine(Mobile.Resources.ApplicaStrings.UnableToLoadWorkspace);
-                    DialogService.ShowMessage(new DialogMessageSettings(Mobile.Resources.ApplicaStrings.UnableToLoadWorkspace, DialogMessageType.Information, new DialogButton(CommissioningStrings.Continue)));
+                    DialogService.ShowMessage(new DialogMessageSettings(Mobile.Resources.ApplicaStrings.UnableToLoadWorkspace, DialogMessageType.Information, DialogButton.Custom, null, CommissioningStrings.Continue));
                 }
 
                 Close(true).ConfigureAwait(false);
@@ -351,145 +351,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             LoadingService.ExecuteOperationAsync(operation,
             async () =>
             {
-                operation.Report(CommissioningStrings.RetrieveDevInfo, 30);
-
-                var deviceInfo = await HttpManager.GetDeviceInfoAsync();
-
-                DeviceInfo = deviceInfo;
-
-                ProjectVersion = version;
-
-                if (string.IsNullOrWhiteSpace(version))
-                {
-                    throw new CommissioningException(CommissioningCoreErrors.WorkspaceLoadGenericErrorId.GetDescription());
-                }
-
-                if (deviceInfo == null)
-                {
-                    throw new CommissioningException(CommissioningCoreErrors.DeviceNotConnectedErrorId.GetDescription());
-                }
-                else if (parametersInfo == null)
-                {
-                    parametersInfo = deviceInfo.Parameters;
-                }
-
-                Paths.SetProductPath(oemID, projectGUID, ProjectVersion, machineCode);
-                PersonalPaths.SetProductPath(oemID, projectGUID, ProjectVersion, machineCode);
-
-                var isAlarmsEmpty = false;
-                var isMetricsEmpty = false;
-
-                operation.Report(CommissioningStrings.CheckingCloudContent, 45);
-                CheckCloudAlarms(operation, uiNeeded);
-                isAlarmsEmpty = NeedSkipWorkspaceAlarmsLoading || LoadingManager.Alarms?.Count() <= 0;
-
-                operation.Report(CommissioningStrings.CheckingCloudContent, 60);
-                CheckCloudMetrics(operation, uiNeeded);
-                isMetricsEmpty = NeedSkipWorkspaceMetricsLoading || LoadingManager.MetricsByCategory.SelectMany(p => p.Value).Count() <= 0;
-
-                if (isAlarmsEmpty && isMetricsEmpty)
-                {
-                    // no alarms or metric to load
-
-                    if (uiNeeded && PlatformService.IsVerboseDebugEnabled)
-                    {
-                        var serializedDevInfo = await JsonUtils.Serialize(DeviceInfo);
-
-                        DebugLogsUtils.WriteLine(CommissioningStrings.OpenWorkspaceErrorDeviceMessage.Format("Firmware_not_in_DB", serializedDevInfo, "not_applicabile") + '\n' +
-                        CommissioningStrings.OpenWorkspace_Cause_NoAlarmsMetrics);
-
-                        DialogService.ShowMessage(new DialogMessageSettings(
-                            CommissioningStrings.OpenWorkspaceErrorDeviceMessage.Format("Firmware_not_in_DB", serializedDevInfo, "not_applicabile"), null,
-                            new DialogButton(CommissioningStrings.Ok),
-                            new DialogButton(CommissioningStrings.More,
-                                () => DialogService.ShowTroubleshootingMessage(new DialogTroubleshootingSettings(TroubleshootingStrings.OpenWorkspace_Cause_NoAlarmsMetrics, TroubleshootingStrings.OpenWorkspace_Suggestion_NoAlarmsMetrics)))));
-                    }
-
-                    throw new CommissioningException(CommissioningCoreErrors.WorkspaceLoadGenericErrorId.GetDescription());
-                }
-
-                if (!DialogService.StillOpen(operation))
-                {
-                    LoadingManager.CleanAll();
-
-                    return;
-                }
-
-                var loggingSuccessfullyExecuted = await TryExecutingLoggingCodeAsync(priority, parameters, filterNames, createWatch, operation, showPopupOnError: !isAlarmsEmpty || !isMetricsEmpty);
-
-                if (loggingSuccessfullyExecuted)
-                {
-                    CurrentLanguage = ApplicationConstants.DefaultLanguage;
-                    CacheViewedWorkspacePriority(priority);
-                }
-                else
-                {
-                    LoadingManager.CleanAll();
-
-                    IoC.Instance.Resolve<ILogService>().LogEvent("Cloud_landmine_error");
-
-                    string message = null;
-
-                    if (NeedToCheckTargetModelChecksum(deviceInfo))
-                    {
-                        var modelFile = Path.Combine(Paths.Model, ObvaVex.Targeting.Constants.LegacyTargetModelFileName);
-                        var checksum = Path.GetFileNameWithoutExtension(modelFile);
-                        var projectServiceName = string.Format(ObvaVex.Targeting.ChecksumConstants.CurrentProjectServiceNameRuntime, checksum);
-                        var projectServicePath = Path.Combine(Paths.Model, projectServiceName);
-
-                        var resultMessage = $"{TargetMap?.ProjectName}\nstatus = {TargetMap?.ProjectStatus}\n{projectServicePath}:{File.Exists(projectServicePath)}";
-                        resultMessage += $"\nmodelFile = {modelFile}\nchecksum: {checksum}";
-                        DebugLogsUtils.WriteLine(resultMessage);
-
-                        message = string.Format(CommissioningStrings.OpenWorkspaceErrorChecksumMessage, checksum);
-                    }
-                    else
-                    {
-                        var firmware = IoC.Instance.Resolve<IFirebaseRemoteConfigurationService>().GetFirmwareValue();
-                        var bootloader = IoC.Instance.Resolve<IFirebaseRemoteConfigurationService>().GetBootloaderValue();
-                        var serializedDevInfo = await JsonUtils.Serialize(DeviceInfo);
-
-                        DebugLogsUtils.WriteLine(CommissioningStrings.OpenWorkspaceErrorDeviceMessage.Format(firmware, serializedDevInfo, bootloader));
-                        message = CommissioningStrings.OpenWorkspaceErrorDeviceMessage.Format(firmware, serializedDevInfo, bootloader);
-                    }
-
-                    DialogService.ShowMessage(new DialogMessageSettings(message, null, new DialogButton(CommissioningStrings.Ok, ContinuationType.Finalize), new DialogButton(CommissioningStrings.More, () => DialogService.ShowTroubleshootingMessage(new DialogTroubleshootingSettings(TroubleshootingStrings.UnexpectedDeviceCause, TroubleshootingStrings.UnexpectedDeviceSuggestion)))));
-
-                    throw new CommissioningException(CommissioningCoreErrors.WorkspaceLoadGenericErrorId.GetDescription());
-                }
-
-                if (deviceInfo == null)
-                {
-                    this.CurrentDeviceOemInfo = null;
-                }
-                else
-                {
-                    var key = PersonalizationConstants.Oem_Machine_Map(deviceInfo.MachineCode);
-                    var data = SettingsUtils.RetrieveObject<IDictionary<Guid, IDictionary<string, string>>>(key) ?? new Dictionary<Guid, IDictionary<string, string>>();
-
-                    if (!data.ContainsKey(TargetOemInfo.OemId))
-                    {
-                        data.Add(TargetOemInfo.OemId, new Dictionary<string, string>());
-                    }
-
-                    data[TargetOemInfo.OemId][deviceInfo.LoginName] = TargetOemInfo.MachineCode;
-
-                    SettingsUtils.StoreObject(key, data);
-                    this.CurrentDeviceOemInfo = data;
-                }
-
-                operation.Report(CommissioningStrings.CheckingCloudContent, 75);
-
-                var serviceAlarms = ServiceAlarms = uiNeeded ? LoadingManager.Alarms?.ToList() : ServiceAlarmsFromDevice;
-
-                PopulateQuickConnectionCache(projectGUID, $"{version}.{machineCode}", DATABASE_HELPER.Current.GetOemImageAsync(oemID).FileName, this.ActualPriority, serviceAlarms);
-
-                if (uiNeeded)
-                {
-                    CheckGeolocalization();
-
-                    SortAlarmsAndMetrics();
-                }
+                await LoadAsync(null, oemID, projectGUID, version, machineCode, connectionType, parametersInfo, operation, uiNeeded, filterNames, createWatch, metricsLanguages);
             });
         }
 
@@ -567,7 +429,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
                         hasNewLogs = _deviceLogs.CheckForNewLogs(
                             HandleReadLegacyLogData,
-                            retrieveFrom: logData,
+                            offset: logData,
                             null,
                             out var error);
                     }
@@ -689,8 +551,9 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
                 error = deviceLogs.RetrieveLogs(
                     HandleReadLegacyLogData,
-                    startIndex: logData,
-                    managedStartIndex: GetLastManagedTargetLogDate(),
+                    offset: logData,
+                    cacheTimeStamp: true,
+                    timeStamp: GetLastManagedTargetLogDate(),
                     operation: operation);
             }
             catch (Exception ex)
@@ -704,7 +567,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             {
                 deviceLogs.Geolocation = GeolocationPosition.Unknown;
                 deviceLogs.CacheCloudLogsInfo(this.CurrentCommissioningInfo, this.CurrentWorkspaceData.Languages,
-                    serialNumber: CurrentSerialNumber, bleDeviceName: BleDeviceName);
+                    defaultUUID: CurrentSerialNumber, name: BleDeviceName);
 
                 StorePeriodicLogsOnLocalCache(CurrentCommissioningInfo, deviceLogs, CurrentSerialNumber);
 

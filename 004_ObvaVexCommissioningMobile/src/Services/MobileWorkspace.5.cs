@@ -29,7 +29,6 @@ using System.Threading.Tasks;
 using System.Web;
 using ObvaVex.Components.Services;
 using ObvaVex.Targeting;
-using ObvaVex.Commissioning.Mobile.UI.Views;
 using ObvaVex.Utils;
 using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.IdentityModel.Tokens;
@@ -252,9 +251,9 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     fileName = $"{deviceName}_{ApplicaStrings.AlarmHistory.Replace(' ', '_')}_{applicationName}_{applicationVersion}_{date}.{logExtension}";
                     string filePath = Path.Combine(PersonalPaths.ReportsFolder, fileName);
                     Directory.CreateDirectory(PersonalPaths.ReportsFolder);
-                    if (ConnectedDeviceType == DeviceType.REDsKY || ConnectedDeviceType == DeviceType.Gateway)
+                    if (ConnectionType == ConnectionType.RED || ConnectionType == ConnectionType.TERA)
                     {
-                        List<AlarmInfoModel> alarms = await LoadAlarmsDataHistory(operation);
+                        List<AlarmInfoModel> alarms = await GetDeviceAlarms_HistoryProfibus(operation);
                         CreateAlarmsCSV(alarms, filePath, true);
                         results.Add(filePath);
                     }

@@ -1,7 +1,6 @@
 using Pribero.Compiler.DataModel;
 
 using ObvaVex.Commissioning.BusinessModels;
-using ObvaVex.Commissioning.Music;
 using ObvaVex.Commissioning.Mobile.Legacy;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
@@ -159,7 +158,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 		#region Set Date
 		public async Task<DateTime?> CanGetTimeAsync()
 		{
-			return (ActiveProfile as IProfileManager)?.GetValueSingle(MusicConstants.PARAM_CLOCK) as DateTime?;
+			return await GetDeviceTime();
 		}
 
 		#endregion
@@ -392,7 +391,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
 			DispatcherService.ExecuteOnUiThread(() =>
 			{
-				conversionService.ConversionZone = conversionService.AvailableZones[values.IndexOf(choice[0])];
+				conversionService.ConversionZone = conversionService.AvailableZones[Array.IndexOf(values, choice[0])];
 				MobileWorkspace.Current.Workspace.OnConversionZoneChanged();
 			});
 		}
@@ -454,7 +453,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
 		#region LEGACY ------------------------------------------------
 
-		private (string error, byte[] data) HandleReadLegacyLogData(uint offset, uint size, LoadingOperation operation, long operationOffset, long operationTot)
+		private (string error, byte[] data) HandleReadLegacyLogData(uint offset, uint size, LoadingOperation operation = null, long operationOffset = 0, long operationTot = 0)
 		{
 			try
 			{

@@ -147,13 +147,13 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     new CommissioningLayoutInfo() 
                     { 
                         Name = item.name,
-                                Parameters = from d in item.g
+                                Parameters = (from d in item.g
                                              let v = d.var
                                              select new ParameterLayoutInfo()
                                              {
                                                  Name = $"{v.cat}_{v.id}",
                                                  Description = v.lcb
-                                             }
+                                             }).ToArray()
                             })?.ToArray() ?? new CommissioningLayoutInfo[0]) ;
                 commInfo.Layouts = layouts.ToArray();
                 commInfo.Parameters = commInfo.Parameters.ToArray().GroupBy(p => p.Name).Select(g => g.First()).ToArray();
@@ -259,11 +259,11 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     new CommissioningLayoutInfo()
                     {
                         Type = CommissioningLayoutType.Parameters,
-                        Parameters = port.Variables.Select(p => CreateVariableLayoutInfo(p.Value, pcoOptionalSection.ProtocolKind, pcoOptionalSection.SupervisorExtension)).ToArray() ?? new ParameterLayoutInfo[0],
+                        Parameters = port.Variables.Select(p => FromSVVariable(p.Value, pcoOptionalSection.ProtocolKind, pcoOptionalSection.SupervisorExtension)).ToArray() ?? new ParameterLayoutInfo[0],
                         Name = "Parameters"
                     }
                 },
-                Parameters = port.Variables.Select(p => CreateVariableInfo(p.Value))?.ToArray() ?? new ParameterInfo[0]
+                Parameters = port.Variables.Select(p => CreateParameterInfo(p.Value))?.ToArray() ?? new ParameterInfo[0]
             };
             return commInfo;
         }
@@ -276,7 +276,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
         private void FindIfExistingOnListAndUpdateIt(List<AlarmInfoModel> alarmList, AlarmStatus status, DateTime? timestamp, string code, string name, string description)
         {
-            if(status == AlarmStatus.RESET)
+            if(status == AlarmStatus.On)
             {
                 alarmList.Add(new AlarmInfoModel()
                 {

@@ -321,8 +321,8 @@ namespace ObvaVex.Commissioning.Mobile.Services
         {
             return await Task.Run(async () =>
             {
-                var r = configuration.ApplyConfiguration(this, operation, false);
-                await ConfigurationManager.SaveConfigurationAsync(configuration).ConfigureAwait(false);
+                var r = await ApplyConfigurationAsync(configuration, operation).ConfigureAwait(false);
+                SaveLocalConfiguration(configuration);
                 return r;
             });
         }

@@ -1,8 +1,6 @@
 using ObvaVex.Commissioning;
-using ObvaVex.Commissioning.CommunicationProfiles;
 using ObvaVex.Commissioning.Contracts;
 using ObvaVex.Commissioning.DataModels;
-using ObvaVex.Commissioning.Mobile.Contracts;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Components;
@@ -19,16 +17,12 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using ObvaVex.Comunication;
 using ObvaVex.Commissioning.Mobile.Services;
-using ObvaVex.CpcoSettings.Settings;
 using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Components.Commands;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
-using ObvaVex.Commissioning.Mobile.UI.Views;
 using ObvaVex.CloudServices;
-using ObvaVex.StoreSite.Model;
 using ObvaVex.Components.Services;
 using ObvaVex.CloudServices.Extensions.Contracts;
 using ObvaVex.Commissioning.Mobile.Resources;
@@ -135,11 +129,11 @@ namespace ObvaVex.Commissioning.Mobile.Utils
                             registryService.TrySetValue(RegistryKeys.GetProductKey("ContentUpdateCheck", workspaceProvider.OemId, workspaceProvider.ProductId, workspaceProvider.ProjectVersion), versionHash);
                         }
 
-                        if (WorkspaceDesignerViewModel.IsEnabledAutoPacketUpdate(registryService, connectivityProfilesService) && MobileWorkspace.Current.ConnectionType == ConnectionType.Disconnected)
+                        if (WorkspaceDesignerViewModel.IsEnabledAutoPacketUpdate(registryService, connectivityProfilesService) && MobileWorkspace.Current.ConnectionType == ConnectionType.NONE)
                         {
                             shouldNotify = false;
 
-                            await WorkspacePackageProvider.EnsureWorkspacePackage(platformService, workspaceProvider, null, true, device: GetDeviceIdiomName(), MobileWorkspace.CustomGetCategoryTargetToDownload(), MobileWorkspace.CustomGetCategoriesToDownload(), MobileWorkspace.CustomGetLanguagesToDownload(languageService), environment, tenant, token);
+                            await WorkspacePackageProvider.EnsureWorkspacePackage(platformService, workspaceProvider, null, true, idiom: GetDeviceIdiomName(), MobileWorkspace.CustomGetCategoryTargetToDownload(), MobileWorkspace.CustomGetCategoriesToDownload(), MobileWorkspace.CustomGetLanguagesToDownload(languageService), environment, tenant, token);
                         }
                     }
                     environment = null;
@@ -156,7 +150,7 @@ namespace ObvaVex.Commissioning.Mobile.Utils
         internal static string GetDeviceIdiomName()
 
         {
-            if (Device.Idiom != TargetIdiom.Tablet)
+            if (Device.Idiom != Xamarin.Forms.TargetIdiom.Tablet)
                 return "mobile";
             else
                 return "tablet";

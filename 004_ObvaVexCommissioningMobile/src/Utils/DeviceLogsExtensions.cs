@@ -1,8 +1,8 @@
 using ObvaVex.Commissioning.BusinessModels;
-using ObvaVex.Commissioning.Mobile.CpcoWeb.CpcoWebApi_v2;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Targeting;
 using ObvaVex.Targeting.DataLogs;
+using static ObvaVex.Commissioning.Mobile.CpcoWeb.CpcoWebApi_v2;
 using System;
 using System.Linq;
 
@@ -25,13 +25,13 @@ namespace ObvaVex.Commissioning.Mobile.Utils
                 ushort uidTmp;
                 var id = ushort.TryParse(l.ID, out uidTmp) ? uidTmp : (ushort)0;
 
-                var result = new CustomDataLog(deviceUUID, id, l.Kind == "Event" ? LogKind.DeviceEvent : LogKind.Variables, l.Name,
+                var result = new CustomDataLog(deviceUUID, id, l.Kind == "Event" ? LogKind.Event : LogKind.Periodic, l.Name,
                     l.Variables.Select(v =>
                     {
                         int i = 0;
                         var loggedVariable = new LoggedVariable(v.Name)
                         {
-                            DataKind = MobileWorkspace.Current?.Workspace?.Parameters?.FirstOrDefault(p => p.Name == v.Name)?.DataKind ?? DataKind.OTHER,
+                            DataKind = MobileWorkspace.Current?.Workspace?.Parameters?.FirstOrDefault(p => p.Name == v.Name)?.DataKind ?? DataKind.None,
                             Samples = v.Values.Select(val =>
                             {
                                 var logSample = new LogSample((uint)DateAndTime.ToSeconds(l.TimeStamps[i < l.TimeStamps.Length ? i : l.TimeStamps.Length - 1].ToUniversalTime().Add(delta ?? new TimeSpan(0))), val);

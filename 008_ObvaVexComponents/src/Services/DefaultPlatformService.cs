@@ -76,6 +76,17 @@ namespace ObvaVex.Components.Services
 
 		public virtual PlatformOS CurrentPlatformOS => PlatformOS.Windows;
 
+		public virtual IFileSystem IFileSystem { get; } = new LocalFileSystem();
+
+		private class LocalFileSystem : IFileSystem
+		{
+			public void DeleteFile(string path)
+			{
+				if (System.IO.File.Exists(path))
+					System.IO.File.Delete(path);
+			}
+		}
+
 		public virtual void ActivateMainWiew()
 		{
 		}

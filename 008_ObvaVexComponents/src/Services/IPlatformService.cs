@@ -40,6 +40,8 @@ namespace ObvaVex.Components.Services
 
 		PlatformOS CurrentPlatformOS { get; }
 
+		IFileSystem IFileSystem { get; }
+
 		void ActivateMainWiew();
 
 		void ChangeTheme(string themeName);

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using K4os.Compression.LZ4;
+using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.Mobile.Legacy;
 using ObvaVex.Commissioning.Mobile.Modbus;
 using ObvaVex.Communication;

@@ -12,6 +12,11 @@ namespace ObvaVex.Commissioning.Services.Contracts
         void LogEvent(string name);
 
         /// <summary>
+        /// Sets the user id attached to the events that follow.
+        /// </summary>
+        void SetUserId(string userId);
+
+        /// <summary>
         /// Puts a text value for the next event.
         /// </summary>
         /// <param name="key">The value's key.</param>

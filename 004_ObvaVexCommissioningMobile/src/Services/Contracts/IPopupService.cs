@@ -13,7 +13,7 @@ namespace ObvaVex.Commissioning.Mobile.Services.Contracts
 
         Task ShowAlarm(AlarmInfoModel alarmInfo);
 
-        Task<bool?> ConfirmChanges(string title, string subtitle1, string subtitle2, IEnumerable<string> elements1, IEnumerable<string> elements2, DialogButton dialogButton);
+        Task<bool?> ConfirmChanges(string title, string subtitle1, string subtitle2, IEnumerable<string> elements1, IEnumerable<string> elements2, DialogButton dialogButton = DialogButton.OkCancel);
 
         Task<(string, ExportType, (System.DateTime, System.DateTime)?)?> ShowExport(ExportRequest request);
 
@@ -53,10 +53,10 @@ namespace ObvaVex.Commissioning.Mobile.Services.Contracts
 
         Task<(string valueReturn, bool emailselected)?> RequestCustomInput(string message, string title, string subtitle1, string subtitle2);
 
-        Task<(string valueReturn, string selectedSection)?> CustomRequest(string message, string title, List<Usercommunitiestree> nodes);
+        Task<(string plant, string community)?> CustomRequest(string message, string title, List<Usercommunitiestree> nodes);
 
         Task<(List<string>, bool gateway)?> RequestNewGateway(string message, string title, List<EntryInputData> entryInputDatas);
 
-        Task<(RedModel model, string machinecode, bool alias)?> RequestNewRedUnit(System.Collections.Generic.IEnumerable<RedModel> models, RedModel preSelected = null);
+        Task<(RedModel model, string description, bool rescan)?> RequestNewRedUnit(System.Collections.Generic.IEnumerable<RedModel> models, RedModel preSelected = null);
     }
 }

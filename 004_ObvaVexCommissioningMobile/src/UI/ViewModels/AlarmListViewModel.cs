@@ -298,7 +298,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
         private async Task LoadAlarmsDataHistory(LoadingOperation operation)
         {
-            HistoryAlarmItemList = await MobileWorkspace.Current.LoadAlarmsDataHistory(operation);
+            HistoryAlarmItemList = await MobileWorkspace.Current.GetDeviceAlarms_HistoryProfibus(operation);
 
             OnPropertyChanged(() => HistoryAlarmItemList);
         }
@@ -440,7 +440,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                        Directory.CreateDirectory(MobileWorkspace.Current.PersonalPaths.ReportsFolder);
 
                        mailSubject = ApplicaStrings.AlarmHistoryMailSubject;
-                       MobileWorkspace.Current.CreateAlarmsCSV(await MobileWorkspace.Current.LoadAlarmsDataHistory(null), exportFilePath, true);
+                       MobileWorkspace.Current.CreateAlarmsCSV(await MobileWorkspace.Current.GetDeviceAlarms_HistoryProfibus(null), exportFilePath, true);
                    }
                     #endregion
 

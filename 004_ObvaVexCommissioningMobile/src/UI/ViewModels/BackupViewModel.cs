@@ -114,7 +114,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         {
             IPopupService popupService = IoC.Instance.Resolve<IPopupService>();
             DialogResult result =
-                await popupService.ShowMessage(new DialogMessageSettings(ApplicaStrings.BackupDataConfirmMessage, DialogMessageType.Information, DialogButton.OKCancel, null, new[] { ApplicaStrings.Continue, ApplicaStrings.Cancel }));
+                await popupService.ShowMessage(new DialogMessageSettings(ApplicaStrings.BackupDataConfirmMessage, DialogMessageType.Information, DialogButton.OkCancel, null, new[] { ApplicaStrings.Continue, ApplicaStrings.Cancel }));
 
             if (result == DialogResult.Cancel)
             {
@@ -247,7 +247,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             firebasePerf?.StartTrace("Perf_RestoreBackup");
 
             MobileSettingsService registryService = RegistryService as MobileSettingsService;
-            bool isConnected = MobileWorkspace.Current.ConnectionType != ConnectionType.Local;
+            bool isConnected = MobileWorkspace.Current.ConnectionType != ConnectionType.NONE;
             string confirmMessageConnected = ApplicaStrings.RestoreDataConfirmMessage + ApplicaStrings.RestoreDataConfirmMessage2;
 
             //Allow event dialogBrowse to execute Popup events without block the view.
@@ -363,9 +363,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             string language = langService.ManagedLanguagesValues[index];
             SettingsViewModel.SetLanguageInternal(language, langService);
             RegistryService.TryGetValue<string>("ContentUoM", out string savedUoM);
-            if (savedUoM.Equals("NO")) await MobileWorkspace.Current.NotifyUoMChange();
+            if ("NO".Equals(savedUoM)) await MobileWorkspace.Current.NotifyUoMChange();
 
-            if (ApplicationConstants.LogDownloadPeriods[(4, () => ApplicaStrings.LogLengthSixMonths)])
+            if (ApplicationConstants.LogDownloadPeriods.FirstOrDefault(kv => kv.Key.Interval == 4).Value)
             {
                 RegistryService.TryGetValue("LogMgmtDownloadPeriod", out int period);
                 if (period == 4)

@@ -4,7 +4,6 @@ using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Services;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Components.Entities;
-using ObvaVex.Components.Extensions;
 using ObvaVex.IoC;
 using System;
 using System.Threading;
@@ -79,13 +78,13 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 			}
 		}
 
-		private string okButtonText = RendarelStrings.Ok;
+		private string okButtonText = ApplicaStrings.Ok;
 		public string OkButtonText
 		{
 			get { return okButtonText; }
 			set { SetProperty(ref okButtonText, value); }
 		}
-		private string cancelButtonText = RendarelStrings.Cancel;
+		private string cancelButtonText = ApplicaStrings.Cancel;
 		public string CancelButtonText
 		{
 			get { return cancelButtonText; }

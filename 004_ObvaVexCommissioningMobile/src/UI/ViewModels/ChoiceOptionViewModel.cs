@@ -1,7 +1,4 @@
-using ObvaVex.Commissioning.Core.Helpers;
-using ObvaVex.Commissioning.Core.Models.CustomChoices;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
-using ObvaVex.Components.Extensions;
 using ObvaVex.Components.ViewModels;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.DataModels;
-using ObvaVex.Commissioning.Launcher;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
@@ -35,7 +34,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
                 //Get filename from client
                 string filename = DialogService.RequestInput(new DialogInputSettings(string.Format(ApplicaStrings.InsertConfigurationName, ApplicaStrings.Clone.ToLower()), 
-                    string.Format(ApplicaStrings.SaveConfiguration, ApplicaStrings.Clone.ToLower()), DialogInputType.Text, ApplicaStrings.Name, null)
+                    string.Format(ApplicaStrings.SaveConfiguration, ApplicaStrings.Clone.ToLower()), DialogInputType.Default, ApplicaStrings.Name, null)
                 {
                     DefaultValue = MobileWorkspace.Current.GenerateDefaultConfigurationName(),
                     IsTextSelected = true
@@ -52,7 +51,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 }
 
                 //Check filename file exist
-                if (File.Exists(Utils.PathUtils.Combine(
+                if (File.Exists(ObvaVex.Utils.PathUtils.Combine(
                         MobileWorkspace.Current.PersonalPaths.ConfigurationsFolder,
                         filename + ".stclone")))
                 {

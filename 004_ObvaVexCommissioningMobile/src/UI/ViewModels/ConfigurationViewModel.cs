@@ -20,7 +20,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 return;
             }
             string name = DialogService.RequestInput(new DialogInputSettings(string.Format(ApplicaStrings.InsertConfigurationName, CommissioningStrings.Configuration.ToLower()), 
-                string.Format(ApplicaStrings.SaveConfiguration, CommissioningStrings.Configuration.ToLower()), DialogInputType.All, ApplicaStrings.Name)
+                string.Format(ApplicaStrings.SaveConfiguration, CommissioningStrings.Configuration.ToLower()), DialogInputType.Default, ApplicaStrings.Name)
             {
                 DefaultValue = MobileWorkspace.Current.GenerateDefaultConfigurationName(),
                 IsTextSelected = true

@@ -1,5 +1,4 @@
 using GalaSoft.MvvmLight.Command;
-using ObvaVex.Commissioning.UI.PivotFramework;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +10,6 @@ using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.Commissioning.Mobile.Resources;
-using ObvaVex.Commissioning.Mobile.Services.Models;
 using ObvaVex.Components;
 using ObvaVex.Mobile.Contracts;
 using System.IO;
@@ -84,12 +82,12 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels {
 
         #region Proprietà
         //Proprietà di utilità per la switch tra le pagine della tab
-        public bool IsFactorySelected { get => SelectedType == ConfigurationType.Default; }
+        public bool IsFactorySelected { get => SelectedType == ConfigurationType.Factory; }
         public bool IsPersonalSelected { get => SelectedType == ConfigurationType.Personal; }
-        public bool IsCloneSelected { get => SelectedType == ConfigurationType.Clone; }
+        public bool IsCloneSelected { get => SelectedType == ConfigurationType.Cloned; }
 
         //Proprietà di route, vengono gestite attraverso i comandi dei relativi folder
-        public bool IsBreadcrumbTextVisible => SelectedType == ConfigurationType.Default && string.IsNullOrWhiteSpace(FilterText) && !IsOnRootFolder;
+        public bool IsBreadcrumbTextVisible => SelectedType == ConfigurationType.Factory && string.IsNullOrWhiteSpace(FilterText) && !IsOnRootFolder;
 
         public bool IsVisibleEmptyMessage { get => isVisibleEmptyMessage; set => SetProperty(ref isVisibleEmptyMessage, value); }
 
@@ -162,8 +160,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels {
             PathIndex = new Dictionary<ConfigurationType, List<string>>
             {
                 { ConfigurationType.Personal, new List<string>() { MobileWorkspace.Current.PersonalPaths.ConfigurationsFolder } },
-                { ConfigurationType.Clone, new List<string>() { MobileWorkspace.Current.PersonalPaths.ConfigurationsFolder } },
-                { ConfigurationType.Default, new List<string>() { MobileWorkspace.Current.Paths.ConfigurationsFolder } }
+                { ConfigurationType.Cloned, new List<string>() { MobileWorkspace.Current.PersonalPaths.ConfigurationsFolder } },
+                { ConfigurationType.Factory, new List<string>() { MobileWorkspace.Current.Paths.ConfigurationsFolder } }
             };
 
             NotifyWarningCommandCanExecuteChanged(null, null);//l'icona della pagina non è raggiungibile fino a che non carico un  workspace
@@ -211,8 +209,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels {
             var elementSupp = new List<ConfigurationListView_ElementAdapter>()
             {
                 new ConfigurationListView_ElementAdapter(MobileWorkspace.Current.PersonalPaths.ConfigurationsFolder, null, ConfigurationType.Personal) { IsRootFolder = true },
-                new ConfigurationListView_ElementAdapter(MobileWorkspace.Current.PersonalPaths.ConfigurationsFolder, null, ConfigurationType.Clone) { IsRootFolder = true },
-                new ConfigurationListView_ElementAdapter(MobileWorkspace.Current.Paths.ConfigurationsFolder, null, ConfigurationType.Default) { IsRootFolder = true }
+                new ConfigurationListView_ElementAdapter(MobileWorkspace.Current.PersonalPaths.ConfigurationsFolder, null, ConfigurationType.Cloned) { IsRootFolder = true },
+                new ConfigurationListView_ElementAdapter(MobileWorkspace.Current.Paths.ConfigurationsFolder, null, ConfigurationType.Factory) { IsRootFolder = true }
             };
             try
             {
@@ -273,8 +271,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels {
             if (!type.HasValue)
             {
                 ExecuteChangeList(ConfigurationType.Personal);
-                ExecuteChangeList(ConfigurationType.Default);
-                ExecuteChangeList(ConfigurationType.Clone);
+                ExecuteChangeList(ConfigurationType.Factory);
+                ExecuteChangeList(ConfigurationType.Cloned);
                 return;
             }
             if (PathIndex.Count <= 0)
@@ -283,7 +281,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels {
 
             var listNormal = ElementsList
                 .Where(element => !element.IsRootFolder)
-                .Where(element => type == ConfigurationType.Personal ? element.Type == ConfigurationType.Personal || element.Type == ConfigurationType.Default : element.Type == type)
+                .Where(element => type == ConfigurationType.Personal ? element.Type == ConfigurationType.Personal || element.Type == ConfigurationType.Factory : element.Type == type)
                 .Where(element => IsFactorySelected ? string.IsNullOrWhiteSpace(FilterText) ? PathIndex[(ConfigurationType)type].Contains(element.ParentPath) :
                 (element.Name.ToString().ToLower().Contains(FilterText.ToLower())) && element.ParentPath.StartsWith(MobileWorkspace.Current.Paths.ConfigurationsFolder) : PathIndex[(ConfigurationType)type].Contains(element.ParentPath))
                 .OrderByDescending(e => e.IsFolder).ThenBy(e => e.Name).ToList();
@@ -291,8 +289,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels {
             switch (type)
             {
                 case ConfigurationType.Personal: ListPersonal = listNormal; break;
-                case ConfigurationType.Default: ListFactory = listNormal; break;
-                case ConfigurationType.Clone: ListClone = listNormal; break;
+                case ConfigurationType.Factory: ListFactory = listNormal; break;
+                case ConfigurationType.Cloned: ListClone = listNormal; break;
             }
 
             if (SelectedType == type)
@@ -306,7 +304,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels {
         private void UpdateBreadcrumb()
         {
             //aggiorno il Breadcrumb
-            var breadcrumbPath = PathIndex[ConfigurationType.Default].First().Split(new string[] { "configurations/" }, StringSplitOptions.None);
+            var breadcrumbPath = PathIndex[ConfigurationType.Factory].First().Split(new string[] { "configurations/" }, StringSplitOptions.None);
             BreadcrumbText = breadcrumbPath.Length > 1 ? string.Join(" > ", breadcrumbPath[1].Split('/')) : string.Empty;
             OnPropertyChanged(nameof(IsBreadcrumbTextVisible));
         }
@@ -324,12 +322,12 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels {
         private void ShowClonePage() //Comando per la barra di menù
         {
             IsVisibleEmptyMessage = ListClone.Count() == 0 ? true : false;
-            SelectedType = ConfigurationType.Clone;
+            SelectedType = ConfigurationType.Cloned;
         }
         private void ShowFactoryPage() //Comando per la barra di menù
         {
             IsVisibleEmptyMessage = ListFactory.Count() == 0 ? true : false;
-            SelectedType = ConfigurationType.Default;
+            SelectedType = ConfigurationType.Factory;
         }
         #endregion
         #endregion
@@ -388,7 +386,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels {
 
                             if (succesfullyCopied)
                                 //controllo se la configurazione è corretta
-                                conf = DataModels.SecuredData<ConfigurationData>.Load(configurationCopy);
+                                conf = SecuredData<ConfigurationData>.Load(configurationCopy);
                         }
                         catch { }
                 }); //fine execute loading opeartion
@@ -398,7 +396,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels {
                             IsCloneSelected ? ApplicaStrings.Clone : ApplicaStrings.Configurations), null, DialogMessageType.Success), 2000);
                     else
                     {
-                        DialogService.ShowMessageAsync(new DialogMessageSettings(ApplicaStrings.ImportFailed, null, DialogMessageType.Failure), 2000);
+                        DialogService.ShowMessageAsync(new DialogMessageSettings(ApplicaStrings.ImportFailed, null, DialogMessageType.Error), 2000);
                         if (File.Exists(configurationCopy))
                             File.Delete(configurationCopy);
                     }
@@ -406,7 +404,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels {
                 InitConfigurationList();
             }
             else
-                DialogService.ShowMessageAsync(new DialogMessageSettings(ApplicaStrings.ImportFailed, null, DialogMessageType.Failure), 2000);
+                DialogService.ShowMessageAsync(new DialogMessageSettings(ApplicaStrings.ImportFailed, null, DialogMessageType.Error), 2000);
             });
         }
 
@@ -433,10 +431,10 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels {
             options.Add(ApplicaStrings.Apply, ExecuteApply);
             options.Add(ApplicaStrings.CompareAction, ExecuteCompare);
 
-            if (configurationAdapter.Configuration.Type != ConfigurationType.Default)//solo se ho un configuration
+            if (configurationAdapter.Configuration.Type != ConfigurationType.Factory)//solo se ho un configuration
                 options.Add(ObvaVex.Commissioning.Resources.CommissioningStrings.Rename, ExecuteRename);
 
-            if (configurationAdapter.Configuration.Type != ConfigurationType.Clone) //non sensato clonare un clone 
+            if (configurationAdapter.Configuration.Type != ConfigurationType.Cloned) //non sensato clonare un clone 
                 options.Add(ApplicaStrings.Edit, ExecuteEdit);
 
             if (configurationAdapter.Path.StartsWith(MobileWorkspace.Current.PersonalPaths.ProductPath))
@@ -580,14 +578,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels {
                         {
                             var updateProgress = await MobileWorkspace.Current.ApplyConfiguration(element.Configuration, operation);
                             //segnalo il messaggio che comparirà nella tabella delle configurazioni
-                            NotifyWarningCommandCanExecuteChanged(updateProgress.DiagnosticsContainer, element);
+                            NotifyWarningCommandCanExecuteChanged(updateProgress.Item2, element);
 
                             //verifico se è andata a buon fine
-                            if (updateProgress.anyValueUpdated)
+                            if (updateProgress.Item1)
                             {//se ho toccato qualcosa procedo con la scrittura
 
                                 //Va in base al tipo di connessione, il nuovo stato --> monitoring, e la connessione --> monitoring passivo
-                                if (MobileWorkspace.Current.ConnectionType == ConnectionType.NfcP2P && !MobileWorkspace.Current.IsConnectionAlive)
+                                if (MobileWorkspace.Current.ConnectionType == ConnectionType.NFC && !MobileWorkspace.Current.IsConnectionAlive)
                                 {
                                     CommunicationStatus.UpdateStatus(string.Format(ApplicaStrings.NfcStatusLoadConfiguration, element.Configuration.Name));
                                     var nfcViewModel = IoC.Instance.Resolve<NfcPopupViewModel>();
@@ -606,7 +604,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels {
                                     nfcViewModel.NfcRequest = NfcRequest.Write;
                                     nfcViewModel.Appear();
                                 }
-                                else if (MobileWorkspace.Current.ConnectionType == ConnectionType.Bluetooth && MobileWorkspace.Current.IsConnectionAlive)
+                                else if (MobileWorkspace.Current.ConnectionType == ConnectionType.BLUETOOTH && MobileWorkspace.Current.IsConnectionAlive)
                                 {
                                     DialogService.ShowMessageAsync(new DialogMessageSettings(ApplicaStrings.OperationComplete, DialogMessageType.Success), 2000);
                                 }

@@ -1,26 +1,16 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
-using ObvaVex.Commissioning.Core.Communication;
-using ObvaVex.Commissioning.Core.Managers;
-using ObvaVex.Commissioning.Core.Managers.Contracts;
 using ObvaVex.Commissioning.Mobile.Modbus;
-using ObvaVex.Commissioning.Mobile.Models;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
-using ObvaVex.Commissioning.Mobile.SyncDTO;
 using ObvaVex.Commissioning.Mobile.ViewModels;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.Commissioning.Resources;
 using ObvaVex.Commissioning.Utils;
 using ObvaVex.Communication;
-using ObvaVex.Components.Collections.NestedCollections;
-using ObvaVex.Components.Diagnostics;
-using ObvaVex.Components.Extensions;
-using ObvaVex.Components.Security;
 using ObvaVex.Components.Services;
-using ObvaVex.Mobile.Core.Services.BLE;
 using ObvaVex.Modbus.Message;
 using Newtonsoft.Json.Linq;
 using Plugin.BluetoothLE;
@@ -34,8 +24,8 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
+using DeviceType = ObvaVex.Commissioning.Mobile.Services.DeviceType;
 
-using ObvaVex.Targeting.Core.Managers;
 
 #nullable enable
 
@@ -122,10 +112,10 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             // Actually connect from the completed device advertisements.
             var errcode = MobileWorkspace.Current.LegacyManager.Connect(BleChannel);
 
-            if (errcode != Err.ERR_NO)
+            if (errcode != Err.Ok)
             {
                 AutoConnectCompletedEvent?.Set();
-                MobileWorkspace.Current.LegacyManager.Disconnect();
+                MobileWorkspace.Current.LegacyManager.Disconnect(null);
 
                 if (PlatformService.IsVerboseDebugEnabled)
                 {
@@ -137,9 +127,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                             title: CommissioningStrings.DiagnosisInfo,
                             new Action[] { null!, ShowBleTips },
                             DialogMessageType.Error,
-                            buttons: DialogButton.OK | DialogButton.Help));
+                            buttons: DialogButton.OK | DialogButton.OkHelp));
                 }
-                else if (errcode == Err.ERR_PAIRING)
+                else if (errcode == Err.Bluetooth_NotPaired)
                 {
                     DebugLogsUtils.WriteLine(ApplicaStrings.CheckPairingNotify ?? "");
 
@@ -148,7 +138,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                             message: ApplicaStrings.CheckPairingNotify ?? "",
                             title: ApplicaStrings.Error));
                 }
-                else if (errcode != Err.ERR_CONXAMARIN)
+                else if (errcode != Err.Bluetooth_Auth)
                 {
                     DebugLogsUtils.WriteLine(ApplicaStrings.UnableToConnect + ":" + ApplicaStrings.PleaseRetry);
                     await ObvaVex.IoC.Instance.Resolve<IPopupService>().ShowMessage(
@@ -194,7 +184,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 {
                     RegistryService.TryGetValue<string>(RegistryKeys.GetProductKey("ModbusNode", bleSystemAlias ?? string.Empty), out string? valueDefault, "1");
 
-                    string? valueModbus = DialogService.RequestInput(new("(1-247)", ApplicaStrings.DigitModbusNode, DialogInputType.Numeric, null, (s) =>
+                    string? valueModbus = DialogService.RequestInput(new("(1-247)", ApplicaStrings.DigitModbusNode, DialogInputType.NumberOnly, null, (s) =>
                             {
                                 if(!byte.TryParse(s, out var b) || b<1 || b>247)
                                    return string.Format(ApplicaStrings.ValueMustBeBetween, 1, 247);
@@ -206,7 +196,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     if (string.IsNullOrWhiteSpace(valueModbus) || !byte.TryParse(valueModbus, out var modbus_node))
                     {
                         AutoConnectCompletedEvent?.Set();
-                        MobileWorkspace.Current.LegacyManager.Disconnect();
+                        MobileWorkspace.Current.LegacyManager.Disconnect(null);
 
                         if (PlatformService.IsVerboseDebugEnabled)
                         {

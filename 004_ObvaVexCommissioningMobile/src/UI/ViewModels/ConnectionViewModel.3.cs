@@ -1,4 +1,3 @@
-using ObvaVex.Commissioning.Mobile.Localization;
 using ObvaVex.Commissioning.Mobile.Red;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
@@ -10,12 +9,10 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.CloudServices;
-using ObvaVex.Core;
 using ObvaVex.Commissioning.Utils;
 using ObvaVex.Communication;
 using ObvaVex.Targeting;
 using ObvaVex.Components.ViewModels;
-using ObvaVex.Mobile.Core;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
 using ObvaVex.Components.Services;
 using ObvaVex.Commissioning.Mobile.Welsalia;
@@ -36,7 +33,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             GTWBT
         }
 
-        private async Task AuthenticateTera(bool operation, bool autoConnect)
+        private async Task AuthenticateTera(LoadingOperation operation, bool autoConnect)
         {
             if (await PlatformService.IsConnectedAsync(5000))
             {
@@ -89,7 +86,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 RegistryService.TrySetValue("Token", token);
 
                 ButtonText = ApplicaStrings.Connect;
-                await RemotePlantsViewModel.Init(false, operation, autoConnect, ConnectionType.Tera);
+                await RemotePlantsViewModel.Init(false, operation, autoConnect, ConnectionType.TERA);
                 SubpageIndex = RemotePlantsViewModel.IsContentAvailable ? 1 : 0;
                 await Task.Delay(300);
                 AutoConnectCompletedEvent?.Set();
@@ -101,7 +98,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             }
         }
 
-        private async Task AuthenticateRed(bool operation, bool autoConnect)
+        private async Task AuthenticateRed(LoadingOperation operation, bool autoConnect)
         {
             if (await PlatformService.IsConnectedAsync(5000))
             {

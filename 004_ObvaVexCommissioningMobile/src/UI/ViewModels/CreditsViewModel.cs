@@ -1,4 +1,3 @@
-using ObvaVex.Commissioning.Mobile.Localization;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using System.Collections.Generic;
 using System.Threading.Tasks;

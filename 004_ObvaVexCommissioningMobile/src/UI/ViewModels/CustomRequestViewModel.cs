@@ -54,7 +54,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         }
 
 
-        public (string communityId, string plantId)? Result { get; set; }
+        public (string plantId, string communityId)? Result { get; set; }
 
         public bool IsPositiveButtonVisible => !string.IsNullOrWhiteSpace(PositiveButtonText);
 

@@ -1,3 +1,4 @@
+using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Utils;
@@ -50,7 +51,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 				ValueDate = d;
 				ValueTime = d.TimeOfDay;
 			}
-			OkButtonText = Resources.RendarelStrings.Next;
+			OkButtonText = Resources.ApplicaStrings.Next;
 		}
 
 		public override void SetVariableFromView()

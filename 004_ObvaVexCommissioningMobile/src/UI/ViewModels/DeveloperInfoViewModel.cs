@@ -1,5 +1,4 @@
 using ObvaVex.Commissioning.Mobile.Welsalia;
-using ObvaVex.Commissioning.Mobile.Localization;
 using ObvaVex.Commissioning.Mobile.Red;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Utils;

@@ -47,7 +47,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 			if (Parameter == null)
 				return;
 
-			TimeSpan t = TimeSpan.FromMilliseconds(Parameter.ValueUnion?.TIME.TotalMilliseconds ?? 0);
+			TimeSpan t = TimeSpan.FromMilliseconds(Parameter.ValueUnion?.TIME ?? 0);
 			this.Day = string.Format("{0:D3}", t.Days);
 			this.Hour = string.Format("{0:D2}", t.Hours);
 			this.Minute = string.Format("{0:D2}", t.Minutes);

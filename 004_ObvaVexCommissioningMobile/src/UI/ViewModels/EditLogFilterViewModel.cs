@@ -7,7 +7,6 @@ using System.Windows.Input;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Commissioning.Mobile.Resources;
 using System.Collections.ObjectModel;
-using ObvaVex.Commissioning.Components;
 using ObvaVex.Components;
 using ObvaVex.Components.Commands;
 using System.Reactive.Subjects;
@@ -17,11 +16,9 @@ using System.ComponentModel;
 using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.Services;
-using ObvaVex.Commissioning.Resources.Pages;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using System.IO;
 using ObvaVex.Commissioning.Resources;
-using ObvaVex.Commissioning.Mobile.Services.CloudServices;
 using ObvaVex.Utils;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
@@ -372,7 +369,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 if (response != DialogResult.Yes) return;
 
                 MobileWorkspace.Current.ResetLogPresets(new string[] { SelectedDataFilter.FilterKey });
-                IoC.Instance.Resolve<IDialogService>().ShowMessageAsync(new DialogMessageSettings(ApplicaStrings.OperationComplete, DialogMessageType.Success, DialogButton.Ok), 2000);
+                IoC.Instance.Resolve<IDialogService>().ShowMessageAsync(new DialogMessageSettings(ApplicaStrings.OperationComplete, DialogMessageType.Success, DialogButton.OK), 2000);
                 OnSave?.Invoke();
                 Disappear();
 

@@ -109,10 +109,10 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             this.ShowPeriod = request.PeriodLimit.HasValue;
             if (request.PeriodLimit.HasValue)
             {
-                this.MinDate = request.PeriodLimit.Value.min.Date;
-                this.MaxDate = request.PeriodLimit.Value.max.Date;
-                this.Start = request.DefaultStart?.Date ?? request.PeriodLimit.Value.min.Date;
-                this.End = request.PeriodLimit.Value.max.Date;
+                this.MinDate = request.PeriodLimit.Value.Start.Date;
+                this.MaxDate = request.PeriodLimit.Value.End.Date;
+                this.Start = request.DefaultStart?.Date ?? request.PeriodLimit.Value.Start.Date;
+                this.End = request.PeriodLimit.Value.End.Date;
             }
             foreach (var type in Enum.GetValues(typeof(ExportType)).Cast<ExportType>())
             {

@@ -86,7 +86,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                             IoC
                                 .Instance
                                 .Resolve<IDialogService>()
-                                .ShowMessage(new DialogMessageSettings(string.Format(ApplicaStrings.MaxPresetLimitExceeded_0, 7), ApplicaStrings.Warning, DialogMessageType.Warning, DialogButton.Ok));
+                                .ShowMessage(new DialogMessageSettings(string.Format(ApplicaStrings.MaxPresetLimitExceeded_0, 7), ApplicaStrings.Warning, DialogMessageType.Warning, DialogButton.OK));
                         });
                     }
                 

@@ -21,7 +21,6 @@ using ObvaVex.Components.Commands;
 using ObvaVex.Components.Services;
 using ObvaVex.Components.ViewModels;
 using Newtonsoft.Json;
-using ObvaVex.Commissioning.Mobile.Common;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 {
@@ -279,7 +278,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         if (!detectedValue.Value.Item2)
                             continue;
                         rescan = true;
-                        var values = detectedValue.Value.address?.Split('|')?.ToList();
+                        var values = detectedValue.Value.result?.Split('|')?.ToList();
                         if (values == null || values.Count < 6)
                             continue;
                         manual = new RedModel(values[0], null, values[1], values[2], values[3], values[4], values[5]);
@@ -304,7 +303,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                             List<string> btns = new List<string>() { ApplicaStrings.Ok };
                             if (PlatformService.IsVerboseDebugEnabled)
                                 btns.Add(ApplicaStrings.Details);
-                            if (DialogService.ShowMessage(new DialogMessageSettings(err.GetErrorMessage(), ApplicaStrings.Error, DialogMessageType.Error, DialogButton.Custom, default, btns.ToArray())) == DialogResult.Admin1)
+                            if (DialogService.ShowMessage(new DialogMessageSettings(err.GetErrorMessage(), ApplicaStrings.Error, DialogMessageType.Error, DialogButton.Custom, default, btns.ToArray())) == DialogResult.Custom01)
                                 DialogService.ShowMessage(new DialogMessageSettings(str, ApplicaStrings.Details, DialogMessageType.Information, DialogButton.OK));
                         }
                         catch (Exception)
@@ -396,7 +395,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                                 List<string> btns = new List<string>() { ApplicaStrings.Ok };
                                 if (PlatformService.IsVerboseDebugEnabled)
                                     btns.Add(ApplicaStrings.Details);
-                                if (DialogService.ShowMessage(new DialogMessageSettings(err.GetErrorMessage(), ApplicaStrings.Error, DialogMessageType.Error, DialogButton.Custom, default, btns.ToArray())) == DialogResult.Admin1)
+                                if (DialogService.ShowMessage(new DialogMessageSettings(err.GetErrorMessage(), ApplicaStrings.Error, DialogMessageType.Error, DialogButton.Custom, default, btns.ToArray())) == DialogResult.Custom01)
                                     DialogService.ShowMessage(new DialogMessageSettings(str, ApplicaStrings.Details, DialogMessageType.Information, DialogButton.OK));
                             }
                             catch (Exception)

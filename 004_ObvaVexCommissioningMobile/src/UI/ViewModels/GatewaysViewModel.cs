@@ -3,15 +3,12 @@ using ObvaVex.Commissioning.Mobile.Red;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
-using ObvaVex.Commissioning.Mobile.UI.Models;
 using ObvaVex.Commissioning.Mobile.Utils;
-using ObvaVex.Commissioning.Offline.Navigation;
 using ObvaVex.Commissioning.Resources;
 using ObvaVex.Components;
 using ObvaVex.Components.Commands;
 using ObvaVex.Components.Services;
 using ObvaVex.Components.ViewModels;
-using ObvaVex.Core;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
 using System;
@@ -343,7 +340,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 if(selectPlantResponse?.plant == null)
                 {
                     newPlant = true;
-                    plantDescription = await IoC.Instance.Resolve<IPopupService>().RequestInput(new DialogInputSettings(ApplicaStrings.PlantDescription, ApplicaStrings.NewPlant,validateFunction: ValidatePlantName));
+                    plantDescription = await IoC.Instance.Resolve<IPopupService>().RequestInput(new DialogInputSettings(ApplicaStrings.PlantDescription, ApplicaStrings.NewPlant,ValidatePlantName));
                     if (plantDescription == null)
                     {
                         firebase?.LogEvent(firebaseEvent);
@@ -420,7 +417,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                             buttons.Add(ApplicaStrings.Details);
                         }
 
-                        if (DialogService.ShowMessage(new DialogMessageSettings(error.GetErrorMessage(), ApplicaStrings.Error, DialogMessageType.Error, DialogButton.Custom01, null, buttons.ToArray())) == DialogResult.Custom01)
+                        if (DialogService.ShowMessage(new DialogMessageSettings(error.GetErrorMessage(), ApplicaStrings.Error, DialogMessageType.Error, DialogButton.Custom, null, buttons.ToArray())) == DialogResult.Custom01)
                         {
                             DialogService.ShowMessage(new DialogMessageSettings(json , ApplicaStrings.Details, DialogMessageType.Warning, DialogButton.OK));
                         }
@@ -489,7 +486,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                                         buttons.Add(ApplicaStrings.Details);
                                     }
 
-                                    if (await IoC.Instance.Resolve<IPopupService>().ShowMessage(new DialogMessageSettings(error.GetErrorMessage(), ApplicaStrings.Error, DialogMessageType.Error, DialogButton.Custom01, null, buttons.ToArray())) == DialogResult.Custom01)
+                                    if (await IoC.Instance.Resolve<IPopupService>().ShowMessage(new DialogMessageSettings(error.GetErrorMessage(), ApplicaStrings.Error, DialogMessageType.Error, DialogButton.Custom, null, buttons.ToArray())) == DialogResult.Custom01)
                                     {
                                         await IoC.Instance.Resolve<IPopupService>().ShowMessage(new DialogMessageSettings(json, ApplicaStrings.Details, DialogMessageType.Warning, DialogButton.OK));
                                     }

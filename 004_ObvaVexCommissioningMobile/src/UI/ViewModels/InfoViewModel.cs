@@ -8,28 +8,22 @@ using System.Timers;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.Commissioning.Mobile;
 using ObvaVex.Commissioning.Mobile.Services;
-using ObvaVex.Commissioning.Mobile.Services.DataModel;
 using System.Globalization;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
-using ObvaVex.Commissioning.Mobile.UI.Views;
 using Xamarin.Forms;
-using ObvaVex.Documenting;
 using ObvaVex.Modbus;
 using ObvaVex.Targeting;
 using ObvaVex.Communication;
 using ObvaVex.Components.Services;
 using ObvaVex.Components.Resources;
 using ObvaVex.Commissioning.Mobile.Resources;
-using ObvaVex.Commissioning.Communication.Contracts;
 using ObvaVex.IoC;
 using ObvaVex.Mobile.Contracts;
-using ObvaVex.Commissioning.Mobile.Services.DataModel.Manifest;
 using ObvaVex.Utils;
 using ObvaVex.Components.Commands;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Commissioning.Services.Contracts;
 using ObvaVex.Commissioning.Utils;
-using ObvaVex.Commissioning.Mobile.ViewModels.Dialogs;
 using ObvaVex.Components.ViewModels;
 using ObvaVex.Commissioning.Resources;
 
@@ -161,7 +155,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 {
                     if (!string.IsNullOrWhiteSpace(Title.Invoke()) && !string.IsNullOrWhiteSpace(Description.Invoke()))
                     {
-                        AddApplicationInfo(Title.Invoke(), string.Empty, () => TaskUtils.DoAction(() => IoC.Instance.Resolve<IPopupService>().ShowMessage(new DialogMessageSettings(Description.Invoke(), Title.Invoke(), DialogMessageType.Information, DialogButton.Ok))), SelectedChangeAction, null, false, true);
+                        AddApplicationInfo(Title.Invoke(), string.Empty, () => TaskUtils.DoAction(() => IoC.Instance.Resolve<IPopupService>().ShowMessage(new DialogMessageSettings(Description.Invoke(), Title.Invoke(), DialogMessageType.Information, DialogButton.OK))), SelectedChangeAction, null, false, true);
                     }
                 }
             }
@@ -220,7 +214,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 var deviceName = MobileWorkspace.Current.MenuTitle != null && !string.IsNullOrWhiteSpace(MobileWorkspace.Current.MenuTitle.Invoke()) ? MobileWorkspace.Current.MenuTitle.Invoke() : ApplicaStrings.NamelessDevice;
                 var oemCode = MobileWorkspace.Current.TargetOemInfo.OV_OemID.IsValid() ? MobileWorkspace.Current.TargetOemInfo.OV_MachineCode : MobileWorkspace.Current.TargetOemInfo.MachineCode;
                 var projectVersion = MobileWorkspace.Current.Workspace.Info?.Version;
-                switch (result?.exportType)
+                switch (result?.Item2)
                 {
                     case ExportType.SendEmail:
                         var mailSubject = $"{ApplicaStrings.DataExportMailSubject} {deviceName} [{oemCode} v{projectVersion}]";
@@ -263,7 +257,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 }
                 else
                 {
-                    DialogService.ShowMessage(new DialogMessageSettings(CommissioningStrings.PleaseCheckYourInternetConnection, DialogMessageType.Information, DialogButton.Ok));
+                    DialogService.ShowMessage(new DialogMessageSettings(CommissioningStrings.PleaseCheckYourInternetConnection, DialogMessageType.Information, DialogButton.OK));
                 }
             });
             isAlreadyExporting = false;

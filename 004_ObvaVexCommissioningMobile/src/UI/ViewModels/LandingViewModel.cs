@@ -58,7 +58,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         public void MobileWorkspace_LoadCompleted(object sender, EventArgs e)
         {
             MobileWorkspace.Current.LoadCompleted -= MobileWorkspace_LoadCompleted;
-            RegistryService.TryGetValue("AutoConnectType", out ConnectionType connType, ConnectionType.NULL);
+            RegistryService.TryGetValue("AutoConnectType", out ConnectionType connType, ConnectionType.NONE);
 
             switch (connType)
             {
@@ -138,7 +138,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         RegistryService.TryGetValue(RegistryKeys.GetProductKey(@"NewsFeed", @"NotificationKeyMarketing"), out marketingValue, false);
 
                     foreach (var item in (newsFeed?.Items ?? new NewsItem[0]).Union(broadcastNewsFeed?.Items ?? new NewsItem[0])
-                        .Where(item => item.PubDate > lastFeedNotificationDate && item.PubDate >= DateAndTime.ToSeconds(DateTime.UtcNow.AddDays(-7)) && (
+                        .Where(item => item.PubDate > lastFeedNotificationDate && item.PubDate >= (ulong)DateAndTime.ToSeconds(DateTime.UtcNow.AddDays(-7)) && (
                         (item.Category == "Apps" && appsValue) ||
                         (item.Category == "Maintenance" && maintenanceValue) ||
                         (item.Category == "Products" && marketingValue) ||
@@ -190,7 +190,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
             RegistryService.TrySetValue("CheckAppVersion", DateTime.Now);
             RegistryService.TryGetValue("AutoConnectStatus", out bool autoconnect, false);
-            RegistryService.TryGetValue("AutoConnectType", out ConnectionType autoconnectConnection, ConnectionType.NULL);
+            RegistryService.TryGetValue("AutoConnectType", out ConnectionType autoconnectConnection, ConnectionType.NONE);
             RegistryService.TryGetValue("AutoConnectDevice", out string savedAddress, null);
             var firebaseAnalyticsService = IoC.Instance.Resolve<IFirebaseAnalyticsService>();
 
@@ -218,7 +218,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 ForceAppUpdateViewModel.Appear();
             }
             // Device cloud storico ha savedadress vuoto
-            else if (autoconnect && autoconnectConnection != ConnectionType.NULL
+            else if (autoconnect && autoconnectConnection != ConnectionType.NONE
                 && (!string.IsNullOrWhiteSpace(savedAddress) || autoconnectConnection == ConnectionType.SERIAL))
             {
                 OnAutoconnect?.Invoke();

@@ -1,4 +1,12 @@
 #pragma warning disable CA1724 // Type names should not match namespaces
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ObvaVex.Commissioning.Mobile.Services;
+using ObvaVex.Commissioning.Mobile.Services.Contracts;
+using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
+using ObvaVex.Targeting;
+using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels;
 
@@ -63,7 +71,7 @@ public partial class LogManagementViewModel : BaseMobileNavigableViewModel
                 result[i].Source = GenerateSerie(result[i].Name, new() { vars?.ElementAt(i).Key?.Replace("." + vars?.ElementAt(i).Value, string.Empty) }, autoSample?.ContainsKey(vars?.ElementAt(i).Key!) == true);
                 result[i].Color = colors?.ContainsKey(vars?.ElementAt(i).Key!) == true ? colors[vars?.ElementAt(i).Key!] : DefaultColors[i];
                 result[i].Uom = parameter?.UoMSymbol;
-                result[i].Curve = parameter?.ReadOnly == false || parameter?.DataKind.MatchWith(DataKind.Boolean) == true ? "StepAfter" : "Linear";
+                result[i].Curve = parameter?.ReadOnly == false || parameter?.DataKind.MatchWith(DataKind.BOOL) == true ? "StepAfter" : "Linear";
 
                 if (IsPeriodicalSelected)
                 {
@@ -131,7 +139,7 @@ public partial class LogManagementViewModel : BaseMobileNavigableViewModel
                 if (maxs?.Count > i &&
                     string.IsNullOrWhiteSpace(DataTypeConverter.TryParseValue(maxs!.TryGetValue(vars?.ElementAt(i).Key!, out string? maxValue) ? maxValue : null, paramAux?.DataKind ?? DataKind.None, out ValueUnion vmaxaux)))
                 {
-                    vmax = BaseDataPresentationItem.GetConvertedDoubleValue(vmaxaux, paramAux?.DataKind ?? DataKind.None, paramAux?.UoM, paramAux?.ISAI_UoM);
+                    vmax = BaseDataPresentationItem.GetConvertedDoubleValue(vmaxaux, paramAux?.DataKind ?? DataKind.None, UnitOfMeasure.Parse(paramAux?.UoM), (Pribero.Compiler.DataModel.ISAI_VarUoMT?)paramAux?.ISAI_UoM);
                 }
                 else
                 {
@@ -142,7 +150,7 @@ public partial class LogManagementViewModel : BaseMobileNavigableViewModel
                 if (mins?.Count > i &&
                     string.IsNullOrWhiteSpace(DataTypeConverter.TryParseValue(mins!.TryGetValue(vars?.ElementAt(i).Key!, out string? minValue) ? minValue : null, paramAux?.DataKind ?? DataKind.None, out ValueUnion vminaux)))
                 {
-                    vmin = BaseDataPresentationItem.GetConvertedDoubleValue(vminaux, paramAux?.DataKind ?? DataKind.None, paramAux?.UoM, paramAux?.ISAI_UoM);
+                    vmin = BaseDataPresentationItem.GetConvertedDoubleValue(vminaux, paramAux?.DataKind ?? DataKind.None, UnitOfMeasure.Parse(paramAux?.UoM), (Pribero.Compiler.DataModel.ISAI_VarUoMT?)paramAux?.ISAI_UoM);
                 }
                 else
                 {

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
-using ObvaVex.Commissioning.ModelViews;
-using ObvaVex.Commissioning.ModelViews.Contracts;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
-using Xamarin.CommunityToolkit.ObjectModel;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 {
@@ -60,8 +57,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         series[i].Label = series[i].Name;
 
         var key = refs?.ElementAtOrDefault(i).Key;
-        var minColumn = normalSource?.FirstOrDefault(p => p?.Name?.Equals(maxs?.ContainsKey(key) == true ? maxs[key] : string.Empty))?.Source;
-        var maxColumn = normalSource?.FirstOrDefault(p => p?.Name?.Equals(mins?.ContainsKey(key) == true ? mins[key] : string.Empty))?.Source;
+        var minColumn = normalSource?.FirstOrDefault(p => p?.Name?.Equals(maxs?.ContainsKey(key) == true ? maxs[key] : string.Empty) == true)?.Source;
+        var maxColumn = normalSource?.FirstOrDefault(p => p?.Name?.Equals(mins?.ContainsKey(key) == true ? mins[key] : string.Empty) == true)?.Source;
 
         series[i].Source0 = minColumn ?? GenerateSerie(maxs?.ContainsKey(key) == true ? maxs[key] : string.Empty, logNames ?? new List<string>());
         series[i].Source1 = maxColumn ?? GenerateSerie(mins?.ContainsKey(key) == true ? mins[key] : string.Empty, logNames ?? new List<string>());
@@ -108,7 +105,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         }
 
         series[i].Color = colors?.ContainsKey(refs?.ElementAt(i).Key) == true ? colors[refs.ElementAt(i).Key] : DefaultColors[i];
-        series[i].Uom = param?.MeasureUnit?.Name ?? string.Empty;
+        series[i].Uom = param?.UoMSymbol ?? string.Empty;
         series[i].Curve = "StepAfter";
         series[i].Max = normalColumn?.Max;
         series[i].Min = normalColumn?.Min;

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using ObvaVex.Commissioning.Mobile.ViewModels.Services;
 using System.Linq;
 using System.Reactive;
-using ObvaVex.Commissioning.Mobile.Services.Workspaces;
 using ObvaVex.Commissioning.Mobile.Services;
-using ObvaVex.Commissioning.Services.Parameterization;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using CsvHelper;

@@ -2,23 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GalaSoft.MvvmLight.Command;
-using ObvaVex.AnalyzerLibrary;
-using ObvaVex.AnalyzerLibrary.Interpreters;
-using ObvaVex.AnalyzerLibrary.Interpreters.Node;
-using ObvaVex.AnalyzerLibrary.Util;
 using ObvaVex.Commissioning.BusinessModels;
-using ObvaVex.Commissioning.Controller;
-using ObvaVex.Commissioning.DataAccessLayer.Responses.Results.Data;
-using ObvaVex.Commissioning.Mobile.Data;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.Commissioning.Resources;
 using ObvaVex.Components.Services;
-using ObvaVex.Core.Controller;
 using ObvaVex.Mobile;
 using ObvaVex.Targeting;
+using Pribero.Compiler.DataModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -36,11 +29,11 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     var param = MobileWorkspace.Current?.ActiveProfile?.Parameters?.FirstOrDefault(p => p.Name?.Equals(name) == true);
                     var values = param?.Watch?.Values?
                         .Where(item => item.Time > DateTime.Now.AddHours(-1))
-                        .Select(item => (BaseDataPresentationItem)new WatchValuePresentationItem(item.Time, item.Value, param?.DataKind ?? default(DataKind), param?.UoM, param?.ISAI_UoM))?.ToList() ?? new List<BaseDataPresentationItem>();
+                        .Select(item => (BaseDataPresentationItem)new WatchValuePresentationItem(item.Time, item.Value, param?.DataKind ?? default(DataKind), UnitOfMeasure.Parse(param?.UoM), (ISAI_VarUoMT?)param?.ISAI_UoM))?.ToList() ?? new List<BaseDataPresentationItem>();
 
-                    values?.Insert(0, new WatchValuePresentationItem(DateTime.Now.AddHours(-1), param?.Watch?.Values?.Where(item => item.Time <= DateTime.Now.AddHours(-1))?.LastOrDefault()?.Value, param?.DataKind ?? default(DataKind), param?.UoM, param?.ISAI_UoM));
-                    values?.Add(new WatchValuePresentationItem(DateTime.Now, param?.ValueUnion, param?.DataKind ?? default(DataKind), param?.UoM, param?.ISAI_UoM));
-                    values?.Add(new WatchValuePresentationItem(DateTime.Now.AddSeconds(30), null, param?.DataKind ?? default(DataKind), param?.UoM, param?.ISAI_UoM));
+                    values?.Insert(0, new WatchValuePresentationItem(DateTime.Now.AddHours(-1), param?.Watch?.Values?.Where(item => item.Time <= DateTime.Now.AddHours(-1))?.LastOrDefault()?.Value, param?.DataKind ?? default(DataKind), UnitOfMeasure.Parse(param?.UoM), (ISAI_VarUoMT?)param?.ISAI_UoM));
+                    values?.Add(new WatchValuePresentationItem(DateTime.Now, param?.ValueUnion, param?.DataKind ?? default(DataKind), UnitOfMeasure.Parse(param?.UoM), (ISAI_VarUoMT?)param?.ISAI_UoM));
+                    values?.Add(new WatchValuePresentationItem(DateTime.Now.AddSeconds(30), null, param?.DataKind ?? default(DataKind), UnitOfMeasure.Parse(param?.UoM), (ISAI_VarUoMT?)param?.ISAI_UoM));
 
                     return values;
                 }
@@ -107,7 +100,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 .Where(p => SelectedDataFilter.DataAssociation.SelectMany(a => a.Vars).Any(item => item.Value == p.Name))
                 .Where(p => p.Watch != null && p.Watch.Values != null && p.Watch.Values.Count > 0)
                 .Take(7)
-                .SelectMany(p => p.Watch.Values.GroupBy(val => val.Time.ToSeconds()).Select(item => item.Last()).Select(v => new LogItem(v.Time, v.Value, p.DataKind, p.UoM, p.ISAI_UoM)
+                .SelectMany(p => p.Watch.Values.GroupBy(val => DateAndTime.ToSeconds(val.Time)).Select(item => item.Last()).Select(v => new LogItem(v.Time, v.Value, p.DataKind, UnitOfMeasure.Parse(p.UoM), (ISAI_VarUoMT?)p.ISAI_UoM)
                 {
                     LogName = CommissioningStrings.Parameters,
                     VarName = p.Name

@@ -1,19 +1,13 @@
 using File2CFHelper;
 using GalaSoft.MvvmLight.Command;
-using ObvaVex.Commissioning.DataModel;
-using ObvaVex.Commissioning.Domain;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
-using ObvaVex.Commissioning.Mobile.UI.ViewModels.LiveFeatures;
 using ObvaVex.Commissioning.Mobile.Utils;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
 using ObvaVex.Commissioning.Utils;
-using ObvaVex.Commissioning.Utils.Contracts;
 using ObvaVex.Components.Services;
-using ObvaVex.Components.ViewModels.ListItems;
-using ObvaVex.Core;
 using ObvaVex.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -42,7 +36,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             {
                 IEnumerable<string> attachments = null;
                 ExportType exportType = ExportType.SendEmail;
-                await this.LoadingService.ExecuteOperationAsync(new LoadingOperation(RendarelStrings.PleaseWait, RendarelStrings.Loading), async () =>
+                await this.LoadingService.ExecuteOperationAsync(new LoadingOperation(ApplicaStrings.PleaseWait, ApplicaStrings.Loading), async () =>
                 {
                     IEnumerable<LogItem> samples = SelectedPage == VisualizationType.LIVE ? GetParametersHistory() : LogsForCurrentFilter;
                     (string FileName, ExportType ExportType, (DateTime Start, DateTime End)? Period)? result = await IoC.Instance.Resolve<IPopupService>().ShowExport(new ExportRequest()
@@ -60,7 +54,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     exportType = result.Value.ExportType;
 
                     string deviceName = !string.IsNullOrEmpty(MobileWorkspace.Current.BleDeviceName) ? MobileWorkspace.Current.BleDeviceName : "no_name";
-                    string dateTime = RendareltionUtils.RemoveInvalidCharacters(DateTime.Now.ToString(DateUtils.DateTimeFormat)).Replace(":", ".");
+                    string dateTime = ApplicationUtils.RemoveInvalidCharacters(DateTime.Now.ToString(DateUtils.DateTimeFormat)).Replace(":", ".");
 
                     RegistryService.TryGetValue<string>("LogMgmtExtension", out string extension, "xlsx");
                     string filePath = Path.Combine(CommissioningConstants.DatabasesDir, $"{(!string.IsNullOrWhiteSpace(result.Value.FileName) ? result.Value.FileName : deviceName + "_" + MobileWorkspace.Current.TargetOemInfo.OV_MachineCode + "_" + MobileWorkspace.Current.Workspace.Info.Version)}_logs_{dateTime}.{extension}");
@@ -87,12 +81,12 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 {
                     case ExportType.SendEmail:
                         // Get title for mail subject:
-                        string deviceName = (MobileWorkspace.Current.MenuTitle != null && !string.IsNullOrWhiteSpace(MobileWorkspace.Current.MenuTitle.Invoke())) ? MobileWorkspace.Current.MenuTitle.Invoke() : RendarelStrings.NamelessDevice;
+                        string deviceName = (MobileWorkspace.Current.MenuTitle != null && !string.IsNullOrWhiteSpace(MobileWorkspace.Current.MenuTitle.Invoke())) ? MobileWorkspace.Current.MenuTitle.Invoke() : ApplicaStrings.NamelessDevice;
                         var oemId = MobileWorkspace.Current.TargetOemInfo.OV_OemID.IsValid() ? MobileWorkspace.Current.TargetOemInfo.OV_MachineCode : MobileWorkspace.Current.TargetOemInfo.MachineCode;
                         var workspaceVersion = MobileWorkspace.Current.Workspace.Info?.Version;
-                        string mailSubject = RendarelStrings.DataExportMailSubject + " " + deviceName + " [" + oemId + " v" + workspaceVersion + "]";
+                        string mailSubject = ApplicaStrings.DataExportMailSubject + " " + deviceName + " [" + oemId + " v" + workspaceVersion + "]";
                         var defaultEmails = LogSettingsViewModel.GetDefaultMails();
-                        MobileWorkspace.Current.SendAttachmentsViaMail(mailSubject, attachments, null, attachTraces: false, defaultToEmails: defaultEmails?.Split(new[] { ',' }));
+                        MobileWorkspace.Current.SendAttachmentsViaMail(mailSubject, attachments, null, bodyIsHtml: false, to: defaultEmails?.Split(new[] { ',' }));
                         break;
 
                     case ExportType.ShareWith:
@@ -126,13 +120,13 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 editLogFilterViewModel.LogsForCurrentDevice = LogsForCurrentDevice;
                 editLogFilterViewModel.OnSave = () =>
                 {
-                    LoadingOperation loadingOperation = new LoadingOperation(RendarelStrings.PleaseWait, RendarelStrings.Loading);
+                    LoadingOperation loadingOperation = new LoadingOperation(ApplicaStrings.PleaseWait, ApplicaStrings.Loading);
                     LoadingService.ExecuteOperationAsync(loadingOperation, () =>
                     {
                         SkipRefresh = false;
                         RefreshLiveScript = false;
                         InitializeData(loadingOperation);
-                        IoC.Instance.Resolve<IDialogService>().ShowMessageAsync(new DialogMessageSettings(RendarelStrings.Saved, DialogMessageType.Information, DialogButton.Ok), 2000);
+                        IoC.Instance.Resolve<IDialogService>().ShowMessageAsync(new DialogMessageSettings(ApplicaStrings.Saved, DialogMessageType.Information, DialogButton.OK), 2000);
                     });
                 };
 
@@ -145,14 +139,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         {
             TaskUtils.DoAction(() =>
             {
-                if (IoC.Instance.Resolve<IDialogService>().ShowMessage(new DialogMessageSettings(RendarelStrings.LogFeatureRestoreFiltersDefaultsDescription, RendarelStrings.AreYouSure, type: DialogMessageType.Information, buttons: DialogButton.OkCancel)) != DialogResult.Ok)
+                if (IoC.Instance.Resolve<IDialogService>().ShowMessage(new DialogMessageSettings(ApplicaStrings.LogFeatureRestoreFiltersDefaultsDescription, ApplicaStrings.AreYouSure, type: DialogMessageType.Information, buttons: DialogButton.OkCancel)) != DialogResult.Ok)
                 {
                     return;
                 }
 
                 List<string> deletedFilters = IniFilters.Where(f => f.IsCustom && f.VisualizationType == SelectedPage).Select(f => f.FilterKey).ToList();
                 MobileWorkspace.Current.ResetLogPresets(deletedFilters);
-                IoC.Instance.Resolve<IDialogService>().ShowMessageAsync(new DialogMessageSettings(string.Format(RendarelStrings.LogFeatureNPresetRestored, deletedFilters.Count), DialogMessageType.Information, DialogButton.Ok), 2000);
+                IoC.Instance.Resolve<IDialogService>().ShowMessageAsync(new DialogMessageSettings(string.Format(ApplicaStrings.LogFeatureNPresetRestored, deletedFilters.Count), DialogMessageType.Information, DialogButton.OK), 2000);
                 SkipRefresh = false;
                 RefreshLiveScript = false;
                 InitializeData(null);
@@ -182,8 +176,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 if (fval != null)
                 {
                     RegistryService.TrySetValue("GraphsLimitsType", fval.Type);
-                    RegistryService.TrySetValue("GraphsLimitsMin", fval.Extents?.min);
-                    RegistryService.TrySetValue("GraphsLimitsMax", fval.Extents?.max);
+                    RegistryService.TrySetValue("GraphsLimitsMin", fval.Extents?.minimum);
+                    RegistryService.TrySetValue("GraphsLimitsMax", fval.Extents?.maximum);
                     SkipRefresh = false;
                     RefreshLiveScript = false;
                     this.InitializeData(null);
@@ -196,7 +190,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             Task.Run(() =>
             {
                 var settingsPage = IoC.Instance.Resolve<LogSettingsViewModel>();
-                settingsPage.PageTitle = RendarelStrings.LogFeatureManagement;
+                settingsPage.PageTitle = ApplicaStrings.LogFeatureManagement;
                 settingsPage.Appear();
             });
         }
@@ -205,7 +199,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         {
             TaskUtils.DoAction(() =>
             {
-                string[] selectedSources = IoC.Instance.Resolve<IDialogService>().SelectInput(new DialogInputSettings<string>(displayName: RendarelStrings.View, from: TimeWindows));
+                string[] selectedSources = IoC.Instance.Resolve<IDialogService>().SelectInput(new DialogInputSettings<string>(message: null, title: ApplicaStrings.View, values: TimeWindows));
                 if (selectedSources != null)
                 {
                     SelectedTimeWindows = selectedSources[0];
@@ -217,7 +211,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         {
             TaskUtils.DoAction(() =>
             {
-                string[] selected = DialogService.SelectInput(new DialogInputSettings<string>(title: RendarelStrings.PresetPickerTitle, from: VisualizationDataFilters));
+                string[] selected = DialogService.SelectInput(new DialogInputSettings<string>(message: null, title: ApplicaStrings.PresetPickerTitle, values: VisualizationDataFilters));
                 if (selected == null || selected.FirstOrDefault() == null)
                 {
                     return;

@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight.Command;
 using ObvaVex.Commissioning.BusinessModels;
-using ObvaVex.Commissioning.LogFile;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.Commissioning.Resources;
 using ObvaVex.Commissioning.Utils;
@@ -20,22 +19,16 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using LanguageConstants = ObvaVex.Commissioning.Constants.LanguageConstants;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Targeting.BusinessModels;
 using System.Runtime.CompilerServices;
-using ObvaVex.Components.UI.Controls;
 using ObvaVex.Components.Resources;
 using Newtonsoft.Json;
-using ObvaVex.Components.UI.Views;
-using Xamarin.CommunityToolkit.Extensions;
-using Acr.Settings;
 using Xamarin.Forms;
 using ObvaVex.Communication;
 using System.Security.Cryptography.X509Certificates;
 using System.Linq.Dynamic.Core.Parser;
 using System.Linq.Dynamic.Core;
-using static ObvaVex.Commissioning.Mobile.Services.LogsHandling;
 using System.Collections.Concurrent;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels

@@ -12,13 +12,11 @@ using ObvaVex.Commissioning.Services.Contracts;
 using ObvaVex.Communication;
 using ObvaVex.Components.Commands;
 using ObvaVex.Components.Services;
-using ObvaVex.Core;
-using ObvaVex.Helpers;
 using ObvaVex.Modbus;
 using Newtonsoft.Json;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 {
@@ -125,8 +123,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 SetProperty(ref isGraphTabSupported, value);
                 OnPropertyChanged("IsGraphTabSupported");
             }
-            get => isGraphTabSupported && (MobileWorkspace.Current.ConnectionType == ConnectionType.IPv4 ||
-            MobileWorkspace.Current.ConnectionType == ConnectionType.BLE);
+            get => isGraphTabSupported && (MobileWorkspace.Current.ConnectionType == ConnectionType.WIFI ||
+            MobileWorkspace.Current.ConnectionType == ConnectionType.BLUETOOTH);
         }
 
         public bool IsEventTabSupported
@@ -136,8 +134,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 SetProperty(ref isEventTabSupported, value);
                 OnPropertyChanged("IsEventTabSupported");
             }
-            get => isEventTabSupported && (MobileWorkspace.Current.ConnectionType == ConnectionType.IPv4 ||
-    MobileWorkspace.Current.ConnectionType == ConnectionType.BLE);
+            get => isEventTabSupported && (MobileWorkspace.Current.ConnectionType == ConnectionType.WIFI ||
+    MobileWorkspace.Current.ConnectionType == ConnectionType.BLUETOOTH);
         }
 
         public string ExportLogsToolbarItemText => SelectedPage == VisualizationType.GRAPH ? ApplicaStrings.LogFeatureExportPeriodicalLogs ?? "" :

@@ -182,7 +182,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
         private void ExecuteRequestMail(LogAdapter logAdapter)
         {
-            string set_mailInput = DialogService.RequestInput(new DialogInputSettings(ApplicaStrings.LogFeatureDefaultReceiverMailMessage, ApplicaStrings.LogFeatureDefaultReceiverMail, placeholder: "john.doe@email.com") { DefaultValue = logAdapter.Value });
+            string set_mailInput = DialogService.RequestInput(new DialogInputSettings(ApplicaStrings.LogFeatureDefaultReceiverMailMessage, ApplicaStrings.LogFeatureDefaultReceiverMail, placeHolder: "john.doe@email.com") { DefaultValue = logAdapter.Value });
             if (set_mailInput == null) //aborted
             {
                 return;
@@ -207,13 +207,13 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             logAdapter.Value = GetDefaultMails();
             if (wrongMail)
             {
-                IoC.Instance.Resolve<IDialogService>().ShowMessageAsync(new DialogMessageSettings(ApplicaStrings.LogFeatureMailNotValid, DialogMessageType.WARNING), timeMiliSec: 2000); //Do fire and forget
+                IoC.Instance.Resolve<IDialogService>().ShowMessageAsync(new DialogMessageSettings(ApplicaStrings.LogFeatureMailNotValid, DialogMessageType.Warning), timeoutMillis: 2000); //Do fire and forget
             }
         }
 
         private void ExecuteRequestDefaultFileName(LogAdapter logAdapter)
         {
-            string set_nameInput = DialogService.RequestInput(new DialogInputSettings(ApplicaStrings.LogFeatureDefaultFileName, null, placeholder: string.Empty));
+            string set_nameInput = DialogService.RequestInput(new DialogInputSettings(ApplicaStrings.LogFeatureDefaultFileName, null, placeHolder: string.Empty));
             if (set_nameInput == null) //aborted
             {
                 return;
@@ -252,7 +252,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         {
             TaskUtils.DoAction(() =>
             {
-                if (IoC.Instance.Resolve<IDialogService>().ShowMessage(new DialogMessageSettings(ApplicaStrings.LogFeatureRestoreFiltersDefaultsDescription + " " + ApplicaStrings.AreYouSure, ApplicaStrings.LogFeatureRestoreFiltersDefaults, type: DialogMessageType.WARNING, buttons: DialogButton.YESNO)) != DialogResult.YES)
+                if (IoC.Instance.Resolve<IDialogService>().ShowMessage(new DialogMessageSettings(ApplicaStrings.LogFeatureRestoreFiltersDefaultsDescription + " " + ApplicaStrings.AreYouSure, ApplicaStrings.LogFeatureRestoreFiltersDefaults, type: DialogMessageType.Warning, buttons: DialogButton.YesNo)) != DialogResult.Yes)
                 {
                     return;
                 }

@@ -3,7 +3,6 @@ using System.Linq;
 using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
-using ObvaVex.Mobile.Core.Extensions;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 {

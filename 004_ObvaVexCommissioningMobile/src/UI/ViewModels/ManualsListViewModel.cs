@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Essentials;
-using ObvaVex.Commissioning.Ble;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 {
@@ -41,7 +40,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     set_webView.UpdateDomain(MobileWorkspace.Current.Paths.DocumentsFolder); //Allow path changes
                     set_webView.Appear();
                     break;
-                case Manual.ManualType.URL: //show website using the embedded programs
+                case Manual.ManualType.LINK: //show website using the embedded programs
                     string url = System.IO.File.ReadAllText(manualAdapter.Manual.Path);
                     if (!url.StartsWith("http"))
                     {
@@ -60,7 +59,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     }
                     else
                     {
-                        _ = IoC.Instance.Resolve<IPopupService>().ShowMessage(new DialogMessageSettings(ApplicaStrings.InvalidUrl, DialogMessageType.WARNING)); //Do fire and forget
+                        _ = IoC.Instance.Resolve<IPopupService>().ShowMessage(new DialogMessageSettings(ApplicaStrings.InvalidUrl, DialogMessageType.Warning)); //Do fire and forget
                     }
                     break;
             }
@@ -135,7 +134,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         public class ManualAdapter
         {
             public Manual Manual { get; }
-            public bool IsFolder => Manual.Type == Manual.ManualType.FOLDER;
+            public bool IsFolder => Manual.Type == Manual.ManualType.NONE;
             public bool IsBackFolder => Manual.IsBackFolder;
             public string Path { get; }
             public string Name

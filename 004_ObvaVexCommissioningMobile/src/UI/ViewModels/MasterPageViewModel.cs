@@ -279,7 +279,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 		{
 			var vm = IoC.Instance.Resolve<BaseMobileNavigableViewModel>(GetHomeViewModelType());
             if (GetHomeViewModelType().Equals(typeof(WizardViewModel)))
-			    (vm as WizardViewModel)?.LoadPage(null);
+			    (vm as WizardViewModel)?.LoadPage((WizardPage)null);
 			vm.ShowInChildPage = false;
 			return vm;
 		};
@@ -370,7 +370,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
 			if (MobileWorkspace.Current.DataLoaded)
 			{
-                if (MobileWorkspace.Current.ConnectionType == ConnectionType.BlueToothLE || MobileWorkspace.Current.ConnectionType == ConnectionType.Serial)
+                if (MobileWorkspace.Current.ConnectionType == ConnectionType.BLUETOOTH || MobileWorkspace.Current.ConnectionType == ConnectionType.SERIAL)
                 {
                     items.Add(ChangeDevicePageItem);
                 }

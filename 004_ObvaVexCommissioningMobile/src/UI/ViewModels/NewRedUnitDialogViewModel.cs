@@ -222,7 +222,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
         public bool IsNegativeButtonVisible => !string.IsNullOrWhiteSpace(NegativeButtonText);
 
-        public (RedModel model, string address, bool fieldEditable)? Result { get; set; }
+        public (RedModel model, string description, bool rescan)? Result { get; set; }
 
         #endregion
 

@@ -5,8 +5,6 @@ using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Components.Services;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
-using ObvaVex.Commissioning.Attributes;
-using ObvaVex.Commissioning.Interfaces;
 using ObvaVex.Commissioning.Utils;
 using ObvaVex.Targeting;
 
@@ -48,7 +46,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
         public string Date
         {
-            get { return Targeting.DateAndTime.Parse(Item.PubDate).ToString(DateUtils.DateFormat); }
+            get { return Targeting.DateAndTime.Parse(Item.PubDate.ToString()).ToString(DateUtils.DateFormat); }
         }
 
         public string ActionTitle

@@ -1,17 +1,13 @@
-using ObvaVex.Commissioning.Entities;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
-using ObvaVex.Commissioning.Mobile.Views.Templates;
 using ObvaVex.Commissioning.Utils;
 using ObvaVex.Components.Entities;
 using ObvaVex.Components.Services;
 using ObvaVex.Components.ViewModels;
-using ObvaVex.Core.Native;
 using ObvaVex.CloudServices;
 using ObvaVex.CloudServices.Extensions.Contracts;
-using ObvaVex.Models;
 using ObvaVex.Targeting;
 using System;
 using System.Collections.Generic;
@@ -78,14 +74,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 OnPropertyChanged(nameof(FilteredNews));
                 OnPropertyChanged(nameof(Categories));
             });
-            RegistryService.TryGetValue("NewsFeedLastReadDate", out ulong lastReadDate, 0);
+            RegistryService.TryGetValue<ulong>("NewsFeedLastReadDate", out ulong lastReadDate, 0);
             var lastDate = newsFeed?.Items?.MaxByOrDefault(i => i.PubDate)?.PubDate;
             if (lastDate != null)
             {
                 if (lastReadDate < lastDate)
                     RegistryService.TrySetValue("NewsFeedLastReadDate", lastDate);
             }
-            RegistryService.TryGetValue("NewsFeedBroadcastLastReadDate", out ulong broadcastLastReadDate, 0);
+            RegistryService.TryGetValue<ulong>("NewsFeedBroadcastLastReadDate", out ulong broadcastLastReadDate, 0);
             var broadcastLastDate = broadcastNewsFeed?.Items?.MaxByOrDefault(i => i.PubDate)?.PubDate;
             if (broadcastLastDate != null)
             {
@@ -136,7 +132,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
             public string Image => Item.Image;
             
-            public string Date => Targeting.DateAndTime.Parse(Item.PubDate).ToString(DateUtils.DateFormat);
+            public string Date => Targeting.DateAndTime.Parse(Item.PubDate.ToString()).ToString(DateUtils.DateFormat);
 
             public bool IsNew
             {
@@ -251,7 +247,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         .ToArray();
                     var now = Targeting.DateAndTime.ToSeconds(DateTime.UtcNow);
                     feed.Items = feed.Items?.Where(item =>
-                        (item.Category != CATEGORY_PRODUCTS || item.Projects.Any(p => products.Contains(p.ToLower()))) && (!item.EndDate.HasValue || item.EndDate > now))
+                        (item.Category != CATEGORY_PRODUCTS || item.Projects.Any(p => products.Contains(p.ToLower()))) && (!item.EndDate.HasValue || item.EndDate > (ulong)now))
                         .ToArray();
                     return feed;
                 }

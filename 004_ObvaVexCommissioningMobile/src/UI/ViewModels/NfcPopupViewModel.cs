@@ -78,7 +78,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         private void NFCManager_NfcReadNeededBeforeWrite(object sender, EventArgs e)
         {
             var alertResult = DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.DataHasChanged + ApplicaStrings.ANewReadIsRquired, ApplicaStrings.Error, DialogMessageType.Warning, DialogButton.OK));
-            if (alertResult == DialogResult.OK)
+            if (alertResult == DialogResult.Ok)
             {
                 ExecuteOnCancel();
                 var vm = IoC.Instance.Resolve<NfcPopupViewModel>();

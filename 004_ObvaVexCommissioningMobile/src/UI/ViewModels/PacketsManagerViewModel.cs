@@ -60,7 +60,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         {
             _ = Task.Run(async () =>
             {
-                var operation = new LoadingOperation(ApplicaStrings.PleaseWait, ApplicaStrings.Updating, min: 0, current: -1);
+                var operation = new LoadingOperation(ApplicaStrings.PleaseWait, ApplicaStrings.Updating, completed: 0, total: -1);
                 await LoadingService.ExecuteOperationAsync(operation, async () =>
                 {
                     await InitList();
@@ -202,14 +202,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     return;
                 }
 
-                var options = qrScanned.HasValue ? qrScanned.Value.Text?.Split(new[] { "|" }, StringSplitOptions.None) : null;
+                var options = qrScanned.HasValue ? qrScanned.Value.result?.Split(new[] { "|" }, StringSplitOptions.None) : null;
                 if (options == null || options.Length < 4)
                 {
                     DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.InvalidQR, ApplicaStrings.Error, DialogMessageType.Warning, DialogButton.OK));
                     return;
                 }
 
-                var operation = new LoadingOperation(ApplicaStrings.PleaseWait, Components.Resources.ComponentsStrings.Download, min: 0, current: -1);
+                var operation = new LoadingOperation(ApplicaStrings.PleaseWait, Components.Resources.ComponentsStrings.Download, completed: 0, total: -1);
                 await LoadingService.ExecuteOperationAsync(operation, async () =>
                 {
                     var platformService = IoC.Instance.Resolve<IPlatformService>();
@@ -327,7 +327,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             var platformService = IoC.Instance.Resolve<IPlatformService>();
 
             IoC.Instance.Resolve<IFirebaseAnalyticsService>()?.LogEvent("Action_PackUpdate");
-            var operation = new LoadingOperation(ApplicaStrings.PleaseWait, packageAdapter.PackageAdapterList.Any(package => package.PathProvider.ManifestFilePath != null) ? ApplicaStrings.Update : Components.Resources.ComponentsStrings.Download, min: 0, current: -1);
+            var operation = new LoadingOperation(ApplicaStrings.PleaseWait, packageAdapter.PackageAdapterList.Any(package => package.PathProvider.ManifestFilePath != null) ? ApplicaStrings.Update : Components.Resources.ComponentsStrings.Download, completed: 0, total: -1);
             _ = LoadingService.ExecuteOperationAsync(operation, async () =>
             {
                 foreach (var prv in packageAdapter.PackageAdapterList)

@@ -1,11 +1,9 @@
 using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
-using ObvaVex.Commissioning.Mobile.UI.Views;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.Commissioning.Mobile.Red;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
-using ObvaVex.Commissioning.Mobile.Services.Converters;
 using ObvaVex.Commissioning.Services;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Components.Commands;
@@ -17,17 +15,14 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using ObvaVex.Commissioning.Mobile.Resources;
-using ObvaVex.HMI;
 using ObvaVex.Commissioning.Mobile.Utils;
 using ObvaVex.Commissioning.Services.Contracts;
 using Newtonsoft.Json;
-using ObvaVex.CloudServices.IotHub;
 using ObvaVex.CloudServices;
-using ObvaVex.Commissioning.Mobile.Communication;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 {
-    public class ParametersCompareViewModel : BaseMobileNavigableViewModel
+    public partial class ParametersCompareViewModel : BaseMobileNavigableViewModel
     {
         #region Private Variables
 
@@ -110,7 +105,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 var res = await IoC.Instance.Resolve<IPopupService>().ShowExport(new ExportRequest());
                 if(!string.IsNullOrWhiteSpace(fileName) && res.HasValue)
                 {
-                    ExportDocument(res.Value.Type, fileName);                
+                    ExportDocument(res.Value.Item2, fileName);                
                 }
             });
         }

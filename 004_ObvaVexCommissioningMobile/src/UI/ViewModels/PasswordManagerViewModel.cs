@@ -1,10 +1,7 @@
 using ObvaVex.Commissioning.BusinessModels;
-using ObvaVex.Commissioning.Communication.TcpIp;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
-using ObvaVex.Commissioning.Mobile.UI.Utils;
-using ObvaVex.Commissioning.Mobile.UI.Views;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.Commissioning.Services;
 using ObvaVex.Components.Commands;

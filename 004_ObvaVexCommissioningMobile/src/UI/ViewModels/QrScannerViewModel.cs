@@ -1,7 +1,6 @@
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using System.Threading;
 using ObvaVex.Commissioning.Mobile.Services;
-using ObvaVex.Commissioning.Mobile.Communication;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 {

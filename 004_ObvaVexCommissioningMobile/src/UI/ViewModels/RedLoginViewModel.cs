@@ -1,4 +1,3 @@
-using ObvaVex.Commissioning.BusinessModels.Red;
 using ObvaVex.Commissioning.Mobile.Red;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;

@@ -48,7 +48,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
 		public string Result { get; set; }
 
-		public bool IsPassword => DialogSettings.Type == DialogInputType.Password || DialogSettings.Type == DialogInputType.NumericPassword;
+		public bool IsPassword => DialogSettings.Type == DialogInputType.Password || DialogSettings.Type == DialogInputType.PasswordNFC;
 
 		public DialogInputType KeyboardType => DialogSettings.Type;
 
@@ -71,9 +71,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
 		#region FIELDS
 
-		public string PositiveButtonText { get; set; } = RendarelStrings.Ok;
+		public string PositiveButtonText { get; set; } = ApplicaStrings.Ok;
 
-		public string NegativeButtonText { get; set; } = RendarelStrings.Cancel;
+		public string NegativeButtonText { get; set; } = ApplicaStrings.Cancel;
 
 		#endregion FIELDS
 	}

@@ -69,9 +69,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
 		#region FIELDS
 
-		public string PositiveButtonText { get; set; } = RendarelStrings.Ok;
+		public string PositiveButtonText { get; set; } = ApplicaStrings.Ok;
 
-		public string NegativeButtonText { get; set; } = RendarelStrings.Cancel;
+		public string NegativeButtonText { get; set; } = ApplicaStrings.Cancel;
 
 		#endregion FIELDS
 	}

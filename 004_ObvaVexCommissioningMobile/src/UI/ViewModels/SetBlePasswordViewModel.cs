@@ -3,10 +3,6 @@ using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.Communication;
 using ObvaVex.Components.Services;
-using ObvaVex.Components.Services.Contracts;
-using ObvaVex.Core.Exceptions;
-using ObvaVex.Targeting.TargetLayers;
-using ObvaVex.Targeting.Utilitites;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 {
@@ -17,7 +13,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         {
             if (!(MobileWorkspace.Current.Channel is CommChannelBluetoothLE ble)) return;
 
-            LoadingService.ExecuteOperationAsync(new LoadingOperation(RendarelStrings.PleaseWait, RendarelStrings.Bluetooth), () =>
+            LoadingService.ExecuteOperationAsync(new LoadingOperation(ApplicaStrings.PleaseWait, ApplicaStrings.Bluetooth), () =>
             {
                 var blePasswordResult = ble.SetChannelPassword(MobileWorkspace.Current.SetBlePassword);
                 if (blePasswordResult != null)
@@ -25,9 +21,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     if (blePasswordResult.Value)
                     {
                         MobileWorkspace.Current.Close(true).ConfigureAwait(false);
-                        DialogService.ShowMessage(new DialogMessageSettings(RendarelStrings.OperationComplete, DialogMessageType.Alert, DialogButton.Ok));
+                        DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.OperationComplete, DialogMessageType.Information, DialogButton.OK));
                     }
-                    else DialogService.ShowMessage(new DialogMessageSettings(RendarelStrings.UnableToCompleteOperation, DialogMessageType.Alert, DialogButton.Ok));
+                    else DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.UnableToCompleteOperation, DialogMessageType.Information, DialogButton.OK));
                 }
             });
 

@@ -1,18 +1,11 @@
-using ObvaVex.Commissioning.Mobile.Features.ProfilePages;
-using ObvaVex.Commissioning.Mobile.Features.ProtocolPages;
-using ObvaVex.Commissioning.Mobile.Helpers;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
-using ObvaVex.Commissioning.Core.IO.Contract.Dtos;
 using ObvaVex.Commissioning.Services.Contracts;
 using ObvaVex.Commissioning.ViewModels;
+using ObvaVex.Communication;
 using ObvaVex.Components.Services;
-using ObvaVex.Components.Services.Contracts;
-using ObvaVex.Core.Utils.Extensions;
-using ObvaVex.Protocol.Services;
 using ObvaVex.Targeting.BusinessModels;
-using ObvaVex.Targeting.TargetLayers;
 using System;
 using System.Text;
 
@@ -25,13 +18,13 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         {
             if (!(MobileWorkspace.Current.Channel is CommChannelBluetoothLE ble)) return;
 
-            string deviceName = DialogService.RequestInput(new DialogInputSettings(RendarelStrings.NewDeviceNameRequest, null, DialogInputType.Text, RendarelStrings.Name, Validate));
+            string deviceName = DialogService.RequestInput(new DialogInputSettings(ApplicaStrings.NewDeviceNameRequest, null, DialogInputType.Default, ApplicaStrings.Name, Validate));
 
             if (deviceName == null) return;
 
             IoC.Instance.Resolve<IFirebaseAnalyticsService>()?.LogEvent("Action_ChangeBleName");
 
-            LoadingService.ExecuteOperationAsync(new LoadingOperation(RendarelStrings.PleaseWait, RendarelStrings.Loading), () =>
+            LoadingService.ExecuteOperationAsync(new LoadingOperation(ApplicaStrings.PleaseWait, ApplicaStrings.Loading), () =>
             {
                 bool operationResult = false;
                 if (MobileWorkspace.Current.LegacyTarget)
@@ -46,13 +39,13 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     });
                 }
 
-                DialogService.ShowMessageAsync(new DialogMessageSettings(operationResult ? RendarelStrings.OperationComplete : RendarelStrings.UnableToCompleteOperation, DialogMessageType.Alert, DialogButton.Ok), 2000);
+                DialogService.ShowMessageAsync(new DialogMessageSettings(operationResult ? ApplicaStrings.OperationComplete : ApplicaStrings.UnableToCompleteOperation, DialogMessageType.Information, DialogButton.OK), 2000);
             }); 
         }
 
         private string Validate(string name)
         {
-            if (Encoding.UTF8.GetByteCount(name ?? String.Empty) > 16) return RendarelStrings.NameTooLong;
+            if (Encoding.UTF8.GetByteCount(name ?? String.Empty) > 16) return ApplicaStrings.NameTooLong;
             return null;
         }
     }

@@ -1,16 +1,8 @@
-using ObvaVex.Commissioning.Mobile.Features.ProfilePages;
-using ObvaVex.Commissioning.Mobile.Features.ProtocolPages;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
-using ObvaVex.Commissioning.Core.IO.Contract.Dtos;
 using ObvaVex.Commissioning.Services.Contracts;
 using ObvaVex.Components.Services;
-using ObvaVex.Components.Services.Contracts;
-using ObvaVex.Core.Profile.Enums;
-using ObvaVex.Core.Utils.Extensions;
-using ObvaVex.Protocol.TransferLayer.Contract.Dtos;
-using ObvaVex.Targeting.TargetLayers;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -26,18 +18,18 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             if (MobileWorkspace.Current.ActiveProfile.Parameters.Where(parameter => parameter.IsModified && parameter.Watch != null).ToList().Count() > 0)
             {
                 DialogService.ShowMessage(new DialogMessageSettings(
-                    RendarelStrings.UnableToCompleteOperation + Environment.NewLine + RendarelStrings.PleaseApplyOrRevertChanges, null, DialogMessageType.Alert, DialogButton.Ok));
+                    ApplicaStrings.UnableToCompleteOperation + Environment.NewLine + ApplicaStrings.PleaseApplyOrRevertChanges, null, DialogMessageType.Warning, DialogButton.OK));
                 return false;
             }
 
             if (isManual)
             {
-                if (DialogService.ShowMessage(new DialogMessageSettings(RendarelStrings.SetTimeRequest, null, DialogMessageType.Question, DialogButton.YesNo)) != DialogResult.Yes) return false;
+                if (DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.SetTimeRequest, null, DialogMessageType.Question, DialogButton.YesNo)) != DialogResult.Yes) return false;
             }
 
             bool success = false;
 
-            var op = new LoadingOperation(RendarelStrings.PleaseWait, RendarelStrings.Loading, 100);
+            var op = new LoadingOperation(ApplicaStrings.PleaseWait, ApplicaStrings.Loading, 100);
 
             await LoadingService.ExecuteOperationAsync(op, () =>
             {
@@ -49,12 +41,12 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             if (!MobileWorkspace.Current.IsConnectionAlive)
             {
                 var page = IoC.Instance.Resolve<NfcPopupViewModel>();
-                page.Title = RendarelStrings.ApproachNFCToWrite;
+                page.Title = ApplicaStrings.ApproachNFCToWrite;
                 page.NfcRequest = NfcRequest.Write;
                 page.Appear();
             }
-            else DialogService.ShowMessageAsync(new DialogMessageSettings(success ? RendarelStrings.Saved : RendarelStrings.UnknownError, null,
-                    success ? DialogMessageType.Information : DialogMessageType.Error, DialogButton.Ok), 2000);
+            else DialogService.ShowMessageAsync(new DialogMessageSettings(success ? ApplicaStrings.Saved : ApplicaStrings.UnknownError, null,
+                    success ? DialogMessageType.Information : DialogMessageType.Error, DialogButton.OK), 2000);
 
             return success;
         }

@@ -7,11 +7,8 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Pribero.Compiler.DataModel;
 using ObvaVex.Commissioning.BusinessModels;
-using ObvaVex.Commissioning.EFormLoader;
 using ObvaVex.Commissioning.Extensions;
 using ObvaVex.Commissioning.Mobile.Welsalia;
-using ObvaVex.Commissioning.Mobile.Model;
-using ObvaVex.Commissioning.Mobile.Repository;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.Commissioning.Mobile.Services;
@@ -19,15 +16,12 @@ using ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Commissioning.Mobile.Utils;
 using ObvaVex.Commissioning.Resources;
 using ObvaVex.Commissioning.Services;
-using ObvaVex.Commissioning.UI.Services;
 using ObvaVex.Commissioning.Utils;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Communication;
 using ObvaVex.Components.Commands;
 using ObvaVex.Components.Services;
 using ObvaVex.Components.ViewModels;
-using ObvaVex.Core.PacketEngine;
-using ObvaVex.Core.Services;
 using ObvaVex.Mobile.Services.Contracts;
 using ObvaVex.Targeting;
 using ObvaVex.Utils;
@@ -350,7 +344,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             if (ApplicationConstants.ShowDarkTheme)
             {
                 RegistryService.TryGetValue("DarkTheme", out ThemeEnum themeEnum, default(ThemeEnum));
-                tmpAppSettings.Add(new SettingAdapter(() => ApplicaStrings.DarkTheme, string.Empty, ExecuteSetTheme, false, false, false, themeEnum == ThemeEnum.OFF));
+                tmpAppSettings.Add(new SettingAdapter(() => ApplicaStrings.DarkTheme, string.Empty, ExecuteSetTheme, false, false, false, themeEnum == ThemeEnum.Dark));
             }
 
             #endregion
@@ -482,7 +476,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 {
                     string conversionZone;
                     RegistryService.TryGetValue("ContentUoM", out conversionZone);
-                    int uom = Math.Max(ConversionService.AvailableZones.Select(z => z.Id).IndexOf(conversionZone), 1);
+                    int uom = Math.Max(ConversionService.AvailableZones.Select(z => z.Id).ToList().IndexOf(conversionZone), 1);
                     tmpDeviceSettings.Add(new SettingAdapter(() => ApplicaStrings.UoM, MobileWorkspace.Current.GetLocalizedStringForZone(ConversionService.AvailableZones[uom].Id), ExecuteSelectUoM));
                 }
                 if (ISAIConversionService.AvailableZones?.Count() > 0)
@@ -645,11 +639,11 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     languageService.SetLanguage(selectedLanguage);
 
                     RegistryService.TryGetValue("ApplicationLanguage", out string languageOld, "en-US"); ;
-                    IoC.Instance.Resolve<DefaultFirebaseCloudMessagingManager>()?.UnregisterTopics(new List<string> { "lang_" + languageOld });
+                    IoC.Instance.Resolve<DefaultFirebaseCloudMessagingManager>()?.UnregisterTopics(new List<string> { "lang_" + languageOld }.ToArray());
 
                     RegistryService.TrySetValue("ApplicationLanguage", selectedLanguage);
 
-                    IoC.Instance.Resolve<DefaultFirebaseCloudMessagingManager>()?.RegisterTopics(new List<string> { "lang_" + selectedLanguage });
+                    IoC.Instance.Resolve<DefaultFirebaseCloudMessagingManager>()?.RegisterTopics(new List<string> { "lang_" + selectedLanguage }.ToArray());
 
                     var workspace = MobileWorkspace.Current;
                     if (workspace?.Workspace != null)
@@ -663,7 +657,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         //Executed in Task to not lock the UI when changing language
                         Task.Run(() =>
                         {
-                            DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.ChangeLanguageAppRestartMessage, DialogMessageType.Info));
+                            DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.ChangeLanguageAppRestartMessage, DialogMessageType.Information));
                         });
                     }
 
@@ -688,7 +682,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         {
             TaskUtils.DoAction(() =>
             {
-                string result = DialogService.RequestInput(new DialogInputSettings(ApplicaStrings.BLEPassword, null, DialogInputType.PasswordInput, ApplicaStrings.Password));
+                string result = DialogService.RequestInput(new DialogInputSettings(ApplicaStrings.BLEPassword, null, DialogInputType.Password, ApplicaStrings.Password));
                 if (result != null)
                 {
                     settingAdapter.Value = result;
@@ -741,17 +735,17 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 RegistryService.TrySetValue(RegistryKeys.GetProductKey("NewsFeed", "NotificationKeyApps"), resultNotificationValue[ApplicaStrings.NotificationKeyApps]);
 
                 if (notificationValue)
-                    IoC.Instance.Resolve<DefaultFirebaseCloudMessagingManager>()?.RegisterTopics(new List<string> { "news_app" });
+                    IoC.Instance.Resolve<DefaultFirebaseCloudMessagingManager>()?.RegisterTopics(new List<string> { "news_app" }.ToArray());
                 else
-                    IoC.Instance.Resolve<DefaultFirebaseCloudMessagingManager>()?.UnregisterTopics(new List<string> { "news_app" });
+                    IoC.Instance.Resolve<DefaultFirebaseCloudMessagingManager>()?.UnregisterTopics(new List<string> { "news_app" }.ToArray());
 
                 notificationValueMaintenance = resultNotificationValue[ApplicaStrings.NotificationKeyMaintenance];
                 RegistryService.TrySetValue(RegistryKeys.GetProductKey("NewsFeed", "NotificationKeyMaintenance"), resultNotificationValue[ApplicaStrings.NotificationKeyMaintenance]);
 
                 if (notificationValueMaintenance)
-                    IoC.Instance.Resolve<DefaultFirebaseCloudMessagingManager>()?.RegisterTopics(new List<string> { "news_maintenance" });
+                    IoC.Instance.Resolve<DefaultFirebaseCloudMessagingManager>()?.RegisterTopics(new List<string> { "news_maintenance" }.ToArray());
                 else
-                    IoC.Instance.Resolve<DefaultFirebaseCloudMessagingManager>()?.UnregisterTopics(new List<string> { "news_maintenance" });
+                    IoC.Instance.Resolve<DefaultFirebaseCloudMessagingManager>()?.UnregisterTopics(new List<string> { "news_maintenance" }.ToArray());
 
                 if (ApplicationConstants.ShowMarketing)
                 {
@@ -759,9 +753,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     RegistryService.TrySetValue(RegistryKeys.GetProductKey("NewsFeed", "NotificationKeyMarketing"), resultNotificationValue[ApplicaStrings.NotificationKeyMarketing]);
 
                     if (marketingValue)
-                        IoC.Instance.Resolve<DefaultFirebaseCloudMessagingManager>()?.RegisterTopics(new List<string> { "news_marketing" });
+                        IoC.Instance.Resolve<DefaultFirebaseCloudMessagingManager>()?.RegisterTopics(new List<string> { "news_marketing" }.ToArray());
                     else
-                        IoC.Instance.Resolve<DefaultFirebaseCloudMessagingManager>()?.UnregisterTopics(new List<string> { "news_marketing" });
+                        IoC.Instance.Resolve<DefaultFirebaseCloudMessagingManager>()?.UnregisterTopics(new List<string> { "news_marketing" }.ToArray());
                 }
 
                 List<string> listNotification = new List<string>();
@@ -890,9 +884,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             DefaultFirebaseCloudMessagingManager context = IoC.Instance.Resolve<DefaultFirebaseCloudMessagingManager>();
 
             if (settingAdapter.IsSwitchToggled)
-                context?.RegisterTopics(new List<string>() { "dev_notificationTest" });
+                context?.RegisterTopics(new List<string>() { "dev_notificationTest" }.ToArray());
             else
-                context?.UnregisterTopics(new List<string>() { "dev_notificationTest" });
+                context?.UnregisterTopics(new List<string>() { "dev_notificationTest" }.ToArray());
         }
 
         /// <summary>
@@ -946,7 +940,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         /// <param name="settingAdapter">The adapter.</param>
         private void ExecuteSetTheme(SettingAdapter settingAdapter)
         {
-            ThemeEnum themeEnum = settingAdapter.IsSwitchToggled ? ThemeEnum.OFF : ThemeEnum.ON;
+            ThemeEnum themeEnum = settingAdapter.IsSwitchToggled ? ThemeEnum.Dark : ThemeEnum.Light;
 
             PlatformService.SetDarkTheme(themeEnum);
             PlatformService.SetNativeDarkTheme(themeEnum);
@@ -954,7 +948,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             RegistryService.TrySetValue("DarkTheme", themeEnum);
             UpdateButtonColor?.Invoke();
 
-            if (DeviceInfo.Platform == DevicePlatform.iOS)
+            if (Xamarin.Essentials.DeviceInfo.Platform == DevicePlatform.iOS)
             {
                 TaskUtils.DoAction(() =>
                 {
@@ -977,16 +971,16 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     return;
                 }
 
-                string topic = await IoC.Instance.Resolve<IPopupService>().RequestInput(new DialogInputSettings("", "Topic", DialogInputType.StringNoLimit, ""));
+                string topic = await IoC.Instance.Resolve<IPopupService>().RequestInput(new DialogInputSettings("", "Topic", DialogInputType.Default, ""));
 
                 switch (result[0])
                 {
                     case "SUBSCRIBE":
-                        IoC.Instance.Resolve<DefaultFirebaseCloudMessagingManager>()?.RegisterTopics(new List<string> { topic });
+                        IoC.Instance.Resolve<DefaultFirebaseCloudMessagingManager>()?.RegisterTopics(new List<string> { topic }.ToArray());
                         break;
 
                     case "UNSUBSCRIBE":
-                        IoC.Instance.Resolve<DefaultFirebaseCloudMessagingManager>()?.UnregisterTopics(new List<string> { topic });
+                        IoC.Instance.Resolve<DefaultFirebaseCloudMessagingManager>()?.UnregisterTopics(new List<string> { topic }.ToArray());
                         break;
 
                     default:

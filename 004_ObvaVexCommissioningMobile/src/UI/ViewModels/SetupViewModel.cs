@@ -1,14 +1,13 @@
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
-using ObvaVex.Commissioning.Mobile.ViewModels.Base;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.Commissioning.Mobile.ViewModels;
 using ObvaVex.Commissioning.Services;
 using ObvaVex.Commissioning.Services.Contracts;
-using ObvaVex.Commissioning.Services.Transactions;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Components.Commands;
+using ObvaVex.Components.Services;
 using ObvaVex.Components.ViewModels;
 using ObvaVex.Targeting;
 using System;
@@ -179,7 +178,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         private ICommand cmdSetTheme;
         public SetupViewModel()
         {
-            RegistryService.TrySetValue("FirstSetupStatus", FirstSetupWizardStatus.FIRST_BOOT);
+            RegistryService.TrySetValue("FirstSetupStatus", FirstSetupWizardStatus.NotStarted);
             Finish = ApplicaStrings.Next;
             CmdButton = new DelegateCommand(ExecuteNextCommand);
             DownloadPeriods = ApplicationConstants.LogDownloadPeriods.Where(kv => kv.Value).Select(kv => kv.Key.Item2).ToList();
@@ -421,7 +420,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             analytics?.LogEvent("Action_FirstSetup");
 
             //Update status of first setup wizard
-            RegistryService.TrySetValue("FirstSetupStatus", FirstSetupWizardStatus.FIRST_BOOT_COMPLETED);
+            RegistryService.TrySetValue("FirstSetupStatus", FirstSetupWizardStatus.Completed);
 
             MasterPageViewModel.HomeViewModelFactory.Invoke()?.Appear();
         }
@@ -559,7 +558,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         /// </summary>
         private void SetTheme(string value)
         {
-            var newValue = value.Equals(ApplicaStrings.Dark) ? ThemeEnum.DefaultDarkTheme : ThemeEnum.DefaultLightTheme;
+            var newValue = value.Equals(ApplicaStrings.Dark) ? ThemeEnum.Dark : ThemeEnum.Light;
             PlatformService.SetDarkTheme(newValue);
             PlatformService.SetNativeDarkTheme(newValue);
             RegistryService.TrySetValue("DarkTheme", newValue);

@@ -152,7 +152,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     MobileWorkspace.Current.SendAttachmentsViaMail(
                         message,
                         fileToSend,
-                        recipients: defaultMails?.Split(','));
+                        to: defaultMails?.Split(','));
                     break;
 
                 case ExportType.ShareWith:

@@ -54,7 +54,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     PositiveButtonText = ApplicaStrings.Ok;
                     NegativeButtonText = ApplicaStrings.Help;
                     break;
-                case DialogButton.OkTextButton:
+                case DialogButton.Custom:
                     if (buttonsTexts == null)
                     {
                         PositiveButtonText = ApplicaStrings.Ok;

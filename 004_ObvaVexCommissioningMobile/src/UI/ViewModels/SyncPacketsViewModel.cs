@@ -17,11 +17,12 @@ using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Utils;
 using ObvaVex.Commissioning.Services.Contracts;
-using ObvaVex.Commissioning.Services.Utils;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using static ObvaVex.Commissioning.Resources.CommissioningStrings;
 using static ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings;
 using ObvaVex.Mobile.Contracts;
+using Environment = System.Environment;
+using ApplicationSettings = ObvaVex.Commissioning.Mobile.Utils.ApplicationSettings;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 {
@@ -48,7 +49,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             Settings.Add(new SettingsViewModel.SettingAdapter(()=> ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.Cloud, string.Empty, ExecuteUploadPackets));
             Settings.Add(new SettingsViewModel.SettingAdapter(()=> ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.UserStorage, string.Empty, ExecuteExportApplication));
 
-            if (MobileWorkspace.Current.ConnectedDeviceType == DeviceType.Undefined)
+            if (MobileWorkspace.Current.ConnectedDeviceType == DeviceType.NONE)
             {
                 Settings.Add(new SettingsViewModel.SettingAdapter(()=> ObvaVex.Commissioning.Resources.CommissioningStrings.Import, string.Empty, null, false, true));
                 Settings.Add(new SettingsViewModel.SettingAdapter(()=> ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.Cloud, string.Empty, ExecuteDownloadPackets));
@@ -86,14 +87,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         if (Directory.GetDirectories(CommissioningConstants.CloudCacheDir)?.Length == 0)
                         {
                             firebasePerf?.StopTrace();
-                            return (CloudCacheEmpty, Error, DialogMessageType.Error);
+                            return (CloudCacheEmpty, ApplicaStrings.Error, DialogMessageType.Error);
                         }
 
                         //Check max size
                         if (ApplicationUtils.DirectorySize(new DirectoryInfo(CommissioningConstants.CloudCacheDir)) > maxSize)
                         {
                             firebasePerf?.StopTrace();
-                            return (CloudCacheTooBig, Error, DialogMessageType.Error);
+                            return (CloudCacheTooBig, ApplicaStrings.Error, DialogMessageType.Error);
                         }
 
                         //Create Zip file
@@ -112,14 +113,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                             firebasePerf?.StopTrace();
 
                             //Send error with exception
-                            return ($"{ex.Message}{Environment.NewLine}{ex.StackTrace}", Error, DialogMessageType.Error);
+                            return ($"{ex.Message}{Environment.NewLine}{ex.StackTrace}", ApplicaStrings.Error, DialogMessageType.Error);
                         }
                         if (!System.IO.File.Exists(zipFilePath))
                         {
                             //StopFirebaseTrace
                             firebasePerf?.StopTrace();
 
-                            return (ErrorCreateZipFile, Error, DialogMessageType.Error);
+                            return (ErrorCreateZipFile, ApplicaStrings.Error, DialogMessageType.Error);
                         }
 
                         //Upload Zip file to Cloud
@@ -142,14 +143,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                             {
                                 firebasePerf?.StopTrace();
 
-                                return (response.ReasonPhrase ?? ErrorUploadZipFile, Error, DialogMessageType.Error);
+                                return (response.ReasonPhrase ?? ErrorUploadZipFile, ApplicaStrings.Error, DialogMessageType.Error);
                             }
                         }
                     }
                     catch (Exception ex)
                     {
                         firebasePerf?.StopTrace();
-                        return ($"{ex.Message}{Environment.NewLine}{ex.StackTrace}", Error, DialogMessageType.Error);
+                        return ($"{ex.Message}{Environment.NewLine}{ex.StackTrace}", ApplicaStrings.Error, DialogMessageType.Error);
                     }
                 }
                
@@ -189,7 +190,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                             {
                                 try
                                 {
-                                    operation.Message = PleaseWait;
+                                    operation.Message = ApplicaStrings.PleaseWait;
 
                                     using (var stream = File.Open(zipFilePath, FileMode.Create, FileAccess.Write))
                                     {
@@ -201,7 +202,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                                 {
                                     //Stop trace
                                     firebasePerf?.StopTrace();
-                                    return ($"{ex.Message}{Environment.NewLine}{ex.StackTrace}", Error, DialogMessageType.Error);
+                                    return ($"{ex.Message}{Environment.NewLine}{ex.StackTrace}", ApplicaStrings.Error, DialogMessageType.Error);
                                 }
 
                                 if (File.Exists(zipFilePath))
@@ -224,21 +225,21 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                                 {
                                     //Stop trace
                                     firebasePerf?.StopTrace();
-                                    return (ErrorDownloadZipFile, Error, DialogMessageType.Error);
+                                    return (ErrorDownloadZipFile, ApplicaStrings.Error, DialogMessageType.Error);
                                 }
                             }
 
                             //Stop trace
                             firebasePerf?.StopTrace();
 
-                            return (response.ReasonPhrase ?? ErrorUploadZipFile, Error, DialogMessageType.Error);
+                            return (response.ReasonPhrase ?? ErrorUploadZipFile, ApplicaStrings.Error, DialogMessageType.Error);
                         }
                     }
                     catch (Exception ex)
                     {
                         //Stop trace
                         firebasePerf?.StopTrace();
-                        return ($"{ex.Message}{Environment.NewLine}{ex.StackTrace}", Error, DialogMessageType.Error);
+                        return ($"{ex.Message}{Environment.NewLine}{ex.StackTrace}", ApplicaStrings.Error, DialogMessageType.Error);
                     }
                     finally
                     {
@@ -263,7 +264,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             }
             else
             {
-                DialogService.ShowMessage(new DialogMessageSettings(error, Error, DialogMessageType.Error));
+                DialogService.ShowMessage(new DialogMessageSettings(error, ApplicaStrings.Error, DialogMessageType.Error));
             }
         }
 
@@ -280,12 +281,12 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
                     await Task.Delay(500);
                     
-                    (Stream stream, string fileName) = await (DialogService as IMobileDialogService)?.BrowseFile(ApplicaStrings.Import, extension: "*.zip");
+                    (Stream stream, string fileName) = await (DialogService as IMobileDialogService)?.BrowseFile(ApplicaStrings.Import, null, defaultExtension: "*.zip");
 
                     Stream zipStream = stream;
                     if (zipStream == null)
                     {
-                        return (InvalidZipFile, Error, DialogMessageType.Error);
+                        return (InvalidZipFile, ApplicaStrings.Error, DialogMessageType.Error);
                     }
 
                     //Delete old folder
@@ -301,11 +302,11 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         return (DownloadFileSucceded, Info, DialogMessageType.Success);
                     }
 
-                    return (extractResult?.Error ?? InvalidZipFile, Error, DialogMessageType.Error);
+                    return (extractResult?.Error ?? InvalidZipFile, ApplicaStrings.Error, DialogMessageType.Error);
                 }
                 catch (Exception ex)
                 {
-                    return ($"{ex.Message}{Environment.NewLine}{ex.StackTrace}", Error, DialogMessageType.Error);
+                    return ($"{ex.Message}{Environment.NewLine}{ex.StackTrace}", ApplicaStrings.Error, DialogMessageType.Error);
                 }
             });
 

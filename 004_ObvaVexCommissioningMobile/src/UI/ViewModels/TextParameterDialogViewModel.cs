@@ -1,3 +1,4 @@
+using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.Mobile.Services;
 using System.Threading;
@@ -6,7 +7,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 {
 	public class TextParameterDialogViewModel : BaseParameterDialogViewModel
 	{
-		public string PlaceholderTextLabel => Resources.RendarelStrings.InsertText;
+		public string PlaceholderTextLabel => Resources.ApplicaStrings.InsertText;
 
 		private bool errorExists;
 		public bool ErrorExists

@@ -1,6 +1,5 @@
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.ViewModels;
-using ObvaVex.Communication.Ini;
 using System.Linq;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels

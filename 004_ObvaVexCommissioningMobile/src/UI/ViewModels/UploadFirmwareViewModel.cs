@@ -1,14 +1,7 @@
-using ObvaVex.Commissioning.Communication;
-using ObvaVex.Commissioning.Device;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
-using ObvaVex.Commissioning.Mobile.ViewModels.Driver;
-using ObvaVex.Commissioning.Mobile.ViewModels.Options;
-using ObvaVex.Commissioning.Mobile.ViewModels.Settings;
-using ObvaVex.Commissioning.Mobile.ViewModels.Topology;
-using ObvaVex.Commissioning.Mobile.ViewModels.Update;
 using ObvaVex.Commissioning.Services.Contracts;
 using ObvaVex.Commissioning.Utils;
 using System;
@@ -17,23 +10,14 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using ObvaVex.CloudServices.Extensions.Contracts;
-using ObvaVex.Commissioning.Mobile.Services.Managers;
-using ObvaVex.Commissioning.Mobile.ViewModels.Authentication;
-using ObvaVex.Commissioning.Mobile.ViewModels.Authentication.Interfaces;
-using ObvaVex.Commissioning.Mobile.ViewModels.Firmware;
-using ObvaVex.Commissioning.Mobile.ViewModels.Installer;
-using ObvaVex.Commissioning.Mobile.ViewModels.ModbusSettings;
-using ObvaVex.Commissioning.Mobile.ViewModels.Options.Contracts;
-using ObvaVex.Commissioning.Mobile.ViewModels.Registers;
 using ObvaVex.Communication;
+using CommMasterTypes = ObvaVex.Communication.CommMasterTypes;
 using ObvaVex.Components.Services;
 using ObvaVex.Mobile.Contracts;
 using ObvaVex.Targeting;
 using ObvaVex.Targeting.BusinessModels;
-using ObvaVex.Targeting.Core.Packets;
-using ObvaVex.Targeting.Mobile.Services.Contracts;
-using ObvaVex.Targeting.Mobile.ViewModels.Update;
 using ObvaVex.Targeting.Resources;
+using ObvaVex.Utils;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 {
@@ -94,7 +78,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 else
                 {
                     if(DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.PleaseSelectFirmware, null,
-                            DialogMessageType.Information, DialogButton.OKCancel)) == DialogResult.Cancel)
+                            DialogMessageType.Information, DialogButton.OkCancel)) == DialogResult.Cancel)
                     {
                         if (DisconnectOnCancel)
                             Disconnect();
@@ -109,7 +93,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
                 if (file == null)
                 {
-                    var filePath = await ((DialogService as IMobileDialogService)?.BrowseFile(TargetingStrings.Firmware, pattern: "*.pack"));
+                    var filePath = await ((DialogService as IMobileDialogService)?.BrowseFile(TargetingStrings.Firmware, null, defaultExtension: "*.pack"));
                     file = filePath.Item1?.ReadAllBytes();
 
                     firebase?.PutString("pribero_FwUpdate_source", "local");
@@ -140,9 +124,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
                         var versions = MobileWorkspace.Current.GetVersions(packet);
 
-                        if (!string.IsNullOrWhiteSpace(versions.errorMessage))
+                        if (!string.IsNullOrWhiteSpace(versions.error))
                         {
-                            DialogService.ShowMessage(new DialogMessageSettings(versions.errorMessage,
+                            DialogService.ShowMessage(new DialogMessageSettings(versions.error,
                                 ApplicaStrings.Error, DialogMessageType.Error, DialogButton.OK));
                             alreadyUpdating = false;
                             return;
@@ -159,25 +143,25 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                             return;
                         }
 
-                        if (versions.bldVersion != null)
+                        if (versions.bootVersion != null)
                         {
-                            results.Add(ApplicaStrings.Bootloader + ": " + CommMasterTypes.DevVer.Format(versions.bldVersion.Value));
+                            results.Add(ApplicaStrings.Bootloader + ": " + CommMasterTypes.DevVer.Format(versions.bootVersion.Value));
 
                             var deviceInfo = MobileWorkspace.Current.DeviceInfo;
                             messages.Add(ApplicaStrings.Bootloader + ": " + (deviceInfo?.BootloaderVersion ?? "----"));
                         }
 
-                        if (versions.fwAVersion != null)
+                        if (versions.firmwareAVersion != null)
                         {
-                            results.Add(ApplicaStrings.FirmwareA + ": " + CommMasterTypes.DevVer.Format(versions.fwAVersion.Value));
+                            results.Add(ApplicaStrings.FirmwareA + ": " + CommMasterTypes.DevVer.Format(versions.firmwareAVersion.Value));
 
                             var deviceInfo = MobileWorkspace.Current.DeviceInfo;
                             messages.Add(ApplicaStrings.FirmwareA + ": " + (deviceInfo?.FirmwareVersion ?? "----"));
                         }
 
-                        if (versions.fwBVersion != null)
+                        if (versions.firmwareBVersion != null)
                         {
-                            results.Add(ApplicaStrings.FirmwareB + ": " + versions.fwBVersion);
+                            results.Add(ApplicaStrings.FirmwareB + ": " + versions.firmwareBVersion);
 
                             var appInfo = MobileWorkspace.Current.ApplicationInfo;
                             messages.Add(ApplicaStrings.FirmwareB + ": " + (appInfo?.Version ?? "----"));

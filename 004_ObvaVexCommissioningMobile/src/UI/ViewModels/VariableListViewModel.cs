@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight.Helpers;
 using ObvaVex.Commissioning.BusinessModels;
-using ObvaVex.Commissioning.Components.ViewLoaders;
 using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
@@ -8,8 +7,6 @@ using ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Components.Commands;
 using ObvaVex.Components.Services;
-using ObvaVex.CsvHelper;
-using ObvaVex.TargetingXml.BusinessModels;
 using Plugin.BluetoothLE;
 using System;
 using System.Linq;
@@ -19,28 +16,18 @@ using Xamarin.Forms;
 using System.Reactive.Linq;
 using System.Dynamic;
 using System.Collections;
-using ObvaVex.TargetingXml;
-using ObvaVex.Components.Models;
 using Application=Xamarin.Forms.Application;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
-using ObvaVex.CloudServices.Client.Models;
-using ObvaVex.CloudServices.Client.DTOs;
 using Xamarin.Essentials;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
-using ObvaVex.Commissioning.DataModels.BaseClasses;
 using System.Collections.Concurrent;
 using ApplicaStrings=ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings;
 using ObvaVex.Commissioning.Services.Contracts;
 using ObvaVex.Utils;
 using ObvaVex.Commissioning.Resources;
-using File2CFHelper.Models.BusinessModels;
-using File2CFHelper.Models.Enumerations;
-using File2CFHelper.Services.Contracts;
 using System.Collections.Generic;
-using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses.MemberValidations;
-using ObvaVex.Mobile.Core.Utils;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 {
@@ -457,7 +444,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             bool check;
             RegistryService.TryGetValue<bool>("NFCWriteCheck", out check, true);
 
-            if (MobileWorkspace.Current.ConnectionType == ConnectionType.LE3Nfc && CurrentConfiguration == null && MobileWorkspace.Current.IsFirstTimeNFCWriteNotify && check)
+            if (MobileWorkspace.Current.ConnectionType == ConnectionType.NFC && CurrentConfiguration == null && MobileWorkspace.Current.IsFirstTimeNFCWriteNotify && check)
             {
                 if (await ObvaVex.IoC.Instance.Resolve<IPopupService>().ShowNFCWriteNotify()==true)
                 {

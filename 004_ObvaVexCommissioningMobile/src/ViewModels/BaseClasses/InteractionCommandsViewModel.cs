@@ -10,7 +10,6 @@ using ObvaVex.Commissioning.Resources;
 using ObvaVex.Commissioning.Services.Contracts;
 using ObvaVex.Components.Commands;
 using ObvaVex.Components.Services;
-using ObvaVex.Platform;
 using ObvaVex.Utils;
 
 namespace ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses
@@ -61,14 +60,14 @@ namespace ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses
                 {
                     if (!MobileWorkspace.Current.FirstMonitoringCompleted)
                     {
-                        DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.InitializingParameters, DialogMessageType.Information, DialogButton.Ok));
+                        DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.InitializingParameters, DialogMessageType.Information, DialogButton.OK));
                         return;
                     }
 
                     if (IoC.Instance.Resolve<IFirebaseAnalyticsService>() is IFirebaseAnalyticsService firebaseAnalyticsService)
                         firebaseAnalyticsService.LogEvent("Action_ConfigurationSave");
 
-                    var input = DialogService.RequestInput(new DialogInputSettings($"{string.Format(ApplicaStrings.InsertConfigurationName, CommissioningStrings.Configuration.ToLower())}", $"{string.Format(ApplicaStrings.SaveConfiguration, CommissioningStrings.Configuration.ToLower())}", DialogInputType.PlainText, ApplicaStrings.Name)
+                    var input = DialogService.RequestInput(new DialogInputSettings($"{string.Format(ApplicaStrings.InsertConfigurationName, CommissioningStrings.Configuration.ToLower())}", $"{string.Format(ApplicaStrings.SaveConfiguration, CommissioningStrings.Configuration.ToLower())}", DialogInputType.Default, ApplicaStrings.Name)
                     {
                         DefaultValue = MobileWorkspace.Current.GenerateDefaultConfigurationName(),
                         IsTextSelected = true
@@ -80,7 +79,7 @@ namespace ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses
 
                         if (input != fileName || string.IsNullOrWhiteSpace(input))
                         {
-                            DialogService.ShowMessageAsync(new DialogMessageSettings(string.Format(ApplicaStrings.InvalidConfigurationName, CommissioningStrings.Configuration.ToLower()), null, DialogMessageType.Error, DialogButton.Ok), 2000);
+                            DialogService.ShowMessageAsync(new DialogMessageSettings(string.Format(ApplicaStrings.InvalidConfigurationName, CommissioningStrings.Configuration.ToLower()), null, DialogMessageType.Error, DialogButton.OK), 2000);
                             return;
                         }
 
@@ -94,7 +93,7 @@ namespace ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses
         {
             MobileWorkspace.Current.NfcManager.ProjectChanged -= NfcService_ProjectChanged;
 
-            var result = DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.ProjectChanged, null, DialogMessageType.Information, DialogButton.Ok));
+            var result = DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.ProjectChanged, null, DialogMessageType.Information, DialogButton.OK));
 
             if (result == DialogResult.Ok)
                 MobileWorkspace.Current.Close(true).ConfigureAwait(false);

@@ -1,6 +1,5 @@
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.Services;
 using ObvaVex.Commissioning.Mobile.WebServices;
-using ObvaVex.Commissioning.Models;
 using ObvaVex.Commissioning.Mobile.Services;
 using System;
 using System.Collections.Generic;
@@ -13,7 +12,6 @@ using ObvaVex.Components.Services;
 using Newtonsoft.Json;
 using ObvaVex.Utils;
 using Xamarin.Forms;
-using ObvaVex.Commissioning.Exceptions;
 
 namespace ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ObvaVex.Commissioning.Mobile.Services;
-using ObvaVex.Commissioning.Mobile.WebServices.WorkspaceService;
 using ObvaVex.Commissioning.Utils;
 
 namespace ObvaVex.Commissioning.Mobile.ViewModels.DataModel

@@ -58,7 +58,7 @@ namespace ObvaVex.Commissioning.Mobile.ViewModels.DataModel
             {
                 try
                 {
-                    if (Type != ConfigurationType.Standard)
+                    if (Type != ConfigurationType.Factory)
                     {
                         string[] auxVer = System.IO.Path.GetFileName(DirectoryUtils.GetParentFullPathExtended(Path, 1)).Split('_');
                         return auxVer[auxVer.Length - 1].TrimStart('v');

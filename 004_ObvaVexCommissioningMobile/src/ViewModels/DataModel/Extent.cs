@@ -1,11 +1,5 @@
 namespace ObvaVex.Commissioning.Mobile.ViewModels.DataModel
 {
-    public enum ExtentType
-    {
-        Auto,
-        Manual
-    }
-
     public class Extent
     {
         public (double? minimum, double? maximum)? Extents { get; set; } = null;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using ObvaVex.Commissioning.Common.Utils;
 using ObvaVex.Commissioning.Contracts;
 using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Components.ViewModels;

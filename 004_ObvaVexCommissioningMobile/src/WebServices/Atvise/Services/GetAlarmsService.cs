@@ -1,7 +1,6 @@
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataAccessLayer.Request;
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataModels.Request;
 using ObvaVex.Targeting;
-using Xamarin.CommunityToolkit.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,7 +12,6 @@ using ObvaVex.IoC;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Utils;
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataModels.Response;
-using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataModels.Response.Alarms;
 using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Components.Services;
 
@@ -66,8 +64,8 @@ namespace ObvaVex.Commissioning.Mobile.WebServices.Atvise.Services
                     .OrderBy(a => a.TimeStamp.Value)
                     .FirstOrDefault(a => a.Code.Value == alarm.Code.Value
                                          && string.Compare(a.TimeStamp.Value, alarm.TimeStamp.Value) >= 1 // The time is greater than the alarm
-                                         && a.Status.ValueUnion.Value.INT == 1)?.TimeStamp.ValueUnion.Value.DATE ?? DateAndTime.MinValue,
-                start = alarm.TimeStamp.ValueUnion.Value.DATE
+                                         && a.Status.ValueUnion.Value.INT == 1)?.TimeStamp.ValueUnion.Value.DATE is uint endSeconds ? DateAndTime.MinValue.AddSeconds(endSeconds) : DateAndTime.MinValue,
+                start = DateAndTime.MinValue.AddSeconds(alarm.TimeStamp.ValueUnion.Value.DATE)
             };
 
             return result;

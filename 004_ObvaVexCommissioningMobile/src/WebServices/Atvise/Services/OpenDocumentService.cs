@@ -9,7 +9,6 @@ using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataAccessLayer.Request;
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataModels.Request;
 using ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataModels.Response;
 using ObvaVex.Commissioning.DataModels;
-using ObvaVex.Commissioning.DataModels.WorkspacePackageProvider;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using Newtonsoft.Json;
 using System.Globalization;
@@ -59,7 +58,7 @@ namespace ObvaVex.Commissioning.Mobile.WebServices.Atvise.Services
                 {
                     string curLang = CultureInfo.DefaultThreadCurrentUICulture.TwoLetterISOLanguageName.ToLowerInvariant();
 
-                    PacketFileInfoResponse keywords = JsonConvert.DeserializeObject<PacketFileInfoResponse>(File.ReadAllText(Path.Combine(MobileWorkspace.Current.Paths.DocumentsFolder, ".filesInfo.txt")));
+                    WorkspacePackageProvider.PacketFileInfoResponse keywords = JsonConvert.DeserializeObject<WorkspacePackageProvider.PacketFileInfoResponse>(File.ReadAllText(Path.Combine(MobileWorkspace.Current.Paths.DocumentsFolder, ".filesInfo.txt")));
 
                     var targetFile = keywords.FileListInfo.FirstOrDefault(info => info.Keywords?.Split(',').Contains(openDocumentRequest.keyword) == true && info.Tags?.Split(',').Any(t => t.ToLowerInvariant() == "lang_" + curLang) == true)?.PacketPath ??
                                      keywords.FileListInfo.FirstOrDefault(info => info.Keywords?.Split(',').Contains(openDocumentRequest.keyword) == true && info.Tags?.Split(',').Any(t => t.ToLowerInvariant() == "lang_default") == true)?.PacketPath ??
@@ -122,19 +121,19 @@ namespace ObvaVex.Commissioning.Mobile.WebServices.Atvise.Services
                 {
                     case "htm":
                     case "html":
-                        manual.Type = Manual.ManualType.Folder;
+                        manual.Type = Manual.ManualType.HTML;
                         manual.Name = Path.GetFileNameWithoutExtension(targetFilePath);
                         manual.Path = Path.GetDirectoryName(targetFilePath);
                         break;
 
                     case "pdf":
-                        manual.Type = Manual.ManualType.File;
+                        manual.Type = Manual.ManualType.PDF;
                         manual.Name = Path.GetFileNameWithoutExtension(targetFilePath);
                         manual.Path = targetFilePath;
                         break;
 
                     case "link":
-                        manual.Type = Manual.ManualType.Link;
+                        manual.Type = Manual.ManualType.LINK;
                         manual.Name = Path.GetFileNameWithoutExtension(targetFilePath);
                         manual.Path = targetFilePath;
                         break;

@@ -52,10 +52,10 @@ namespace ObvaVex.Commissioning.Mobile.WebServices.Atvise.Services
 					resp.value = parameter?.Description;
 					break;
 				case "min":
-					resp.value = parameter?.Min?.Value;
+					resp.value = parameter?.Min?.Value?.ToString(System.Globalization.CultureInfo.InvariantCulture);
 					break;
 				case "max":
-					resp.value = parameter?.Max?.Value;
+					resp.value = parameter?.Max?.Value?.ToString(System.Globalization.CultureInfo.InvariantCulture);
 					break;
 				case "isDirty":
 					resp.value = parameter?.IsModified.ToString();

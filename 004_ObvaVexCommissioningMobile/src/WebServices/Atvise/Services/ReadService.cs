@@ -53,7 +53,7 @@ namespace ObvaVex.Commissioning.Mobile.WebServices.Atvise.Services
 							resultValue.value = parameter.ValueUnion.Value.DATE.ToString(System.Globalization.CultureInfo.DefaultThreadCurrentUICulture.DateTimeFormat.ShortTimePattern);
 						}
 
-						if (parameter.DataKind.MatchWith(DataKind.BOOLEAN))
+						if (parameter.DataKind.MatchWith(DataKind.BOOL))
 						{
 							if (parameter.ValueUnion.HasValue)
 							{

@@ -43,7 +43,7 @@ namespace ObvaVex.Commissioning.Mobile.WebServices.Atvise.Services
 						object value = re.value[i];
 						if (MobileWorkspace.Current.ActiveProfile.TryGetParameter(parameterName, out ProfileParameter parameter))
 						{
-							if (parameter.DataKind == DataKind.BOOLEAN)
+							if (parameter.DataKind == DataKind.BOOL)
 							{
 								value = AtviseValueConverter.ConvertAtviseBoolValue(value);
 							}

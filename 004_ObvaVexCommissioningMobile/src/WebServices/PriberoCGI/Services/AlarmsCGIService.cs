@@ -45,6 +45,8 @@ namespace ObvaVex.Commissioning.Mobile.WebServices.PriberoCGI.Services
             var all = new StringBuilder();
             var config = CsvUtils.GetDefaultConfiguration();
             config.HasHeaderRecord = true;
+            // the rows are only written: mapping their constructor's Alarm argument recurses without end
+            config.ShouldUseConstructorParameters = args => false;
             if (responseActive != null)
             {
                 all.Append(responseActive.result.ToCsv(config));

@@ -55,6 +55,7 @@ namespace ObvaVex.Commissioning.Mobile.WebServices.PriberoCGI.Services
                         if (!string.IsNullOrWhiteSpace(parameter.GetPropertyError(nameof(parameter.Value))))
                         {
                             parameter.Value = parameterValue;
+                            setValueSuccess = 0;
                         }
                     }
 

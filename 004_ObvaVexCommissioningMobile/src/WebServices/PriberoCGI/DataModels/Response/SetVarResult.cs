@@ -48,7 +48,7 @@ namespace ObvaVex.Commissioning.Mobile.WebServices.PriberoCGI.DataModels.Respons
             desc = parameter.Description;
             type = parameter.DataKind.ToString();
             access = parameter.ReadOnly ? "R" : "RW";
-            val = parameter.Value.ToString();
+            val = parameter.Value;
             status = parameter.ReadOnly ? "ReadOnly" : "OK";
         }
     }

@@ -1,6 +1,6 @@
-namespace ObvaVex.Commissioning.Mobile.Modbus
+namespace ObvaVex.Commissioning.DataModels
 {
-    /// <summary>The Modbus commands a device supports, which the <see cref="ModbusManager"/> picks from to read and write.</summary>
+    /// <summary>The Modbus commands a device supports, which the Modbus manager picks from to read and write.</summary>
     public class ModbusCommandsInfo
     {
         /// <summary>Read coils and discrete inputs (1, 2).</summary>

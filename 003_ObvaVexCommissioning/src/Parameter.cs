@@ -194,8 +194,14 @@ namespace ObvaVex.Commissioning
         /// </summary>
         public virtual string MultistateValue
         {
-            get { return multistateValue; }
+            get { return multistateValue ?? MultistateText(); }
             set { SetProperty(ref multistateValue, value); }
+        }
+
+        private string MultistateText()
+        {
+            var service = IoC.Instance.Resolve<Services.MultistateService>();
+            return service != null && service.HasMultistate(Name) ? service.GetEnumFromValue(Name, Value, DataKind) : null;
         }
 
         /// <summary>

@@ -43,7 +43,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         {
             _ = Task.Run(() =>
             {
-                IoC.Instance.Resolve<IDialogService>().ShowMessage(new DialogMessageSettings(ViewModel.TroubleshootingMessage, ApplicaStrings.Troubleshooting, DialogMessageType.Info, DialogButton.OK));
+                IoC.Instance.Resolve<IDialogService>().ShowMessage(new DialogMessageSettings(ViewModel.TroubleshootingMessage, ApplicaStrings.Troubleshooting, DialogMessageType.Information, DialogButton.OK));
                 IoC.Instance.Resolve<IFirebaseAnalyticsService>()?.LogEvent("Action_AlarmTroubleshooting");
             });
         }

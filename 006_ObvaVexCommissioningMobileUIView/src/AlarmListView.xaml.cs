@@ -30,7 +30,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         /// Created once per page instance with fixed text, and its command is bound in the
         /// constructor, so the tab handler only ever adds or removes this same instance.
         /// </summary>
-        private ToolbarItem sendReportToolbarItem = new ToolbarItem { Order = ToolbarItemOrder.Secondary, Text = ObvaVex.Commissioning.Mobile.Resources.RendarelStrings.SendReport };
+        private ToolbarItem sendReportToolbarItem = new ToolbarItem { Order = ToolbarItemOrder.Secondary, Text = ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.SendReport };
         /// <summary>
         /// Stays null unless the active profile has a parameter with the AlarmReset attribute; the
         /// tab handler skips it while null, and it is shown only on the active tab.
@@ -39,7 +39,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         /// <summary>
         /// Shown only on the history tab (index 1) and removed on the active tab.
         /// </summary>
-        private ToolbarItem refreshAlarmsToolbarItem = new ToolbarItem { Order = ToolbarItemOrder.Secondary, Text = ObvaVex.Commissioning.Mobile.Resources.RendarelStrings.Refresh };
+        private ToolbarItem refreshAlarmsToolbarItem = new ToolbarItem { Order = ToolbarItemOrder.Secondary, Text = ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.Refresh };
         /// <summary>
         /// Stays null unless the active profile has an AlarmLog parameter; shown only on the
         /// history tab, and only while the history is not empty.

@@ -3,7 +3,6 @@ using System.Linq;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
-using Xamarin.CommunityToolkit.Behaviors;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

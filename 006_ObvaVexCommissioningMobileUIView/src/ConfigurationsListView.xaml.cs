@@ -98,7 +98,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
             // calls Appear on it and returns without running base.OnAppearing.
             if (BindingContext == null)
             {
-                Func<HomeViewModel> func = MasterPageViewModel.HomeViewModelFactory;
+                var func = MasterPageViewModel.HomeViewModelFactory;
                 func.Invoke()?.Appear();
                 return;
             }
@@ -151,7 +151,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         {
             // The new text goes to FilterText through TaskUtils.DoAction, tagged with this
             // handler's name.
-            Utils.TaskUtils.DoAction(() =>
+            ObvaVex.Utils.TaskUtils.DoAction(() =>
             {
                 this.ViewModel.FilterText = e.NewTextValue;
             }, nameof(this.Entry_TextChanged));

@@ -18,10 +18,7 @@ using ObvaVex.Components.Services;
 using ObvaVex.Utils;
 using System.Threading.Tasks;
 using ObvaVex.Commissioning.Mobile.UI.CustomControls;
-using ObvaVex.ComponentsWorkspace.Entities;
 using System.Collections.Generic;
-using ObvaVex.StaticData;
-using ObvaVex.IgnoreUnity;
 
 namespace ObvaVex.Commissioning.Mobile.UI.Views
 {
@@ -72,7 +69,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
             base.OnAppearing();
             if (BindingContext == null)
             {
-                Func<HomeViewModel> func = MasterPageViewModel.HomeViewModelFactory;
+                var func = MasterPageViewModel.HomeViewModelFactory;
                 func?.Invoke()?.Appear();
                 return;
             }

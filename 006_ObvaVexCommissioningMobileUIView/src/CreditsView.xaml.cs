@@ -34,7 +34,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
             // calls Appear on it and returns without running base.OnAppearing.
             if (this.BindingContext == null)
             {
-                Func<HomeViewModel> func = MasterPageViewModel.HomeViewModelFactory;
+                var func = MasterPageViewModel.HomeViewModelFactory;
                 func.Invoke()?.Appear();
                 return;
             }

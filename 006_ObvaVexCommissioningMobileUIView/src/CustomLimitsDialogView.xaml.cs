@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
-using Rg.Plugins.Popup.Extensions;
 
 using Xamarin.Forms;
-using Xamarin.CommunityToolkit.Extensions;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 
@@ -71,8 +69,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
 
                 ViewModel.Result = new Extent()
                 {
-                    Type = ViewModel.IsAutomaticSelected ? ExtentType.SourcePhysicalLimits :
-                        ViewModel.IsManualSelected ? ExtentType.Custom : ExtentType.RoundedOffSourcePhysicalLimits,
+                    Type = ViewModel.IsAutomaticSelected ? ExtentType.Auto :
+                        ViewModel.IsManualSelected ? ExtentType.Manual : ExtentType.Default,
                     Extents = (
                         double.TryParse(ViewModel.MinVal, out var minVal) ? minVal : (double?)null,
                         double.TryParse(ViewModel.MaxVal, out var maxVal) ? maxVal : (double?)null)

@@ -5,7 +5,6 @@ using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Linq;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -70,7 +69,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         #region Value (Duration)
         private void ValueDuration_Unfocused(object sender, FocusEventArgs e)
         {
-            var value = TimeSpan.FromMilliseconds(ViewModel.Parameter.ValueUnion?.TIME.TotalMilliseconds ?? 0);
+            var value = TimeSpan.FromMilliseconds(ViewModel.Parameter.ValueUnion?.TIME ?? 0);
 
             var entry = sender as NoBorderEntry;
             if (entry == ValueDay)

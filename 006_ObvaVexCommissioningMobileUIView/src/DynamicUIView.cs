@@ -16,15 +16,13 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
     using Commissioning.BusinessModels;
     using Commissioning.Mobile.Resources;
     using Commissioning.Mobile.Services;
-    using Commissioning.Mobile.UI.Customs.ZXing;
-    using Commissioning.Mobile.UI.Extensions;
     using Commissioning.Mobile.UI.ViewModels;
     using Commissioning.ViewModels;
     using Components.Entities;
     using Components.Services;
     using ObvaVex.Commissioning.Mobile.UI.Views.Popups;
     using Rg.Plugins.Popup.Services;
-    using Utils;
+    using ObvaVex.Utils;
     using Xamarin.Forms;
 
     public class DynamicUIView : WebContentView
@@ -298,7 +296,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                         // Both conditions are needed: some watched parameter must be modified, and
                         // the connection type must be Simulation; with any other connection type
                         // the write item stays hidden.
-                        var showWrite = (MobileWorkspace.Current?.Workspace?.Parameters?.Any(parameter => parameter.IsModified && parameter.Watch != null) == true) && MobileWorkspace.Current?.ConnectionType == ConnectionType.Simulation;
+                        var showWrite = (MobileWorkspace.Current?.Workspace?.Parameters?.Any(parameter => parameter.IsModified && parameter.Watch != null) == true) && MobileWorkspace.Current?.ConnectionType == ConnectionType.SIMULATION;
 
                         IoC.Instance.Resolve<IDispatcherService>().ExecuteOnUiThread(() =>
                         {

@@ -25,6 +25,7 @@ using iOS = Xamarin.Forms.PlatformConfiguration.iOS;
 using Page = Xamarin.Forms.Page;
 using Application = Xamarin.Forms.Application;
 using NavigationPage = Xamarin.Forms.NavigationPage;
+using FlyoutPage = Xamarin.Forms.FlyoutPage;
 
 namespace ObvaVex.Commissioning.Mobile.UI.Views
 {

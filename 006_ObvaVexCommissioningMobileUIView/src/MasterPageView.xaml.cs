@@ -18,15 +18,13 @@ using Xamarin.Forms.Xaml;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
-using ObvaVex.Commissioning.Mobile.Devices.Core;
 using Newtonsoft.Json;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ApplicaStrings = ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings;
-using ObvaVex.Commissioning.Mobile.UI.ViewModels.Base;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Xamarin.Forms.PlatformConfiguration;
 using ObvaVex.Components.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
-using ObvaVex.Commissioning.Mobile.UI.ViewModels.RedControl;
 
 namespace ObvaVex.Commissioning.Mobile.UI.Views
 {
@@ -132,7 +130,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
             // whole update is marshalled to the UI thread.
             IoC.Instance.Resolve<IDispatcherService>().ExecuteOnUiThreadAsync(async () =>
             {
-                if (MobileWorkspace.Current.ConnectionType == Commissioning.ConnectionType.Red)
+                if (MobileWorkspace.Current.ConnectionType == Commissioning.ConnectionType.RED)
                 {
                     RegistryService.TryGetValue("RedAuthToken", out string token, null);
 
@@ -296,7 +294,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
             // inside is dispatched back explicitly.
             Task.Run(async () =>
             {
-                if (MobileWorkspace.Current.ConnectionType == Commissioning.ConnectionType.Red)
+                if (MobileWorkspace.Current.ConnectionType == Commissioning.ConnectionType.RED)
                 {
                     RegistryService.TryGetValue("RedRefreshToken", out string refresh_token, null);
 
@@ -334,7 +332,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                         }
                     }
                     // Valid session present
-                    else if (await IoC.Instance.Resolve<IPopupService>()?.ShowMessage(new DialogMessageSettings(ApplicaStrings.LogoutRequest, ApplicaStrings.Logout, DialogMessageType.Query, DialogButton.OkCancel)) == ObvaVex.Components.Services.DialogResult.Ok)
+                    else if (await IoC.Instance.Resolve<IPopupService>()?.ShowMessage(new DialogMessageSettings(ApplicaStrings.LogoutRequest, ApplicaStrings.Logout, DialogMessageType.Question, DialogButton.OkCancel)) == ObvaVex.Components.Services.DialogResult.Ok)
                     {
                         IoC.Instance.Resolve<IDispatcherService>().ExecuteOnUiThreadAsync(() =>
                         {

@@ -10,7 +10,6 @@ using ObvaVex.Commissioning.Mobile.UI.CustomControls;
 using ObvaVex.Commissioning.Mobile.Resources;
 using System.Net.Http;
 using ObvaVex.Commissioning.Mobile.NFC;
-using ObvaVex.Commissioning.Mobile.UI.Behaviors;
 using ObvaVex.Components.Entities;
 
 namespace ObvaVex.Commissioning.Mobile.UI.Views

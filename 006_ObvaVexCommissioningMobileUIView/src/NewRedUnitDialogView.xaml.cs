@@ -4,7 +4,6 @@ using ObvaVex.Commissioning.Mobile.Red;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
-using Xamarin.CommunityToolkit.Behaviors;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

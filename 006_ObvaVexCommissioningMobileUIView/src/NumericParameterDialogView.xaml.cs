@@ -88,7 +88,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                 ParametersHelpers.IsValidValueForVariable(
                     ViewModel.Parameter,
                     Value.Text,
-                    showError: true,
+                    conversionZoneUomApplied: true,
                     out error);
             }
             else

@@ -10,7 +10,6 @@ using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
 using ObvaVex.Commissioning.Mobile.ViewModels;
 using ObvaVex.Commissioning.Mobile.Services;
-using ObvaVex.Commissioning.Mobile.Devices.Core;
 using ObvaVex.Commissioning.ViewModels;
 
 namespace ObvaVex.Commissioning.Mobile.UI.Views

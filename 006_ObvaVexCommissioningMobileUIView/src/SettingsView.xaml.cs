@@ -1,8 +1,6 @@
 using ObvaVex.Commissioning.Mobile.UI.CustomControls;
-using ObvaVex.Commissioning.Mobile.UI.Resources.Cells;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses;
-using ObvaVex.Mobile.UI.Models;
 using ObvaVex.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,8 +1,6 @@
 using ObvaVex.Commissioning.Mobile.UI.CustomControls;
-using ObvaVex.Commissioning.Mobile.UI.Resources.Cells;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses;
-using ObvaVex.Mobile.UI.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -103,7 +101,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
             switch (setupPageType)
             {
                 case SetupViewModel.SetupPageType.Welcome: return new WelcomeView();
-                case SetupViewModel.SetupPageType.Base_Setup_Options:
+                case SetupViewModel.SetupPageType.Choice:
                 default: return new ChoiceOptionView(viewModel);
             }
         }

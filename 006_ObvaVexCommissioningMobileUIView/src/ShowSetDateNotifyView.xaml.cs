@@ -10,6 +10,7 @@ using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using System;
+using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ObvaVex.Commissioning.Mobile.Resources;
@@ -103,7 +104,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                 if (!ObvaVex.Commissioning.Mobile.Services.MobileWorkspace.Current.FirstMonitoringCompleted)
                 {
                     await ObvaVex.IoC.Instance.Resolve<IPopupService>().ShowMessage(new Components.Services.DialogMessageSettings(ApplicaStrings.InitializingParameters, Components.Services.DialogMessageType.Question,
-                        Components.Services.DialogButton.Ok));
+                        Components.Services.DialogButton.OK));
                     return;
                 }
                 // A second Ok/Cancel popup shows the ConfirmMessage from the dialog settings. Any

@@ -82,7 +82,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                 ParametersHelpers.IsValidValueForVariable(
                     ViewModel.Parameter,
                     ValueText.Text,
-                    showError: true,
+                    conversionZoneUomApplied: true,
                     out error);
             }
             else
@@ -124,7 +124,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                 var valid = ValueText == null || ParametersHelpers.IsValidValueForVariable(
                     ViewModel.Parameter,
                     ValueText.Text,
-                    showError: true,
+                    conversionZoneUomApplied: true,
                     out error);
 
                 // Caso o valor com formato inválido é necessário alterar o valor inserido

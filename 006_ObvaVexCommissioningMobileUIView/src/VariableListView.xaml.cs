@@ -1,4 +1,5 @@
 using System;
+using DateTime = System.DateTime;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -312,7 +313,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         {
             if (alarmToolbarItem == null || ViewModel == null
                 || ViewModel.IsStarredMode
-                || (MobileWorkspace.Current.ConnectionType != ConnectionType.OFFLINE) && !ViewModel.IsEdit)
+                || (MobileWorkspace.Current.ConnectionType != ConnectionType.NONE) && !ViewModel.IsEdit)
             {
                 return;
             }
@@ -476,7 +477,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
             bool? value = e?.Value;
 
             if (switchCtrl.BindingContext is Parameter p
-                && p.DataKind.MatchWith(DataKind.BOOLEAN)
+                && p.DataKind.MatchWith(DataKind.BOOL)
                 && p.ValueUnion?.BOOL != value)
             {
                 MobileWorkspace.Current?.SetParameterValue(p, value.ToString()?.ToUpper());

@@ -6,10 +6,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
-using ObvaVex.Mobile.UI.ViewModels;
-using ObvaVex.Core.DataAccess;
-using ObvaVex.Core.DataModel;
-using ObvaVex.Commissioning.Mobile.Core.ViewModels;
 
 namespace ObvaVex.Commissioning.Mobile.UI.Views
 {

@@ -9,7 +9,6 @@ using ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Components.Services;
 using Pribero.Compiler.DataModel;
-using ObvaVex.Commissioning.Views.Converters;
 using ObvaVex.Commissioning.Mobile.UI.Converters;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Resources;
@@ -22,7 +21,6 @@ using Xamarin.Essentials;
 using ObvaVex.Commissioning.Resources;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
 using ObvaVex.Components.Collections;
-using ObvaVex.Commissioning.Mobile.UI.ViewModels.BaseClasses;
 
 namespace ObvaVex.Commissioning.Mobile.UI.Views
 {
@@ -141,7 +139,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                                         String label = action.Value;
                                         if (string.IsNullOrWhiteSpace(label))
                                             label = ViewModel.DialogService.RequestInput(new DialogInputSettings(String.Format(ApplicaStrings.InsertConfigurationName, CommissioningStrings.Configuration.ToLower()), String.Format(ApplicaStrings.SaveConfiguration, CommissioningStrings.Configuration.ToLower()), 
-                                                inputType: DialogInputType.Text, label: ApplicaStrings.Name)
+                                                type: DialogInputType.Default, placeHolder: ApplicaStrings.Name)
                                             {
                                                 DefaultValue = MobileWorkspace.Current.GenerateDefaultConfigurationName(),
                                                 IsTextSelected = true
@@ -292,7 +290,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                                             };
                                             popup.OperationCompleted += operationCompleted;
                                             popup.Title = ApplicaStrings.ApproachNFCToWrite;
-                                            popup.NfcRequest = NfcRequest.WRITE;
+                                            popup.NfcRequest = NfcRequest.Write;
 
                                             await ObvaVex.IoC.Instance.Resolve<IPopupService>()?.HideProgress();
                                             popup.Appear();
@@ -442,14 +440,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         {            
             switch (type)
             {
-                case Commissioning.Mobile.ViewModels.DataModel.ExportType.EMail:
+                case Commissioning.Mobile.ViewModels.DataModel.ExportType.SendEmail:
                     var plantDescription = MobileWorkspace.Current.MenuTitle != null && !String.IsNullOrWhiteSpace(MobileWorkspace.Current.MenuTitle.Invoke()) ? MobileWorkspace.Current.MenuTitle.Invoke() : ApplicaStrings.NamelessDevice;
                     var code = MobileWorkspace.Current.TargetOemInfo.OV_OemID.IsValid() ? MobileWorkspace.Current.TargetOemInfo.OV_MachineCode : MobileWorkspace.Current.TargetOemInfo.MachineCode;
                     var version = MobileWorkspace.Current.Workspace.Info?.Version;
                     var name = Path.GetFileNameWithoutExtension(path) + " " + plantDescription + " [" + code + "  v" + version + "]";
                     MobileWorkspace.Current?.SendAttachmentsViaMail(name, new[] { path }, null, false, null, null, null);
                     break;
-                case Commissioning.Mobile.ViewModels.DataModel.ExportType.File:
+                case Commissioning.Mobile.ViewModels.DataModel.ExportType.ShareWith:
                     (ObvaVex.IoC.Instance.Resolve<IDialogService>() as MobileDialogService).SaveFile(new[] { path });
                     break;
             }

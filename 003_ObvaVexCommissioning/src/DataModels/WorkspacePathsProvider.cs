@@ -152,6 +152,11 @@ namespace ObvaVex.Commissioning.DataModels
         public string DataPresentationFolder => Inside("data-presentation");
 
         /// <summary>
+        /// The folder of the package's custom images (the device picture).
+        /// </summary>
+        public string CustomFolder => Inside("custom");
+
+        /// <summary>
         /// The profiles.
         /// </summary>
         public string ProfilesFolder => Inside("profiles");

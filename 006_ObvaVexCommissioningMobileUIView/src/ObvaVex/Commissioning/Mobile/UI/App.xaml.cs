@@ -10,6 +10,7 @@
  */
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 using ObvaVex;
 using ObvaVex.Targeting;
 using ObvaVex.Targeting.Services;
@@ -315,6 +316,7 @@ namespace ObvaVex.Commissioning.Mobile.UI
             IoC.Instance.Register<TextMessageViewModel>(true);
             IoC.Instance.Register<CommunicationStatusService>(true);
             IoC.Instance.Register<LegacyManager>(true);
+            IoC.Instance.Register<ITaskService, TaskService>(true);
 
             IoC.Instance.Register<IPosixZoneService, DefaultPosixZoneService>(true);
 

@@ -15,7 +15,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.CustomControls
         public static BindableProperty PlaceholderTextColorProperty = BindableProperty.Create(
             propertyName: "PlaceholderTextColor",
             returnType: typeof(Color),
-            declaringType: typeof(CustomImageEntry),
+            declaringType: typeof(NoBorderEntry),
             defaultValue: ObvaVex.Commissioning.Mobile.Colors.BaseDescriptionColor);
 
         /// <summary>

@@ -1,4 +1,3 @@
-using ObvaVex.Commissioning.Mobile.Services.Interfaces;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.ViewModels;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;

@@ -1,0 +1,21 @@
+/*
+ * Loads ShowSetDateNotifyView.xaml. The class carries its own [XamlFilePath], so the XAML is not turned into code at build time
+ * and is read when the view is created.
+ */
+using Xamarin.Forms.Xaml;
+
+namespace ObvaVex.Commissioning.Mobile.UI.Views
+{
+    public partial class ShowSetDateNotifyView
+    {
+        private global::Xamarin.Forms.StackLayout Dialog;
+        private global::Xamarin.Forms.Grid ContainerGrid;
+
+        private void InitializeComponent()
+        {
+            this.LoadFromXaml(typeof(ShowSetDateNotifyView));
+            Dialog = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "Dialog");
+            ContainerGrid = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Grid>(this, "ContainerGrid");
+        }
+    }
+}

@@ -6,7 +6,9 @@ namespace ObvaVex.Targeting
     [Flags]
     public enum DataKind : ulong
     {
+        /// <summary>No kind (also OTHER).</summary>
         None = 0,
+        /// <summary>Also Bool, Boolean, BOOLEAN.</summary>
         BOOL = 1UL << 0,
         BYTE = 1UL << 1,
         WORD = 1UL << 2,

@@ -40,7 +40,9 @@ namespace AndroidHost
         private static bool unhandledExceptionManagerRegistered;
 
         private readonly Dictionary<string, string> savedEnvironment = new Dictionary<string, string>();
+        private readonly List<Page> appearedPages = new List<Page>();
         private HostJobs jobs;
+        private bool pagesShown;
 
         /// <summary>The running host, which the platform services serve.</summary>
         public static Host Current { get; private set; }
@@ -120,6 +122,9 @@ namespace AndroidHost
             HostLog.ToConsole = Settings.Verbose;
             HostLog.Write($"start in {DataDirectory}");
 
+            // Mono on Android has the Windows code pages (the backup is rewritten as windows-1252); .NET gets them here.
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+
             // The activity's constructor.
             BraneTorHead.SetCustomApplicationConstants();
 
@@ -145,6 +150,7 @@ namespace AndroidHost
 
             // LoadApplication
             App = BraneTorHead.GetCustomApplicationInstance();
+            WatchPages(App);
 
             // The NFC manager gets its tag source: the tag file.
             string tagFile = Path.GetFullPath(Settings.NfcTagFile ?? Path.Combine(DataDirectory, "nfc", "tag.bin"));
@@ -154,8 +160,10 @@ namespace AndroidHost
             if (Settings.BackgroundJobs)
                 jobs = new HostJobs();
 
-            // The activity's OnStart.
+            // The activity's OnStart; then its page is on screen.
             App.SendStart();
+            pagesShown = true;
+            UpdateAppearedPages();
 
             Page shown = ShownPage;
             HostLog.Write($"shown page: {Describe(shown)}");
@@ -188,6 +196,72 @@ namespace AndroidHost
             }
         }
 
+        /// <summary>
+        /// What the platform's renderers do: a page that comes on screen (the main page, a pushed or modal page, a new
+        /// detail) gets Appearing, a page that leaves it gets Disappearing.
+        /// </summary>
+        private void WatchPages(Application application)
+        {
+            application.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(Application.MainPage))
+                    UpdateAppearedPages();
+            };
+            application.ModalPushed += (sender, e) => UpdateAppearedPages();
+            application.ModalPopped += (sender, e) => UpdateAppearedPages();
+            application.DescendantAdded += (sender, e) =>
+            {
+                if (e.Element is NavigationPage || e.Element is FlyoutPage || e.Element is TabbedPage)
+                    e.Element.PropertyChanged += (page, args) =>
+                    {
+                        if (args.PropertyName == nameof(NavigationPage.CurrentPage) || args.PropertyName == nameof(FlyoutPage.Detail))
+                            UpdateAppearedPages();
+                    };
+            };
+        }
+
+        /// <summary>Sends Disappearing to the pages no longer on screen and Appearing to those now on it.</summary>
+        private void UpdateAppearedPages()
+        {
+            if (!pagesShown || App == null)
+                return;
+
+            // Popups are drawn over the page, which stays on screen below them; a modal page covers it.
+            List<Page> modals = App.MainPage?.Navigation?.ModalStack?.ToList() ?? new List<Page>();
+            int covering = modals.FindLastIndex(modal => !(modal is PopupPage));
+            Page page = covering < 0 ? App.MainPage : modals[covering];
+            List<Page> shown = new List<Page>();
+            while (page != null)
+            {
+                shown.Add(page);
+                page = page is FlyoutPage flyout ? flyout.Detail
+                    : page is NavigationPage navigation ? navigation.CurrentPage
+                    : (page as TabbedPage)?.CurrentPage;
+            }
+            shown.AddRange(modals.Skip(covering + 1));
+
+            List<Page> gone, come;
+            lock (appearedPages)
+            {
+                gone = appearedPages.Where(item => !shown.Contains(item)).Reverse().ToList();
+                come = shown.Where(item => !appearedPages.Contains(item)).ToList();
+                appearedPages.Clear();
+                appearedPages.AddRange(shown);
+            }
+            foreach (Page item in gone)
+                item.SendDisappearing();
+            foreach (Page item in come)
+            {
+                // An Appearing handler may have navigated on: only a page still on screen appears.
+                lock (appearedPages)
+                {
+                    if (!appearedPages.Contains(item))
+                        continue;
+                }
+                item.SendAppearing();
+            }
+        }
+
         /// <summary>Names <paramref name="page"/>: its type, its view model's type and its title.</summary>
         public static string Describe(Page page)
         {
@@ -207,6 +281,7 @@ namespace AndroidHost
             if (IsClosed)
                 return;
             IsClosed = true;
+            pagesShown = false;
             try
             {
                 App?.SendSleep();

@@ -6,6 +6,7 @@ namespace ObvaVex.Components.Services
 	/// </summary>
 	public enum DialogButton
 	{
+		/// <summary>Also Ok.</summary>
 		OK,
 		OkCancel,
 		YesNo,
@@ -15,6 +16,7 @@ namespace ObvaVex.Components.Services
 		/// <summary>No first, then Yes.</summary>
 		NoYes,
 		RetryCancel,
+		/// <summary>OK and Help (also Help).</summary>
 		OkHelp,
 		/// <summary>OK and a button that opens the troubleshooting message.</summary>
 		OKTroubleshooting,
@@ -24,7 +26,7 @@ namespace ObvaVex.Components.Services
 		DontAskAgainYesNo,
 		/// <summary>Cancel, Now and Later.</summary>
 		CancelNowLater,
-		/// <summary>Buttons whose texts <see cref="DialogMessageSettings.ButtonsTexts"/> gives.</summary>
+		/// <summary>Buttons whose texts <see cref="DialogMessageSettings.ButtonsTexts"/> gives (also OkTextButton, Custom01).</summary>
 		Custom
 	}
 }

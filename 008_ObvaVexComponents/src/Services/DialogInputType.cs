@@ -6,13 +6,13 @@ namespace ObvaVex.Components.Services
 	/// </summary>
 	public enum DialogInputType
 	{
-		/// <summary>Free text.</summary>
+		/// <summary>Free text (also Text, PlainText, All).</summary>
 		Default,
 		Password,
-		/// <summary>A password that can also come from an NFC tag.</summary>
+		/// <summary>A password that can also come from an NFC tag (also NumericPassword).</summary>
 		PasswordNFC,
 		Email,
-		/// <summary>An integer number.</summary>
+		/// <summary>An integer number (also Numeric).</summary>
 		NumberOnly,
 		NumberDecimal
 	}

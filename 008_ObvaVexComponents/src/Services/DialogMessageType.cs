@@ -7,9 +7,12 @@ namespace ObvaVex.Components.Services
 	public enum DialogMessageType
 	{
 		None,
+		/// <summary>A notice (also Info, Alert).</summary>
 		Information,
+		/// <summary>Also Query.</summary>
 		Question,
 		Warning,
+		/// <summary>Also Failure.</summary>
 		Error,
 		Critical,
 		Success,

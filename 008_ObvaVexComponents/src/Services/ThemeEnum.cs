@@ -8,7 +8,9 @@ namespace ObvaVex.Components.Services
 	{
 		/// <summary>No theme chosen yet.</summary>
 		NotDefined,
+		/// <summary>Also ON (the light on), DefaultLightTheme.</summary>
 		Light,
+		/// <summary>Also OFF (the light off), DefaultDarkTheme.</summary>
 		Dark
 	}
 }

@@ -18,7 +18,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             if (MobileWorkspace.Current.ActiveProfile.Parameters.Where(parameter => parameter.IsModified && parameter.Watch != null).ToList().Count() > 0)
             {
                 DialogService.ShowMessage(new DialogMessageSettings(
-                    ApplicaStrings.UnableToCompleteOperation + Environment.NewLine + ApplicaStrings.PleaseApplyOrRevertChanges, null, DialogMessageType.Warning, DialogButton.OK));
+                    ApplicaStrings.UnableToCompleteOperation + Environment.NewLine + ApplicaStrings.PleaseApplyOrRevertChanges, null, DialogMessageType.Information, DialogButton.OK));
                 return false;
             }
 

@@ -57,6 +57,10 @@ namespace ObvaVex.Commissioning.Mobile.WebServices.PriberoCGI.Services
                             parameter.Value = parameterValue;
                             setValueSuccess = 0;
                         }
+                        else
+                        {
+                            parameter.UpdateWatchValue();
+                        }
                     }
 
                     result = new SetVarResult(parameter);

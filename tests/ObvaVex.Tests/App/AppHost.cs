@@ -1,0 +1,99 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using AndroidHost;
+using ObvaVex.Commissioning.Mobile.UI.ViewModels;
+using ObvaVex.Commissioning.Mobile.UI.Views;
+using ObvaVex.Components.Services;
+using Xamarin.Forms;
+using Xunit;
+
+namespace ObvaVex.Tests.App
+{
+    /// <summary>
+    /// The app started headless as the Android head starts it, on a temporary data directory (the phone's storage).
+    /// Tests using it belong to the "IoC" collection (the container and Xamarin.Forms' application are the process's).
+    /// </summary>
+    public sealed class AppHost : IDisposable
+    {
+        private Host host;
+
+        /// <summary>The phone's storage: it survives <see cref="Restart"/> and is deleted by <see cref="Dispose"/>.</summary>
+        public string DataDirectory { get; } = Path.Combine(Path.GetTempPath(), "obvavex-app-" + Path.GetRandomFileName());
+
+        /// <summary>The running host.</summary>
+        public Host Host => host;
+
+        /// <summary>The page the user sees.</summary>
+        public Page ShownPage => host.ShownPage;
+
+        /// <summary>The view model bound to the shown page.</summary>
+        public object ShownViewModel => ShownPage?.BindingContext;
+
+        /// <summary>Starts the app (for the first time on this storage, or again after <see cref="Restart"/>).</summary>
+        public Page Start(Action<HostSettings> configure = null)
+        {
+            var settings = new HostSettings { DataDirectory = DataDirectory };
+            configure?.Invoke(settings);
+            // A new process shows the landing page once.
+            LandingViewModel.ShowLanding = true;
+            host = new Host();
+            return host.Start(settings);
+        }
+
+        /// <summary>
+        /// Starts the app as after its first run (disclaimer accepted, setup done) and waits for the home screen of a
+        /// phone that never used a device: the connection page.
+        /// </summary>
+        public Page StartAtHome()
+        {
+            Start();
+            var registry = ObvaVex.IoC.Instance.Resolve<IRegistryService>();
+            registry.TrySetValue("EulaVersion", 1);
+            registry.TrySetValue("FirstSetupStatus", FirstSetupWizardStatus.Completed);
+            Restart();
+            WaitFor(() => ShownPage is ConnectionView);
+            return ShownPage;
+        }
+
+        /// <summary>Closes the app and starts it again on the same storage.</summary>
+        public Page Restart()
+        {
+            StopHost();
+            return Start();
+        }
+
+        /// <summary>Waits (a few seconds at most) for what the app does in the background, and asserts it happened.</summary>
+        public static void WaitFor(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition() && watch.ElapsedMilliseconds < 5000)
+                Thread.Sleep(10);
+            Assert.True(condition());
+        }
+
+        public void Dispose()
+        {
+            StopHost();
+            ObvaVex.IoC.Instance.Reset();
+            try
+            {
+                Directory.Delete(DataDirectory, true);
+            }
+            catch (IOException)
+            {
+                // The app's background work may still hold a file for a moment; the temp folder is cleaned later.
+            }
+        }
+
+        private void StopHost()
+        {
+            if (host == null)
+                return;
+            host.Dispose();
+            host.RestoreEnvironment();
+            host = null;
+        }
+    }
+}

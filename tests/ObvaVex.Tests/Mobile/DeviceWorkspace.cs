@@ -127,7 +127,7 @@ namespace ObvaVex.Tests.Mobile
             workspace.LoadCompleted += (s, e) => workspace.LegacyManager.ModbusManager.FirstMonitoringCompleted += (m, a) => { loaded = true; done.Set(); };
             workspace.Disconnected += (s, e) => done.Set();
             workspace.IsAutoConnecting = false;
-            workspace.ConnectionType = Commissioning.ConnectionType.WIFI;
+            workspace.ConnectionType = ObvaVex.Commissioning.ConnectionType.WIFI;
             var channel = new CommChannelTcp { TcpConfig = new TcpCfg { HostName = server.Host, HostPort = server.Port } };
             if (workspace.LegacyManager.Connect(channel) != Err.Ok)
                 throw new InvalidOperationException("no connection");

@@ -91,6 +91,9 @@ namespace ObvaVex.Tests.App
         {
             if (host == null)
                 return;
+            // The connection page goes on with its appearing 900 ms after it shows: let that end while the app runs.
+            if (host.ShownPage is ConnectionView)
+                Thread.Sleep(1000);
             host.Dispose();
             host.RestoreEnvironment();
             host = null;

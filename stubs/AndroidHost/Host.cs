@@ -41,6 +41,7 @@ namespace AndroidHost
 
         private readonly Dictionary<string, string> savedEnvironment = new Dictionary<string, string>();
         private readonly List<Page> appearedPages = new List<Page>();
+        private readonly HashSet<Page> watchedPages = new HashSet<Page>();
         private HostJobs jobs;
         private bool pagesShown;
 
@@ -209,14 +210,27 @@ namespace AndroidHost
             };
             application.ModalPushed += (sender, e) => UpdateAppearedPages();
             application.ModalPopped += (sender, e) => UpdateAppearedPages();
-            application.DescendantAdded += (sender, e) =>
+            application.DescendantAdded += (sender, e) => Watch(e.Element as Page);
+        }
+
+        /// <summary>
+        /// Follows the pages shown inside <paramref name="page"/> if it holds others (once per page): a page that held
+        /// its children before it came into the application (a detail set before its flyout became the main page)
+        /// reports no descendant, so the pages on screen are followed as well.
+        /// </summary>
+        private void Watch(Page page)
+        {
+            if (!(page is NavigationPage || page is FlyoutPage || page is TabbedPage))
+                return;
+            lock (watchedPages)
             {
-                if (e.Element is NavigationPage || e.Element is FlyoutPage || e.Element is TabbedPage)
-                    e.Element.PropertyChanged += (page, args) =>
-                    {
-                        if (args.PropertyName == nameof(NavigationPage.CurrentPage) || args.PropertyName == nameof(FlyoutPage.Detail))
-                            UpdateAppearedPages();
-                    };
+                if (!watchedPages.Add(page))
+                    return;
+            }
+            page.PropertyChanged += (sender, args) =>
+            {
+                if (args.PropertyName == nameof(NavigationPage.CurrentPage) || args.PropertyName == nameof(FlyoutPage.Detail))
+                    UpdateAppearedPages();
             };
         }
 
@@ -234,6 +248,7 @@ namespace AndroidHost
             while (page != null)
             {
                 shown.Add(page);
+                Watch(page);
                 page = page is FlyoutPage flyout ? flyout.Detail
                     : page is NavigationPage navigation ? navigation.CurrentPage
                     : (page as TabbedPage)?.CurrentPage;

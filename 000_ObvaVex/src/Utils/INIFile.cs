@@ -120,8 +120,11 @@ namespace ObvaVex.Utils
                     continue;
                 }
                 int separator = line.IndexOf('=');
-                if (current == null || separator < 0)
+                if (separator < 0)
                     continue;
+                // Keys before the first section belong to the section without a name ("").
+                if (current == null && !sections.TryGetValue(string.Empty, out current))
+                    sections.Add(string.Empty, current = new List<Tuple<string, string>>());
                 current.Add(Tuple.Create(line.Substring(0, separator).Trim(), line.Substring(separator + 1).Trim()));
             }
             return sections;

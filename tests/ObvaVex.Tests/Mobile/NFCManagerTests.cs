@@ -51,9 +51,9 @@ namespace ObvaVex.Tests.Mobile
             manager = MobileWorkspace.Current.NfcManager;
             manager.SetNfcSource(new NFCFileSource(tag));
             // As MobileWorkspace.EnsureWorkspace joins the parameters of the layout to the manager.
-            setpoint = new NFCWatch(manager, new Targeting.ParameterInfo { Name = "Setpoint", DataKind = DataKind.INT, Min = "-500", Max = "5000" },
+            setpoint = new NFCWatch(manager, new ObvaVex.Targeting.ParameterInfo { Name = "Setpoint", DataKind = DataKind.INT, Min = "-500", Max = "5000" },
                 new ParameterLayoutInfo { Name = "Setpoint", Offset = 0 }) { IsMonitored = true };
-            enable = new NFCWatch(manager, new Targeting.ParameterInfo { Name = "Enable", DataKind = DataKind.BOOL },
+            enable = new NFCWatch(manager, new ObvaVex.Targeting.ParameterInfo { Name = "Enable", DataKind = DataKind.BOOL },
                 new ParameterLayoutInfo { Name = "Enable", Offset = 2, Bit = 3 }) { IsMonitored = true };
         }
 
@@ -169,7 +169,7 @@ namespace ObvaVex.Tests.Mobile
             var info = new CommissioningInfo
             {
                 Info = new ApplicationInfo { Name = "Chiller", Version = "1.4", Guid = ProjectId },
-                Parameters = new[] { new Targeting.ParameterInfo { Name = "Level", DataKind = DataKind.INT, Min = "0", Max = "1000" } },
+                Parameters = new[] { new ObvaVex.Targeting.ParameterInfo { Name = "Level", DataKind = DataKind.INT, Min = "0", Max = "1000" } },
                 Layouts = new[]
                 {
                     new CommissioningLayoutInfo

@@ -77,6 +77,8 @@ namespace ObvaVex.Tests.App
         {
             StopHost();
             ObvaVex.IoC.Instance.Reset();
+            // The branded app's constants outlive it in this process; the other tests load other OEMs' devices.
+            ObvaVex.Commissioning.CommissioningConstants.Whitelist_OEMID.Clear();
             try
             {
                 Directory.Delete(DataDirectory, true);

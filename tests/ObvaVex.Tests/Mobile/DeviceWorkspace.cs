@@ -48,7 +48,6 @@ namespace ObvaVex.Tests.Mobile
             Container.Register<IPlatformService, DefaultPlatformService>();
             Messages.Clear();
             // As the Android head sets them at start.
-            ObvaVex.Commissioning.CommissioningConstants.Whitelist_OEMID.Clear();
             ObvaVex.Commissioning.Mobile.ApplicationConstants.ContentManagerApp = "app";
             ObvaVex.Commissioning.Mobile.ApplicationConstants.ContentManagerDefaultUrl = "";
             ObvaVex.Commissioning.Mobile.ApplicationConstants.ContentManagerDefaultAutoFill = string.Empty;

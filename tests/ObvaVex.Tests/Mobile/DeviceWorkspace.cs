@@ -155,7 +155,7 @@ namespace ObvaVex.Tests.Mobile
         }
 
         /// <summary>A file as the device keeps it: the compression header, then the LZ4 block, padded to whole registers.</summary>
-        private static byte[] CompressedBlock(byte[] file)
+        internal static byte[] CompressedBlock(byte[] file)
         {
             var encoded = new byte[LZ4Codec.MaximumOutputSize(file.Length)];
             byte[] data = encoded.Take(LZ4Codec.Encode(file, 0, file.Length, encoded, 0, encoded.Length)).ToArray();

@@ -46,7 +46,7 @@ namespace ObvaVex.Tests.Mobile
             string stc = Path.Combine(folder, "info.stc");
             info.Save(stc);
             string file11 = Path.Combine(folder, "file11.bin");
-            File.WriteAllBytes(file11, CompressedBlock(File.ReadAllBytes(stc)));
+            File.WriteAllBytes(file11, DeviceWorkspace.CompressedBlock(File.ReadAllBytes(stc)));
 
             var settings = new Controller.ControllerSettings { Port = 0 };
             settings.Files[11] = file11;
@@ -73,24 +73,6 @@ namespace ObvaVex.Tests.Mobile
 
                 Assert.Equal(Err.Ok, legacy.Disconnect(null));
             }
-        }
-
-        /// <summary>A file as the device keeps it: the compression header, then the LZ4 block, padded to whole registers.</summary>
-        private static byte[] CompressedBlock(byte[] file)
-        {
-            var encoded = new byte[LZ4Codec.MaximumOutputSize(file.Length)];
-            byte[] data = encoded.Take(LZ4Codec.Encode(file, 0, file.Length, encoded, 0, encoded.Length)).ToArray();
-            var crc = new Crc32();
-            crc.Update(data);
-            var header = new byte[CompressionHeader.MinSize];
-            Encoding.ASCII.GetBytes("CMPH").CopyTo(header, 0);
-            header[20] = (byte)CompressionType.LZ4;
-            header[21] = (byte)CompressionHeader.FileTypes.Xml;
-            BitConverter.GetBytes((uint)file.Length).CopyTo(header, 24);
-            BitConverter.GetBytes((uint)data.Length).CopyTo(header, 28);
-            BitConverter.GetBytes(crc.Value).CopyTo(header, 32);
-            byte[] block = header.Concat(data).ToArray();
-            return block.Length % 2 == 0 ? block : block.Concat(new byte[1]).ToArray();
         }
     }
 }

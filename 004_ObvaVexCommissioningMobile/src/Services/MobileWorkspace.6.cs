@@ -391,7 +391,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
 			DispatcherService.ExecuteOnUiThread(() =>
 			{
-				conversionService.ConversionZone = conversionService.AvailableZones[Array.IndexOf(values, choice[0])];
+				conversionService.ConversionZone = conversionService.AvailableZones[conversionService.AvailableZones.IndexOf(choice[0])];
 				MobileWorkspace.Current.Workspace.OnConversionZoneChanged();
 			});
 		}

@@ -88,7 +88,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
         private void LoadList()
         {
-            if(Manuals == null)
+            if(manuals == null)
             {
                 MobileWorkspace.Current.InitializeManuals(null); //Load root folder
             }

@@ -41,6 +41,7 @@ namespace AndroidHost
 
         private readonly Dictionary<string, string> savedEnvironment = new Dictionary<string, string>();
         private readonly List<Page> appearedPages = new List<Page>();
+        private readonly object pagesSync = new object();
         private readonly HashSet<Page> watchedPages = new HashSet<Page>();
         private HostJobs jobs;
         private bool pagesShown;
@@ -234,8 +235,17 @@ namespace AndroidHost
             };
         }
 
-        /// <summary>Sends Disappearing to the pages no longer on screen and Appearing to those now on it.</summary>
+        /// <summary>
+        /// Sends Disappearing to the pages no longer on screen and Appearing to those now on it, one change at a time, as
+        /// the platform's UI thread does (navigation may start on any thread here).
+        /// </summary>
         private void UpdateAppearedPages()
+        {
+            lock (pagesSync)
+                UpdateAppearedPagesNow();
+        }
+
+        private void UpdateAppearedPagesNow()
         {
             if (!pagesShown || App == null)
                 return;
@@ -466,6 +476,7 @@ namespace AndroidHost
             IoC.Instance.Register<IDispatcherService, HostDispatcherService>();
             IoC.Instance.Register<BaseNFCManager, HostNFCManager>();
             IoC.Instance.Register<IWifiService, HostWifiService>();
+            IoC.Instance.Register<IConnectivityProfilesService, HostConnectivityProfilesService>();
             IoC.Instance.Register<IResourceStreamer, HostResourceStreamer>();
             IoC.Instance.Register<IDialogService, HostDialogService>();
             IoC.Instance.Register<IPdfOpener, HostPdfOpener>();

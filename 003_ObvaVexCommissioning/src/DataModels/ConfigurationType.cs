@@ -12,7 +12,8 @@ namespace ObvaVex.Commissioning.DataModels {
         Factory,
 
         /// <summary>
-        /// A configuration the user created and keeps among their own files.
+        /// A configuration the user created and keeps among their own files (also SEND: the current values saved to be
+        /// sent or shared).
         /// </summary>
         Personal,
 
@@ -26,10 +27,5 @@ namespace ObvaVex.Commissioning.DataModels {
         /// The original configuration of the workspace: it is shown read-only and can't be copied.
         /// </summary>
         Original,
-
-        /// <summary>
-        /// A configuration of the current values saved to be sent (shared) elsewhere.
-        /// </summary>
-        Send,
     }
 }

@@ -299,7 +299,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
         {
             Configuration configuration = new Configuration(new ConfigurationData(configurationName)
             {
-                Type = ConfigurationType.Send,
+                Type = ConfigurationType.Personal,
                 Parameters = Enumerable.Empty<ParameterData>().ToArray(),
                 Info = null
             }, Workspace);

@@ -309,6 +309,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 nfcManager.NfcReadDataCompleted -= NfcService_NfcReadDataCompleted;
                 nfcManager.NfcReadDataCompleted += NfcService_NfcReadDataCompleted;
             }
+            MobileWorkspace.Current.LoadCompleted -= MobileWorkspace_LoadCompleted;
+            MobileWorkspace.Current.LoadCompleted += MobileWorkspace_LoadCompleted;
         }
 
         /// <inheritdoc/>
@@ -320,6 +322,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 nfcManager.NfcReadHeaderCompleted -= NfcService_FoundNfcTagConnected;
                 nfcManager.NfcReadDataCompleted -= NfcService_NfcReadDataCompleted;
             }
+            MobileWorkspace.Current.LoadCompleted -= MobileWorkspace_LoadCompleted;
             _ = StopBleScan();
             StopWifiScan();
             base.Release();
@@ -921,6 +924,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         #endregion
 
         #region Handlers
+
+        /// <summary>
+        /// The workspace of the device connected to has loaded (then read for the first time): the home screen shows.
+        /// </summary>
+        private void MobileWorkspace_LoadCompleted(object sender, EventArgs e)
+        {
+            MasterPageViewModel.HomeViewModelFactory.Invoke()?.Appear();
+        }
 
         private async void OnBleAdvertisementDeviceConnected(CustomBleScanResult dev)
         {

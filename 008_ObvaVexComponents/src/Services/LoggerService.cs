@@ -20,4 +20,17 @@ namespace ObvaVex.Components.Services
 			Trace.TraceError(text);
 		}
 	}
+
+	/// <summary>
+	/// The <see cref="ObvaVex.Services.ILoggerService"/> the application registers: it writes through <see cref="LoggerService"/>.
+	/// </summary>
+	public class TraceLoggerService : ObvaVex.Services.ILoggerService
+	{
+		public void Error(string message, Exception exception) => LoggerService.Error(message, exception);
+
+		public void Trace(string message, Exception exception)
+		{
+			System.Diagnostics.Trace.WriteLine(exception == null ? message : message + Environment.NewLine + exception);
+		}
+	}
 }

@@ -317,6 +317,7 @@ namespace ObvaVex.Commissioning.Mobile.UI
             IoC.Instance.Register<CommunicationStatusService>(true);
             IoC.Instance.Register<LegacyManager>(true);
             IoC.Instance.Register<ITaskService, TaskService>(true);
+            IoC.Instance.Register<ILoggerService, TraceLoggerService>(true);
 
             IoC.Instance.Register<IPosixZoneService, DefaultPosixZoneService>(true);
 

@@ -210,7 +210,7 @@ namespace ObvaVex.Tests.App
         {
             ConnectOverWifi();
             VariableListViewModel list = Home();
-            AppHost.WaitFor(() => list.FilteredParameters.Any(p => p.Name == "Setpoint"));
+            AppHost.WaitFor(() => list.FilteredParameters.ToArray().Any(p => p.Name == "Setpoint")); // a copy: the app fills the list meanwhile
 
             list.SelectedParameter = list.FilteredParameters.Single(p => p.Name == "Setpoint");
             PopupPage editor = WaitForPopup<NumericParameterDialogViewModel>();
@@ -242,7 +242,7 @@ namespace ObvaVex.Tests.App
             var configurations = Resolve<ConfigurationsListViewModel>();
             configurations.ShowInChildPage = false;
             configurations.Appear();
-            AppHost.WaitFor(() => configurations.ListPersonal.Any(e => e.Name.ToString() == "Summer"));
+            AppHost.WaitFor(() => configurations.ListPersonal.ToArray().Any(e => e.Name.ToString() == "Summer"));
             configurations.ExecuteApply(configurations.ListPersonal.Single(e => e.Name.ToString() == "Summer"));
             PopupPage confirm = WaitForPopup<ShowMessageViewModel>(m => m.DialogSettings.Buttons == DialogButton.OkCancel);
             Press(confirm, ((ShowMessageViewModel)confirm.BindingContext).PositiveButtonText);

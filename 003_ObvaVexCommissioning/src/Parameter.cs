@@ -190,7 +190,7 @@ namespace ObvaVex.Commissioning
         }
 
         /// <summary>
-        /// Text of the value in the multistate table of the parameter (null when the parameter has no table)
+        /// Text of the value in the multistate table of the parameter (the value itself when the parameter has no table)
         /// </summary>
         public virtual string MultistateValue
         {
@@ -201,7 +201,7 @@ namespace ObvaVex.Commissioning
         private string MultistateText()
         {
             var service = IoC.Instance.Resolve<Services.MultistateService>();
-            return service != null && service.HasMultistate(Name) ? service.GetEnumFromValue(Name, Value, DataKind) : null;
+            return service != null && service.HasMultistate(Name) ? service.GetEnumFromValue(Name, Value, DataKind) : Value;
         }
 
         /// <summary>

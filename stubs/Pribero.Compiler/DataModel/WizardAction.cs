@@ -8,9 +8,6 @@ namespace Pribero.Compiler.DataModel
     /// </summary>
     public enum ActionType
     {
-        /// <summary>Sets <see cref="WizardAction.Param"/> to <see cref="WizardAction.Value"/>.</summary>
-        Set,
-
         /// <summary>Saves the device's values as a configuration named <see cref="WizardAction.Value"/> (asked when empty).</summary>
         Save,
 
@@ -22,6 +19,9 @@ namespace Pribero.Compiler.DataModel
 
         /// <summary>Writes <see cref="WizardAction.Value"/> into <see cref="WizardAction.Param"/>, or lets the user edit it when the value is empty.</summary>
         Parameter,
+
+        /// <summary>The name older wizard files give <see cref="Parameter"/>.</summary>
+        Set = Parameter,
 
         /// <summary>Exports the parameter list.</summary>
         Export,

@@ -99,7 +99,6 @@ namespace Pribero.Compiler.Helpers
         {
             switch (action.Type)
             {
-                case ActionType.Set:
                 case ActionType.Parameter:
                     return string.IsNullOrWhiteSpace(action.Param) ? "has no Param" : null;
                 case ActionType.Load:

@@ -7,6 +7,7 @@ using Xunit;
 
 namespace ObvaVex.Tests.Commissioning
 {
+    [Collection("IoC")]
     public class MultistateServiceTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "multistate-" + Guid.NewGuid().ToString("N"));

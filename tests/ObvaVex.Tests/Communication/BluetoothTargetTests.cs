@@ -9,6 +9,7 @@ using Xunit;
 
 namespace ObvaVex.Tests.Communication
 {
+    [Collection("IoC")]
     public class BluetoothTargetTests
     {
         [Fact]

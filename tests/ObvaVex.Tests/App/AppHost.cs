@@ -19,7 +19,7 @@ namespace ObvaVex.Tests.App
     {
         private Host host;
 
-        /// <summary>The phone's storage: it survives <see cref="Restart"/> and is deleted by <see cref="Dispose"/>.</summary>
+        /// <summary>The phone's storage: it survives <see cref="Restart"/> and is deleted when the tests end.</summary>
         public string DataDirectory { get; } = Path.Combine(Path.GetTempPath(), "obvavex-app-" + Path.GetRandomFileName());
 
         /// <summary>The running host.</summary>
@@ -79,14 +79,20 @@ namespace ObvaVex.Tests.App
             ObvaVex.IoC.Instance.Reset();
             // The branded app's constants outlive it in this process; the other tests load other OEMs' devices.
             ObvaVex.Commissioning.CommissioningConstants.Whitelist_OEMID.Clear();
-            try
+            // The closed app's background work may still write there (its crash log of a task that failed as the
+            // device was left): the storage goes when the tests end.
+            string directory = DataDirectory;
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
             {
-                Directory.Delete(DataDirectory, true);
-            }
-            catch (IOException)
-            {
-                // The app's background work may still hold a file for a moment; the temp folder is cleaned later.
-            }
+                try
+                {
+                    Directory.Delete(directory, true);
+                }
+                catch (IOException)
+                {
+                    // The temporary folder is cleaned later.
+                }
+            };
         }
 
         private void StopHost()

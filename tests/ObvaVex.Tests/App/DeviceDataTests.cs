@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
+using System.Threading;
 using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.Mobile.Services;
@@ -23,14 +23,14 @@ namespace ObvaVex.Tests.App
     [Collection("IoC")]
     public class DeviceDataTests : IDisposable
     {
-        private readonly DeviceWorkspace device = new DeviceWorkspace();
+        private readonly DeviceWorkspace device;
 
         /// <summary>When the stand-in's log sampled the parameters: two hours and one hour ago.</summary>
         private static readonly DateTime[] Samples = { Now().AddHours(-2), Now().AddHours(-1) };
 
         public DeviceDataTests()
         {
-            ServeLog();
+            device = new DeviceWorkspace(files: ServedFiles());
             // As App.InitIoC registers it.
             ObvaVex.IoC.Instance.Register<ILogsDbService, LogsDatabase>(true);
             device.SetRegister(DeviceWorkspace.SetpointRegister, 300);
@@ -49,10 +49,10 @@ namespace ObvaVex.Tests.App
 
         /// <summary>
         /// Has the stand-in serve a commissioning info whose log layout 1 ("Trend") samples both parameters, and the log
-        /// file (record 1000): after 40 bytes, the logs header, then log 1 (periodic, 4-byte samples of Setpoint and
+        /// file (file 1000): after 40 bytes, the logs header, then log 1 (periodic, 4-byte samples of Setpoint and
         /// Limit), its sample times, its samples (Setpoint 100 then 200, Limit -1 then -2).
         /// </summary>
-        private void ServeLog()
+        private static Dictionary<ushort, byte[]> ServedFiles()
         {
             var info = new CommissioningInfo
             {
@@ -93,11 +93,13 @@ namespace ObvaVex.Tests.App
             foreach (short value in new short[] { 100, -1, 200, -2 })
                 log.AddRange(BitConverter.GetBytes(value));
 
-            var server = (Controller.ControllerServer)typeof(DeviceWorkspace).GetField("server", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(device);
-            var files = (Dictionary<ushort, byte[]>)typeof(Controller.ControllerModbus).GetField("files", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server.Device.Modbus);
-            files[11] = DeviceWorkspace.CompressedBlock(File.ReadAllBytes(stc));
-            files[1000] = log.Count % 2 == 0 ? log.ToArray() : log.Concat(new byte[1]).ToArray();
+            var files = new Dictionary<ushort, byte[]>
+            {
+                [11] = DeviceWorkspace.CompressedBlock(File.ReadAllBytes(stc)),
+                [1000] = log.Count % 2 == 0 ? log.ToArray() : log.Concat(new byte[1]).ToArray(),
+            };
             File.Delete(stc);
+            return files;
         }
 
         private static T Resolve<T>() => ObvaVex.IoC.Instance.Resolve<T>();
@@ -116,9 +118,23 @@ namespace ObvaVex.Tests.App
             changes.CurrentConfiguration = StoredConfiguration();
             Assert.Equal(new[] { ("Setpoint", "300", "1234") }, changes.Changes.Select(c => (c.Alias, c.OldValue, c.NewValue)));
 
+            ObvaVex.IoC.Instance.Register<ObvaVex.Commissioning.Mobile.UI.IMobileNavigator, Navigator>(true);
             changes.WriteNfc.Execute(null);
 
             AppHost.WaitFor(() => device.GetRegister(DeviceWorkspace.SetpointRegister) == 1234);
+            // Then the app leaves the changes list and the configuration it came from.
+            AppHost.WaitFor(() => ((Navigator)Resolve<ObvaVex.Commissioning.Mobile.UI.IMobileNavigator>()).Backs == 2);
+        }
+
+        /// <summary>Counts the pages the app leaves.</summary>
+        private sealed class Navigator : ObvaVex.Commissioning.Mobile.UI.IMobileNavigator
+        {
+            private int backs;
+            public int Backs => backs;
+            public void GoBackAsync(bool hideModal = false) => Interlocked.Increment(ref backs);
+            public void GoBack(bool hideModal = false) => GoBackAsync(hideModal);
+            public void NavigateTo(object view, bool showModal = false) { }
+            public void GestureMenu(bool isActivated = true) { }
         }
 
         [Fact]

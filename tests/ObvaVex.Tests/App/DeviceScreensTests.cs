@@ -1,16 +1,19 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using AndroidHost;
-using K4os.Compression.LZ4;
 using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
+using ObvaVex.Commissioning.Mobile.UI.Views;
+using ObvaVex.Commissioning.Utils;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
 using ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses;
 using ObvaVex.Commissioning;
@@ -22,6 +25,7 @@ using ObvaVex.Targeting.Services;
 using ObvaVex.Utils;
 using ParameterAttributes = ObvaVex.Targeting.ParameterAttributes;
 using ParameterInfo = ObvaVex.Targeting.ParameterInfo;
+using Pribero.Compiler.DataModel;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xunit;
@@ -84,9 +88,9 @@ namespace ObvaVex.Tests.App
             string stc = Path.Combine(folder, "info.stc");
             info.Save(stc);
             // A device of the brand: the app connects only to the OEM it is built for.
-            var settings = new Controller.ControllerSettings { Port = 0, OemId = new Guid("77444ade-cb14-404c-acc2-3ba012412ef2") };
+            var settings = new Controller.ControllerSettings { Port = 0, OemId = new Guid("77444ade-cb14-404c-acc2-3ba012412ef2"), DeviceId = 0x0000ABCD12345678UL };
             settings.Files[11] = Path.Combine(folder, "file11.bin");
-            File.WriteAllBytes(settings.Files[11], CompressedBlock(File.ReadAllBytes(stc)));
+            File.WriteAllBytes(settings.Files[11], ObvaVex.Tests.Mobile.DeviceWorkspace.CompressedBlock(File.ReadAllBytes(stc)));
             server = new Controller.ControllerServer(settings);
             server.Start();
 
@@ -277,29 +281,107 @@ namespace ObvaVex.Tests.App
             Assert.Equal(Resolve<IPosixZoneService>().GetPosixString(TimeZoneInfo.Local), Text(ZoneRegister, 40));
         }
 
+        [Fact]
+        public void InfoListsTheDevicesIdentityAndClock()
+        {
+            ConnectOverWifi();
+            var info = Resolve<InfoViewModel>();
+            info.ChangePage.Execute(info.DevicePageIndex);
+
+            Assert.Contains((ApplicaStrings.SerialNumberAcu, "0000ABCD12345678"), info.DeviceInfos.Select(i => (i.Name, i.Value)));
+            Assert.Contains((ApplicaStrings.Version, "1.2.3"), info.DeviceInfos.Select(i => (i.Name, i.Value)));
+            // The device's clock, read from it (Modbus 69) and shown as it runs.
+            InfoViewModel.InfoAdapter date = info.DeviceInfos.Single(i => i.Name == ApplicaStrings.DeviceDate);
+            AppHost.WaitFor(() => DateTime.TryParseExact(date.Value, DateUtils.DateTimeFormat, CultureInfo.DefaultThreadCurrentUICulture, DateTimeStyles.None, out DateTime shown)
+                && Math.Abs((shown - server.Device.Now).TotalSeconds) < 5);
+        }
+
+        [Fact]
+        public void ALogPresetEditedAndSavedIsReadBack()
+        {
+            ConnectOverWifi();
+            // The content package's live preset, which the user may customize.
+            string presets = MobileWorkspace.Current.Paths.DataPresentationFolder;
+            Directory.CreateDirectory(presets);
+            File.WriteAllLines(Path.Combine(presets, ObvaVex.Commissioning.Mobile.Constants.DATA_INI_FILE_NAME), new[] { "[Live]", "type=LIVE", "isCustom=true", "vars=Setpoint" });
+            var logs = Resolve<LogManagementViewModel>();
+            logs.Appear();
+            AppHost.WaitFor(() => logs.SelectedDataFilter != null);
+
+            logs.CmdEditFilter.Execute(null);
+            AppHost.WaitFor(() => app.ShownViewModel is EditLogFilterViewModel { LiveCollection: not null });
+            var edit = (EditLogFilterViewModel)app.ShownViewModel;
+            edit.LiveCollection.OfType<FilterVariableViewModel>().Single(v => v.VarName == "Limit").IsSelected = true;
+            edit.IniMeaningfulName = "Mine";
+            edit.CmdSaveFilter.Execute(null);
+
+            // The log page reloads its presets: the user's version of the package's one.
+            AppHost.WaitFor(() => logs.VisualizationDataFilters.SequenceEqual(new[] { "Mine" }));
+            IniDataFilter saved = Assert.Single(logs.LoadFiltersFromPath(MobileWorkspace.Current.PersonalPaths.DataPresentationFolder, DataIniKind.Personal));
+            Assert.Equal(("Live", "Mine"), (saved.FilterKey, saved.FilterName));
+            Assert.Equal(new[] { "Limit", "Setpoint" }, saved.DataAssociation[0].Vars.Values.OrderBy(v => v));
+        }
+
+        [Fact]
+        public async Task TheWizardShowsItsPageWithTheParameterAndItsButtonWritesTheValue()
+        {
+            ConnectOverWifi();
+            // The OEM's wizard in the content package (a package has its manifest), read when the app connects: a page
+            // showing Setpoint, whose button sets it.
+            Directory.CreateDirectory(MobileWorkspace.Current.Paths.WizardFolder);
+            ProductManifest.Create().Save(MobileWorkspace.Current.Paths.ManifestFilePath);
+            File.WriteAllText(MobileWorkspace.Current.Paths.WizardPath, @"<Wizard><Global StartingPage=""start"" />
+                <Page ID=""start"" Type=""List"" Title=""Setup""><Param Parameter=""Setpoint"" />
+                  <Buttons><Button Text=""Apply""><Action Type=""Parameter"" Param=""Setpoint"" Value=""1234"" /></Button></Buttons></Page></Wizard>");
+            SetRegister(SetpointRegister, 300);
+            await MobileWorkspace.Current.Close(true);
+            AppHost.WaitFor(() => app.ShownPage is ConnectionView);
+            Thread.Sleep(1000);
+            ConnectOverWifi();
+
+            // As the home page factory opens it: at its starting page.
+            var wizard = Resolve<WizardViewModel>();
+            Assert.Null(wizard.LoadPage((WizardPage)null));
+            wizard.ShowInChildPage = false;
+            wizard.Appear();
+            AppHost.WaitFor(() => app.ShownViewModel == wizard && wizard.Elements.Count == 1);
+            Assert.Equal(("Setup", "Setpoint", "300"), (wizard.Title, wizard.Elements[0].ParameterName, wizard.Elements[0].VisibleParameter.Value));
+
+            Label apply = Descendants(app.ShownPage).OfType<Label>().Single(l => l.Text == "Apply");
+            apply.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(apply);
+
+            AppHost.WaitFor(() => Register(SetpointRegister) == 1234);
+        }
+
+        [Fact]
+        public void AFirmwareTheDeviceRefusesEndsTheConnectionWithoutSuccess()
+        {
+            ConnectOverWifi();
+            // The user picks a firmware file in the phone's storage: the legacy device has no boot loader procedure here.
+            string firmware = Path.Combine(app.DataDirectory, "firmware.pack");
+            File.WriteAllBytes(firmware, new byte[] { 1, 2, 3 });
+            app.Host.Settings.PickFile = firmware;
+
+            var upload = Task.Run(Resolve<UploadFirmwareViewModel>().FullDownload);
+            // The package holds no firmware: the app asks the user to select one.
+            AppHost.WaitFor(() => app.Host.Popups.Any(p => p.BindingContext is ShowMessageViewModel m && m.Message == ApplicaStrings.PleaseSelectFirmware));
+            PopupPage select = app.Host.Popups.Last();
+            Press(select, ((ShowMessageViewModel)select.BindingContext).PositiveButtonText);
+            AppHost.WaitFor(() => upload.IsCompleted);
+
+            string log = File.ReadAllText(Path.Combine(app.DataDirectory, "host.log"));
+            Assert.Contains(firmware, log);
+            Assert.Contains("firmware update ended", log);
+            // The app leaves the device after the update and shows no success.
+            AppHost.WaitFor(() => app.ShownPage is ConnectionView);
+            Assert.DoesNotContain(app.Host.Popups, p => p.BindingContext is ShowMessageViewModel m && m.Message == ApplicaStrings.UpdateSuccessfull);
+        }
+
         private PopupPage WaitForPopup<T>(Func<T, bool> which = null)
         {
             Func<PopupPage, bool> match = p => p.BindingContext is T model && (which == null || which(model));
             AppHost.WaitFor(() => app.Host.Popups.Any(match));
             return app.Host.Popups.Last(match);
-        }
-
-        /// <summary>A file as the device keeps it: the compression header, then the LZ4 block, padded to whole registers.</summary>
-        private static byte[] CompressedBlock(byte[] file)
-        {
-            var encoded = new byte[LZ4Codec.MaximumOutputSize(file.Length)];
-            byte[] data = encoded.Take(LZ4Codec.Encode(file, 0, file.Length, encoded, 0, encoded.Length)).ToArray();
-            var crc = new Crc32();
-            crc.Update(data);
-            var header = new byte[CompressionHeader.MinSize];
-            Encoding.ASCII.GetBytes("CMPH").CopyTo(header, 0);
-            header[20] = (byte)CompressionType.LZ4;
-            header[21] = (byte)CompressionHeader.FileTypes.Xml;
-            BitConverter.GetBytes((uint)file.Length).CopyTo(header, 24);
-            BitConverter.GetBytes((uint)data.Length).CopyTo(header, 28);
-            BitConverter.GetBytes(crc.Value).CopyTo(header, 32);
-            byte[] block = header.Concat(data).ToArray();
-            return block.Length % 2 == 0 ? block : block.Concat(new byte[1]).ToArray();
         }
     }
 }

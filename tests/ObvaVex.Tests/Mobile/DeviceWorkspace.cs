@@ -36,10 +36,14 @@ namespace ObvaVex.Tests.Mobile
 
         private readonly Controller.ControllerServer server;
 
+        /// <summary>The controller stand-in serving the device.</summary>
+        public Controller.ControllerServer Server => server;
+
         /// <summary>The messages the workspace showed (the test popup service keeps them).</summary>
         public static List<string> Messages { get; } = new List<string>();
 
-        public DeviceWorkspace(bool withCommissioningInfo = true)
+        /// <param name="files">Files the device serves besides its commissioning info (or in its place), by file number.</param>
+        public DeviceWorkspace(bool withCommissioningInfo = true, IDictionary<ushort, byte[]> files = null)
         {
             Directory.CreateDirectory(folder);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
@@ -92,6 +96,11 @@ namespace ObvaVex.Tests.Mobile
             var settings = new Controller.ControllerSettings { Port = 0 };
             if (withCommissioningInfo)
                 settings.Files[11] = file11;
+            foreach (var file in files ?? new Dictionary<ushort, byte[]>())
+            {
+                settings.Files[file.Key] = Path.Combine(folder, $"file{file.Key}.bin");
+                File.WriteAllBytes(settings.Files[file.Key], file.Value);
+            }
             server = new Controller.ControllerServer(settings);
             server.Start();
         }

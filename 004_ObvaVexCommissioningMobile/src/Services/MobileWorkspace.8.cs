@@ -324,7 +324,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 return;
             }
 
-            AddConfiguration(path, cloneableParameters, null, ConfigurationType.Cloned);
+            AddConfiguration(path, cloneableParameters, new ApplicationInfo { Name = Workspace.Info.Name, Guid = Workspace.Info.Guid, Crc = Workspace.Info.Crc, CommissioningCrc = Workspace.Info.CommissioningCrc, Version = Workspace.Info.Version }, ConfigurationType.Cloned);
             UpdateClonedConfigurationBootAndFirmware(ActiveConfiguration);
 
             string localFile = SaveLocalConfiguration(ActiveConfiguration);

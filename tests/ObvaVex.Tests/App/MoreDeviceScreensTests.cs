@@ -1,0 +1,296 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using ObvaVex.Commissioning.DataModels;
+using ObvaVex.Commissioning.Mobile.Resources;
+using ObvaVex.Commissioning.Mobile.Services;
+using ObvaVex.Commissioning.Mobile.UI.ViewModels;
+using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
+using ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses;
+using ObvaVex.Communication;
+using ObvaVex.Components.Services;
+using ObvaVex.Targeting;
+using ParameterAttributes = ObvaVex.Targeting.ParameterAttributes;
+using ParameterInfo = ObvaVex.Targeting.ParameterInfo;
+using Pribero.Compiler.DataModel;
+using Rg.Plugins.Popup.Pages;
+using Xamarin.Forms;
+using Xunit;
+
+namespace ObvaVex.Tests.App
+{
+    /// <summary>
+    /// More device screens of the app the host starts, over the controller stand-in (a legacy Modbus device of the brand
+    /// with a cloneable set point and a limit): their view models as the app builds them, driven as the user drives them.
+    /// </summary>
+    [Collection("IoC")]
+    public class MoreDeviceScreensTests : IDisposable
+    {
+        private const uint SetpointRegister = 10, LimitRegister = 11;
+
+        private readonly string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        private readonly Controller.ControllerServer server;
+        private readonly AppHost app = new AppHost();
+
+        public MoreDeviceScreensTests()
+        {
+            Directory.CreateDirectory(folder);
+            var info = new CommissioningInfo
+            {
+                Info = new ApplicationInfo { Name = "Chiller", Version = "1.2.3", Guid = Guid.NewGuid() },
+                Parameters = new[]
+                {
+                    new ParameterInfo { Name = "Setpoint", DataKind = DataKind.INT, Min = "-500", Max = "5000", Attributes = (ulong)(ParameterAttributes.Configurable | ParameterAttributes.Cloneable) },
+                    new ParameterInfo { Name = "Limit", DataKind = DataKind.INT, Min = "-100", Max = "100" },
+                },
+                Layouts = new[]
+                {
+                    new CommissioningLayoutInfo
+                    {
+                        Name = "Modbus", Type = CommissioningLayoutType.Custom,
+                        Parameters = new[]
+                        {
+                            new ParameterLayoutInfo { Name = "Setpoint", Kind = 2, Offset = SetpointRegister },
+                            new ParameterLayoutInfo { Name = "Limit", Kind = 2, Offset = LimitRegister },
+                        },
+                    },
+                },
+            };
+            string stc = Path.Combine(folder, "info.stc");
+            info.Save(stc);
+            // A device of the brand: the app connects only to the OEM it is built for.
+            var settings = new Controller.ControllerSettings { Port = 0, OemId = new Guid("77444ade-cb14-404c-acc2-3ba012412ef2"), DeviceId = 0x0000ABCD12345678UL };
+            settings.Files[11] = Path.Combine(folder, "file11.bin");
+            File.WriteAllBytes(settings.Files[11], ObvaVex.Tests.Mobile.DeviceWorkspace.CompressedBlock(File.ReadAllBytes(stc)));
+            server = new Controller.ControllerServer(settings);
+            server.Start();
+            SetRegister(SetpointRegister, 300);
+            SetRegister(LimitRegister, 7);
+
+            ResetWorkspace();
+            // The Bluetooth LE stand-in finds the device too (a name of this class: the stand-in keeps a new name).
+            app.Start(settings => settings.BleDevices = $"Cooler={server.Host}:{server.Port}/D20401");
+            var disclaimer = (DisclaimerViewModel)app.ShownViewModel;
+            foreach (var element in disclaimer.Elements)
+                element.IsChecked = true;
+            disclaimer.Accept.Execute(null);
+            var setup = (SetupViewModel)app.ShownViewModel;
+            for (int page = 0; page < setup.Elements.Count; page++)
+                setup.CmdButton.Execute(null);
+            AppHost.WaitFor(() => app.ShownViewModel is ConnectionViewModel);
+            // The page finishes appearing 900 ms after it shows.
+            Thread.Sleep(1000);
+        }
+
+        public void Dispose()
+        {
+            if (MobileWorkspace.IsInitialized)
+                MobileWorkspace.Current.Close(false).Wait(5000);
+            app.Dispose();
+            ResetWorkspace();
+            server.Dispose();
+            Directory.Delete(folder, true);
+        }
+
+        private static void ResetWorkspace() =>
+            typeof(MobileWorkspace).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+
+        private static T Resolve<T>() => ObvaVex.IoC.Instance.Resolve<T>();
+
+        private void SetRegister(uint register, short value)
+        {
+            lock (server.Device.Memory)
+            {
+                server.Device.Memory[register * 2] = (byte)(value >> 8);
+                server.Device.Memory[register * 2 + 1] = (byte)value;
+            }
+        }
+
+        /// <summary>Connects as the user does on the connection page through <paramref name="tap"/>; returns once the device was read.</summary>
+        private MobileWorkspace Connect(Action<ConnectionViewModel> tap)
+        {
+            var loaded = new ManualResetEventSlim();
+            MobileWorkspace.Current.LoadCompleted += (s, e) => MobileWorkspace.Current.LegacyManager.ModbusManager.FirstMonitoringCompleted += (m, a) => loaded.Set();
+            tap((ConnectionViewModel)app.ShownViewModel);
+            for (int i = 0; i < 100 && !loaded.Wait(100); i++)
+                if (app.Host.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
+                    Press(popup, message.PositiveButtonText);
+            Assert.True(loaded.IsSet, "the workspace was not loaded");
+            AppHost.WaitFor(() => app.ShownViewModel is VariableListViewModel && app.ShownPage is BaseNavigableContentPage { IsDisappeared: false });
+            return MobileWorkspace.Current;
+        }
+
+        private MobileWorkspace ConnectOverWifi() => Connect(connection =>
+            connection.CmdSelectWIFIDevice.Execute(new CommDiscovery.DeviceInfo { IPAddress = server.Host, TCPPort = server.Port }));
+
+        /// <summary>Presses the button showing <paramref name="text"/> in <paramref name="popup"/> and waits until it closes.</summary>
+        private void Press(PopupPage popup, string text)
+        {
+            ((IButtonController)Descendants(popup).OfType<Button>().First(b => b.Text == text)).SendClicked();
+            AppHost.WaitFor(() => !app.Host.Popups.Contains(popup));
+        }
+
+        private static IEnumerable<Element> Descendants(Element element) =>
+            new[] { element }.Concat(element.LogicalChildren.SelectMany(Descendants));
+
+        private PopupPage WaitForPopup<T>(Func<T, bool> which = null)
+        {
+            Func<PopupPage, bool> match = p => p.BindingContext is T model && (which == null || which(model));
+            AppHost.WaitFor(() => app.Host.Popups.ToArray().Any(match));
+            return app.Host.Popups.ToArray().Last(match);
+        }
+
+        /// <summary>Types <paramref name="text"/> into the input dialog the app shows and confirms it.</summary>
+        private void Answer(string text)
+        {
+            PopupPage input = WaitForPopup<RequestInputDialogViewModel>();
+            Descendants(input).OfType<Entry>().Single().Text = text;
+            Press(input, ApplicaStrings.Ok);
+        }
+
+        [Fact]
+        public void CloneSavesTheCloneableValuesReadFromTheDevice()
+        {
+            ConnectOverWifi();
+
+            Resolve<CloneViewModel>().Clone();
+            Answer("Twin");
+            // The last step: the app says it saved.
+            WaitForPopup<ShowMessageAsyncViewModel>(m => m.Message == ApplicaStrings.Saved);
+
+            string clone = Path.Combine(MobileWorkspace.Current.PersonalPaths.ConfigurationsFolder, "Twin.stclone");
+            // Only the cloneable parameter, with the device's value, and the application the values belong to.
+            var saved = System.Xml.Linq.XDocument.Load(clone).Root;
+            Assert.Equal(new[] { ("Setpoint", "300") }, saved.Descendants("Parameter").Select(p => ((string)p.Attribute("Name"), (string)p.Attribute("Value"))));
+            Assert.Equal(("Chiller", "1.2.3"), ((string)saved.Element("Info").Attribute("N"), (string)saved.Element("Info").Attribute("V")));
+        }
+
+        [Fact]
+        public void ExportingTheParameterListMailsAFileHoldingTheParametersAndValues()
+        {
+            ConnectOverWifi();
+            var list = (VariableListViewModel)app.ShownViewModel;
+            AppHost.WaitFor(() => !list.ShowProgress);
+            // The fonts the app bundles, which the file embeds (the host reads its assets beside the program).
+            Directory.CreateDirectory(AndroidHost.Services.HostAssetsReader.AssetsDirectory);
+            foreach (string font in new[] { "FontRegular", "FontBold" })
+                File.WriteAllBytes(Path.Combine(AndroidHost.Services.HostAssetsReader.AssetsDirectory, (string)Xamarin.Forms.Application.Current.Resources[font]), new byte[] { 0 });
+
+            list.ExportParameters.Execute(null);
+            // The export dialog: sending by mail is chosen first.
+            PopupPage export = WaitForPopup<ExportDialogViewModel>();
+            Press(export, ((ExportDialogViewModel)export.BindingContext).PositiveButtonText);
+
+            string mail = app.Host.MailDirectory;
+            AppHost.WaitFor(() => Directory.Exists(mail) && Directory.GetFiles(mail, "message.eml", SearchOption.AllDirectories).Length == 1);
+            string pdf = File.ReadAllText(Directory.GetFiles(mail, "*.pdf", SearchOption.AllDirectories).Single());
+            // A row per parameter: name, description (none here), the device's value.
+            Assert.Contains("(Setpoint      300) Tj", pdf);
+            Assert.Contains("(Limit      7) Tj", pdf);
+        }
+
+        [Fact]
+        public void SettingTheDeviceNameWritesItToTheBluetoothDevice()
+        {
+            MobileWorkspace workspace = Connect(connection =>
+            {
+                connection.PageIndex = 1;
+                _ = connection.ScanDevicesAsync();
+                AppHost.WaitFor(() => connection.DevicesBle.Count == 1);
+                connection.CmdSelectBLEDevice.Execute(connection.DevicesBle.Single());
+            });
+
+            // The app also tells the device cloud the new name: here the cloud does not answer.
+            File.WriteAllText(WorkspacePathsProvider.ApplicationSettingsPath, "[WELSALIA]\nBaseURL=http://127.0.0.1:9/appconn\n");
+
+            _ = Task.Run(Resolve<SetDeviceNameViewModel>().SetDeviceName);
+            Answer("Cellar");
+            WaitForPopup<ShowMessageAsyncViewModel>(m => m.Message == ApplicaStrings.OperationComplete);
+
+            Assert.Equal("Cellar", ((CommChannelBluetoothLE)workspace.Channel).BleDevice.Name);
+        }
+
+        [Fact]
+        public void WithAutoConnectOnTheAppReconnectsToTheLastDeviceAtStart()
+        {
+            ConnectOverWifi();
+            Resolve<IRegistryService>().TrySetValue("AutoConnectStatus", true);
+            MobileWorkspace.Current.Close(false).Wait(5000);
+            ResetWorkspace();
+
+            app.Restart();
+
+            // The landing page connects; the user answers OK to the messages shown on the way (no content in the cloud).
+            var watch = Stopwatch.StartNew();
+            while (!(app.ShownViewModel is VariableListViewModel) && watch.ElapsedMilliseconds < 20000)
+            {
+                if (app.Host.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
+                    Press(popup, message.PositiveButtonText);
+                Thread.Sleep(50);
+            }
+            Assert.IsType<VariableListViewModel>(app.ShownViewModel);
+            Assert.True(MobileWorkspace.Current.FirstMonitoringCompleted);
+            Assert.Equal("Chiller", MobileWorkspace.Current.CurrentCommissioningInfo.Info.Name);
+        }
+
+        [Fact]
+        public void TheDiagnosticsOfAnAppliedConfigurationAreListedAndMailed()
+        {
+            ConnectOverWifi();
+            // A configuration of the user's whose set point the device cannot take.
+            var data = new ConfigurationData("Winter") { Type = ConfigurationType.Personal, Parameters = new[] { new ParameterData("Setpoint") { Value = "9999" } } };
+            MobileWorkspace.Current.SaveLocalConfiguration(new ObvaVex.Commissioning.BusinessModels.Configuration(data, ((ObvaVex.Commissioning.ViewModels.WorkspaceManagerViewModel)MobileWorkspace.Current).Workspace));
+            var configurations = Resolve<ConfigurationsListViewModel>();
+            configurations.ShowInChildPage = false;
+            configurations.Appear();
+            AppHost.WaitFor(() => configurations.ListPersonal.ToArray().Any(e => e.Name.ToString() == "Winter"));
+            configurations.ExecuteApply(configurations.ListPersonal.Single(e => e.Name.ToString() == "Winter"));
+            PopupPage confirm = WaitForPopup<ShowMessageViewModel>(m => m.DialogSettings.Buttons == DialogButton.OkCancel);
+            Press(confirm, ((ShowMessageViewModel)confirm.BindingContext).PositiveButtonText);
+            AppHost.WaitFor(() => configurations.Warning.CanExecute(null));
+
+            configurations.Warning.Execute(null);
+            AppHost.WaitFor(() => app.ShownViewModel is WarningsListViewModel);
+            var warnings = (WarningsListViewModel)app.ShownViewModel;
+            Assert.Contains(warnings.Warnings, w => w.DiagnosticEntity.Name == "Setpoint" && w.Description.Contains("5000"));
+
+            warnings.ExportLog.Execute(null);
+            string mail = app.Host.MailDirectory;
+            AppHost.WaitFor(() => Directory.Exists(mail) && Directory.GetFiles(mail, "message.eml", SearchOption.AllDirectories).Length == 1);
+            Assert.Contains("Setpoint", File.ReadAllText(Directory.GetFiles(mail, "*.csv", SearchOption.AllDirectories).Single()));
+            Assert.Single(Directory.GetFiles(mail, "Winter.stconfiguration", SearchOption.AllDirectories));
+        }
+
+        [Fact]
+        public void ManualChartLimitsChosenInTheDialogAreKeptForTheCharts()
+        {
+            ConnectOverWifi();
+            // The content package's live preset: the log page shows its chart.
+            string presets = MobileWorkspace.Current.Paths.DataPresentationFolder;
+            Directory.CreateDirectory(presets);
+            File.WriteAllLines(Path.Combine(presets, ObvaVex.Commissioning.Mobile.Constants.DATA_INI_FILE_NAME), new[] { "[Live]", "type=LIVE", "vars=Setpoint" });
+            var logs = Resolve<LogManagementViewModel>();
+            logs.Appear();
+            AppHost.WaitFor(() => logs.SelectedDataFilter != null);
+
+            logs.CmdSetLimits.Execute(null);
+            PopupPage dialog = WaitForPopup<CustomLimitsDialogViewModel>();
+            var limits = (CustomLimitsDialogViewModel)dialog.BindingContext;
+            limits.IsManualSelected = true;
+            (limits.MinVal, limits.MaxVal) = ("-10", "40");
+            Press(dialog, limits.PositiveButtonText);
+
+            var registry = Resolve<IRegistryService>();
+            AppHost.WaitFor(() => registry.TryGetValue("GraphsLimitsMax", out double max, 0) && max == 40);
+            Assert.True(registry.TryGetValue("GraphsLimitsType", out ExtentType type, ExtentType.Default) && type == ExtentType.Manual);
+            Assert.True(registry.TryGetValue("GraphsLimitsMin", out double min, 0) && min == -10);
+            // The page then draws its chart again.
+            AppHost.WaitFor(() => logs.SkipRefresh && !((ObvaVex.Commissioning.Mobile.Services.MobileLoadingService)Resolve<ILoadingService>()).Operations.Any());
+        }
+    }
+}

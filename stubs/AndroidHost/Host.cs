@@ -332,8 +332,11 @@ namespace AndroidHost
                 {
                     Close();
 
-                    // What the end of the app's process frees: the local web server's port.
+                    // What the end of the app's process frees: the local web server's port, and the app's handler of
+                    // unobserved task exceptions (each app registers its own; work left running must not reach it).
                     IoC.Instance.Resolve<LocalServersManager>()?.StopListen();
+                    MethodInfo handler = typeof(ObvaVex.Commissioning.Mobile.UI.App).GetMethod("UnobservedTaskException", BindingFlags.NonPublic | BindingFlags.Instance);
+                    System.Threading.Tasks.TaskScheduler.UnobservedTaskException -= (EventHandler<System.Threading.Tasks.UnobservedTaskExceptionEventArgs>)handler.CreateDelegate(typeof(EventHandler<System.Threading.Tasks.UnobservedTaskExceptionEventArgs>), App);
                 }
             }
             finally

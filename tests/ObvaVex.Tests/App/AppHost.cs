@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using AndroidHost;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
@@ -72,6 +74,17 @@ namespace ObvaVex.Tests.App
                 Thread.Sleep(10);
             Assert.True(condition());
         }
+
+        /// <summary>Presses the button showing <paramref name="text"/> in <paramref name="popup"/> and waits until it closes.</summary>
+        public void Press(Rg.Plugins.Popup.Pages.PopupPage popup, string text)
+        {
+            ((IButtonController)Descendants(popup).OfType<Button>().First(b => b.Text == text)).SendClicked();
+            WaitFor(() => !host.Popups.Contains(popup));
+        }
+
+        /// <summary><paramref name="element"/> and every element inside it.</summary>
+        public static IEnumerable<Element> Descendants(Element element) =>
+            new[] { element }.Concat(element.LogicalChildren.SelectMany(Descendants));
 
         public void Dispose()
         {

@@ -122,20 +122,9 @@ namespace ObvaVex.Tests.App
 
         private static T Resolve<T>() => ObvaVex.IoC.Instance.Resolve<T>();
 
-        private void SetRegister(uint register, short value)
-        {
-            lock (server.Device.Memory)
-            {
-                server.Device.Memory[register * 2] = (byte)(value >> 8);
-                server.Device.Memory[register * 2 + 1] = (byte)value;
-            }
-        }
+        private void SetRegister(uint register, short value) => ObvaVex.Tests.Mobile.DeviceWorkspace.SetRegister(server, register, value);
 
-        private short Register(uint register)
-        {
-            lock (server.Device.Memory)
-                return (short)(server.Device.Memory[register * 2] << 8 | server.Device.Memory[register * 2 + 1]);
-        }
+        private short Register(uint register) => ObvaVex.Tests.Mobile.DeviceWorkspace.GetRegister(server, register);
 
         /// <summary>The text of <paramref name="length"/> characters at <paramref name="register"/>.</summary>
         private string Text(uint register, int length)
@@ -163,22 +152,12 @@ namespace ObvaVex.Tests.App
                 if (app.Host.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
                 {
                     output.WriteLine("message: " + message.Message);
-                    Press(popup, message.PositiveButtonText);
+                    app.Press(popup, message.PositiveButtonText);
                 }
             if (!loaded.IsSet) output.WriteLine(File.ReadAllText(Path.Combine(app.DataDirectory, "host.log")) + string.Join("\n", ObvaVex.Commissioning.Utils.DebugLogsUtils.DiagnosticList));
             Assert.True(loaded.IsSet, "the workspace was not loaded");
             return MobileWorkspace.Current;
         }
-
-        /// <summary>Presses the button showing <paramref name="text"/> in <paramref name="popup"/> and waits until it closes.</summary>
-        private void Press(PopupPage popup, string text)
-        {
-            ((IButtonController)Descendants(popup).OfType<Button>().First(b => b.Text == text)).SendClicked();
-            AppHost.WaitFor(() => !app.Host.Popups.Contains(popup));
-        }
-
-        private static IEnumerable<Element> Descendants(Element element) =>
-            new[] { element }.Concat(element.LogicalChildren.SelectMany(Descendants));
 
         /// <summary>The home page the connection leads to: the device's parameter list.</summary>
         private VariableListViewModel Home()
@@ -220,7 +199,7 @@ namespace ObvaVex.Tests.App
             PopupPage editor = WaitForPopup<NumericParameterDialogViewModel>();
             var dialog = (NumericParameterDialogViewModel)editor.BindingContext;
             dialog.Value = "1234";
-            Press(editor, dialog.OkButtonText);
+            app.Press(editor, dialog.OkButtonText);
 
             AppHost.WaitFor(() => Register(SetpointRegister) == 1234);
         }
@@ -235,8 +214,8 @@ namespace ObvaVex.Tests.App
             // Saved as the device's web page saves it (the configuration screen): the user names it.
             var save = System.Threading.Tasks.Task.Run(() => Resolve<ConfigurationViewModel>().Configuration());
             PopupPage input = WaitForPopup<RequestInputDialogViewModel>();
-            Descendants(input).OfType<Entry>().Single().Text = "Summer";
-            Press(input, ApplicaStrings.Ok);
+            AppHost.Descendants(input).OfType<Entry>().Single().Text = "Summer";
+            app.Press(input, ApplicaStrings.Ok);
             AppHost.WaitFor(() => save.IsCompleted && File.Exists(Path.Combine(MobileWorkspace.Current.PersonalPaths.ConfigurationsFolder, "Summer.stconfiguration")));
 
             SetRegister(SetpointRegister, 77);
@@ -249,7 +228,7 @@ namespace ObvaVex.Tests.App
             AppHost.WaitFor(() => configurations.ListPersonal.ToArray().Any(e => e.Name.ToString() == "Summer"));
             configurations.ExecuteApply(configurations.ListPersonal.Single(e => e.Name.ToString() == "Summer"));
             PopupPage confirm = WaitForPopup<ShowMessageViewModel>(m => m.DialogSettings.Buttons == DialogButton.OkCancel);
-            Press(confirm, ((ShowMessageViewModel)confirm.BindingContext).PositiveButtonText);
+            app.Press(confirm, ((ShowMessageViewModel)confirm.BindingContext).PositiveButtonText);
 
             AppHost.WaitFor(() => Register(SetpointRegister) == 300);
         }
@@ -347,7 +326,7 @@ namespace ObvaVex.Tests.App
             AppHost.WaitFor(() => app.ShownViewModel == wizard && wizard.Elements.Count == 1);
             Assert.Equal(("Setup", "Setpoint", "300"), (wizard.Title, wizard.Elements[0].ParameterName, wizard.Elements[0].VisibleParameter.Value));
 
-            Label apply = Descendants(app.ShownPage).OfType<Label>().Single(l => l.Text == "Apply");
+            Label apply = AppHost.Descendants(app.ShownPage).OfType<Label>().Single(l => l.Text == "Apply");
             apply.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(apply);
 
             AppHost.WaitFor(() => Register(SetpointRegister) == 1234);
@@ -366,7 +345,7 @@ namespace ObvaVex.Tests.App
             // The package holds no firmware: the app asks the user to select one.
             AppHost.WaitFor(() => app.Host.Popups.Any(p => p.BindingContext is ShowMessageViewModel m && m.Message == ApplicaStrings.PleaseSelectFirmware));
             PopupPage select = app.Host.Popups.Last();
-            Press(select, ((ShowMessageViewModel)select.BindingContext).PositiveButtonText);
+            app.Press(select, ((ShowMessageViewModel)select.BindingContext).PositiveButtonText);
             AppHost.WaitFor(() => upload.IsCompleted);
 
             string log = File.ReadAllText(Path.Combine(app.DataDirectory, "host.log"));

@@ -102,14 +102,7 @@ namespace ObvaVex.Tests.App
 
         private static T Resolve<T>() => ObvaVex.IoC.Instance.Resolve<T>();
 
-        private void SetRegister(uint register, short value)
-        {
-            lock (server.Device.Memory)
-            {
-                server.Device.Memory[register * 2] = (byte)(value >> 8);
-                server.Device.Memory[register * 2 + 1] = (byte)value;
-            }
-        }
+        private void SetRegister(uint register, short value) => ObvaVex.Tests.Mobile.DeviceWorkspace.SetRegister(server, register, value);
 
         /// <summary>Connects as the user does on the connection page through <paramref name="tap"/>; returns once the device was read.</summary>
         private MobileWorkspace Connect(Action<ConnectionViewModel> tap)
@@ -119,7 +112,7 @@ namespace ObvaVex.Tests.App
             tap((ConnectionViewModel)app.ShownViewModel);
             for (int i = 0; i < 100 && !loaded.Wait(100); i++)
                 if (app.Host.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
-                    Press(popup, message.PositiveButtonText);
+                    app.Press(popup, message.PositiveButtonText);
             Assert.True(loaded.IsSet, "the workspace was not loaded");
             AppHost.WaitFor(() => app.ShownViewModel is VariableListViewModel && app.ShownPage is BaseNavigableContentPage { IsDisappeared: false });
             return MobileWorkspace.Current;
@@ -127,16 +120,6 @@ namespace ObvaVex.Tests.App
 
         private MobileWorkspace ConnectOverWifi() => Connect(connection =>
             connection.CmdSelectWIFIDevice.Execute(new CommDiscovery.DeviceInfo { IPAddress = server.Host, TCPPort = server.Port }));
-
-        /// <summary>Presses the button showing <paramref name="text"/> in <paramref name="popup"/> and waits until it closes.</summary>
-        private void Press(PopupPage popup, string text)
-        {
-            ((IButtonController)Descendants(popup).OfType<Button>().First(b => b.Text == text)).SendClicked();
-            AppHost.WaitFor(() => !app.Host.Popups.Contains(popup));
-        }
-
-        private static IEnumerable<Element> Descendants(Element element) =>
-            new[] { element }.Concat(element.LogicalChildren.SelectMany(Descendants));
 
         private PopupPage WaitForPopup<T>(Func<T, bool> which = null)
         {
@@ -149,8 +132,8 @@ namespace ObvaVex.Tests.App
         private void Answer(string text)
         {
             PopupPage input = WaitForPopup<RequestInputDialogViewModel>();
-            Descendants(input).OfType<Entry>().Single().Text = text;
-            Press(input, ApplicaStrings.Ok);
+            AppHost.Descendants(input).OfType<Entry>().Single().Text = text;
+            app.Press(input, ApplicaStrings.Ok);
         }
 
         [Fact]
@@ -184,7 +167,7 @@ namespace ObvaVex.Tests.App
             list.ExportParameters.Execute(null);
             // The export dialog: sending by mail is chosen first.
             PopupPage export = WaitForPopup<ExportDialogViewModel>();
-            Press(export, ((ExportDialogViewModel)export.BindingContext).PositiveButtonText);
+            app.Press(export, ((ExportDialogViewModel)export.BindingContext).PositiveButtonText);
 
             string mail = app.Host.MailDirectory;
             AppHost.WaitFor(() => Directory.Exists(mail) && Directory.GetFiles(mail, "message.eml", SearchOption.AllDirectories).Length == 1);
@@ -230,7 +213,7 @@ namespace ObvaVex.Tests.App
             while (!(app.ShownViewModel is VariableListViewModel) && watch.ElapsedMilliseconds < 20000)
             {
                 if (app.Host.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
-                    Press(popup, message.PositiveButtonText);
+                    app.Press(popup, message.PositiveButtonText);
                 Thread.Sleep(50);
             }
             Assert.IsType<VariableListViewModel>(app.ShownViewModel);
@@ -251,7 +234,7 @@ namespace ObvaVex.Tests.App
             AppHost.WaitFor(() => configurations.ListPersonal.ToArray().Any(e => e.Name.ToString() == "Winter"));
             configurations.ExecuteApply(configurations.ListPersonal.Single(e => e.Name.ToString() == "Winter"));
             PopupPage confirm = WaitForPopup<ShowMessageViewModel>(m => m.DialogSettings.Buttons == DialogButton.OkCancel);
-            Press(confirm, ((ShowMessageViewModel)confirm.BindingContext).PositiveButtonText);
+            app.Press(confirm, ((ShowMessageViewModel)confirm.BindingContext).PositiveButtonText);
             AppHost.WaitFor(() => configurations.Warning.CanExecute(null));
 
             configurations.Warning.Execute(null);
@@ -283,7 +266,7 @@ namespace ObvaVex.Tests.App
             var limits = (CustomLimitsDialogViewModel)dialog.BindingContext;
             limits.IsManualSelected = true;
             (limits.MinVal, limits.MaxVal) = ("-10", "40");
-            Press(dialog, limits.PositiveButtonText);
+            app.Press(dialog, limits.PositiveButtonText);
 
             var registry = Resolve<IRegistryService>();
             AppHost.WaitFor(() => registry.TryGetValue("GraphsLimitsMax", out double max, 0) && max == 40);

@@ -85,7 +85,7 @@ namespace ObvaVex.Tests.App
             Task read = workspace.NfcManager.ReadHeaderAndCacheDataRequest();
             for (int i = 0; i < 100 && !(app.ShownViewModel is VariableListViewModel); i++)
                 if (app.Host.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
-                    Press(popup, message.PositiveButtonText);
+                    app.Press(popup, message.PositiveButtonText);
                 else
                     Thread.Sleep(100);
             Assert.True(read.Wait(5000));
@@ -106,16 +106,6 @@ namespace ObvaVex.Tests.App
             AppHost.WaitFor(() => { try { return File.ReadAllBytes(tag).Skip(HeaderSize).Take(DataSize).SequenceEqual(written); } catch (IOException) { return false; } });
             AppHost.WaitFor(() => Operation() == NFCOperation.WritePerformed);
         }
-
-        /// <summary>Presses the button showing <paramref name="text"/> in <paramref name="popup"/> and waits until it closes.</summary>
-        private void Press(PopupPage popup, string text)
-        {
-            ((IButtonController)Descendants(popup).OfType<Button>().First(b => b.Text == text)).SendClicked();
-            AppHost.WaitFor(() => !app.Host.Popups.Contains(popup));
-        }
-
-        private static IEnumerable<Element> Descendants(Element element) =>
-            new[] { element }.Concat(element.LogicalChildren.SelectMany(Descendants));
 
         private static NFCOperation? Operation() => MobileWorkspace.Current.NfcManager.PendingRequest?.Operation;
 

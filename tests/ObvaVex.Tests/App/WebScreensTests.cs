@@ -70,20 +70,9 @@ namespace ObvaVex.Tests.App
 
         private static T Resolve<T>() => ObvaVex.IoC.Instance.Resolve<T>();
 
-        private void SetRegister(uint register, short value)
-        {
-            lock (server.Device.Memory)
-            {
-                server.Device.Memory[register * 2] = (byte)(value >> 8);
-                server.Device.Memory[register * 2 + 1] = (byte)value;
-            }
-        }
+        private void SetRegister(uint register, short value) => ObvaVex.Tests.Mobile.DeviceWorkspace.SetRegister(server, register, value);
 
-        private short Register(uint register)
-        {
-            lock (server.Device.Memory)
-                return (short)(server.Device.Memory[register * 2] << 8 | server.Device.Memory[register * 2 + 1]);
-        }
+        private short Register(uint register) => ObvaVex.Tests.Mobile.DeviceWorkspace.GetRegister(server, register);
 
         /// <summary>Connects as the user does on the Wi-Fi tab; returns once the workspace has read the device.</summary>
         private void ConnectOverWifi()
@@ -94,15 +83,9 @@ namespace ObvaVex.Tests.App
             // The messages shown on the way are answered OK.
             for (int i = 0; i < 100 && !loaded.Wait(100); i++)
                 if (app.Host.Popups.LastOrDefault() is Rg.Plugins.Popup.Pages.PopupPage { BindingContext: ShowMessageViewModel message } popup)
-                {
-                    ((Xamarin.Forms.IButtonController)Descendants(popup).OfType<Xamarin.Forms.Button>().First(b => b.Text == message.PositiveButtonText)).SendClicked();
-                    AppHost.WaitFor(() => !app.Host.Popups.Contains(popup));
-                }
+                    app.Press(popup, message.PositiveButtonText);
             Assert.True(loaded.IsSet, "the workspace was not loaded");
         }
-
-        private static System.Collections.Generic.IEnumerable<Xamarin.Forms.Element> Descendants(Xamarin.Forms.Element element) =>
-            new[] { element }.Concat(element.LogicalChildren.SelectMany(Descendants));
 
         [Fact]
         public void TheDeviceWebUIServesThePackagesPageAndReadsAndWritesTheDeviceForIt()
@@ -137,7 +120,7 @@ namespace ObvaVex.Tests.App
 
             // The manual's page, under the progress shown while the web view loads.
             HtmlManualView page = null;
-            AppHost.WaitFor(() => (page = Descendants(Xamarin.Forms.Application.Current.MainPage).OfType<HtmlManualView>().FirstOrDefault()) != null);
+            AppHost.WaitFor(() => (page = AppHost.Descendants(Xamarin.Forms.Application.Current.MainPage).OfType<HtmlManualView>().FirstOrDefault()) != null);
             var viewer = (HtmlManualViewModel)page.BindingContext;
             Assert.Equal("<html>Guide</html>", File.ReadAllText(new Uri(viewer.WebContentUrl).LocalPath));
         }
@@ -152,7 +135,7 @@ namespace ObvaVex.Tests.App
             scanner.IsPermissionGranted = true;
             scanner.Appear();
             AppHost.WaitFor(() => app.ShownPage is QrScannerView);
-            var camera = Descendants(app.ShownPage).OfType<ZXing.Net.Mobile.Forms.ZXingScannerView>().Single();
+            var camera = AppHost.Descendants(app.ShownPage).OfType<ZXing.Net.Mobile.Forms.ZXingScannerView>().Single();
 
             // A camera frame showing the code.
             var pixels = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = { Width = 200, Height = 200 } }.Write(code);

@@ -106,7 +106,13 @@ namespace ObvaVex.Tests.Mobile
         }
 
         /// <summary>Puts <paramref name="value"/> in holding register <paramref name="register"/> of the stand-in.</summary>
-        public void SetRegister(uint register, short value)
+        public void SetRegister(uint register, short value) => SetRegister(server, register, value);
+
+        /// <summary>The value of holding register <paramref name="register"/> of the stand-in.</summary>
+        public short GetRegister(uint register) => GetRegister(server, register);
+
+        /// <summary>Puts <paramref name="value"/> in holding register <paramref name="register"/> of <paramref name="server"/>.</summary>
+        public static void SetRegister(Controller.ControllerServer server, uint register, short value)
         {
             lock (server.Device.Memory)
             {
@@ -115,8 +121,8 @@ namespace ObvaVex.Tests.Mobile
             }
         }
 
-        /// <summary>The value of holding register <paramref name="register"/> of the stand-in.</summary>
-        public short GetRegister(uint register)
+        /// <summary>The value of holding register <paramref name="register"/> of <paramref name="server"/>.</summary>
+        public static short GetRegister(Controller.ControllerServer server, uint register)
         {
             lock (server.Device.Memory)
                 return (short)(server.Device.Memory[register * 2] << 8 | server.Device.Memory[register * 2 + 1]);

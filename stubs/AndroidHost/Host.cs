@@ -366,7 +366,8 @@ namespace AndroidHost
         /// <summary>
         /// Points the process's folders into the data directory, as they are the app's own folders on Android: home at
         /// Files, Personal and MyDocuments at Files/Documents, the configuration and data folders below home, the
-        /// temporary folder at Cache; the Bluetooth LE stand-in gets its devices. The folders are created, since .NET
+        /// temporary folder at Cache; the Bluetooth LE stand-in gets its devices, the Xamarin.Essentials stand-in the data
+        /// directory, the device kind, the picked file and the location. The folders are created, since .NET
         /// gives an empty path (the current directory) for a special folder that does not exist.
         /// </summary>
         private void SetEnvironment()
@@ -389,6 +390,12 @@ namespace AndroidHost
             }
             if (Settings.BleDevices != null)
                 Set(HostSettings.BleDevicesVariable, Settings.BleDevices);
+
+            // The stand-in of Xamarin.Essentials' Android layer (stubs/Xamarin.Essentials) reads its settings here.
+            Set("OBVAVEX_HOST_DATA", DataDirectory);
+            Set("OBVAVEX_HOST_TABLET", Settings.Tablet ? "1" : null);
+            Set("OBVAVEX_HOST_PICK_FILE", Settings.PickFile);
+            Set("OBVAVEX_HOST_LOCATION", Settings.Location);
         }
 
         private void Set(string name, string value)
@@ -479,7 +486,6 @@ namespace AndroidHost
             IoC.Instance.Register<IDispatcherService, HostDispatcherService>();
             IoC.Instance.Register<BaseNFCManager, HostNFCManager>();
             IoC.Instance.Register<IWifiService, HostWifiService>();
-            IoC.Instance.Register<IConnectivityProfilesService, HostConnectivityProfilesService>();
             IoC.Instance.Register<IResourceStreamer, HostResourceStreamer>();
             IoC.Instance.Register<IDialogService, HostDialogService>();
             IoC.Instance.Register<IPdfOpener, HostPdfOpener>();

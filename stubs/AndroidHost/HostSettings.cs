@@ -35,6 +35,13 @@ namespace AndroidHost
         public string PickFolder { get; set; } = Environment.GetEnvironmentVariable("OBVAVEX_HOST_PICK_FOLDER");
 
         /// <summary>
+        /// Where the phone is, as its location service gives it: <c>LAT,LON</c> (invariant numbers), then the address
+        /// there, if known, as <c>;street;number;postal code;locality;district;country</c>. Default: the variable
+        /// OBVAVEX_HOST_LOCATION; null: the phone has no position.
+        /// </summary>
+        public string Location { get; set; } = Environment.GetEnvironmentVariable("OBVAVEX_HOST_LOCATION");
+
+        /// <summary>
         /// The devices the Bluetooth LE scan finds (<c>Name=host:port[/manufacturer-data-hex];...</c>, see the Bluetooth LE
         /// stand-in); null leaves the variable OBVAVEX_BLE_DEVICES as it is.
         /// </summary>
@@ -55,7 +62,7 @@ namespace AndroidHost
 
         /// <summary>
         /// Reads the settings from the command line: --data-dir DIR, --tablet, --language CODE, --dark, --pick-file PATH,
-        /// --pick-folder PATH, --ble-devices LIST, --nfc-tag PATH, --background-jobs, --verbose.
+        /// --pick-folder PATH, --location LAT,LON[;ADDRESS], --ble-devices LIST, --nfc-tag PATH, --background-jobs, --verbose.
         /// </summary>
         public static HostSettings Parse(string[] args)
         {
@@ -78,6 +85,7 @@ namespace AndroidHost
                     case "--dark": settings.DarkTheme = true; break;
                     case "--pick-file": settings.PickFile = Next(); break;
                     case "--pick-folder": settings.PickFolder = Next(); break;
+                    case "--location": settings.Location = Next(); break;
                     case "--ble-devices": settings.BleDevices = Next(); break;
                     case "--nfc-tag": settings.NfcTagFile = Next(); break;
                     case "--background-jobs": settings.BackgroundJobs = true; break;

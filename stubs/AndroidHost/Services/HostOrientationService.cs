@@ -1,7 +1,10 @@
 // Stand-in for the orientation service on Android (DroidOrientationService, which sets the activity's requested
-// orientation and the full-screen flags): the host keeps both, so the app reads back what it asked for.
+// orientation and the full-screen flags): the host keeps both, so the app reads back what it asked for; the screen turns
+// to the orientation asked for (Xamarin.Forms' device info, which the display of the Xamarin.Essentials stand-in shows).
 using ObvaVex.Commissioning.Mobile;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 
 namespace AndroidHost.Services
 {
@@ -20,6 +23,10 @@ namespace AndroidHost.Services
             if (GetOrientation() == orientation)
                 return;
             requested = orientation;
+            if (orientation == ScreenOrientationRequest.Portrait || orientation == ScreenOrientationRequest.PortraitUpsideDown)
+                Device.Info.CurrentOrientation = DeviceOrientation.Portrait;
+            else if (orientation == ScreenOrientationRequest.LandscapeLeft || orientation == ScreenOrientationRequest.LandscapeRight)
+                Device.Info.CurrentOrientation = DeviceOrientation.Landscape;
             HostLog.Write($"orientation {orientation}");
         }
 

@@ -16,8 +16,8 @@ using ParameterInfo = ObvaVex.Targeting.ParameterInfo;
 namespace ObvaVex.Tests.App
 {
     /// <summary>
-    /// The web screens of the app the host starts: the device's HTML UI on the local server, the HTML manuals and the
-    /// packets' QR scanner, through their view models as the app builds them.
+    /// The web screens of the app the host starts: the device's HTML UI on the local server and the HTML manuals,
+    /// through their view models as the app builds them (the packets' QR scanner: PhonePlatformTests).
     /// </summary>
     [Collection("IoC")]
     public class WebScreensTests : IDisposable
@@ -123,26 +123,6 @@ namespace ObvaVex.Tests.App
             AppHost.WaitFor(() => (page = AppHost.Descendants(Xamarin.Forms.Application.Current.MainPage).OfType<HtmlManualView>().FirstOrDefault()) != null);
             var viewer = (HtmlManualViewModel)page.BindingContext;
             Assert.Equal("<html>Guide</html>", File.ReadAllText(new Uri(viewer.WebContentUrl).LocalPath));
-        }
-
-        [Fact]
-        public void TheQrScannerGivesTheCodeItsCameraSees()
-        {
-            // The packet's code: oem|product|version|machine, each Base64. (The camera permission is the OS's: the host
-            // has none, so the scanner is opened as ScanUtils.ScanAsync opens it once the permission is granted.)
-            string code = string.Join("|", new[] { "oem", "chiller", "1.2.3", "M1" }.Select(s => Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(s))));
-            var scanner = Resolve<QrScannerViewModel>();
-            scanner.IsPermissionGranted = true;
-            scanner.Appear();
-            AppHost.WaitFor(() => app.ShownPage is QrScannerView);
-            var camera = AppHost.Descendants(app.ShownPage).OfType<ZXing.Net.Mobile.Forms.ZXingScannerView>().Single();
-
-            // A camera frame showing the code.
-            var pixels = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = { Width = 200, Height = 200 } }.Write(code);
-            camera.ProcessFrame(new ZXing.RGBLuminanceSource(pixels.Pixels, pixels.Width, pixels.Height, ZXing.RGBLuminanceSource.BitmapFormat.BGRA32));
-
-            Assert.True(scanner.ManualResetEvent.WaitOne(0));
-            Assert.Equal((code, true), scanner.Result);
         }
     }
 }

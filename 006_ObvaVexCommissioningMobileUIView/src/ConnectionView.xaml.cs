@@ -56,7 +56,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
             // A width of 0 hides a column, and Star columns share the remaining width equally; for
             // example, with three options supported, each shown column gets a third of the footer.
             Footer.ColumnDefinitions[1].Width = ApplicationConstants.BleSupport ? GridLength.Star : 0;
-            Footer.ColumnDefinitions[2].Width = ApplicationConstants.WifiSupport ? GridLength.Star : 0;
+            // The Wi-Fi tab lists the controllers and the devices with a web API (CPCO web, PGDX).
+            Footer.ColumnDefinitions[2].Width = ApplicationConstants.WifiSupport || ApplicationConstants.CpcoSupport || ApplicationConstants.PgdxSupport ? GridLength.Star : 0;
             Footer.ColumnDefinitions[3].Width = ApplicationConstants.TeraSupport ? GridLength.Star : 0;
             Footer.ColumnDefinitions[4].Width = ApplicationConstants.RedSupport ? GridLength.Star : 0;
         }

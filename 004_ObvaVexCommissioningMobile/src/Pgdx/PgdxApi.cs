@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 namespace ObvaVex.Commissioning.Mobile.Pgdx
 {
     /// <summary>
-    /// Client of the web server of a PGDX display. The session token is sent as Bearer. The values are read through a
+    /// Client of the web server of a PGDX display. The session token that <see cref="Login"/> gives is sent as Bearer. The values are read through a
     /// variables group: the group is activated while the app monitors (the display then keeps its values fresh) and
     /// deactivated after; the session ends with <see cref="Logout"/>.
     /// </summary>
@@ -21,6 +21,7 @@ namespace ObvaVex.Commissioning.Mobile.Pgdx
         private const string DEACTIVATE = "/deactivate";
         private const string VARIABLES = "/api/variables";
         private const string LOGOUT = "/api/logout";
+        private const string LOGIN = "/api/login";
         private const string MimeTypeJson = "application/json";
         private const int DEFAULT_TIMEOUT = 30000;
         private const int WRITE_TIMEOUT = 3000;
@@ -47,6 +48,30 @@ namespace ObvaVex.Commissioning.Mobile.Pgdx
         public static Task<HttpResponseMessage> DeactivateGroup(string ip, string token, string group)
         {
             return SendAsync(HttpMethod.Post, $"http://{ip}{GROUPS}{Uri.EscapeDataString(group ?? string.Empty)}{DEACTIVATE}", token, null, DEFAULT_TIMEOUT);
+        }
+
+        /// <summary>
+        /// Opens a session: POST of JSON {username, password}.
+        /// </summary>
+        /// <param name="ip">The display's address</param>
+        /// <param name="username">The user</param>
+        /// <param name="password">The user's password</param>
+        /// <returns>The answer: JSON {token} when OK; 401 Unauthorized when the credentials are refused; 409 Conflict when the display is not reached</returns>
+        public static Task<HttpResponseMessage> Login(string ip, string username, string password)
+        {
+            return SendAsync(HttpMethod.Post, $"http://{ip}{LOGIN}", null, new { username, password }.ToJson(), WRITE_TIMEOUT);
+        }
+
+        /// <summary>
+        /// Lists the display's variables: GET.
+        /// </summary>
+        /// <param name="ip">The display's address</param>
+        /// <param name="token">The session token</param>
+        /// <returns>The answer: a JSON array of the variables' descriptions [{name, description, dataKind, min, max, readOnly}]
+        /// when OK; 409 Conflict when the display is not reached</returns>
+        public static Task<HttpResponseMessage> GetVariables(string ip, string token)
+        {
+            return SendAsync(HttpMethod.Get, $"http://{ip}{VARIABLES}", token, null, DEFAULT_TIMEOUT);
         }
 
         /// <summary>

@@ -128,7 +128,8 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 }
                 else
                 {
-                    SetProjectTopic(CurrentCommissioningInfo.Info.Guid.ToString());
+                    // A load without the parameters (CPCO web) reads its commissioning info from the package below.
+                    SetProjectTopic(CurrentCommissioningInfo?.Info.Guid.ToString() ?? projectGUID);
                 }
 
                 ProductManifest = ProductManifest.Load(Paths.ManifestFilePath);
@@ -413,6 +414,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
                 HttpManager.FirstMonitoringCompleted += (_, __) =>
                     {
+                        FirstMonitoringCompleted = true;
                         OnLoadCompleted();
                     };
 

@@ -27,6 +27,7 @@ using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
+using Tmds.MDns;
 using ObvaVex.Components.Services;
 using ObvaVex.Targeting;
 using ObvaVex.Utils;

@@ -100,9 +100,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         public IDisposable? BleScanHandler { get; private set; }
 
         /// <summary>
-        /// The Wi-Fi discovery of the devices on the local network.
+        /// The mDNS discovery of the devices with a web API (CPCO web, PGDX display) on the local network.
         /// </summary>
-        public WifiServiceBrowser ServiceBrowser { get; } = new WifiServiceBrowser();
+        public Tmds.MDns.ServiceBrowser ServiceBrowser { get; } = new Tmds.MDns.ServiceBrowser();
+
+        /// <summary>
+        /// The UDP discovery of the controllers on the binary protocol on the local network.
+        /// </summary>
+        public WifiServiceBrowser ControllerBrowser { get; } = new WifiServiceBrowser();
 
         /// <summary>
         /// The maker's BLE devices found by the scan.
@@ -260,12 +265,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         });
 
         /// <summary>
-        /// Connects to the tapped Wi-Fi device (a <see cref="CommDiscovery.DeviceInfo"/>).
+        /// Connects to the tapped Wi-Fi device (a <see cref="CommDiscovery.DeviceInfo"/>, or a web device's <see cref="Tmds.MDns.ServiceAnnouncement"/>).
         /// </summary>
         public ICommand CmdSelectWIFIDevice => cmdSelectWIFIDevice ??= new DelegateCommand<object>(item =>
         {
             if (item is CommDiscovery.DeviceInfo device)
                 _ = SelectWifiDeviceAsync(device);
+            else if (item is Tmds.MDns.ServiceAnnouncement service)
+                _ = SelectWebDeviceAsync(service);
         });
 
         #endregion
@@ -466,16 +473,23 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         }
 
         /// <summary>
-        /// Starts the Wi-Fi discovery: the devices found are listed in <see cref="DevicesWifi"/>.
+        /// Starts the Wi-Fi discovery of what the app supports: the controllers found are listed in <see cref="DevicesWifi"/>,
+        /// the web devices in <see cref="DevicesWeb"/>.
         /// </summary>
         public void StartWifiScan()
         {
-            DispatcherService.ExecuteOnUiThread(() => DevicesWifi.Clear());
-            ServiceBrowser.StartBrowse(WIFI_DISCOVERY_SECONDS, device => DispatcherService.ExecuteOnUiThread(() =>
+            DispatcherService.ExecuteOnUiThread(() =>
             {
-                if (!DevicesWifi.Any(item => item.Id == device.Id && item.IPAddress == device.IPAddress))
-                    DevicesWifi.Add(device);
-            }));
+                DevicesWifi.Clear();
+                DevicesWeb.Clear();
+            });
+            if (ApplicationConstants.WifiSupport)
+                ControllerBrowser.StartBrowse(WIFI_DISCOVERY_SECONDS, device => DispatcherService.ExecuteOnUiThread(() =>
+                {
+                    if (!DevicesWifi.Any(item => item.Id == device.Id && item.IPAddress == device.IPAddress))
+                        DevicesWifi.Add(device);
+                }));
+            StartWebScan();
         }
 
         /// <summary>
@@ -483,6 +497,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         /// </summary>
         public void StopWifiScan()
         {
+            ControllerBrowser.StopBrowse();
             ServiceBrowser.StopBrowse();
         }
 

@@ -1,0 +1,192 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using ObvaVex.Commissioning.DataModels;
+using ObvaVex.Commissioning.Mobile.Resources;
+using ObvaVex.Commissioning.Mobile.Services;
+using ObvaVex.Commissioning.Mobile.UI.ViewModels;
+using ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses;
+using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
+using ObvaVex.Commissioning.Resources;
+using ObvaVex.Components.Services;
+using ObvaVex.Targeting;
+using Rg.Plugins.Popup.Pages;
+using WebDevice;
+using Xamarin.Forms;
+using Xunit;
+using Xunit.Abstractions;
+using ParameterInfo = ObvaVex.Targeting.ParameterInfo;
+
+namespace ObvaVex.Tests.App
+{
+    /// <summary>
+    /// The devices with a web API on the Wi-Fi tab of the branded app (CPCO web and PGDX supported): a CPCO web v2
+    /// controller and a PGDX display (the web device stand-in), found over mDNS on loopback.
+    /// </summary>
+    [Collection("IoC")]
+    public class WebDevicesTests : IDisposable
+    {
+        private const string User = "service", Secret = "s3cret";
+        private static readonly Guid BrandOem = new Guid("77444ade-cb14-404c-acc2-3ba012412ef2");
+
+        private readonly AppHost app = new AppHost();
+        private readonly ITestOutputHelper output;
+        private readonly WebDeviceServer controller, display;
+
+        public WebDevicesTests(ITestOutputHelper output)
+        {
+            this.output = output;
+            controller = Device(WebDeviceKind.CpcoV2, "Chiller " + Guid.NewGuid().ToString("N").Substring(0, 6), "Setpoint");
+            display = Device(WebDeviceKind.Pgdx, "Display " + Guid.NewGuid().ToString("N").Substring(0, 6), "Speed");
+            typeof(MobileWorkspace).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            app.StartAtHome();
+            // The page finishes appearing 900 ms after it shows.
+            Thread.Sleep(1000);
+        }
+
+        public void Dispose()
+        {
+            if (MobileWorkspace.IsInitialized)
+            {
+                MobileWorkspace.Current.HttpManager?.StopMonitoring();
+                MobileWorkspace.Current.Close(false).Wait(5000);
+            }
+            app.Dispose();
+            typeof(MobileWorkspace).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            controller.Dispose();
+            display.Dispose();
+        }
+
+        private static WebDeviceServer Device(WebDeviceKind kind, string name, string variable)
+        {
+            var settings = new WebDeviceSettings
+            {
+                Kind = kind, Port = 0, Name = name, User = User, Password = Secret, OemId = BrandOem, ProjectGuid = Guid.NewGuid(), ProjectVersion = "2.0.1",
+            };
+            settings.Variables.Add(new WebVariable { Name = variable, Register = 10, Type = "INT", Min = "0", Max = "5000" });
+            var server = new WebDeviceServer(settings);
+            server.Start();
+            server.Write(settings.Variables[0], "120");
+            return server;
+        }
+
+        private ConnectionViewModel Connection => (ConnectionViewModel)app.ShownViewModel;
+
+        /// <summary>The Wi-Fi tab, as the user opens it: its discovery lists <paramref name="device"/>.</summary>
+        private Tmds.MDns.ServiceAnnouncement Find(WebDeviceServer device)
+        {
+            ConnectionViewModel connection = Connection;
+            connection.PageIndex = 2;
+            _ = connection.ScanDevicesAsync();
+            AppHost.WaitFor(() => connection.DevicesWeb.ToArray().Any(d => d.Instance == device.Settings.Name));
+            return connection.DevicesWeb.ToArray().Single(d => d.Instance == device.Settings.Name);
+        }
+
+        /// <summary>Taps <paramref name="device"/> and answers the credentials it asks for.</summary>
+        private void Tap(WebDeviceServer device, string password)
+        {
+            Connection.CmdSelectWIFIDevice.Execute(Find(device));
+            foreach (string text in new[] { User, password })
+            {
+                PopupPage input = WaitForPopup<RequestInputDialogViewModel>();
+                AppHost.Descendants(input).OfType<Entry>().Single().Text = text;
+                app.Press(input, ApplicaStrings.Ok);
+            }
+        }
+
+        /// <summary>
+        /// Connects to <paramref name="device"/> as the user does, answers OK to the messages on the way (no cloud here),
+        /// and returns once the home page shows its parameter with the device's value.
+        /// </summary>
+        private void Connect(WebDeviceServer device)
+        {
+            Tap(device, Secret);
+            string name = device.Settings.Variables[0].Name;
+            Func<string> value = () => MobileWorkspace.Current.ActiveProfile?.Parameters.FirstOrDefault(p => p.Name == name)?.Value;
+            for (int i = 0; i < 100 && value() != "120"; i++)
+                if (app.Host.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
+                {
+                    output.WriteLine("message: " + message.Message);
+                    app.Press(popup, message.PositiveButtonText);
+                }
+                else
+                    Thread.Sleep(100);
+            if (value() != "120") output.WriteLine(File.ReadAllText(Path.Combine(app.DataDirectory, "host.log")) + string.Join("\n", ObvaVex.Commissioning.Utils.DebugLogsUtils.DiagnosticList));
+            output.WriteLine("shown: " + app.ShownViewModel + " " + app.ShownPage);
+            Assert.Equal("120", value());
+            AppHost.WaitFor(() => app.ShownViewModel is VariableListViewModel && app.ShownPage is BaseNavigableContentPage { IsDisappeared: false });
+        }
+
+        /// <summary>Edits parameter <paramref name="name"/> in the home page's list, as the user does.</summary>
+        private void Edit(string name, string value)
+        {
+            var list = (VariableListViewModel)app.ShownViewModel;
+            AppHost.WaitFor(() => list.FilteredParameters.ToArray().Any(p => p.Name == name));
+            list.SelectedParameter = list.FilteredParameters.Single(p => p.Name == name);
+            PopupPage editor = WaitForPopup<NumericParameterDialogViewModel>();
+            var dialog = (NumericParameterDialogViewModel)editor.BindingContext;
+            dialog.Value = value;
+            app.Press(editor, dialog.OkButtonText);
+        }
+
+        private PopupPage WaitForPopup<T>(Func<T, bool> which = null)
+        {
+            Func<PopupPage, bool> match = p => p.BindingContext is T model && (which == null || which(model));
+            AppHost.WaitFor(() => app.Host.Popups.Any(match));
+            return app.Host.Popups.Last(match);
+        }
+
+        [Fact]
+        public void TheWifiTabListsTheWebDevicesFoundOverMdns()
+        {
+            Find(controller);
+            Find(display);
+            Assert.Equal(new[] { ConnectionViewModel.CPCO_WEB_V2_SERVICE, ConnectionViewModel.PGDX_SERVICE },
+                Connection.DevicesWeb.ToArray().Where(d => d.Instance == controller.Settings.Name || d.Instance == display.Settings.Name).Select(d => d.Type).OrderBy(t => t));
+        }
+
+        [Fact]
+        public void ACpcoWebV2ControllerIsReadAndWrittenWithTheUsersCredentials()
+        {
+            // Its product's content package, as the cloud download leaves it.
+            var info = new CommissioningInfo
+            {
+                Info = new ApplicationInfo { Name = "Chiller", Version = controller.Settings.ProjectVersion, Guid = controller.Settings.ProjectGuid },
+                Parameters = new[] { new ParameterInfo { Name = "Setpoint", DataKind = DataKind.INT, Min = "0", Max = "5000" } },
+                Layouts = new[] { new CommissioningLayoutInfo { Name = "Parameters", Type = CommissioningLayoutType.Parameters, Parameters = new[] { new ParameterLayoutInfo { Name = "Setpoint" } } } },
+            };
+            MobileWorkspace.Current.Paths.SetProductPath(BrandOem.ToString(), controller.Settings.ProjectGuid.ToString(), controller.Settings.ProjectVersion, controller.Settings.MachineCode);
+            Directory.CreateDirectory(MobileWorkspace.Current.Paths.MemoryLayoutFolder);
+            info.Save(Path.Combine(MobileWorkspace.Current.Paths.MemoryLayoutFolder, "layout.stc"));
+            ProductManifest.Create().Save(MobileWorkspace.Current.Paths.ManifestFilePath);
+
+            Connect(controller);
+            Assert.Equal(DeviceType.CPCO_WEB_API_V2, MobileWorkspace.Current.ConnectedDeviceType);
+
+            Edit("Setpoint", "1234");
+            AppHost.WaitFor(() => controller.Read(controller.Settings.Variables[0]) == "1234");
+        }
+
+        [Fact]
+        public void APgdxDisplayIsReadAndWrittenThroughItsSessionAndVariables()
+        {
+            Connect(display);
+            Assert.Equal(DeviceType.PGDX, MobileWorkspace.Current.ConnectedDeviceType);
+            // The app monitors through the display's group of variables.
+            Assert.Contains("AppGrp", display.ActiveGroups);
+
+            Edit("Speed", "900");
+            AppHost.WaitFor(() => display.Read(display.Settings.Variables[0]) == "900");
+        }
+
+        [Fact]
+        public void AWrongPasswordIsRefusedWithItsMessage()
+        {
+            Tap(controller, "wrong");
+            WaitForPopup<ShowMessageViewModel>(m => m.Message == CommissioningStrings.WrongPassword);
+            Assert.False(MobileWorkspace.Current.HttpManager is ObvaVex.Commissioning.Mobile.CpcoWeb.CpcoWebManager_v2);
+        }
+    }
+}

@@ -84,11 +84,11 @@ namespace ObvaVex.Tests.App
             return connection.DevicesWeb.ToArray().Single(d => d.Instance == device.Settings.Name);
         }
 
-        /// <summary>Taps <paramref name="device"/> and answers the credentials it asks for.</summary>
+        /// <summary>Taps <paramref name="device"/> and answers the credentials it asks for (none for CPCO web v1).</summary>
         private void Tap(WebDeviceServer device, string password)
         {
             Connection.CmdSelectWIFIDevice.Execute(Find(device));
-            foreach (string text in new[] { User, password })
+            foreach (string text in device.Settings.Kind == WebDeviceKind.CpcoV1 ? new string[0] : new[] { User, password })
             {
                 PopupPage input = WaitForPopup<RequestInputDialogViewModel>();
                 AppHost.Descendants(input).OfType<Entry>().Single().Text = text;
@@ -114,7 +114,6 @@ namespace ObvaVex.Tests.App
                 else
                     Thread.Sleep(100);
             if (value() != "120") output.WriteLine(File.ReadAllText(Path.Combine(app.DataDirectory, "host.log")) + string.Join("\n", ObvaVex.Commissioning.Utils.DebugLogsUtils.DiagnosticList));
-            output.WriteLine("shown: " + app.ShownViewModel + " " + app.ShownPage);
             Assert.Equal("120", value());
             AppHost.WaitFor(() => app.ShownViewModel is VariableListViewModel && app.ShownPage is BaseNavigableContentPage { IsDisappeared: false });
         }
@@ -129,6 +128,22 @@ namespace ObvaVex.Tests.App
             var dialog = (NumericParameterDialogViewModel)editor.BindingContext;
             dialog.Value = value;
             app.Press(editor, dialog.OkButtonText);
+        }
+
+        /// <summary>The product's content package of a CPCO controller, as the cloud download leaves it.</summary>
+        private static void Package(WebDeviceServer device)
+        {
+            WebDeviceSettings settings = device.Settings;
+            var info = new CommissioningInfo
+            {
+                Info = new ApplicationInfo { Name = "Chiller", Version = settings.ProjectVersion, Guid = settings.ProjectGuid },
+                Parameters = new[] { new ParameterInfo { Name = "Setpoint", DataKind = DataKind.INT, Min = "0", Max = "5000" } },
+                Layouts = new[] { new CommissioningLayoutInfo { Name = "Parameters", Type = CommissioningLayoutType.Parameters, Parameters = new[] { new ParameterLayoutInfo { Name = "Setpoint" } } } },
+            };
+            MobileWorkspace.Current.Paths.SetProductPath(BrandOem.ToString(), settings.ProjectGuid.ToString(), settings.ProjectVersion, settings.MachineCode);
+            Directory.CreateDirectory(MobileWorkspace.Current.Paths.MemoryLayoutFolder);
+            info.Save(Path.Combine(MobileWorkspace.Current.Paths.MemoryLayoutFolder, "layout.stc"));
+            ProductManifest.Create().Save(MobileWorkspace.Current.Paths.ManifestFilePath);
         }
 
         private PopupPage WaitForPopup<T>(Func<T, bool> which = null)
@@ -150,23 +165,24 @@ namespace ObvaVex.Tests.App
         [Fact]
         public void ACpcoWebV2ControllerIsReadAndWrittenWithTheUsersCredentials()
         {
-            // Its product's content package, as the cloud download leaves it.
-            var info = new CommissioningInfo
-            {
-                Info = new ApplicationInfo { Name = "Chiller", Version = controller.Settings.ProjectVersion, Guid = controller.Settings.ProjectGuid },
-                Parameters = new[] { new ParameterInfo { Name = "Setpoint", DataKind = DataKind.INT, Min = "0", Max = "5000" } },
-                Layouts = new[] { new CommissioningLayoutInfo { Name = "Parameters", Type = CommissioningLayoutType.Parameters, Parameters = new[] { new ParameterLayoutInfo { Name = "Setpoint" } } } },
-            };
-            MobileWorkspace.Current.Paths.SetProductPath(BrandOem.ToString(), controller.Settings.ProjectGuid.ToString(), controller.Settings.ProjectVersion, controller.Settings.MachineCode);
-            Directory.CreateDirectory(MobileWorkspace.Current.Paths.MemoryLayoutFolder);
-            info.Save(Path.Combine(MobileWorkspace.Current.Paths.MemoryLayoutFolder, "layout.stc"));
-            ProductManifest.Create().Save(MobileWorkspace.Current.Paths.ManifestFilePath);
-
+            Package(controller);
             Connect(controller);
             Assert.Equal(DeviceType.CPCO_WEB_API_V2, MobileWorkspace.Current.ConnectedDeviceType);
 
             Edit("Setpoint", "1234");
             AppHost.WaitFor(() => controller.Read(controller.Settings.Variables[0]) == "1234");
+        }
+
+        [Fact]
+        public void ACpcoWebControllerOfTheFirstVersionIsReadAndWritten()
+        {
+            using WebDeviceServer first = Device(WebDeviceKind.CpcoV1, "Boiler " + Guid.NewGuid().ToString("N").Substring(0, 6), "Setpoint");
+            Package(first);
+            Connect(first);
+            Assert.Equal(DeviceType.CPCO_WEB_API, MobileWorkspace.Current.ConnectedDeviceType);
+
+            Edit("Setpoint", "75");
+            AppHost.WaitFor(() => first.Read(first.Settings.Variables[0]) == "75");
         }
 
         [Fact]

@@ -17,6 +17,7 @@ using WebDevice;
 using Xamarin.Forms;
 using Xunit;
 using Xunit.Abstractions;
+using ParameterAttributes = ObvaVex.Targeting.ParameterAttributes;
 using ParameterInfo = ObvaVex.Targeting.ParameterInfo;
 
 namespace ObvaVex.Tests.App
@@ -66,9 +67,13 @@ namespace ObvaVex.Tests.App
                 Kind = kind, Port = 0, Name = name, User = User, Password = Secret, OemId = BrandOem, ProjectGuid = Guid.NewGuid(), ProjectVersion = "2.0.1",
             };
             settings.Variables.Add(new WebVariable { Name = variable, Register = 10, Type = "INT", Min = "0", Max = "5000" });
+            settings.Variables.Add(new WebVariable { Name = "HighPressure", Description = "High pressure", Register = 12, Type = "BOOL", Alarm = true });
             var server = new WebDeviceServer(settings);
-            server.Start();
             server.Write(settings.Variables[0], "120");
+            // The alarm goes on: the device keeps it in its history too.
+            server.Write(settings.Variables[1], "1");
+            // Its log samples the variables from its start.
+            server.Start();
             return server;
         }
 
@@ -137,8 +142,19 @@ namespace ObvaVex.Tests.App
             var info = new CommissioningInfo
             {
                 Info = new ApplicationInfo { Name = "Chiller", Version = settings.ProjectVersion, Guid = settings.ProjectGuid },
-                Parameters = new[] { new ParameterInfo { Name = "Setpoint", DataKind = DataKind.INT, Min = "0", Max = "5000" } },
-                Layouts = new[] { new CommissioningLayoutInfo { Name = "Parameters", Type = CommissioningLayoutType.Parameters, Parameters = new[] { new ParameterLayoutInfo { Name = "Setpoint" } } } },
+                Parameters = new[]
+                {
+                    new ParameterInfo { Name = "Setpoint", DataKind = DataKind.INT, Min = "0", Max = "5000" },
+                    new ParameterInfo { Name = "HighPressure", DataKind = DataKind.BOOL, Attributes = (ulong)(ParameterAttributes.Alarm | ParameterAttributes.U_16B03) },
+                },
+                Layouts = new[]
+                {
+                    new CommissioningLayoutInfo
+                    {
+                        Name = "Parameters", Type = CommissioningLayoutType.Parameters,
+                        Parameters = new[] { new ParameterLayoutInfo { Name = "Setpoint" }, new ParameterLayoutInfo { Name = "HighPressure" } },
+                    },
+                },
             };
             MobileWorkspace.Current.Paths.SetProductPath(BrandOem.ToString(), settings.ProjectGuid.ToString(), settings.ProjectVersion, settings.MachineCode);
             Directory.CreateDirectory(MobileWorkspace.Current.Paths.MemoryLayoutFolder);
@@ -171,6 +187,38 @@ namespace ObvaVex.Tests.App
 
             Edit("Setpoint", "1234");
             AppHost.WaitFor(() => controller.Read(controller.Settings.Variables[0]) == "1234");
+        }
+
+        [Fact]
+        public void TheAlarmListShowsTheActiveAlarmsAndHistoryOfACpcoWebV2Controller()
+        {
+            Package(controller);
+            Connect(controller);
+
+            ((VariableListViewModel)app.ShownViewModel).GoToAlarms.Execute(null);
+            AppHost.WaitFor(() => app.ShownViewModel is AlarmListViewModel);
+            var alarms = (AlarmListViewModel)app.ShownViewModel;
+            AppHost.WaitFor(() => alarms.ActiveAlarmItemList?.Count > 0);
+            AlarmInfoModel alarm = Assert.Single(alarms.ActiveAlarmItemList);
+            Assert.Equal(("2", "HighPressure", "High pressure"), (alarm.AlarmCode, alarm.AlarmName, alarm.Description));
+
+            alarms.CmdHistoryPage.Execute(null);
+            AppHost.WaitFor(() => alarms.HistoryAlarmItemList?.Count > 0);
+            Assert.Equal("2", Assert.Single(alarms.HistoryAlarmItemList).AlarmCode);
+        }
+
+        [Fact]
+        public void TheLogOfACpcoWebV2ControllerIsDownloadedIntoTheLogsDatabase()
+        {
+            Package(controller);
+            Connect(controller);
+
+            // As the log page downloads it.
+            MobileWorkspace workspace = MobileWorkspace.Current;
+            workspace.RetrieveLogsFromDevice(null, true).Wait();
+
+            var stored = workspace.RetrieveStoredLogsForDeviceAsync(workspace.DeviceInfo.SerialNumber).Result;
+            Assert.Contains(stored, l => (l.LogName, l.VarName, l.Value?.ToString()) == ("Variables", "Setpoint", "120"));
         }
 
         [Fact]

@@ -131,7 +131,7 @@ namespace Tmds.MDns
         /// <summary>The service type browsed, such as "_http._tcp".</summary>
         public string Type { get; internal set; }
 
-        public string Hostname { get; internal set; }
+        internal string Hostname { get; set; }
 
         public IList<IPAddress> Addresses { get; } = new List<IPAddress>();
 

@@ -109,6 +109,7 @@ namespace Controller
                         rest = rest.Concat(ReadExactly(rest[4])).ToArray();
                         break;
                     case ControllerModbus.ReadFileRecord:
+                    case ControllerModbus.WriteFileRecord:
                         rest = ReadExactly(1);
                         rest = rest.Concat(ReadExactly(rest[0])).ToArray();
                         break;
@@ -365,7 +366,7 @@ namespace Controller
         }
 
         /// <summary>CRC-16/MODBUS of the first <paramref name="length"/> bytes</summary>
-        static ushort Crc16Modbus(byte[] data, int length)
+        internal static ushort Crc16Modbus(byte[] data, int length)
         {
             ushort crc = 0xFFFF;
             for (int i = 0; i < length; i++)

@@ -14,9 +14,10 @@ namespace Controller
     /// 17 report slave id (identity block and the Standard and Applica sections the app reads);
     /// 20 read file record (file 11 commissioning info, 1000 logs, 3000 alarm history ..., each the bytes of the file
     /// given by --file N=path; record r is bytes 2r, 2r+1; the last record is padded with zero);
-    /// 69 date and time (ASCII yyyy-MM-ddTHH:mm:ss, the device clock). Anything else gets exception 1.
+    /// 69 date and time (ASCII yyyy-MM-ddTHH:mm:ss, the device clock); the boot loader's requests (ControllerModbus.BootLoader.cs).
+    /// Anything else gets exception 1.
     /// </summary>
-    public class ControllerModbus
+    public partial class ControllerModbus
     {
         public const byte ReadHolding = 3, ReadInput = 4, WriteSingle = 6, WriteMultiple = 16, ReportSlaveId = 17, ReadFileRecord = 20, DateTime = 69;
         const byte IllegalFunction = 1, IllegalAddress = 2, IllegalValue = 3;
@@ -38,7 +39,7 @@ namespace Controller
 
         /// <summary>Function codes this slave serves</summary>
         public static bool Serves(byte function) => function == ReadHolding || function == ReadInput || function == WriteSingle
-            || function == WriteMultiple || function == ReportSlaveId || function == ReadFileRecord || function == DateTime;
+            || function == WriteMultiple || function == ReportSlaveId || function == ReadFileRecord || function == WriteFileRecord || function == DateTime;
 
         /// <summary>The answer PDU to <paramref name="pdu"/>, an exception answer when it cannot be served</summary>
         public byte[] Execute(byte node, byte[] pdu)
@@ -46,6 +47,8 @@ namespace Controller
             byte function = pdu[0];
             try
             {
+                if (BootLoader(pdu) is byte[] bootLoaderAnswer)
+                    return bootLoaderAnswer;
                 switch (function)
                 {
                     case ReadHolding:
@@ -138,11 +141,10 @@ namespace Controller
         /// </summary>
         byte[] SlaveId(byte node)
         {
-            var compat = device.Settings.Compatibility;
-            var data = new List<byte> { node, 0xFF };
-            data.AddRange(Big16(HardwareCode));
+            var data = new List<byte> { node, (byte)(InBootLoader ? 0 : 0xFF) };
+            data.AddRange(Big16(InBootLoader ? BootModeHardwareCode : HardwareCode));
             data.AddRange(Big16(MachineType));
-            data.AddRange(Big16((ushort)(compat.Major * 100 + compat.Minor)));
+            data.AddRange(Big16(FirmwareRelease));
             data.AddRange(Big16(100));
             data.AddRange(new byte[] { 0, 0, 0, 1 });
             data.AddRange(Big16(100));

@@ -13,6 +13,7 @@ namespace ObvaVex.Modbus
         public const byte WriteMultipleRegisters = 16;
         public const byte ReportSlaveId = 17;
         public const byte ReadFileRecord = 20;
+        public const byte WriteFileRecord = 21;
         /// <summary>Non-standard: the device's date and time as text ("cmd69").</summary>
         public const byte ReadDeviceDateTime = 69;
         /// <summary>Set in the function code of an exception response.</summary>

@@ -52,6 +52,7 @@ namespace ObvaVex.Commissioning.Mobile.Modbus
         Ok,
         Error,
         Timeout,
-        Custom
+        Custom,
+        Warning
     }
 }

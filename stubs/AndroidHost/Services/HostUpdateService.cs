@@ -1,15 +1,19 @@
 // Stand-in for the firmware update service on Android (DroidUpdateService, which binds FWUpdateService, a foreground
-// service that keeps the phone awake): the host runs the same update on a background task. The device's smart
-// firmware package goes to the connected target; a legacy (Modbus) device needs the boot loader procedure, which the
-// portable code does not have, so that update fails with a message.
+// service that keeps the phone awake): the host runs FWUpdateService's update on a background task, without the
+// notification. A legacy (Modbus) device gets the package's firmware through its boot loader; any other device gets the
+// smart packet through the workspace.
 using System;
+using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
-using ObvaVex.Commissioning.Mobile;
+using ObvaVex.Commissioning.Mobile.Modbus;
+using ObvaVex.Commissioning.Mobile.Modbus.Models;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
+using ObvaVex.Compression;
 using ObvaVex.Components.Services;
-using ObvaVex.Targeting.BusinessModels;
+using ObvaVex.Utils;
 
 namespace AndroidHost.Services
 {
@@ -31,31 +35,67 @@ namespace AndroidHost.Services
             updating = true;
             HostLog.Write("firmware update started");
 
+            void Finish(string result)
+            {
+                HostLog.Write("firmware update ended" + (result == null ? string.Empty : ": " + result));
+                onFinish?.Invoke(result);
+            }
+
             Task.Run(() =>
             {
                 try
                 {
-                    string result;
+                    string result = null;
                     if (mobileWorkspace.LegacyTarget)
                     {
-                        result = $"{ApplicaStrings.UpdateFailed}: the boot loader of legacy devices is not available";
-                    }
-                    else if (mobileWorkspace.TargetsManager?.ActiveTarget is RuntimeTarget target)
-                    {
-                        result = target.FullDownloadSmart(file, operation);
+                        string unzippedPath = PathUtils.Combine(mobileWorkspace.PlatformService.ApplicationReservedDirectory, "firmwareTMP");
+                        try
+                        {
+                            mobileWorkspace.LegacyManager.ModbusManager?.StopMonitoring();
+
+                            if (Directory.Exists(unzippedPath)) Directory.Delete(unzippedPath, true);
+                            Directory.CreateDirectory(unzippedPath);
+
+                            using (var extract = new MemoryStream())
+                            {
+                                extract.Write(file);
+                                if (!ZipUtils.ExtractZipFile(extract, unzippedPath, CancellationToken.None, null, null).Success)
+                                {
+                                    throw new Exception(ApplicaStrings.InvalidZipFile);
+                                }
+                            }
+
+                            var bootLoaderManager = new BootLoaderManager(mobileWorkspace.LegacyManager.ModbusMaster);
+                            bootLoaderManager.Progress += (s, e) => operation?.UpdateProgress(e.UploadedBytes, e.TotalBytes);
+                            BootLoaderProcedureOutcome outcome = bootLoaderManager.Start(unzippedPath);
+                            switch (outcome.Response)
+                            {
+                                case OperationResponse.Timeout:
+                                case OperationResponse.Error:
+                                    result = $"{ApplicaStrings.UpdateFailed}: {outcome.Message}";
+                                    break;
+                                case OperationResponse.Warning:
+                                    result = outcome.Message;
+                                    break;
+                            }
+                        }
+                        catch (Exception e) { result = $"{ApplicaStrings.UpdateFailed}: {e.Message}"; }
+                        finally
+                        {
+                            if (Directory.Exists(unzippedPath)) Directory.Delete(unzippedPath, true);
+                        }
                     }
                     else
                     {
-                        result = ApplicaStrings.UpdateFailed;
+                        result = mobileWorkspace.FullDownloadSmart(file, operation);
                     }
 
-                    onFinish?.Invoke(result);
+                    Finish(result);
                 }
-                catch (Exception e) { onFinish?.Invoke(e.Message); }
+                catch (Exception e) { Finish(e.Message); }
                 finally
                 {
                     updating = false;
-                    HostLog.Write("firmware update ended");
                 }
             });
         }

@@ -38,7 +38,7 @@ namespace ObvaVex.Tests.App
     /// with a few parameters): their view models as the app builds them, driven as the user drives them.
     /// </summary>
     [Collection("IoC")]
-    public class DeviceScreensTests : IDisposable
+    public partial class DeviceScreensTests : IDisposable
     {
         private const uint SetpointRegister = 10, LimitRegister = 11, HighPressureRegister = 12, ZoneRegister = 20, DateRegister = 40, SetClockRegister = 50;
 
@@ -330,30 +330,6 @@ namespace ObvaVex.Tests.App
             apply.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(apply);
 
             AppHost.WaitFor(() => Register(SetpointRegister) == 1234);
-        }
-
-        [Fact]
-        public void AFirmwareTheDeviceRefusesEndsTheConnectionWithoutSuccess()
-        {
-            ConnectOverWifi();
-            // The user picks a firmware file in the phone's storage: the legacy device has no boot loader procedure here.
-            string firmware = Path.Combine(app.DataDirectory, "firmware.pack");
-            File.WriteAllBytes(firmware, new byte[] { 1, 2, 3 });
-            app.Host.Settings.PickFile = firmware;
-
-            var upload = Task.Run(Resolve<UploadFirmwareViewModel>().FullDownload);
-            // The package holds no firmware: the app asks the user to select one.
-            AppHost.WaitFor(() => app.Host.Popups.Any(p => p.BindingContext is ShowMessageViewModel m && m.Message == ApplicaStrings.PleaseSelectFirmware));
-            PopupPage select = app.Host.Popups.Last();
-            app.Press(select, ((ShowMessageViewModel)select.BindingContext).PositiveButtonText);
-            AppHost.WaitFor(() => upload.IsCompleted);
-
-            string log = File.ReadAllText(Path.Combine(app.DataDirectory, "host.log"));
-            Assert.Contains(firmware, log);
-            Assert.Contains("firmware update ended", log);
-            // The app leaves the device after the update and shows no success.
-            AppHost.WaitFor(() => app.ShownPage is ConnectionView);
-            Assert.DoesNotContain(app.Host.Popups, p => p.BindingContext is ShowMessageViewModel m && m.Message == ApplicaStrings.UpdateSuccessfull);
         }
 
         private PopupPage WaitForPopup<T>(Func<T, bool> which = null)

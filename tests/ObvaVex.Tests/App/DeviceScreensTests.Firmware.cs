@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using ObvaVex.Commissioning.Mobile.Resources;
+using ObvaVex.Commissioning.Mobile.Services;
+using ObvaVex.Commissioning.Mobile.UI.ViewModels;
+using ObvaVex.Components.Services;
+using Rg.Plugins.Popup.Pages;
+using Xunit;
+
+namespace ObvaVex.Tests.App
+{
+    /// <summary>The firmware update of the legacy device (Settings, update firmware) through its boot loader.</summary>
+    public partial class DeviceScreensTests
+    {
+        [Fact]
+        public void ALegacyDeviceTakesThePackagesFirmwareThroughItsBootLoader()
+        {
+            ConnectOverWifi();
+            // The package: a firmware image for the device's hardware (0x0102, machine type 1), release 205.
+            var image = new byte[] { 0x01, 0x02, 0x00, 0x01, 0x00, 205 }.Concat(Enumerable.Range(0, 30001).Select(i => (byte)(i * 7))).ToArray();
+            string package = Path.Combine(app.DataDirectory, "firmware.pack");
+            using (ZipArchive zip = ZipFile.Open(package, ZipArchiveMode.Create))
+                using (Stream entry = zip.CreateEntry("chiller_205.bin").Open())
+                    entry.Write(image);
+            app.Host.Settings.PickFile = package;
+
+            var upload = Task.Run(Resolve<UploadFirmwareViewModel>().FullDownload);
+            PopupPage select = WaitForPopup<ShowMessageViewModel>(m => m.Message == ApplicaStrings.PleaseSelectFirmware);
+            app.Press(select, ((ShowMessageViewModel)select.BindingContext).PositiveButtonText);
+            // The update shows how much of the image the device took.
+            LoadingOperation operation = null;
+            AppHost.WaitFor(() => (operation = Resolve<ILoadingService>().Operations.FirstOrDefault(o => o.Title == ApplicaStrings.Updating)) != null);
+            var progress = new List<(double, double)>();
+            operation.PropertyChanged += (s, e) => { lock (progress) progress.Add((operation.Progress, operation.Total)); };
+
+            PopupPage success = WaitForPopup<ShowMessageViewModel>(m => m.Message == ApplicaStrings.UpdateSuccessfull);
+            app.Press(success, ((ShowMessageViewModel)success.BindingContext).PositiveButtonText);
+            AppHost.WaitFor(() => upload.IsCompleted);
+            lock (progress)
+            {
+                Assert.Contains(progress, p => p.Item1 > 0 && p.Item1 < image.Length && p.Item2 == image.Length);
+                Assert.Equal((image.Length, image.Length), progress.Last());
+            }
+
+            // The app left the device; connected again, the device reports the new firmware.
+            AppHost.WaitFor(() => app.ShownViewModel is ConnectionViewModel);
+            Thread.Sleep(1000);
+            Assert.Equal(205, ConnectOverWifi().CurrentSlaveIdResponse.Data.FWRelease);
+        }
+
+        [Fact]
+        public void AFileThatIsNotAZipFailsWithTheInvalidZipMessage()
+        {
+            ConnectOverWifi();
+
+            string error = Resolve<UploadFirmwareViewModel>().OnUpdate(Encoding.ASCII.GetBytes("release notes")).Result;
+
+            Assert.Equal($"{ApplicaStrings.UpdateFailed}: {ApplicaStrings.InvalidZipFile}", error);
+            Assert.DoesNotContain(app.Host.Popups, p => p.BindingContext is ShowMessageViewModel m && m.Message == ApplicaStrings.UpdateSuccessfull);
+            Assert.False(server.Device.Modbus.InBootLoader);
+        }
+    }
+}

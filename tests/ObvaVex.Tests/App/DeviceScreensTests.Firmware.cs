@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
+using ObvaVex.Commissioning.Mobile.UI.Views;
 using ObvaVex.Components.Services;
 using Rg.Plugins.Popup.Pages;
 using Xunit;
@@ -25,9 +26,7 @@ namespace ObvaVex.Tests.App
             // The package: a firmware image for the device's hardware (0x0102, machine type 1), release 205.
             var image = new byte[] { 0x01, 0x02, 0x00, 0x01, 0x00, 205 }.Concat(Enumerable.Range(0, 30001).Select(i => (byte)(i * 7))).ToArray();
             string package = Path.Combine(app.DataDirectory, "firmware.pack");
-            using (ZipArchive zip = ZipFile.Open(package, ZipArchiveMode.Create))
-                using (Stream entry = zip.CreateEntry("chiller_205.bin").Open())
-                    entry.Write(image);
+            File.WriteAllBytes(package, Package(image));
             app.Host.Settings.PickFile = package;
 
             var upload = Task.Run(Resolve<UploadFirmwareViewModel>().FullDownload);
@@ -64,6 +63,33 @@ namespace ObvaVex.Tests.App
             Assert.Equal($"{ApplicaStrings.UpdateFailed}: {ApplicaStrings.InvalidZipFile}", error);
             Assert.DoesNotContain(app.Host.Popups, p => p.BindingContext is ShowMessageViewModel m && m.Message == ApplicaStrings.UpdateSuccessfull);
             Assert.False(server.Device.Modbus.InBootLoader);
+            // The app leaves the device after the update.
+            AppHost.WaitFor(() => app.ShownPage is ConnectionView);
+        }
+
+        [Fact]
+        public void AFirmwareForAnotherMachineIsRefusedBeforeTheBootLoaderStarts()
+        {
+            ConnectOverWifi();
+            ushort release = server.Device.Modbus.FirmwareRelease;
+
+            // The image of machine type 2; the device is of type 1.
+            string error = Resolve<UploadFirmwareViewModel>().OnUpdate(Package(new byte[] { 0x01, 0x02, 0x00, 0x02, 0x00, 205, 1, 2, 3, 4 })).Result;
+
+            Assert.Equal($"{ApplicaStrings.UpdateFailed}: {ObvaVex.Targeting.Resources.TargetingStrings.SysUpdateOSBinNotCompatible}", error);
+            Assert.False(server.Device.Modbus.InBootLoader);
+            Assert.Equal(release, server.Device.Modbus.FirmwareRelease);
+            AppHost.WaitFor(() => app.ShownPage is ConnectionView);
+        }
+
+        /// <summary>A firmware package: a zip holding <paramref name="image"/>.</summary>
+        private static byte[] Package(byte[] image)
+        {
+            var bytes = new MemoryStream();
+            using (var zip = new ZipArchive(bytes, ZipArchiveMode.Create, true))
+                using (Stream entry = zip.CreateEntry("chiller.bin").Open())
+                    entry.Write(image);
+            return bytes.ToArray();
         }
     }
 }

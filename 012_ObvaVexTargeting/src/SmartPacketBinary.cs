@@ -20,6 +20,7 @@ namespace ObvaVex.Targeting
         Present,
         Invalid,
         Incompatible,
-        Ok,
+        /// <summary>Present, as the callers that read the binary's version name it.</summary>
+        Ok = Present,
     }
 }

@@ -14,7 +14,7 @@ namespace Controller
     /// except GetRTInfo/GetRTInfoExtended, which give the session. Memory data is XOR'ed with the session's low byte
     /// (0x27 at compatibility 1.3) from compatibility 1.3 on.
     /// </summary>
-    public class ControllerDevice
+    public partial class ControllerDevice
     {
         /// <summary>Reply status byte</summary>
         public enum Status : byte
@@ -285,11 +285,12 @@ namespace Controller
                 }
 
                 default:
-                    return Status.UnknownCommand;
+                    return Download(command, data, out result);
             }
         }
 
-        const uint FirmwareVersion = 10203;   // 1.0.203
+        /// <summary>The firmware version reported: 1.0.203, until a firmware is downloaded</summary>
+        public uint FirmwareVersion { get; private set; } = 10203;
         const uint BootloaderVersion = 10100; // 1.0.100
 
         /// <summary>RT info: session u16, DevID 14, DevVer 12, DevFlags u32, DevInfo 48 [, core u8, firmware and boot signatures 9 ASCII each]</summary>

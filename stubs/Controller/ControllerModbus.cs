@@ -45,6 +45,8 @@ namespace Controller
         public byte[] Execute(byte node, byte[] pdu)
         {
             byte function = pdu[0];
+            if (!device.Settings.PlainModbus)
+                return Exception(function, IllegalFunction);
             try
             {
                 if (BootLoader(pdu) is byte[] bootLoaderAnswer)

@@ -37,12 +37,15 @@ namespace Controller
         /// <summary>OEM id the device reports over plain Modbus (report slave id)</summary>
         public Guid OemId { get; set; } = new Guid("0e0e0e0e-0000-4000-8000-000000000001");
 
+        /// <summary>False for a device on the binary protocol alone: plain Modbus requests get exception 1</summary>
+        public bool PlainModbus { get; set; } = true;
+
         /// <summary>Files served by Modbus read file record, by file number (11 commissioning info, 1000 logs, 3000 alarm history)</summary>
         public Dictionary<ushort, string> Files { get; } = new Dictionary<ushort, string>();
 
         /// <summary>
         /// Reads --host, --port, --memory-size, --frame-size, --max-message, --compat (x.y.z), --device-id, --node,
-        /// --oem-id (guid), --file N=path (repeatable)
+        /// --oem-id (guid), --file N=path (repeatable), --plain-modbus (on/off)
         /// </summary>
         public static ControllerSettings Parse(string[] args)
         {
@@ -64,6 +67,7 @@ namespace Controller
                     case "--device-id": settings.DeviceId = ulong.Parse(value, CultureInfo.InvariantCulture); break;
                     case "--node": settings.ModbusNode = int.Parse(value, CultureInfo.InvariantCulture); break;
                     case "--oem-id": settings.OemId = Guid.Parse(value); break;
+                    case "--plain-modbus": settings.PlainModbus = value != "off"; break;
                     case "--file":
                         int equals = value.IndexOf('=');
                         if (equals < 1) throw new ArgumentException("--file needs N=path");

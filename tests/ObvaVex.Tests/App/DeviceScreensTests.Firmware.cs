@@ -48,7 +48,7 @@ namespace ObvaVex.Tests.App
             }
 
             // The app left the device; connected again, the device reports the new firmware.
-            AppHost.WaitFor(() => app.ShownViewModel is ConnectionViewModel);
+            AppHost.WaitFor(() => app.ShownViewModel is ConnectionViewModel && !Resolve<ILoadingService>().Operations.Any());
             Thread.Sleep(1000);
             Assert.Equal(205, ConnectOverWifi().CurrentSlaveIdResponse.Data.FWRelease);
         }
@@ -64,7 +64,7 @@ namespace ObvaVex.Tests.App
             Assert.DoesNotContain(app.Host.Popups, p => p.BindingContext is ShowMessageViewModel m && m.Message == ApplicaStrings.UpdateSuccessfull);
             Assert.False(server.Device.Modbus.InBootLoader);
             // The app leaves the device after the update.
-            AppHost.WaitFor(() => app.ShownPage is ConnectionView);
+            AppHost.WaitFor(() => app.ShownPage is ConnectionView && !Resolve<ILoadingService>().Operations.Any());
         }
 
         [Fact]
@@ -79,7 +79,7 @@ namespace ObvaVex.Tests.App
             Assert.Equal($"{ApplicaStrings.UpdateFailed}: {ObvaVex.Targeting.Resources.TargetingStrings.SysUpdateOSBinNotCompatible}", error);
             Assert.False(server.Device.Modbus.InBootLoader);
             Assert.Equal(release, server.Device.Modbus.FirmwareRelease);
-            AppHost.WaitFor(() => app.ShownPage is ConnectionView);
+            AppHost.WaitFor(() => app.ShownPage is ConnectionView && !Resolve<ILoadingService>().Operations.Any());
         }
 
         /// <summary>A firmware package: a zip holding <paramref name="image"/>.</summary>

@@ -62,7 +62,7 @@ namespace ObvaVex.Tests.Communication
                 Assert.True(string.IsNullOrEmpty(target.Master.GetMemory(address, 4, out _)));
 
                 // A command the device does not know is refused; the link stays up.
-                Assert.False(string.IsNullOrEmpty(target.Master.ClearApp()));
+                Assert.False(string.IsNullOrEmpty(target.Master.StartApp(default)));
                 Assert.True(target.Master.IsConnected());
                 target.Disconnect();
             }

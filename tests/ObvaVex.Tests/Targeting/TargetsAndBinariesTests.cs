@@ -91,7 +91,7 @@ namespace ObvaVex.Tests.Targeting
         }
 
         /// <summary>A binary with the 24-byte header: CRC16-CCITT of all but these two bytes, days since 1970, length, signature, version.</summary>
-        private static byte[] BuildBinary(string signature, string version, int length, int? declaredLength = null, int headerOffset = 0)
+        internal static byte[] BuildBinary(string signature, string version, int length, int? declaredLength = null, int headerOffset = 0)
         {
             var image = new byte[length];
             new Random(1).NextBytes(image);

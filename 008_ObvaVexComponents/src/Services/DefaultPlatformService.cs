@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Cache;
 using System.Threading;
@@ -113,9 +114,17 @@ namespace ObvaVex.Components.Services
 			return await TryConnectAsync(timeout);
 		}
 
+		/// <summary>
+		/// The environment variable naming the sites the internet check tries, joined by ';': a host (fetched over http)
+		/// or a URL. Unset: the two public hosts.
+		/// </summary>
+		public const string InternetHostsVariable = "OBVAVEX_INTERNET_HOSTS";
+
 		public static async Task<bool> TryConnectAsync(int timeout = 5000)
 		{
-			var sites = new[] { "www.google.com", "www.baidu.com" };
+			var sites = (Environment.GetEnvironmentVariable(InternetHostsVariable) ?? "www.google.com;www.baidu.com")
+				.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
+				.Select(site => site.Contains("://") ? site : string.Format("http://{0}", site)).ToArray();
 
 			var cts = new CancellationTokenSource(timeout);
 
@@ -133,7 +142,7 @@ namespace ObvaVex.Components.Services
 					try
 					{
 						ServicePointManager.DnsRefreshTimeout = 0;
-						var dnsResolveEntry = await Dns.GetHostEntryAsync(site);
+						var dnsResolveEntry = await Dns.GetHostEntryAsync(new Uri(site).DnsSafeHost);
 						if (dnsResolveEntry?.AddressList != null && dnsResolveEntry.AddressList.Length > 0)
 						{
                             _ = t?.ContinueWith(t1 =>
@@ -201,7 +210,7 @@ namespace ObvaVex.Components.Services
 						{
 							webClient.CachePolicy = new RequestCachePolicy(RequestCacheLevel.Revalidate);
 
-							using (Stream stream = await webClient.OpenReadTaskAsync(string.Format("http://{0}", site)))
+							using (Stream stream = await webClient.OpenReadTaskAsync(site))
 							{
                                 _ = t?.ContinueWith(t1 =>
                                                                       {

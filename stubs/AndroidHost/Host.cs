@@ -129,6 +129,7 @@ namespace AndroidHost
 
             // The activity's constructor.
             BraneTorHead.SetCustomApplicationConstants();
+            Settings.HeadConstants?.Invoke();
 
             // Registered before anything else so the rest of startup already runs under the app's unhandled exception
             // handling (once per process: the handler is static).

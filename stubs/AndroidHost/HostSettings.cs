@@ -50,6 +50,12 @@ namespace AndroidHost
         /// content update check every 15 minutes); they reach the cloud services, so they are off by default.</summary>
         public bool BackgroundJobs { get; set; }
 
+        /// <summary>
+        /// What another brand's head sets after BraneTor's application constants (its SetCustomApplicationConstants), e.g.
+        /// a feature BraneTor turns off; null sets nothing. Given by code (tests), not on the command line.
+        /// </summary>
+        public Action HeadConstants { get; set; }
+
         /// <summary>Whether the host log is also written to the console.</summary>
         public bool Verbose { get; set; }
 

@@ -35,7 +35,7 @@ namespace Cloud
 
         public void Map(WebApplication app)
         {
-            app.MapMethods(ApiPath, new[] { "GET", "POST" }, Handle);
+            app.MapMethods(ApiPath, new[] { "GET", "POST" }, async context => await (await Handle(context)).ExecuteAsync(context));
         }
 
         private async Task<IResult> Handle(HttpContext context)

@@ -60,10 +60,13 @@ namespace ObvaVex.Tests.App
         }
 
         /// <summary>Closes the app and starts it again on the same storage.</summary>
-        public Page Restart()
+        public Page Restart() => Restart(null);
+
+        /// <summary>Closes the app and starts it again on the same storage, with other settings.</summary>
+        public Page Restart(Action<HostSettings> configure)
         {
             StopHost();
-            return Start();
+            return Start(configure);
         }
 
         /// <summary>Waits (a few seconds at most) for what the app does in the background, and asserts it happened.</summary>

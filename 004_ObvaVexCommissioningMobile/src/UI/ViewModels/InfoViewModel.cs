@@ -89,20 +89,20 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             AddDeviceInfo(ApplicaStrings.Name, MobileWorkspace.Current.PgdxDeviceName);
             AddDeviceInfo(ApplicaStrings.Name, MobileWorkspace.Current.BleDeviceName);
             AddDeviceInfo(ApplicaStrings.SerialNumberAcu, MobileWorkspace.Current.DeviceInfo?.SerialNumber);
-            AddDeviceInfo(ApplicaStrings.OemField + " 1", MobileWorkspace.Current.TargetOemInfo.OemField1);
-            AddDeviceInfo(ApplicaStrings.OemField + " 2", MobileWorkspace.Current.TargetOemInfo.OemField2);
-            AddDeviceInfo(ApplicaStrings.OemField + " 3", MobileWorkspace.Current.TargetOemInfo.OemField3);
+            AddDeviceInfo(ApplicaStrings.OemField + " 1", MobileWorkspace.Current.TargetOemInfo?.OemField1);
+            AddDeviceInfo(ApplicaStrings.OemField + " 2", MobileWorkspace.Current.TargetOemInfo?.OemField2);
+            AddDeviceInfo(ApplicaStrings.OemField + " 3", MobileWorkspace.Current.TargetOemInfo?.OemField3);
             AddDeviceInfo(ApplicaStrings.BootVersion, MobileWorkspace.Current.DeviceInfo?.BootloaderVersion);
             AddDeviceInfo(ApplicaStrings.AFirmwareVersion, MobileWorkspace.Current.DeviceInfo?.FirmwareVersion);
             AddDeviceInfo(string.IsNullOrWhiteSpace(MobileWorkspace.Current.DeviceInfo?.FirmwareVersion) ? ApplicaStrings.Version : ApplicaStrings.BFirmwareVersion, MobileWorkspace.Current.ProjectVersion);
-            AddDeviceInfo(ApplicaStrings.MachineType, MobileWorkspace.Current.TargetOemInfo.OV_OemID.IsValid() ? MobileWorkspace.Current.TargetOemInfo.OV_MachineCode : MobileWorkspace.Current.TargetOemInfo.MachineCode);
+            AddDeviceInfo(ApplicaStrings.MachineType, MobileWorkspace.Current.TargetOemInfo?.OV_OemID.IsValid() == true ? MobileWorkspace.Current.TargetOemInfo.OV_MachineCode : MobileWorkspace.Current.TargetOemInfo?.MachineCode);
             AddDeviceInfo(ApplicaStrings.MeaningfulName, MobileWorkspace.Current.ProductManifest?.PackageMeaningufulName);
             AddDeviceInfo(ApplicaStrings.BLEManufacturer, MobileWorkspace.Current.BLEDeviceInformation?.ManufacturerNameString);
             AddDeviceInfo(ApplicaStrings.BLEModel, MobileWorkspace.Current.BLEDeviceInformation?.ModelNumberString);
             AddDeviceInfo(ApplicaStrings.BLESerial, MobileWorkspace.Current.BLEDeviceInformation?.SerialNumberString);
             AddDeviceInfo(ApplicaStrings.BLEHardware, MobileWorkspace.Current.BLEDeviceInformation?.HardwareRevisionString);
             AddDeviceInfo(ApplicaStrings.BLEFirmware, MobileWorkspace.Current.BLEDeviceInformation?.FirmwareRevisionString);
-            AddDeviceInfo(ApplicaStrings.ProductionDate, MobileWorkspace.Current.TargetOemInfo.ProductionDate != DateTime.MinValue && MobileWorkspace.Current.TargetOemInfo.ProductionDate != DateAndTime.MinValue ? MobileWorkspace.Current.TargetOemInfo.ProductionDate.ToString("g", CultureInfo.DefaultThreadCurrentUICulture) : null);
+            AddDeviceInfo(ApplicaStrings.ProductionDate, MobileWorkspace.Current.TargetOemInfo != null && MobileWorkspace.Current.TargetOemInfo.ProductionDate != DateTime.MinValue && MobileWorkspace.Current.TargetOemInfo.ProductionDate != DateAndTime.MinValue ? MobileWorkspace.Current.TargetOemInfo.ProductionDate.ToString("g", CultureInfo.DefaultThreadCurrentUICulture) : null);
             AddDeviceInfo(ApplicaStrings.DeviceDate, ApplicaStrings.Loading);
             var infoDateAdapter = DeviceInfos.FirstOrDefault(info => info.Name == ApplicaStrings.DeviceDate);
             _ = Task.Run(async () =>

@@ -1,0 +1,192 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using ObvaVex.Commissioning;
+using ObvaVex.Commissioning.DataModels;
+using ObvaVex.Commissioning.Mobile;
+using ObvaVex.Commissioning.Mobile.Resources;
+using ObvaVex.Commissioning.Mobile.UI;
+using ObvaVex.Commissioning.Mobile.UI.ViewModels;
+using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
+using ObvaVex.Components.Services;
+using Xamarin.Forms;
+using Xunit;
+using Container = ObvaVex.IoC.Instance;
+
+namespace ObvaVex.Tests.App
+{
+    /// <summary>
+    /// The app's jobs that reach the cloud, through the started app over the cloud stand-in (stubs/Cloud).
+    /// </summary>
+    [Collection("IoC")]
+    public class CloudJobsTests : IDisposable
+    {
+        private readonly AppHost app = new AppHost();
+        private readonly CloudStandIn cloud = new CloudStandIn();
+
+        public void Dispose()
+        {
+            app.Dispose();
+            cloud.Dispose();
+        }
+
+        [Fact]
+        public void PacketsManagerShowsTheCloudUpdateWithItsBadgeThenUpdatesAndDeletesThePackage()
+        {
+            StartPointedAtTheCloud();
+            WorkspacePathsProvider package = LocalPackage("1");
+            cloud.AddPackage("chiller", Packet(package, 41, "2", "zip", @"""files"": { ""docs/zz.txt"": { ""tags"": ""lang_zz"" } }"),
+                ("docs/manual.txt", "the manual"), ("docs/zz.txt", "a language the app does not ask for"));
+
+            MasterPageViewModel menu = Menu();
+            MasterPageItem item = menu.MasterPageItems.Single(i => i.Title == ApplicaStrings.PacketsManager);
+            menu.SelectedPageItem(item);
+            var packets = Assert.IsType<PacketsManagerViewModel>(app.ShownViewModel);
+            AppHost.WaitFor(() => packets.PackageList.SingleOrDefault()?.IsUpdateAvailable == true);
+            Assert.True(item.HasBadge);
+
+            ManifestPackageAdapter listed = packets.PackageList.Single();
+            listed.GetMenuActions(listed)[ApplicaStrings.Update](listed);
+            AppHost.WaitFor(() => ProductManifest.Load(package.ManifestFilePath)?.PackageRevision == "2");
+            Assert.Equal("the manual", File.ReadAllText(Path.Combine(package.VersionFolder, "docs", "manual.txt")));
+            Assert.False(File.Exists(Path.Combine(package.VersionFolder, "docs", "zz.txt")));
+            AppHost.WaitFor(() => packets.PackageList.SingleOrDefault() is ManifestPackageAdapter updated && updated != listed && !updated.IsUpdateAvailable);
+
+            listed = packets.PackageList.Single();
+            listed.GetMenuActions(listed)[ApplicaStrings.Delete](listed);
+            var question = (ShowMessageViewModel)WaitForPopup().BindingContext;
+            app.Press(WaitForPopup(), question.PositiveButtonText);
+            AppHost.WaitFor(() => packets.PackageList.Count == 0 && !Directory.Exists(package.VersionFolder));
+        }
+
+        [Fact]
+        public void AMinimumAppVersionAboveThisOneForcesTheUpdateAtStart()
+        {
+            StartPointedAtTheCloud();
+            CloudStandIn.WriteFile(cloud.Extra($"feed/{ApplicationConstants.AppName}-{Xamarin.Essentials.DeviceInfo.Platform}.txt"), "999.0.0.0");
+
+            app.Restart();
+            AppHost.WaitFor(() => app.ShownViewModel is ForceAppUpdateViewModel);
+        }
+
+        [Fact]
+        public void TheNewsFeedIsFetchedAtStartListedAndOpened()
+        {
+            StartPointedAtTheCloud();
+            string Base64(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
+            CloudStandIn.WriteFile(cloud.Extra($"news/{ApplicationConstants.AppName}/en.xml"),
+                $"<feed><version>1</version><title>News</title><item><guid>{NewsId}</guid><category>Apps</category>" +
+                $"<title>{Base64("New app version")}</title><description>{Base64("What is new")}</description>" +
+                $"<pubDate>{ObvaVex.Targeting.DateAndTime.ToSeconds(DateTime.UtcNow)}</pubDate></item></feed>");
+            try
+            {
+                // BraneTor's head hides the news; another brand's head shows them.
+                app.Restart(settings => settings.HeadConstants = () => ApplicationConstants.ShowNews = true);
+                AppHost.WaitFor(() => NewsViewModel.ParseCachedNewsFeed(Container.Resolve<IRegistryService>()) != null);
+
+                MasterPageViewModel menu = Menu();
+                menu.SelectedPageItem(menu.MasterPageItems.Single(i => i.Title == ApplicaStrings.News));
+                var news = Assert.IsType<NewsViewModel>(app.ShownViewModel);
+                NewsViewModel.NewsAdapter shown = Assert.Single(news.FilteredNews);
+                Assert.Equal(("New app version", "What is new"), (shown.Title, shown.Description));
+
+                shown.OnClick();
+                AppHost.WaitFor(() => app.ShownViewModel is NewsDetailViewModel detail && detail.Item.Guid == NewsId);
+            }
+            finally
+            {
+                ApplicationConstants.ShowNews = false;
+            }
+        }
+
+        [Fact]
+        public void CrashLogsDeviceErrorsAndDiagnosticsLeaveTheirQueueForTheCloud()
+        {
+            app.Start();
+            cloud.PointApp();
+            CloudStandIn.WriteFile(Path.Combine(app.Host.DocumentsDirectory, "CrashLogsQueue", "2026", "crash1.txt"), "a crash");
+            CloudStandIn.WriteFile(Path.Combine(app.Host.DocumentsDirectory, "DeviceSystemErrors", "error1.xml"), "<error/>");
+            AcceptFirstRun();
+
+            app.Restart();
+            AtHome();
+            AppHost.WaitFor(() => File.Exists(cloud.Extra("crash-logs/2026/crash1.txt")) && File.Exists(cloud.Extra("device-system-errors/error1.xml")));
+            Assert.Equal("a crash", File.ReadAllText(cloud.Extra("crash-logs/2026/crash1.txt")));
+            AppHost.WaitFor(() => !File.Exists(Path.Combine(app.Host.DocumentsDirectory, "CrashLogsQueue", "2026", "crash1.txt"))
+                && !File.Exists(Path.Combine(app.Host.DocumentsDirectory, "DeviceSystemErrors", "error1.xml")));
+
+            MasterPageViewModel menu = Menu();
+            menu.SelectedPageItem(menu.MasterPageItems.Single(i => i.Title == ApplicaStrings.Info));
+            var info = Assert.IsType<InfoViewModel>(app.ShownViewModel);
+            info.ExportDiagnostic.Execute(null);
+            AppHost.WaitFor(() => Directory.Exists(cloud.Extra("diagnostic-logs")) && Directory.GetFiles(cloud.Extra("diagnostic-logs")).Length == 1);
+            AppHost.WaitFor(() => Directory.GetFiles(CommissioningConstants.DiagnosticLogsDir).Length == 0);
+        }
+
+        [Fact]
+        public void TheBackgroundJobNotifiesAContentUpdate()
+        {
+            app.Start();
+            cloud.PointApp();
+            WorkspacePathsProvider package = LocalPackage("1");
+            cloud.AddPackage("chiller", Packet(package, 42, "3", "tar", null), ("docs/manual.txt", "the manual"));
+            Container.Resolve<IRegistryService>().TrySetValue("AutoPacketUpdate", AutoUpdatePackageStatus.Undefined);
+
+            app.Restart(settings => settings.BackgroundJobs = true);
+            string notification = Path.Combine(app.Host.NotificationsDirectory, "2001.txt");
+            AppHost.WaitFor(() => File.Exists(notification));
+            Assert.Contains(ApplicaStrings.UpdateAvailable, File.ReadAllText(notification));
+        }
+
+        private const string NewsId = "5f0c6f4e-2b1d-4c3a-9e8f-7a6b5c4d3e2f";
+
+        private void StartPointedAtTheCloud()
+        {
+            app.Start();
+            cloud.PointApp();
+            AcceptFirstRun();
+            app.Restart();
+            AtHome();
+        }
+
+        /// <summary>Waits for the home screen, the connection page, and the end of its delayed appearing.</summary>
+        private void AtHome()
+        {
+            AppHost.WaitFor(() => app.ShownPage is ObvaVex.Commissioning.Mobile.UI.Views.ConnectionView);
+            System.Threading.Thread.Sleep(1000);
+        }
+
+        private static void AcceptFirstRun()
+        {
+            var registry = Container.Resolve<IRegistryService>();
+            registry.TrySetValue("EulaVersion", 1);
+            registry.TrySetValue("FirstSetupStatus", FirstSetupWizardStatus.Completed);
+        }
+
+        /// <summary>A package in the phone's content cache at <paramref name="revision"/>.</summary>
+        private static WorkspacePathsProvider LocalPackage(string revision)
+        {
+            var package = new WorkspacePathsProvider { AppFolder = CommissioningConstants.CloudCacheDir };
+            package.SetProductPath(Guid.NewGuid(), Guid.NewGuid(), "1.2.0", null);
+            new ProductManifest { OemID = package.OemId, ProjectID = package.ProductId, ProjectVersion = "1.2.0", PackageMeaningufulName = "Chiller", PackageRevision = revision }
+                .Save(package.ManifestFilePath);
+            Directory.CreateDirectory(package.VersionFolder);
+            return package;
+        }
+
+        /// <summary>The packet.json of the cloud's revision of <paramref name="package"/>.</summary>
+        private static string Packet(WorkspacePathsProvider package, int id, string revision, string format, string more) =>
+            $@"{{ ""packet_revision_id"": {id}, ""revision_code"": ""{revision}"", ""description"": ""Chiller"", ""oem"": ""{package.OemId}"", " +
+            $@"""proj"": ""{package.ProductId}"", ""version"": ""1.2.0"", ""machine"": """", ""is_linked_content"": ""false"", ""format"": ""{format}""" +
+            (more != null ? ", " + more : "") + " }";
+
+        private static MasterPageViewModel Menu() => (MasterPageViewModel)((FlyoutPage)Container.Resolve<IMobileNavigator>()).Flyout.BindingContext;
+
+        private Rg.Plugins.Popup.Pages.PopupPage WaitForPopup()
+        {
+            AppHost.WaitFor(() => app.Host.Popups.LastOrDefault()?.BindingContext is ShowMessageViewModel);
+            return app.Host.Popups.Last();
+        }
+    }
+}

@@ -32,11 +32,19 @@ namespace ObvaVex.Tests.App
         }
 
         [Fact]
+        public void TheInternetCheckReachesOnlyTheSitesItIsGiven()
+        {
+            Assert.True(DefaultPlatformService.TryConnectAsync(5000).Result);
+            Environment.SetEnvironmentVariable(DefaultPlatformService.InternetHostsVariable, "127.0.0.1:1");
+            Assert.False(DefaultPlatformService.TryConnectAsync(5000).Result);
+        }
+
+        [Fact]
         public void PacketsManagerShowsTheCloudUpdateWithItsBadgeThenUpdatesAndDeletesThePackage()
         {
             StartPointedAtTheCloud();
             WorkspacePathsProvider package = LocalPackage("1");
-            cloud.AddPackage("chiller", Packet(package, 41, "2", "zip", @"""files"": { ""docs/zz.txt"": { ""tags"": ""lang_zz"" } }"),
+            cloud.AddPackage("chiller", Packet(package, 41, "2", "lzma", @"""files"": { ""docs/zz.txt"": { ""tags"": ""lang_zz"" } }"),
                 ("docs/manual.txt", "the manual"), ("docs/zz.txt", "a language the app does not ask for"));
 
             MasterPageViewModel menu = Menu();

@@ -10,7 +10,8 @@ namespace ObvaVex.Tests.App
     /// <summary>
     /// stubs/Cloud in this process, on temporary folders, with the app's internet check pointed at it
     /// (OBVAVEX_INTERNET_HOSTS) while it runs. Its certificate authority is trusted through SSL_CERT_FILE: the file it
-    /// names (.ci/run sets it), else a temporary one named in the native environment, before the first TLS call.
+    /// names when nothing is there yet (.ci/run names one), else a temporary one named in the native environment, before
+    /// the first TLS call.
     /// </summary>
     public sealed class CloudStandIn : IDisposable
     {
@@ -62,14 +63,15 @@ namespace ObvaVex.Tests.App
         {
             Server.Dispose();
             Environment.SetEnvironmentVariable(DefaultPlatformService.InternetHostsVariable, previousHosts);
-            Directory.Delete(Root, true);
+            if (Directory.Exists(Root))
+                Directory.Delete(Root, true);
         }
 
         private static LoopbackCertificates Trust()
         {
             LoopbackCertificates made = LoopbackCertificates.Create();
             string file = Environment.GetEnvironmentVariable("SSL_CERT_FILE");
-            if (string.IsNullOrEmpty(file))
+            if (string.IsNullOrEmpty(file) || File.Exists(file))
             {
                 // .NET reads the variable from the native environment, where Environment.SetEnvironmentVariable does not write.
                 file = Path.Combine(Path.GetTempPath(), "obvavex-cloud-ca-" + Path.GetRandomFileName() + ".pem");

@@ -76,6 +76,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
             // Everything after this await runs 900 ms later. The subscriptions below are made only
             // then, and they are all removed again in OnDisappearing.
             await Task.Delay(900);
+            // A page left meanwhile has lost its view model.
+            if (this.ViewModel == null)
+                return;
             await (this.ViewModel.PageIndex == 4 ? this.ViewModel.RefreshToken(showsLoading: false) : Task.CompletedTask);
             this.OnAppear();
             // NFC scanning stays paused unless NFC is the selected option; the progress bar is

@@ -6,8 +6,6 @@ using System.Net;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
-using Microsoft.AspNetCore.Hosting.Server.Features;
-using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
 
 namespace Cloud
@@ -30,9 +28,6 @@ namespace Cloud
         /// <summary>What the app names as tenant: 127.0.0.1:port.</summary>
         public string Tenant => $"127.0.0.1:{Port}";
 
-        /// <summary>The content manager it serves.</summary>
-        public ContentManager ContentManager { get; private set; }
-
         /// <summary>Makes the certificates (when not given), writes their authority and starts listening.</summary>
         public async Task StartAsync()
         {
@@ -47,13 +42,10 @@ namespace Cloud
             app = builder.Build();
 
             app.MapGet("/", () => "cloud stand-in");
-            ContentManager = new ContentManager(Settings);
-            ContentManager.Map(app);
+            new ContentManager(Settings).Map(app);
 
             await app.StartAsync();
-            Port = new Uri(app.Services.GetService(typeof(Microsoft.AspNetCore.Hosting.Server.IServer)) is Microsoft.AspNetCore.Hosting.Server.IServer server
-                ? server.Features.Get<IServerAddressesFeature>().Addresses.First()
-                : throw new InvalidOperationException("no server")).Port;
+            Port = new Uri(app.Urls.First()).Port;
         }
 
         public async ValueTask DisposeAsync()

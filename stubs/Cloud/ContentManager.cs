@@ -35,6 +35,7 @@ namespace Cloud
 
         public void Map(WebApplication app)
         {
+            // A delegate taking the HttpContext binds as a RequestDelegate, which drops a returned IResult: it is run here.
             app.MapMethods(ApiPath, new[] { "GET", "POST" }, async context => await (await Handle(context)).ExecuteAsync(context));
         }
 

@@ -43,6 +43,12 @@ namespace ObvaVex.Utils
             }, cancellationToken);
         }
 
+        /// <summary>Runs <paramref name="function"/> on the thread pool unless <paramref name="cancellationToken"/> is cancelled first; the task gives its result.</summary>
+        public static Task<T> DoAction<T>(Func<T> function, CancellationToken cancellationToken)
+        {
+            return Task.Factory.StartNew(function, cancellationToken, TaskCreationOptions.None, TaskScheduler.Default);
+        }
+
         /// <summary>Runs <paramref name="action"/> on the thread pool; an exception it throws is traced under <paramref name="name"/> and ends the task.</summary>
         public static Task DoAction(Func<Task> action, string name = null)
         {

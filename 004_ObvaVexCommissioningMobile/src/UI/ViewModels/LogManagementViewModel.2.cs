@@ -2,19 +2,15 @@ using System.Collections.Generic;
 using System.Linq;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.Commissioning.Mobile.Services;
-using ObvaVex.Components.ViewModels.DataModel;
 using System.Windows.Input;
 using Xamarin.Forms;
-using ObvaVex.Mobile.Core;
 using System;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
 using ObvaVex.Components.Services;
 using ObvaVex.Utils;
-using Xamarin.CommunityToolkit.UI.Views.Options;
 using System.Threading.Tasks;
 using ObvaVex.Commissioning.Services;
 using ObvaVex.Commissioning.Services.Contracts;
-using ObvaVex.Commissioning.Model;
 using System.Globalization;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.Internals;
@@ -22,7 +18,6 @@ using File = System.IO.File;
 using Directory = System.IO.Directory;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using System.Text;
-using ObvaVex.Mobile.Core.Components;
 using Xamarin.Essentials;
 using Xamarin.Forms.PlatformConfiguration;
 using System.Threading;
@@ -32,95 +27,6 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 {
     public partial class LogManagementViewModel : BaseMobileNavigableViewModel
     {
-        #region Properties
-
-        public bool IsEventSelected => SelectedPage == VisualizationType.EVENT;
-
-        public bool IsPeriodicalSelected => SelectedPage == VisualizationType.GRAPH;
-
-        public bool IsLiveTrendSelected => SelectedPage == VisualizationType.LIVE;
-
-        public bool ShowTable => (IsEventSelected || IsLiveTrendSelected) && Timestamps?.Count > 0;
-
-        public bool IsFullScreen { get; set; } = false;
-
-        public bool ShowPresetList => SelectedDataFilter?.DataIniKind != DataIniKind.Custom;
-
-        public bool ShowFullscreenButton { get; set; } = false;
-
-        public bool RefreshLiveScript { get; set; } = false;
-
-        public Task<Task> LiveTask { get; set; } = null;
-
-        public CancellationTokenSource Cts { get; set; } = null;
-
-        public bool MultipleVisualizationsSupported { get; } = true;
-
-        public string ExportLogsToolbarItemText => SelectedPage switch
-        {
-            VisualizationType.EVENT => AppResources.LogEventsExportCsv,
-            VisualizationType.GRAPH => IsPortrait ? AppResources.LogPeriodicalExportCsv : AppResources.LogPeriodicalExportImage,
-            VisualizationType.LIVE => IsPortrait ? AppResources.LogPeriodicalExportCsv : AppResources.LogPeriodicalExportImage,
-            _ => $"{AppResources.Export} CSV"
-        };
-
-        public string RestoreDefaultPresetsText => SelectedDataFilter switch
-        {
-            { DataIniKind: DataIniKind.Installer } => AppResources.RemoveCachedPresets,
-            _ => AppResources.RestoreDefaultPresets
-        };
-
-        public VisualizationType? SelectedPage => IniFilters?.FirstOrDefault(f => f.FilterName == SelectedDataFilter?.FilterName)?.VisualizationType;
-         
-        public IniDataFilter SelectedDataFilter { get; set; }
-
-        public IEnumerable<LogItem> LogsForCurrentFilter
-        {
-            get
-            {
-                IEnumerable<LogItem> logs =
-                    SelectedPage switch
-                    {
-                        VisualizationType.EVENT => FilteredLogs.Where(l => l.EventId > 0),
-                        VisualizationType.LIVE => FilteredLogs.Where(l => l.EventId == 0),
-                        _ => FilteredLogs,
-                    };
-
-                // Filter the logs per variables configured in the .ini
-                string logName = logs.FirstOrDefault()?.LogName;
-
-
-
-                logs = SelectedDataFilter == null
-                        ? logs
-                        : logs.Where(l => SelectedDataFilter.DataAssociation.Any(a => a.LogName == logName && a.Vars.Values.Contains(l.VarName)));
-
-                return logs;
-            }
-        }
-
-        public List<IniDataFilter> IniFilters { get; set; }
-
-        public List<string> VisualizationDataFilters => IniFilters?
-            .Where(f => f.VisualizationType == SelectedPage)
-            .Select(f => f.FilterName)
-            .ToList() ?? new List<string>();
-
-        public bool ShowTimeWindowsButton => SelectedPage is (VisualizationType.GRAPH or VisualizationType.LIVE);
-
-        public List<TimestampGroupViewModel> Timestamps { get; set; }
-
-        public bool IsPaused { get; set; } = true;
-
-        public Func<Task> OnWebViewChange { get; set; }
-
-        public Action OnCWebBack { get; set; }
-
-        public bool AreBoolsSeparated => (bool)RegistryService.GetValueOrDefault("GraphsBoolsSplit", true);
-
-        public ICommand CmdExecuteFullscreenOut { get; set; }
-        #endregion
-
         #region Methods
 
         public void RefreshPage(LoadingOperation operation)

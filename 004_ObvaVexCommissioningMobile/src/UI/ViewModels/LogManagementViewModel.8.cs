@@ -35,8 +35,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 {
     public partial class LogManagementViewModel: BaseMobileNavigableViewModel
     {
-         private bool initRequired { get; set; } = true;
-        private bool forceDataRefresh { get; set; } = false;
+#if false
         private BaseValidationRule<string> txtStatesValidationRule;
         public BaseValidationRule<string> TxtStatesValidationRule
         {
@@ -52,11 +51,6 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             set => Set(ref logSearchText, value); 
         }
 
-        private ObservableCollection<LogItem> logsForCurrentDevice;
-        public ObservableCollection<LogItem> LogsForCurrentDevice { 
-            get => logsForCurrentDevice; 
-            set => Set(ref logsForCurrentDevice, value); 
-        }
 
         private ObservableCollection<LogItem> logsFiltered;
         public ObservableCollection<LogItem> LogsFiltered { 
@@ -85,15 +79,6 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             set => Set(ref logsForCheckDevice, value);
         }
 
-        private ObservableCollection<SerieViewModel> logSeriesList;
-        public ObservableCollection<SerieViewModel> LogSeriesList 
-        { 
-            get => logSeriesList; 
-            set 
-            {
-                Set(ref logSeriesList, value);
-            } 
-        }
 
         private ObservableCollection<SerieViewModel> testSerie;
         public ObservableCollection<SerieViewModel> TestSerie
@@ -102,40 +87,10 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             set => Set(ref testSerie, value);
         }
 
-        private ObservableCollection<SerieViewModel> liveSeriesList;
-        public ObservableCollection<SerieViewModel> LiveSeriesList 
-        { 
-            get => liveSeriesList; 
-            set => Set(ref liveSeriesList, value); 
-        }
 
-        private ObservableCollection<AreaSerieViewModel> logAreaSeriesList;
-        public ObservableCollection<AreaSerieViewModel> LogAreaSeriesList
-        {
-            get => logAreaSeriesList;
-            set => Set(ref logAreaSeriesList, value);
-        }
 
-        private ObservableCollection<AreaSerieViewModel> liveAreaSeriesList;
-        public ObservableCollection<AreaSerieViewModel> LiveAreaSeriesList
-        {
-            get => liveAreaSeriesList;
-            set => Set(ref liveAreaSeriesList, value);
-        }
 
-        private ObservableCollection<StateSerieViewModel> logStateSeriesList;
-        public ObservableCollection<StateSerieViewModel> LogStateSeriesList
-        {
-            get => logStateSeriesList;
-            set => Set(ref logStateSeriesList, value);
-        }
 
-        private ObservableCollection<StateSerieViewModel> liveStateSeriesList;
-        public ObservableCollection<StateSerieViewModel> LiveStateSeriesList
-        {
-            get => liveStateSeriesList;
-            set => Set(ref liveStateSeriesList, value);
-        }
 
         private DateTime? logDateBegin;
 
@@ -248,57 +203,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             set => Set(ref logBackgroundList, value);
         }
 
-        private bool isEventSelected;
-        public bool IsEventSelected
-        {
-            get => isEventSelected;
-            set
-            {
-                if (value)
-                {
-                    RegistryService.Set("LogMgmtTabIndex", 0);
-                    RaisePropertyChanged(nameof(IsPeriodicalSelected));
-                    RaisePropertyChanged(nameof(IsLiveTrendSelected));
-                }
-                Set(ref isEventSelected, value);
-            }
-        }
 
-        private bool isPeriodicalSelected;
-        public bool IsPeriodicalSelected
-        {
-            get => isPeriodicalSelected;
-            set
-            {
-                if (value)
-                {
-                    RegistryService.Set("LogMgmtTabIndex", 1);
-                    RaisePropertyChanged(nameof(IsEventSelected));
-                    RaisePropertyChanged(nameof(IsLiveTrendSelected));
-                    if (IsLogViewInRange == ViewInRange.INVALID)
-                        IsLogViewInRange = ViewInRange.HOUR;
-                }
-                Set(ref isPeriodicalSelected, value);
-            }
-        }
 
-        private bool isLiveTrendSelected;
-        public bool IsLiveTrendSelected
-        {
-            get => isLiveTrendSelected;
-            set
-            {
-                if (value)
-                {
-                    RegistryService.Set("LogMgmtTabIndex", 2);
-                    RaisePropertyChanged(nameof(IsEventSelected));
-                    RaisePropertyChanged(nameof(IsPeriodicalSelected));
-                    if (IsLiveViewInRange == ViewInRange.INVALID)
-                        IsLiveViewInRange = ViewInRange.MINUTE_1;
-                }
-                Set(ref isLiveTrendSelected, value);
-            }
-        }
 
         private bool isAxisXCursorVisible = false;
         public bool IsAxisXCursorVisible
@@ -422,9 +328,11 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         {
             SetLogTrendMenuItemCommand = new RelayCommand<MenuItemTop>((item) => UpdateViewMenuItems(item.Name));
         }
+#endif
 
         #region Methods
 
+#if false
         /// <summary>
         /// Event activated when the component is initializing
         /// </summary>
@@ -444,9 +352,10 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             //Call the base class
             base.OnInitialize(args);
         }
+#endif
 
         /// <inheritdoc/>
-        public override async Task LoadAsync(LoadingOperation operation)
+        public async Task LoadAsync(LoadingOperation operation)
         {
             bool downloadOnConn;
             RegistryService.TryGetValue<bool>("LogMgmtDownloadOnConnection", out downloadOnConn);
@@ -461,7 +370,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
                         if (MobileWorkspace.Current.CheckForNewLogs(true))
                         {
-                            if (forceDataRefresh || IoC.Instance.Resolve<IDialogService>().ShowMessage(new DialogMessageSettings(ApplicaStrings.LogFeatureNewLogsFound, DialogMessageType.INFO, DialogButton.YesNo)) == DialogResult.YES)
+                            if (forceDataRefresh || IoC.Instance.Resolve<IDialogService>().ShowMessage(new DialogMessageSettings(ApplicaStrings.LogFeatureNewLogsFound, DialogMessageType.Information, DialogButton.YesNo)) == DialogResult.Yes)
                             {
                                 operation.Message = ApplicaStrings.LogFeatureRetrievingLogsFromDevice;
                                 MobileWorkspace.Current.RetrieveLogsFromDevice(operation, true).Wait();
@@ -528,8 +437,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             });
         }
 
-        private void ReadConfiguration()
+        internal static void ReadConfiguration(IEnumerable<string> sections, INIFile dataIniFile, INIFile enDescIniFile, INIFile langDescIniFile, DataIniKind dataIniKind, List<IniDataFilter> newFilters)
         {
+#if false
             /***************************************/
             /*Prepare Language dependend descriptions*/
             /***************************************/
@@ -551,6 +461,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             DataIniKind dataIniKind;
             var dataIniFile=CurrentProfileInfo.GetDataIniFile( out dataIniKind);
             var newFilters = new List<IniDataFilter>();
+#endif
 
             /********************/
             /* View Enumeration */
@@ -597,7 +508,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 return desc;
             }
 
-            foreach (var section in dataIniFile.Select(s => s.Key))
+            foreach (var section in sections)
             {
                 Enum.TryParse(dataIniFile[section].FirstOrDefault(f => f.Item1.ToLower() == "type")?.Item2, true, out VisualizationType type);
                 bool.TryParse(dataIniFile[section].FirstOrDefault(f => f.Item1.ToLower() == "iscustom")?.Item2, out bool iscustom);
@@ -684,29 +595,29 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                             Description = lgDesc,
                             DataIniKind = dataIniKind,
                             Vars = varsDict,
-                            Labels = GetElementsByIndex(varsDict, varsLbls),
-                            Colors = GetElementsByIndex(varsDict, colors),
-                            Maxs = GetElementsByIndex(varsDict, maxs),
-                            Mins = GetElementsByIndex(varsDict, mins),
+                            Labels = alk(varsDict, varsLbls),
+                            Colors = alk(varsDict, colors),
+                            Maxs = alk(varsDict, maxs),
+                            Mins = alk(varsDict, mins),
                             SubsetVars = subsetVars,
                             VarsMod = varsMod,
-                            VarsDesc = GetElementsByIndex(varsMod, varsDesc),
-                            AutoSample = GetElementsByIndex(varsDict, varsAutoSmpl),
+                            VarsDesc = alk(varsMod, varsDesc),
+                            AutoSample = alk(varsDict, varsAutoSmpl),
                             AreasRefs = varsRangeVars,
-                            AreasColors = GetElementsByIndex(varsRangeVars, varsRangeClrs),
-                            AreasMaxs = GetElementsByIndex(varsRangeVars, varsRangeMaxs),
-                            AreasMins = GetElementsByIndex(varsRangeVars, varsRangeMins),
+                            AreasColors = alk(varsRangeVars, varsRangeClrs),
+                            AreasMaxs = alk(varsRangeVars, varsRangeMaxs),
+                            AreasMins = alk(varsRangeVars, varsRangeMins),
                             StateRefs = varsStateVars,
-                            StateLabels = GetElementsByIndex(varsStateVars, varsStateLabels),
-                            StateColors = GetElementsByIndex(varsStateVars, varsStateClrs),
-                            StateLogics = GetElementsByIndex(varsStateVars, varsStateLogics),
+                            StateLabels = alk(varsStateVars, varsStateLabels),
+                            StateColors = alk(varsStateVars, varsStateClrs),
+                            StateLogics = alk(varsStateVars, varsStateLogics),
                         };
 
                         //Replace the elements list with the data elements list to keep same index of subset vars, with elements from the data elements list 
                         if (type == VisualizationType.LIVE)
                         {
-                            result.Vars = result.Vars?.Where(v => EvaluateElements(v.Value, dataIniFile[section].Select(elem => elem.Item2).ToList())).ToDictionary(v => v.Key, v => v.Value);
-                            result.AreasRefs = result.AreasRefs?.Where(v => EvaluateElements(v.Value, dataIniFile[section].Select(elem => elem.Item2).ToList())).ToDictionary(v => v.Key, v => v.Value);
+                            result.Vars = result.Vars?.Where(v => EvaluateElements(v.Value, dataIniFile[section].SelectMany(elem => elem.Item2.Split(',')).ToList())).ToDictionary(v => v.Key, v => v.Value);
+                            result.AreasRefs = result.AreasRefs?.Where(v => EvaluateElements(v.Value, dataIniFile[section].SelectMany(elem => elem.Item2.Split(',')).ToList())).ToDictionary(v => v.Key, v => v.Value);
                         }
                         return result;
                     }).ToList(),
@@ -714,10 +625,12 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 newFilters.Add(filter);
             };
 
+#if false
             Filters = newFilters;
+#endif
         }
 
-        private bool EvaluateElements<T>(T val, List<T> availableElements)
+        private static bool EvaluateElements<T>(T val, List<T> availableElements)
         {
             return ((object)val == null || 
                     (val as string)?.Split(',').All(e => availableElements.Select(elem => elem as string).Contains(e)) == true || 

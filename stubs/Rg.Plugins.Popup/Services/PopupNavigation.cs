@@ -21,9 +21,6 @@ namespace Rg.Plugins.Popup.Services
         /// <summary>Gets the one popup navigation of the application.</summary>
         public static PopupNavigation Instance => instance.Value;
 
-        /// <summary>Raised after a popup left the stack, when the call asks for navigation events.</summary>
-        public event EventHandler<PopupPage> Popped;
-
         /// <summary>Gets a copy of the open popups, the newest last.</summary>
         public IReadOnlyList<PopupPage> PopupStack
         {
@@ -64,7 +61,7 @@ namespace Rg.Plugins.Popup.Services
                 stack.RemoveAt(stack.Count - 1);
             }
 
-            return CloseAsync(new[] { page }, animate, true);
+            return CloseAsync(new[] { page }, animate);
         }
 
         /// <summary>Closes every open popup, the newest first.</summary>
@@ -77,12 +74,12 @@ namespace Rg.Plugins.Popup.Services
                 stack.Clear();
             }
 
-            return CloseAsync(pages, animate, true);
+            return CloseAsync(pages, animate);
         }
 
         /// <summary>Closes an open popup wherever it is in the stack.</summary>
         /// <param name="page">The popup to close.</param>
-        /// <param name="sendPopupNavigationEvents">Whether <see cref="Popped"/> is raised for it.</param>
+        /// <param name="sendPopupNavigationEvents">Whether navigation events are sent; nothing here listens to them.</param>
         /// <exception cref="InvalidOperationException">The page is not open.</exception>
         public Task RemovePageAsync(PopupPage page, bool sendPopupNavigationEvents = true)
         {
@@ -95,18 +92,14 @@ namespace Rg.Plugins.Popup.Services
                     throw new InvalidOperationException("The page is not in the popup stack.");
             }
 
-            return CloseAsync(new[] { page }, true, sendPopupNavigationEvents);
+            return CloseAsync(new[] { page }, true);
         }
 
-        /// <summary>Takes the pages off the modal stack, then raises Popped for each if asked.</summary>
-        private async Task CloseAsync(IEnumerable<PopupPage> pages, bool animate, bool raiseEvents)
+        /// <summary>Takes the pages off the modal stack.</summary>
+        private static async Task CloseAsync(IEnumerable<PopupPage> pages, bool animate)
         {
             foreach (PopupPage page in pages)
-            {
                 await OnNavigation(navigation => RemoveModalAsync(navigation, page, animate));
-                if (raiseEvents)
-                    Popped?.Invoke(this, page);
-            }
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ using Pribero.Compiler.DataModel;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xunit;
-using Xunit.Abstractions;
+using static ObvaVex.Tests.App.BrandDevice;
 
 namespace ObvaVex.Tests.App
 {
@@ -42,142 +42,46 @@ namespace ObvaVex.Tests.App
     {
         private const uint SetpointRegister = 10, LimitRegister = 11, HighPressureRegister = 12, ZoneRegister = 20, DateRegister = 40, SetClockRegister = 50;
 
-        private readonly string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-        private readonly Controller.ControllerServer server;
-        private readonly AppHost app = new AppHost();
-        private readonly ITestOutputHelper output;
-
-        public DeviceScreensTests(ITestOutputHelper output)
+        private readonly BrandDevice device = new BrandDevice(new[]
         {
-            this.output = output;
-            Directory.CreateDirectory(folder);
-            var info = new CommissioningInfo
-            {
-                Info = new ApplicationInfo { Name = "Chiller", Version = "1.2.3", Guid = Guid.NewGuid() },
-                Parameters = new[]
-                {
-                    new ParameterInfo { Name = "Setpoint", DataKind = DataKind.INT, Min = "-500", Max = "5000", Attributes = (ulong)ParameterAttributes.Configurable },
-                    new ParameterInfo { Name = "Limit", DataKind = DataKind.INT, Min = "-100", Max = "100" },
-                    new ParameterInfo { Name = "HighPressure", Description = "High pressure", DataKind = DataKind.BOOL,
-                        Attributes = (ulong)(ParameterAttributes.Alarm | ParameterAttributes.U_16B03) },
-                    new ParameterInfo { Name = "LowLevel", DataKind = DataKind.BOOL,
-                        Attributes = (ulong)(ParameterAttributes.Alarm | ParameterAttributes.U_16B03) },
-                    // The clock: the time zone and the date to set, then the flag whose change makes the device take them.
-                    new ParameterInfo { Name = "Zone", DataKind = DataKind.STRING, Attributes = (ulong)ParameterAttributes.SetTime },
-                    new ParameterInfo { Name = "Date", DataKind = DataKind.STRING, Attributes = (ulong)ParameterAttributes.SetTimeYear },
-                    new ParameterInfo { Name = "SetClock", DataKind = DataKind.BOOL, Attributes = (ulong)ParameterAttributes.SetTimeDst },
-                },
-                Layouts = new[]
-                {
-                    new CommissioningLayoutInfo
-                    {
-                        Name = "Modbus", Type = CommissioningLayoutType.Custom,
-                        Parameters = new[]
-                        {
-                            new ParameterLayoutInfo { Name = "Setpoint", Kind = 2, Offset = SetpointRegister },
-                            new ParameterLayoutInfo { Name = "Limit", Kind = 2, Offset = LimitRegister },
-                            new ParameterLayoutInfo { Name = "HighPressure", Kind = 2, Offset = HighPressureRegister },
-                            new ParameterLayoutInfo { Name = "LowLevel", Kind = 2, Offset = HighPressureRegister + 1 },
-                            new ParameterLayoutInfo { Name = "Zone", Kind = 2, Offset = ZoneRegister, Dimension = 40 },
-                            new ParameterLayoutInfo { Name = "Date", Kind = 2, Offset = DateRegister, Dimension = 20 },
-                            new ParameterLayoutInfo { Name = "SetClock", Kind = 2, Offset = SetClockRegister },
-                        },
-                    },
-                },
-            };
-            string stc = Path.Combine(folder, "info.stc");
-            info.Save(stc);
-            // A device of the brand: the app connects only to the OEM it is built for.
-            var settings = new Controller.ControllerSettings { Port = 0, OemId = new Guid("77444ade-cb14-404c-acc2-3ba012412ef2"), DeviceId = 0x0000ABCD12345678UL };
-            settings.Files[11] = Path.Combine(folder, "file11.bin");
-            File.WriteAllBytes(settings.Files[11], ObvaVex.Tests.Mobile.DeviceWorkspace.CompressedBlock(File.ReadAllBytes(stc)));
-            server = new Controller.ControllerServer(settings);
-            server.Start();
+            Parameter("Setpoint", SetpointRegister, min: "-500", max: "5000", attributes: (ulong)ParameterAttributes.Configurable),
+            Parameter("Limit", LimitRegister, min: "-100", max: "100"),
+            Parameter("HighPressure", HighPressureRegister, DataKind.BOOL, attributes: (ulong)(ParameterAttributes.Alarm | ParameterAttributes.U_16B03), description: "High pressure"),
+            Parameter("LowLevel", HighPressureRegister + 1, DataKind.BOOL, attributes: (ulong)(ParameterAttributes.Alarm | ParameterAttributes.U_16B03)),
+            // The clock: the time zone and the date to set, then the flag whose change makes the device take them.
+            Parameter("Zone", ZoneRegister, DataKind.STRING, attributes: (ulong)ParameterAttributes.SetTime, dimension: 40),
+            Parameter("Date", DateRegister, DataKind.STRING, attributes: (ulong)ParameterAttributes.SetTimeYear, dimension: 20),
+            Parameter("SetClock", SetClockRegister, DataKind.BOOL, attributes: (ulong)ParameterAttributes.SetTimeDst),
+        }, deviceId: 0x0000ABCD12345678UL);
+        private readonly AppHost app;
 
-            typeof(MobileWorkspace).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            // The first run: the user accepts the disclaimer and goes through the setup to the connection page.
-            // The Bluetooth LE stand-in finds the device too: a controller of the maker (0x04D2), of type PJ (1).
-            app.Start(settings => settings.BleDevices = $"Chiller={server.Host}:{server.Port}/D20401");
-            var disclaimer = (DisclaimerViewModel)app.ShownViewModel;
-            foreach (var element in disclaimer.Elements)
-                element.IsChecked = true;
-            disclaimer.Accept.Execute(null);
-            var setup = (SetupViewModel)app.ShownViewModel;
-            for (int page = 0; page < setup.Elements.Count; page++)
-                setup.CmdButton.Execute(null);
-            AppHost.WaitFor(() => app.ShownViewModel is ConnectionViewModel);
-            // The page finishes appearing 900 ms after it shows (leaving it earlier crashes the view: reported).
-            Thread.Sleep(1000);
+        public DeviceScreensTests()
+        {
+            app = device.App;
+            device.FirstStart("Chiller");
         }
 
-        public void Dispose()
-        {
-            if (MobileWorkspace.IsInitialized)
-                MobileWorkspace.Current.Close(false).Wait(5000);
-            app.Dispose();
-            typeof(MobileWorkspace).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            server.Dispose();
-            Directory.Delete(folder, true);
-        }
-
-        private static T Resolve<T>() => ObvaVex.IoC.Instance.Resolve<T>();
-
-        private void SetRegister(uint register, short value) => ObvaVex.Tests.Mobile.DeviceWorkspace.SetRegister(server, register, value);
-
-        private short Register(uint register) => ObvaVex.Tests.Mobile.DeviceWorkspace.GetRegister(server, register);
+        public void Dispose() => device.Dispose();
 
         /// <summary>The text of <paramref name="length"/> characters at <paramref name="register"/>.</summary>
         private string Text(uint register, int length)
         {
-            lock (server.Device.Memory)
-                return Encoding.UTF8.GetString(server.Device.Memory, (int)register * 2, length).TrimEnd('\0');
-        }
-
-        /// <summary>
-        /// Connects as the user does on the Wi-Fi tab: taps the device found; see <see cref="Connect"/>.
-        /// </summary>
-        private MobileWorkspace ConnectOverWifi() => Connect(connection =>
-            connection.CmdSelectWIFIDevice.Execute(new CommDiscovery.DeviceInfo { IPAddress = server.Host, TCPPort = server.Port }));
-
-        /// <summary>
-        /// Connects as the user does on the connection page through <paramref name="tap"/>, answers OK to the messages
-        /// shown on the way; returns once the workspace has loaded and read the device.
-        /// </summary>
-        private MobileWorkspace Connect(Action<ConnectionViewModel> tap)
-        {
-            var loaded = new ManualResetEventSlim();
-            MobileWorkspace.Current.LoadCompleted += (s, e) => MobileWorkspace.Current.LegacyManager.ModbusManager.FirstMonitoringCompleted += (m, a) => loaded.Set();
-            tap((ConnectionViewModel)app.ShownViewModel);
-            for (int i = 0; i < 100 && !loaded.Wait(100); i++)
-                if (app.Host.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
-                {
-                    output.WriteLine("message: " + message.Message);
-                    app.Press(popup, message.PositiveButtonText);
-                }
-            if (!loaded.IsSet) output.WriteLine(File.ReadAllText(Path.Combine(app.DataDirectory, "host.log")) + string.Join("\n", ObvaVex.Commissioning.Utils.DebugLogsUtils.DiagnosticList));
-            Assert.True(loaded.IsSet, "the workspace was not loaded");
-            return MobileWorkspace.Current;
-        }
-
-        /// <summary>The home page the connection leads to: the device's parameter list.</summary>
-        private VariableListViewModel Home()
-        {
-            AppHost.WaitFor(() => app.ShownViewModel is VariableListViewModel && app.ShownPage is BaseNavigableContentPage { IsDisappeared: false });
-            return (VariableListViewModel)app.ShownViewModel;
+            lock (device.Server.Device.Memory)
+                return Encoding.UTF8.GetString(device.Server.Device.Memory, (int)register * 2, length).TrimEnd('\0');
         }
 
         [Fact]
         public void ConnectingOverWifiLoadsTheDeviceAndShowsItsParameters()
         {
-            MobileWorkspace workspace = ConnectOverWifi();
+            MobileWorkspace workspace = device.ConnectOverWifi();
             Assert.Equal("Chiller", workspace.CurrentCommissioningInfo.Info.Name);
-            Assert.IsType<VariableListViewModel>(Home());
+            Assert.IsType<VariableListViewModel>(device.Home());
         }
 
         [Fact]
         public void ConnectingOverBluetoothLoadsTheDeviceFoundByTheScan()
         {
-            MobileWorkspace workspace = Connect(connection =>
+            MobileWorkspace workspace = device.Connect(connection =>
             {
                 connection.PageIndex = 1;
                 _ = connection.ScanDevicesAsync();
@@ -191,34 +95,33 @@ namespace ObvaVex.Tests.App
         [Fact]
         public void EditingAParameterInTheListWritesItToTheDevice()
         {
-            ConnectOverWifi();
-            VariableListViewModel list = Home();
+            device.ConnectOverWifi();
+            VariableListViewModel list = device.Home();
             AppHost.WaitFor(() => list.FilteredParameters.ToArray().Any(p => p.Name == "Setpoint")); // a copy: the app fills the list meanwhile
 
             list.SelectedParameter = list.FilteredParameters.Single(p => p.Name == "Setpoint");
-            PopupPage editor = WaitForPopup<NumericParameterDialogViewModel>();
+            PopupPage editor = device.WaitForPopup<NumericParameterDialogViewModel>();
             var dialog = (NumericParameterDialogViewModel)editor.BindingContext;
             dialog.Value = "1234";
             app.Press(editor, dialog.OkButtonText);
 
-            AppHost.WaitFor(() => Register(SetpointRegister) == 1234);
+            AppHost.WaitFor(() => device.Register(SetpointRegister) == 1234);
         }
 
         [Fact]
         public void AConfigurationSavedThenAppliedWritesItsValuesToTheDevice()
         {
-            SetRegister(SetpointRegister, 300);
-            ConnectOverWifi();
-            Home();
+            device.SetRegister(SetpointRegister, 300);
+            device.ConnectOverWifi();
 
             // Saved as the device's web page saves it (the configuration screen): the user names it.
             var save = System.Threading.Tasks.Task.Run(() => Resolve<ConfigurationViewModel>().Configuration());
-            PopupPage input = WaitForPopup<RequestInputDialogViewModel>();
+            PopupPage input = device.WaitForPopup<RequestInputDialogViewModel>();
             AppHost.Descendants(input).OfType<Entry>().Single().Text = "Summer";
             app.Press(input, ApplicaStrings.Ok);
             AppHost.WaitFor(() => save.IsCompleted && File.Exists(Path.Combine(MobileWorkspace.Current.PersonalPaths.ConfigurationsFolder, "Summer.stconfiguration")));
 
-            SetRegister(SetpointRegister, 77);
+            device.SetRegister(SetpointRegister, 77);
             AppHost.WaitFor(() => MobileWorkspace.Current.ActiveProfile.Parameters.Single(p => p.Name == "Setpoint").Value == "77");
 
             // The configurations page of the menu: the user applies the saved one and confirms.
@@ -227,19 +130,19 @@ namespace ObvaVex.Tests.App
             configurations.Appear();
             AppHost.WaitFor(() => configurations.ListPersonal.ToArray().Any(e => e.Name.ToString() == "Summer"));
             configurations.ExecuteApply(configurations.ListPersonal.Single(e => e.Name.ToString() == "Summer"));
-            PopupPage confirm = WaitForPopup<ShowMessageViewModel>(m => m.DialogSettings.Buttons == DialogButton.OkCancel);
+            PopupPage confirm = device.WaitForPopup<ShowMessageViewModel>(m => m.DialogSettings.Buttons == DialogButton.OkCancel);
             app.Press(confirm, ((ShowMessageViewModel)confirm.BindingContext).PositiveButtonText);
 
-            AppHost.WaitFor(() => Register(SetpointRegister) == 300);
+            AppHost.WaitFor(() => device.Register(SetpointRegister) == 300);
         }
 
         [Fact]
         public void TheAlarmListShowsTheDevicesActiveAlarms()
         {
-            SetRegister(HighPressureRegister, 1);
-            ConnectOverWifi();
+            device.SetRegister(HighPressureRegister, 1);
+            device.ConnectOverWifi();
 
-            Home().GoToAlarms.Execute(null);
+            device.Home().GoToAlarms.Execute(null);
             AppHost.WaitFor(() => app.ShownViewModel is AlarmListViewModel);
             var alarms = (AlarmListViewModel)app.ShownViewModel;
             AppHost.WaitFor(() => alarms.ActiveAlarmItemList?.Count > 0);
@@ -250,12 +153,11 @@ namespace ObvaVex.Tests.App
         [Fact]
         public void SettingTheTimeWritesTheDateAndZoneAndTogglesTheDeviceFlag()
         {
-            ConnectOverWifi();
-            Home();
+            device.ConnectOverWifi();
 
             Assert.True(Resolve<SetTimeViewModel>().SetTime(false).Result);
 
-            AppHost.WaitFor(() => Register(SetClockRegister) == 1);
+            AppHost.WaitFor(() => device.Register(SetClockRegister) == 1);
             Assert.StartsWith(DateTime.UtcNow.ToString("yyyy-MM-dd-"), Text(DateRegister, 20));
             Assert.Equal(Resolve<IPosixZoneService>().GetPosixString(TimeZoneInfo.Local), Text(ZoneRegister, 40));
         }
@@ -263,7 +165,7 @@ namespace ObvaVex.Tests.App
         [Fact]
         public void InfoListsTheDevicesIdentityAndClock()
         {
-            ConnectOverWifi();
+            device.ConnectOverWifi();
             var info = Resolve<InfoViewModel>();
             info.ChangePage.Execute(info.DevicePageIndex);
 
@@ -272,13 +174,13 @@ namespace ObvaVex.Tests.App
             // The device's clock, read from it (Modbus 69) and shown as it runs.
             InfoViewModel.InfoAdapter date = info.DeviceInfos.Single(i => i.Name == ApplicaStrings.DeviceDate);
             AppHost.WaitFor(() => DateTime.TryParseExact(date.Value, DateUtils.DateTimeFormat, CultureInfo.DefaultThreadCurrentUICulture, DateTimeStyles.None, out DateTime shown)
-                && Math.Abs((shown - server.Device.Now).TotalSeconds) < 5);
+                && Math.Abs((shown - device.Server.Device.Now).TotalSeconds) < 5);
         }
 
         [Fact]
         public void ALogPresetEditedAndSavedIsReadBack()
         {
-            ConnectOverWifi();
+            device.ConnectOverWifi();
             // The content package's live preset, which the user may customize.
             string presets = MobileWorkspace.Current.Paths.DataPresentationFolder;
             Directory.CreateDirectory(presets);
@@ -304,7 +206,7 @@ namespace ObvaVex.Tests.App
         [Fact]
         public async Task TheWizardShowsItsPageWithTheParameterAndItsButtonWritesTheValue()
         {
-            ConnectOverWifi();
+            device.ConnectOverWifi();
             // The OEM's wizard in the content package (a package has its manifest), read when the app connects: a page
             // showing Setpoint, whose button sets it.
             Directory.CreateDirectory(MobileWorkspace.Current.Paths.WizardFolder);
@@ -312,11 +214,11 @@ namespace ObvaVex.Tests.App
             File.WriteAllText(MobileWorkspace.Current.Paths.WizardPath, @"<Wizard><Global StartingPage=""start"" />
                 <Page ID=""start"" Type=""List"" Title=""Setup""><Param Parameter=""Setpoint"" />
                   <Buttons><Button Text=""Apply""><Action Type=""Parameter"" Param=""Setpoint"" Value=""1234"" /></Button></Buttons></Page></Wizard>");
-            SetRegister(SetpointRegister, 300);
+            device.SetRegister(SetpointRegister, 300);
             await MobileWorkspace.Current.Close(true);
             AppHost.WaitFor(() => app.ShownPage is ConnectionView);
             Thread.Sleep(1000);
-            ConnectOverWifi();
+            device.ConnectOverWifi();
 
             // As the home page factory opens it: at its starting page.
             var wizard = Resolve<WizardViewModel>();
@@ -329,13 +231,13 @@ namespace ObvaVex.Tests.App
             Label apply = AppHost.Descendants(app.ShownPage).OfType<Label>().Single(l => l.Text == "Apply");
             apply.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(apply);
 
-            AppHost.WaitFor(() => Register(SetpointRegister) == 1234);
+            AppHost.WaitFor(() => device.Register(SetpointRegister) == 1234);
         }
 
         [Fact]
         public void AFirmwareTheDeviceRefusesEndsTheConnectionWithoutSuccess()
         {
-            ConnectOverWifi();
+            device.ConnectOverWifi();
             // The user picks a firmware file in the phone's storage: the legacy device has no boot loader procedure here.
             string firmware = Path.Combine(app.DataDirectory, "firmware.pack");
             File.WriteAllBytes(firmware, new byte[] { 1, 2, 3 });
@@ -354,13 +256,6 @@ namespace ObvaVex.Tests.App
             // The app leaves the device after the update and shows no success.
             AppHost.WaitFor(() => app.ShownPage is ConnectionView);
             Assert.DoesNotContain(app.Host.Popups, p => p.BindingContext is ShowMessageViewModel m && m.Message == ApplicaStrings.UpdateSuccessfull);
-        }
-
-        private PopupPage WaitForPopup<T>(Func<T, bool> which = null)
-        {
-            Func<PopupPage, bool> match = p => p.BindingContext is T model && (which == null || which(model));
-            AppHost.WaitFor(() => app.Host.Popups.Any(match));
-            return app.Host.Popups.Last(match);
         }
     }
 }

@@ -21,6 +21,7 @@ using Pribero.Compiler.DataModel;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xunit;
+using static ObvaVex.Tests.App.BrandDevice;
 
 namespace ObvaVex.Tests.App
 {
@@ -33,105 +34,28 @@ namespace ObvaVex.Tests.App
     {
         private const uint SetpointRegister = 10, LimitRegister = 11;
 
-        private readonly string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-        private readonly Controller.ControllerServer server;
-        private readonly AppHost app = new AppHost();
+        private readonly BrandDevice device = new BrandDevice(new[]
+        {
+            Parameter("Setpoint", SetpointRegister, min: "-500", max: "5000", attributes: (ulong)(ParameterAttributes.Configurable | ParameterAttributes.Cloneable)),
+            Parameter("Limit", LimitRegister, min: "-100", max: "100"),
+        }, deviceId: 0x0000ABCD12345678UL);
+        private readonly AppHost app;
 
         public MoreDeviceScreensTests()
         {
-            Directory.CreateDirectory(folder);
-            var info = new CommissioningInfo
-            {
-                Info = new ApplicationInfo { Name = "Chiller", Version = "1.2.3", Guid = Guid.NewGuid() },
-                Parameters = new[]
-                {
-                    new ParameterInfo { Name = "Setpoint", DataKind = DataKind.INT, Min = "-500", Max = "5000", Attributes = (ulong)(ParameterAttributes.Configurable | ParameterAttributes.Cloneable) },
-                    new ParameterInfo { Name = "Limit", DataKind = DataKind.INT, Min = "-100", Max = "100" },
-                },
-                Layouts = new[]
-                {
-                    new CommissioningLayoutInfo
-                    {
-                        Name = "Modbus", Type = CommissioningLayoutType.Custom,
-                        Parameters = new[]
-                        {
-                            new ParameterLayoutInfo { Name = "Setpoint", Kind = 2, Offset = SetpointRegister },
-                            new ParameterLayoutInfo { Name = "Limit", Kind = 2, Offset = LimitRegister },
-                        },
-                    },
-                },
-            };
-            string stc = Path.Combine(folder, "info.stc");
-            info.Save(stc);
-            // A device of the brand: the app connects only to the OEM it is built for.
-            var settings = new Controller.ControllerSettings { Port = 0, OemId = new Guid("77444ade-cb14-404c-acc2-3ba012412ef2"), DeviceId = 0x0000ABCD12345678UL };
-            settings.Files[11] = Path.Combine(folder, "file11.bin");
-            File.WriteAllBytes(settings.Files[11], ObvaVex.Tests.Mobile.DeviceWorkspace.CompressedBlock(File.ReadAllBytes(stc)));
-            server = new Controller.ControllerServer(settings);
-            server.Start();
-            SetRegister(SetpointRegister, 300);
-            SetRegister(LimitRegister, 7);
-
-            ResetWorkspace();
+            app = device.App;
+            device.SetRegister(SetpointRegister, 300);
+            device.SetRegister(LimitRegister, 7);
             // The Bluetooth LE stand-in finds the device too (a name of this class: the stand-in keeps a new name).
-            app.Start(settings => settings.BleDevices = $"Cooler={server.Host}:{server.Port}/D20401");
-            var disclaimer = (DisclaimerViewModel)app.ShownViewModel;
-            foreach (var element in disclaimer.Elements)
-                element.IsChecked = true;
-            disclaimer.Accept.Execute(null);
-            var setup = (SetupViewModel)app.ShownViewModel;
-            for (int page = 0; page < setup.Elements.Count; page++)
-                setup.CmdButton.Execute(null);
-            AppHost.WaitFor(() => app.ShownViewModel is ConnectionViewModel);
-            // The page finishes appearing 900 ms after it shows.
-            Thread.Sleep(1000);
+            device.FirstStart("Cooler");
         }
 
-        public void Dispose()
-        {
-            if (MobileWorkspace.IsInitialized)
-                MobileWorkspace.Current.Close(false).Wait(5000);
-            app.Dispose();
-            ResetWorkspace();
-            server.Dispose();
-            Directory.Delete(folder, true);
-        }
-
-        private static void ResetWorkspace() =>
-            typeof(MobileWorkspace).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-
-        private static T Resolve<T>() => ObvaVex.IoC.Instance.Resolve<T>();
-
-        private void SetRegister(uint register, short value) => ObvaVex.Tests.Mobile.DeviceWorkspace.SetRegister(server, register, value);
-
-        /// <summary>Connects as the user does on the connection page through <paramref name="tap"/>; returns once the device was read.</summary>
-        private MobileWorkspace Connect(Action<ConnectionViewModel> tap)
-        {
-            var loaded = new ManualResetEventSlim();
-            MobileWorkspace.Current.LoadCompleted += (s, e) => MobileWorkspace.Current.LegacyManager.ModbusManager.FirstMonitoringCompleted += (m, a) => loaded.Set();
-            tap((ConnectionViewModel)app.ShownViewModel);
-            for (int i = 0; i < 100 && !loaded.Wait(100); i++)
-                if (app.Host.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
-                    app.Press(popup, message.PositiveButtonText);
-            Assert.True(loaded.IsSet, "the workspace was not loaded");
-            AppHost.WaitFor(() => app.ShownViewModel is VariableListViewModel && app.ShownPage is BaseNavigableContentPage { IsDisappeared: false });
-            return MobileWorkspace.Current;
-        }
-
-        private MobileWorkspace ConnectOverWifi() => Connect(connection =>
-            connection.CmdSelectWIFIDevice.Execute(new CommDiscovery.DeviceInfo { IPAddress = server.Host, TCPPort = server.Port }));
-
-        private PopupPage WaitForPopup<T>(Func<T, bool> which = null)
-        {
-            Func<PopupPage, bool> match = p => p.BindingContext is T model && (which == null || which(model));
-            AppHost.WaitFor(() => app.Host.Popups.ToArray().Any(match));
-            return app.Host.Popups.ToArray().Last(match);
-        }
+        public void Dispose() => device.Dispose();
 
         /// <summary>Types <paramref name="text"/> into the input dialog the app shows and confirms it.</summary>
         private void Answer(string text)
         {
-            PopupPage input = WaitForPopup<RequestInputDialogViewModel>();
+            PopupPage input = device.WaitForPopup<RequestInputDialogViewModel>();
             AppHost.Descendants(input).OfType<Entry>().Single().Text = text;
             app.Press(input, ApplicaStrings.Ok);
         }
@@ -139,12 +63,12 @@ namespace ObvaVex.Tests.App
         [Fact]
         public void CloneSavesTheCloneableValuesReadFromTheDevice()
         {
-            ConnectOverWifi();
+            device.ConnectOverWifi();
 
             Resolve<CloneViewModel>().Clone();
             Answer("Twin");
             // The last step: the app says it saved.
-            WaitForPopup<ShowMessageAsyncViewModel>(m => m.Message == ApplicaStrings.Saved);
+            device.WaitForPopup<ShowMessageAsyncViewModel>(m => m.Message == ApplicaStrings.Saved);
 
             string clone = Path.Combine(MobileWorkspace.Current.PersonalPaths.ConfigurationsFolder, "Twin.stclone");
             // Only the cloneable parameter, with the device's value, and the application the values belong to.
@@ -156,7 +80,7 @@ namespace ObvaVex.Tests.App
         [Fact]
         public void ExportingTheParameterListMailsAFileHoldingTheParametersAndValues()
         {
-            ConnectOverWifi();
+            device.ConnectOverWifi();
             var list = (VariableListViewModel)app.ShownViewModel;
             AppHost.WaitFor(() => !list.ShowProgress);
             // The fonts the app bundles, which the file embeds (the host reads its assets beside the program).
@@ -166,7 +90,7 @@ namespace ObvaVex.Tests.App
 
             list.ExportParameters.Execute(null);
             // The export dialog: sending by mail is chosen first.
-            PopupPage export = WaitForPopup<ExportDialogViewModel>();
+            PopupPage export = device.WaitForPopup<ExportDialogViewModel>();
             app.Press(export, ((ExportDialogViewModel)export.BindingContext).PositiveButtonText);
 
             string mail = app.Host.MailDirectory;
@@ -180,7 +104,7 @@ namespace ObvaVex.Tests.App
         [Fact]
         public void SettingTheDeviceNameWritesItToTheBluetoothDevice()
         {
-            MobileWorkspace workspace = Connect(connection =>
+            MobileWorkspace workspace = device.Connect(connection =>
             {
                 connection.PageIndex = 1;
                 _ = connection.ScanDevicesAsync();
@@ -193,7 +117,7 @@ namespace ObvaVex.Tests.App
 
             _ = Task.Run(Resolve<SetDeviceNameViewModel>().SetDeviceName);
             Answer("Cellar");
-            WaitForPopup<ShowMessageAsyncViewModel>(m => m.Message == ApplicaStrings.OperationComplete);
+            device.WaitForPopup<ShowMessageAsyncViewModel>(m => m.Message == ApplicaStrings.OperationComplete);
 
             Assert.Equal("Cellar", ((CommChannelBluetoothLE)workspace.Channel).BleDevice.Name);
         }
@@ -201,7 +125,7 @@ namespace ObvaVex.Tests.App
         [Fact]
         public void WithAutoConnectOnTheAppReconnectsToTheLastDeviceAtStart()
         {
-            ConnectOverWifi();
+            device.ConnectOverWifi();
             Resolve<IRegistryService>().TrySetValue("AutoConnectStatus", true);
             MobileWorkspace.Current.Close(false).Wait(5000);
             ResetWorkspace();
@@ -224,7 +148,7 @@ namespace ObvaVex.Tests.App
         [Fact]
         public void TheDiagnosticsOfAnAppliedConfigurationAreListedAndMailed()
         {
-            ConnectOverWifi();
+            device.ConnectOverWifi();
             // A configuration of the user's whose set point the device cannot take.
             var data = new ConfigurationData("Winter") { Type = ConfigurationType.Personal, Parameters = new[] { new ParameterData("Setpoint") { Value = "9999" } } };
             MobileWorkspace.Current.SaveLocalConfiguration(new ObvaVex.Commissioning.BusinessModels.Configuration(data, ((ObvaVex.Commissioning.ViewModels.WorkspaceManagerViewModel)MobileWorkspace.Current).Workspace));
@@ -233,7 +157,7 @@ namespace ObvaVex.Tests.App
             configurations.Appear();
             AppHost.WaitFor(() => configurations.ListPersonal.ToArray().Any(e => e.Name.ToString() == "Winter"));
             configurations.ExecuteApply(configurations.ListPersonal.Single(e => e.Name.ToString() == "Winter"));
-            PopupPage confirm = WaitForPopup<ShowMessageViewModel>(m => m.DialogSettings.Buttons == DialogButton.OkCancel);
+            PopupPage confirm = device.WaitForPopup<ShowMessageViewModel>(m => m.DialogSettings.Buttons == DialogButton.OkCancel);
             app.Press(confirm, ((ShowMessageViewModel)confirm.BindingContext).PositiveButtonText);
             AppHost.WaitFor(() => configurations.Warning.CanExecute(null));
 
@@ -252,7 +176,7 @@ namespace ObvaVex.Tests.App
         [Fact]
         public void ManualChartLimitsChosenInTheDialogAreKeptForTheCharts()
         {
-            ConnectOverWifi();
+            device.ConnectOverWifi();
             // The content package's live preset: the log page shows its chart.
             string presets = MobileWorkspace.Current.Paths.DataPresentationFolder;
             Directory.CreateDirectory(presets);
@@ -262,7 +186,7 @@ namespace ObvaVex.Tests.App
             AppHost.WaitFor(() => logs.SelectedDataFilter != null);
 
             logs.CmdSetLimits.Execute(null);
-            PopupPage dialog = WaitForPopup<CustomLimitsDialogViewModel>();
+            PopupPage dialog = device.WaitForPopup<CustomLimitsDialogViewModel>();
             var limits = (CustomLimitsDialogViewModel)dialog.BindingContext;
             limits.IsManualSelected = true;
             (limits.MinVal, limits.MaxVal) = ("-10", "40");

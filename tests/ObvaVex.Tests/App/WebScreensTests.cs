@@ -11,6 +11,7 @@ using ObvaVex.Commissioning.Mobile.UI.Views;
 using ObvaVex.Communication;
 using ObvaVex.Targeting;
 using Xunit;
+using static ObvaVex.Tests.App.BrandDevice;
 using ParameterInfo = ObvaVex.Targeting.ParameterInfo;
 
 namespace ObvaVex.Tests.App
@@ -24,74 +25,22 @@ namespace ObvaVex.Tests.App
     {
         private const uint SetpointRegister = 10;
 
-        private readonly string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-        private readonly Controller.ControllerServer server;
-        private readonly AppHost app = new AppHost();
+        private readonly BrandDevice device = new BrandDevice(new[] { Parameter("Setpoint", SetpointRegister, min: "-500", max: "5000") });
+        private readonly AppHost app;
 
         public WebScreensTests()
         {
-            Directory.CreateDirectory(folder);
-            var info = new CommissioningInfo
-            {
-                Info = new ApplicationInfo { Name = "Chiller", Version = "1.2.3", Guid = Guid.NewGuid() },
-                Parameters = new[] { new ParameterInfo { Name = "Setpoint", DataKind = DataKind.INT, Min = "-500", Max = "5000" } },
-                Layouts = new[]
-                {
-                    new CommissioningLayoutInfo
-                    {
-                        Name = "Modbus", Type = CommissioningLayoutType.Custom,
-                        Parameters = new[] { new ParameterLayoutInfo { Name = "Setpoint", Kind = 2, Offset = SetpointRegister } },
-                    },
-                },
-            };
-            string stc = Path.Combine(folder, "info.stc");
-            info.Save(stc);
-            // A device of the brand: the app connects only to the OEM it is built for.
-            var settings = new Controller.ControllerSettings { Port = 0, OemId = new Guid("77444ade-cb14-404c-acc2-3ba012412ef2") };
-            settings.Files[11] = Path.Combine(folder, "file11.bin");
-            File.WriteAllBytes(settings.Files[11], ObvaVex.Tests.Mobile.DeviceWorkspace.CompressedBlock(File.ReadAllBytes(stc)));
-            server = new Controller.ControllerServer(settings);
-            server.Start();
-            typeof(MobileWorkspace).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            app.StartAtHome();
-            // The connection page finishes appearing 900 ms after it shows.
-            Thread.Sleep(1000);
+            app = device.App;
+            device.StartAtHome();
         }
 
-        public void Dispose()
-        {
-            if (MobileWorkspace.IsInitialized)
-                MobileWorkspace.Current.Close(false).Wait(5000);
-            app.Dispose();
-            typeof(MobileWorkspace).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            server.Dispose();
-            Directory.Delete(folder, true);
-        }
-
-        private static T Resolve<T>() => ObvaVex.IoC.Instance.Resolve<T>();
-
-        private void SetRegister(uint register, short value) => ObvaVex.Tests.Mobile.DeviceWorkspace.SetRegister(server, register, value);
-
-        private short Register(uint register) => ObvaVex.Tests.Mobile.DeviceWorkspace.GetRegister(server, register);
-
-        /// <summary>Connects as the user does on the Wi-Fi tab; returns once the workspace has read the device.</summary>
-        private void ConnectOverWifi()
-        {
-            var loaded = new ManualResetEventSlim();
-            MobileWorkspace.Current.LoadCompleted += (s, e) => MobileWorkspace.Current.LegacyManager.ModbusManager.FirstMonitoringCompleted += (m, a) => loaded.Set();
-            ((ConnectionViewModel)app.ShownViewModel).CmdSelectWIFIDevice.Execute(new CommDiscovery.DeviceInfo { IPAddress = server.Host, TCPPort = server.Port });
-            // The messages shown on the way are answered OK.
-            for (int i = 0; i < 100 && !loaded.Wait(100); i++)
-                if (app.Host.Popups.LastOrDefault() is Rg.Plugins.Popup.Pages.PopupPage { BindingContext: ShowMessageViewModel message } popup)
-                    app.Press(popup, message.PositiveButtonText);
-            Assert.True(loaded.IsSet, "the workspace was not loaded");
-        }
+        public void Dispose() => device.Dispose();
 
         [Fact]
         public void TheDeviceWebUIServesThePackagesPageAndReadsAndWritesTheDeviceForIt()
         {
-            SetRegister(SetpointRegister, 300);
-            ConnectOverWifi();
+            device.SetRegister(SetpointRegister, 300);
+            device.ConnectOverWifi();
             Directory.CreateDirectory(MobileWorkspace.Current.GetCurrentUIFolderPath());
             File.WriteAllText(Path.Combine(MobileWorkspace.Current.GetCurrentUIFolderPath(), "index.htm"), "<html>Chiller UI</html>");
 
@@ -106,13 +55,13 @@ namespace ObvaVex.Tests.App
                 Assert.Contains("\"value\":\"300\"", Post("read", "address[]=AGENT.OBJECTS.Setpoint"));
                 Assert.Contains("\"error\":0", Post("write", "address[]=AGENT.OBJECTS.Setpoint&value[]=1234"));
             }
-            AppHost.WaitFor(() => Register(SetpointRegister) == 1234);
+            AppHost.WaitFor(() => device.Register(SetpointRegister) == 1234);
         }
 
         [Fact]
         public void AManualsFolderWithAnIndexOpensTheHtmlManualAtItsIndex()
         {
-            string manual = Path.Combine(folder, "Guide");
+            string manual = Path.Combine(app.DataDirectory, "Guide");
             Directory.CreateDirectory(manual);
             File.WriteAllText(Path.Combine(manual, "index.htm"), "<html>Guide</html>");
 

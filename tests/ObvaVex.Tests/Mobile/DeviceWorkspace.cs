@@ -188,13 +188,13 @@ namespace ObvaVex.Tests.Mobile
         }
 
         /// <summary>The platform's language service: the system speaks English.</summary>
-        private sealed class English : LanguageService
+        internal sealed class English : LanguageService
         {
             public override string GetSystemLanguage() => "en-US";
         }
 
         /// <summary>Runs the "UI thread" work on the calling thread.</summary>
-        private sealed class InlineDispatcher : IDispatcherService
+        internal sealed class InlineDispatcher : IDispatcherService
         {
             public void ExecuteOnUiThread(Action action) => action();
             public T ExecuteOnUiThread<T>(Func<T> action) => action();

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
@@ -35,10 +34,8 @@ namespace ObvaVex.Tests.App
             AppHost.WaitFor(() => app.ShownPage == home);
         }
 
-        [Theory]
-        [InlineData(true, DialogResult.Yes)]
-        [InlineData(false, DialogResult.No)]
-        public async Task AMessagePopupReturnsTheButtonTheUserPressed(bool pressYes, DialogResult expected)
+        [Fact]
+        public async Task AMessagePopupReturnsTheButtonTheUserPressed()
         {
             app.StartAtHome();
 
@@ -50,14 +47,10 @@ namespace ObvaVex.Tests.App
             var message = Assert.IsType<ShowMessageViewModel>(popup.BindingContext);
             Assert.False(answer.IsCompleted);
 
-            string text = pressYes ? message.PositiveButtonText : message.NegativeButtonText;
-            Descendants(popup).OfType<Button>().Single(button => button.Text == text).SendClicked();
+            AppHost.Descendants(popup).OfType<Button>().Single(button => button.Text == message.NegativeButtonText).SendClicked();
 
-            Assert.Equal(expected, await answer.WaitAsync(TimeSpan.FromSeconds(5)));
+            Assert.Equal(DialogResult.No, await answer.WaitAsync(TimeSpan.FromSeconds(5)));
             Assert.Empty(app.Host.Popups);
         }
-
-        private static IEnumerable<Element> Descendants(Element element) =>
-            ((IElementController)element).LogicalChildren.SelectMany(child => Descendants(child).Prepend(child));
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using Xunit;
@@ -21,8 +22,11 @@ namespace ObvaVex.Tests.Mobile
 
                 MobileWorkspace workspace = MobileWorkspace.Current;
                 Assert.Equal("Chiller", workspace.CurrentCommissioningInfo.Info.Name);
-                Assert.Equal(new[] { ("Limit", "-7"), ("Setpoint", "300") },
-                    workspace.ActiveProfile.Parameters.Select(p => (p.Name, p.Value)).OrderBy(p => p.Name).ToArray());
+                // The profile's values follow the watches, which read the device asynchronously: wait for them.
+                var expected = new[] { ("Limit", "-7"), ("Setpoint", "300") };
+                Func<(string, string)[]> values = () => workspace.ActiveProfile.Parameters.Select(p => (p.Name, p.Value)).OrderBy(p => p.Name).ToArray();
+                SpinWait.SpinUntil(() => values().SequenceEqual(expected), TimeSpan.FromSeconds(5));
+                Assert.Equal(expected, values());
             }
         }
 

@@ -261,18 +261,23 @@ namespace ObvaVex.Components.Services
 		}
 
 		/// <summary>
-		/// Runs <paramref name="action"/> on a worker thread as a step of this operation; a canceled operation skips it.
+		/// Runs <paramref name="action"/> as a step of this operation, on the thread that runs the operation; a canceled
+		/// operation skips it.
 		/// </summary>
 		public Task WhileExecutingAsync(Action action)
 		{
 			if (IsCanceled)
 				return Task.CompletedTask;
 
-			return Task.Run(() =>
+			try
 			{
-				if (!IsCanceled)
-					action();
-			});
+				action();
+				return Task.CompletedTask;
+			}
+			catch (Exception ex)
+			{
+				return Task.FromException(ex);
+			}
 		}
 	}
 }

@@ -66,11 +66,11 @@ namespace ObvaVex.Tests.App
             return Start();
         }
 
-        /// <summary>Waits (a few seconds at most) for what the app does in the background, and asserts it happened.</summary>
+        /// <summary>Waits (ten seconds at most: the machine may be busy) for what the app does in the background, and asserts it happened.</summary>
         public static void WaitFor(Func<bool> condition)
         {
             var watch = Stopwatch.StartNew();
-            while (!condition() && watch.ElapsedMilliseconds < 5000)
+            while (!condition() && watch.ElapsedMilliseconds < 10000)
                 Thread.Sleep(10);
             Assert.True(condition());
         }

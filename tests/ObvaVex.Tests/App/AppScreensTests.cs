@@ -140,8 +140,8 @@ namespace ObvaVex.Tests.App
 
             Task click = Task.Run(() => mail.OnClick(mail));
             PopupPage input = WaitFor(() => app.Host.Popups.LastOrDefault(p => p.BindingContext is RequestInputDialogViewModel));
-            Descendants(input).OfType<Entry>().Single().Text = "ann@example.com,not a mail,bob@example.com";
-            Press(input, ApplicaStrings.Ok);
+            AppHost.Descendants(input).OfType<Entry>().Single().Text = "ann@example.com,not a mail,bob@example.com";
+            app.Press(input, ApplicaStrings.Ok);
             WaitFor(() => click.IsCompleted ? click : null);
 
             Assert.Equal("ann@example.com,bob@example.com", LogSettingsViewModel.GetDefaultMails());
@@ -164,7 +164,7 @@ namespace ObvaVex.Tests.App
 
             Task sharing = share.ExecuteShare(listed.Name, listed.Path);
             PopupPage export = WaitFor(() => app.Host.Popups.LastOrDefault(p => p.BindingContext is ExportDialogViewModel));
-            Press(export, ApplicaStrings.Ok);
+            app.Press(export, ApplicaStrings.Ok);
             WaitFor(() => sharing.IsCompleted ? sharing : null);
 
             string draft = Assert.Single(Directory.GetDirectories(Path.Combine(app.DataDirectory, "Mail")));
@@ -178,7 +178,8 @@ namespace ObvaVex.Tests.App
         private SettingsViewModel OpenSettings()
         {
             MasterPageViewModel.SettingsPageViewModelFactory().Appear();
-            var settings = Assert.IsType<SettingsViewModel>(app.ShownViewModel);
+            // A loading operation's progress popup may still cover it for a moment.
+            var settings = WaitFor(() => app.ShownViewModel as SettingsViewModel);
             WaitFor(() => settings.ApplicaSettings?.Count > 0 ? settings.ApplicaSettings : null);
             return settings;
         }
@@ -196,20 +197,13 @@ namespace ObvaVex.Tests.App
 
         /// <summary>Presses a button of a message popup.</summary>
         private void Press(ShowMessageViewModel message, bool positive) =>
-            Press(app.Host.Popups.Last(p => p.BindingContext == message), positive ? message.PositiveButtonText : message.NegativeButtonText);
-
-        /// <summary>Presses the button showing <paramref name="text"/> in <paramref name="popup"/> and waits until it closes.</summary>
-        private void Press(PopupPage popup, string text)
-        {
-            ((IButtonController)Descendants(popup).OfType<Button>().First(b => b.Text == text)).SendClicked();
-            WaitFor(() => app.Host.Popups.Contains(popup) ? null : popup);
-        }
+            app.Press(app.Host.Popups.Last(p => p.BindingContext == message), positive ? message.PositiveButtonText : message.NegativeButtonText);
 
         /// <summary>Taps the row showing <paramref name="text"/> in the list popup on top.</summary>
         private void Choose(string text)
         {
             PopupPage popup = WaitFor(() => app.Host.Popups.LastOrDefault(p => p.BindingContext?.GetType().Name.StartsWith("SelectInputDialogViewModel") == true));
-            var list = Descendants(popup).OfType<CollectionView>().Single();
+            var list = AppHost.Descendants(popup).OfType<CollectionView>().Single();
             object row = ((System.Collections.IEnumerable)list.ItemsSource).Cast<object>().Single(r => (string)r.GetType().GetProperty("Value").GetValue(r) == text);
             var cell = (View)list.ItemTemplate.CreateContent();
             cell.Parent = popup;
@@ -217,9 +211,6 @@ namespace ObvaVex.Tests.App
             cell.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(cell);
             WaitFor(() => app.Host.Popups.Contains(popup) ? null : popup);
         }
-
-        private static IEnumerable<Element> Descendants(Element element) =>
-            new[] { element }.Concat(element.LogicalChildren.SelectMany(Descendants));
 
         private static T WaitFor<T>(Func<T> probe) where T : class
         {

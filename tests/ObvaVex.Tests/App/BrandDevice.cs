@@ -144,8 +144,12 @@ namespace ObvaVex.Tests.App
         public PopupPage WaitForPopup<T>(Func<T, bool> which = null)
         {
             Func<PopupPage, bool> match = p => p.BindingContext is T model && (which == null || which(model));
-            AppHost.WaitFor(() => App.Host.Popups.ToArray().Any(match));
-            return App.Host.Popups.ToArray().Last(match);
+            SpinWait.SpinUntil(() => App.Host.Popups.ToArray().Any(match), TimeSpan.FromSeconds(10));
+            PopupPage popup = App.Host.Popups.ToArray().LastOrDefault(match);
+            Assert.True(popup != null, $"no {typeof(T).Name} shows; the popups: "
+                + string.Join(", ", App.Host.Popups.ToArray().Select(p => p.BindingContext is ShowMessageViewModel m ? m.Message : p.BindingContext?.GetType().Name))
+                + "; the page: " + App.ShownViewModel?.GetType().Name);
+            return popup;
         }
 
         /// <summary>

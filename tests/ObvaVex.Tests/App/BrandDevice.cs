@@ -125,6 +125,7 @@ namespace ObvaVex.Tests.App
                 }
             Assert.True(loaded.IsSet, "the workspace was not loaded; messages: " + string.Join(" | ", messages) + "\n"
                 + File.ReadAllText(Path.Combine(App.DataDirectory, "host.log")) + string.Join("\n", ObvaVex.Commissioning.Utils.DebugLogsUtils.DiagnosticList));
+            DeviceWorkspace.WaitForValues();
             Home();
             return MobileWorkspace.Current;
         }

@@ -152,8 +152,18 @@ namespace ObvaVex.Tests.Mobile
             workspace.LoadWorkspaceModbus(channel, false, false, false, slave);
             if (!done.Wait(TimeSpan.FromSeconds(10)))
                 throw new TimeoutException("neither loaded nor closed: " + string.Join(" | ", Messages));
+            if (loaded)
+                WaitForValues();
             return loaded;
         }
+
+        /// <summary>
+        /// Waits (a few seconds at most) until every monitored parameter of the loaded workspace has its value: the first
+        /// monitoring round reads the watches registered as it began, the others follow in the next rounds.
+        /// </summary>
+        public static void WaitForValues() =>
+            SpinWait.SpinUntil(() => MobileWorkspace.Current.Workspace?.Parameters?.All(p => p.Watch == null || !p.Watch.IsMonitored || p.Watch.TextValue != null) ?? true,
+                TimeSpan.FromSeconds(5));
 
         public void Dispose()
         {

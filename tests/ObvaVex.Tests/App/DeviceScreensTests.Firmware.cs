@@ -13,6 +13,7 @@ using ObvaVex.Commissioning.Mobile.UI.Views;
 using ObvaVex.Components.Services;
 using Rg.Plugins.Popup.Pages;
 using Xunit;
+using static ObvaVex.Tests.App.BrandDevice;
 
 namespace ObvaVex.Tests.App
 {
@@ -22,7 +23,7 @@ namespace ObvaVex.Tests.App
         [Fact]
         public void ALegacyDeviceTakesThePackagesFirmwareThroughItsBootLoader()
         {
-            ConnectOverWifi();
+            device.ConnectOverWifi();
             // The package: a firmware image for the device's hardware (0x0102, machine type 1), release 205.
             var image = new byte[] { 0x01, 0x02, 0x00, 0x01, 0x00, 205 }.Concat(Enumerable.Range(0, 30001).Select(i => (byte)(i * 7))).ToArray();
             string package = Path.Combine(app.DataDirectory, "firmware.pack");
@@ -30,7 +31,7 @@ namespace ObvaVex.Tests.App
             app.Host.Settings.PickFile = package;
 
             var upload = Task.Run(Resolve<UploadFirmwareViewModel>().FullDownload);
-            PopupPage select = WaitForPopup<ShowMessageViewModel>(m => m.Message == ApplicaStrings.PleaseSelectFirmware);
+            PopupPage select = device.WaitForPopup<ShowMessageViewModel>(m => m.Message == ApplicaStrings.PleaseSelectFirmware);
             app.Press(select, ((ShowMessageViewModel)select.BindingContext).PositiveButtonText);
             // The update shows how much of the image the device took.
             LoadingOperation operation = null;
@@ -38,7 +39,7 @@ namespace ObvaVex.Tests.App
             var progress = new List<(double, double)>();
             operation.PropertyChanged += (s, e) => { lock (progress) progress.Add((operation.Progress, operation.Total)); };
 
-            PopupPage success = WaitForPopup<ShowMessageViewModel>(m => m.Message == ApplicaStrings.UpdateSuccessfull);
+            PopupPage success = device.WaitForPopup<ShowMessageViewModel>(m => m.Message == ApplicaStrings.UpdateSuccessfull);
             app.Press(success, ((ShowMessageViewModel)success.BindingContext).PositiveButtonText);
             AppHost.WaitFor(() => upload.IsCompleted);
             lock (progress)
@@ -50,19 +51,19 @@ namespace ObvaVex.Tests.App
             // The app left the device; connected again, the device reports the new firmware.
             AppHost.WaitFor(() => app.ShownViewModel is ConnectionViewModel && !Resolve<ILoadingService>().Operations.Any());
             Thread.Sleep(1000);
-            Assert.Equal(205, ConnectOverWifi().CurrentSlaveIdResponse.Data.FWRelease);
+            Assert.Equal(205, device.ConnectOverWifi().CurrentSlaveIdResponse.Data.FWRelease);
         }
 
         [Fact]
         public void AFileThatIsNotAZipFailsWithTheInvalidZipMessage()
         {
-            ConnectOverWifi();
+            device.ConnectOverWifi();
 
             string error = Resolve<UploadFirmwareViewModel>().OnUpdate(Encoding.ASCII.GetBytes("release notes")).Result;
 
             Assert.Equal($"{ApplicaStrings.UpdateFailed}: {ApplicaStrings.InvalidZipFile}", error);
             Assert.DoesNotContain(app.Host.Popups, p => p.BindingContext is ShowMessageViewModel m && m.Message == ApplicaStrings.UpdateSuccessfull);
-            Assert.False(server.Device.Modbus.InBootLoader);
+            Assert.False(device.Server.Device.Modbus.InBootLoader);
             // The app leaves the device after the update.
             AppHost.WaitFor(() => app.ShownPage is ConnectionView && !Resolve<ILoadingService>().Operations.Any());
         }
@@ -70,15 +71,15 @@ namespace ObvaVex.Tests.App
         [Fact]
         public void AFirmwareForAnotherMachineIsRefusedBeforeTheBootLoaderStarts()
         {
-            ConnectOverWifi();
-            ushort release = server.Device.Modbus.FirmwareRelease;
+            device.ConnectOverWifi();
+            ushort release = device.Server.Device.Modbus.FirmwareRelease;
 
             // The image of machine type 2; the device is of type 1.
             string error = Resolve<UploadFirmwareViewModel>().OnUpdate(Package(new byte[] { 0x01, 0x02, 0x00, 0x02, 0x00, 205, 1, 2, 3, 4 })).Result;
 
             Assert.Equal($"{ApplicaStrings.UpdateFailed}: {ObvaVex.Targeting.Resources.TargetingStrings.SysUpdateOSBinNotCompatible}", error);
-            Assert.False(server.Device.Modbus.InBootLoader);
-            Assert.Equal(release, server.Device.Modbus.FirmwareRelease);
+            Assert.False(device.Server.Device.Modbus.InBootLoader);
+            Assert.Equal(release, device.Server.Device.Modbus.FirmwareRelease);
             AppHost.WaitFor(() => app.ShownPage is ConnectionView && !Resolve<ILoadingService>().Operations.Any());
         }
 

@@ -31,12 +31,18 @@ namespace Cloud
         /// <summary>The seconds a prepared package takes until it can be downloaded.</summary>
         public int PrepareDelay { get; set; }
 
+        /// <summary>The portal's data (users, plants, devices, models, metrics): see Portal.cs.</summary>
+        public string PortalFile { get; set; }
+
+        /// <summary>How long a token the portal issues is valid.</summary>
+        public TimeSpan TokenLifetime { get; set; } = TimeSpan.FromHours(1);
+
         /// <summary>The certificates served; null makes new ones at start.</summary>
         public LoopbackCertificates Certificates { get; set; }
 
         /// <summary>
         /// Reads the command line: --port N, --packages DIR, --extra DIR, --ca-file PATH, --hmac-key KEY,
-        /// --prepare-delay SECONDS.
+        /// --prepare-delay SECONDS, --portal FILE.
         /// </summary>
         public static CloudSettings Parse(string[] args)
         {
@@ -59,6 +65,7 @@ namespace Cloud
                     case "--ca-file": settings.AuthorityFile = Next(); break;
                     case "--hmac-key": settings.HmacKey = Next(); break;
                     case "--prepare-delay": settings.PrepareDelay = int.Parse(Next()); break;
+                    case "--portal": settings.PortalFile = Next(); break;
                     default: throw new ArgumentException($"unknown setting {arg}");
                 }
             }

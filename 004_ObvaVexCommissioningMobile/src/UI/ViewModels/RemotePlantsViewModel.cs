@@ -292,12 +292,13 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             {
                 Name = metric.ID,
                 Description = metric.Descriptions?.Values.FirstOrDefault() ?? metric.ID,
+                // The kinds that WelsaliaWatch parses the values of.
                 DataKind = metric.Type switch
                 {
-                    DType.REAL => DataKind.REAL,
+                    DType.REAL => DataKind.LREAL,
                     DType.BOOL => DataKind.BOOL,
                     DType.STRING => DataKind.STRING,
-                    _ => DataKind.DINT,
+                    _ => DataKind.LINT,
                 },
                 ReadOnly = metric.ReadOnly,
                 Alarm = metric.IsAlarm ?? false,

@@ -1,5 +1,5 @@
 // Part of the stand-in for the cloud servers: the portal that 004's WelsaliaAPI calls (accounts, and the remote plants
-// of Welsalia/Tera). Its data is the JSON file CloudSettings.PortalFile:
+// of Welsalia/Tera). Its data is the JSON file CloudSettings.PortalFile, read when first needed:
 //   { "users":  [ { "name", "password", "tenant" (optional: any when missing), "surname", "langs",
 //                   "profiles": { "contentmanager": [ "developer", ... ] } } ],
 //     "plants": [ { "id", "descr": { "en": "..." }, "timezone", ...,
@@ -30,20 +30,27 @@ namespace Cloud
         /// <summary>Most metrics one values request may name.</summary>
         public const int MaxValues = 50;
 
-        private readonly JsonObject data;
+        private readonly CloudSettings settings;
         private readonly object sync = new object();
         private readonly byte[] key = RandomNumberGenerator.GetBytes(32);
+        private JsonObject loaded;
 
         public Portal(CloudSettings settings)
         {
-            data = settings.PortalFile != null && File.Exists(settings.PortalFile)
-                ? JsonNode.Parse(File.ReadAllText(settings.PortalFile)) as JsonObject ?? new JsonObject()
-                : new JsonObject();
-            TokenLifetime = settings.TokenLifetime;
+            this.settings = settings;
         }
 
-        /// <summary>How long a token it issues is valid.</summary>
-        public TimeSpan TokenLifetime { get; }
+        /// <summary>The data, read from the file at its first use.</summary>
+        private JsonObject data
+        {
+            get
+            {
+                lock (sync)
+                    return loaded ?? (loaded = settings.PortalFile != null && File.Exists(settings.PortalFile)
+                        ? JsonNode.Parse(File.ReadAllText(settings.PortalFile)) as JsonObject ?? new JsonObject()
+                        : null) ?? new JsonObject();
+            }
+        }
 
         /// <summary>The names that the app reported for devices (PATCH /devices/{serial}), by serial.</summary>
         public ConcurrentDictionary<string, string> ReportedNames { get; } = new ConcurrentDictionary<string, string>();
@@ -90,7 +97,7 @@ namespace Cloud
                 || Text(user, "tenant") is var own && own != "" && !own.Equals(tenant, StringComparison.OrdinalIgnoreCase))
                 return Results.Json(new { error = "wrong credentials" }, statusCode: StatusCodes.Status401Unauthorized);
 
-            long expiry = DateTimeOffset.UtcNow.Add(TokenLifetime).ToUnixTimeSeconds();
+            long expiry = DateTimeOffset.UtcNow.Add(settings.TokenLifetime).ToUnixTimeSeconds();
             string header = Base64Url(Encoding.UTF8.GetBytes("{\"alg\":\"HS256\",\"typ\":\"JWT\"}"));
             string payload = Base64Url(JsonSerializer.SerializeToUtf8Bytes(new { sub = name, tenant, exp = expiry }));
             return Results.Json(new { jwt = header + "." + payload + "." + Sign(header + "." + payload) });

@@ -1,0 +1,189 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using System.Threading;
+using System.Threading.Tasks;
+using ObvaVex.Commissioning;
+using ObvaVex.Commissioning.DataModels;
+using ObvaVex.Commissioning.Mobile.Resources;
+using ObvaVex.Commissioning.Mobile.Services;
+using ObvaVex.Commissioning.Mobile.UI.ViewModels;
+using ObvaVex.Commissioning.Mobile.UI.Views;
+using ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses;
+using ObvaVex.Components.Services;
+using Rg.Plugins.Popup.Pages;
+using Xamarin.Forms;
+using Xunit;
+using Xunit.Abstractions;
+using Container = ObvaVex.IoC.Instance;
+using TeraConstants = ObvaVex.Commissioning.Mobile.ApplicationConstants;
+
+namespace ObvaVex.Tests.App
+{
+    /// <summary>
+    /// The jobs of the cloud portal through the app the host starts, over stubs/Cloud: the content manager's login in
+    /// the settings, and the remote plants (Tera) of the connection page.
+    /// </summary>
+    [Collection("IoC")]
+    public class PortalScreensTests : IDisposable
+    {
+        private const string User = "ann", Password = "secret", Developer = "dev", DeveloperPassword = "code";
+        private const string ProjectGuid = "6f1c2c8e-8f0e-4c1e-9a57-2d4c4b1f0a11", Version = "2.1.0", OemId = "77444ade-cb14-404c-acc2-3ba012412ef2", Machine = "chiller";
+
+        private readonly AppHost app = new AppHost();
+        private readonly CloudStandIn cloud = new CloudStandIn();
+        private readonly ITestOutputHelper output;
+        private readonly bool teraSupport = TeraConstants.TeraSupport;
+
+        public PortalScreensTests(ITestOutputHelper output)
+        {
+            this.output = output;
+            string portal = Path.Combine(cloud.Root, "portal.json");
+            CloudStandIn.WriteFile(portal, PortalData().ToJsonString());
+            cloud.Server.Settings.PortalFile = portal;
+        }
+
+        private string Tenant => cloud.Server.Tenant;
+
+        public void Dispose()
+        {
+            if (MobileWorkspace.IsInitialized)
+                MobileWorkspace.Current.Close(false).Wait(5000);
+            app.Dispose();
+            typeof(MobileWorkspace).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            TeraConstants.TeraSupport = teraSupport;
+            cloud.Dispose();
+        }
+
+        /// <summary>The portal's data: two users, one plant with two devices of the package's model, one device offline.</summary>
+        private static JsonObject PortalData()
+        {
+            JsonObject Device(string id, string name, double setpoint, bool offline = false) => new JsonObject
+            {
+                ["id"] = id, ["descr"] = new JsonObject { ["en"] = name }, ["oem_id"] = OemId, ["mac_code"] = Machine, ["is_offline"] = offline,
+                ["models"] = new JsonArray(new JsonObject { ["id"] = ProjectGuid, ["code"] = Version, ["ismain"] = true }),
+                ["metrics"] = new JsonArray(
+                    new JsonObject { ["id"] = "Setpoint", ["type"] = 1, ["iswriteable"] = true, ["min"] = "-50", ["max"] = "90", ["descr"] = new JsonObject { ["en"] = "Setpoint" }, ["value"] = setpoint },
+                    new JsonObject { ["id"] = "Hours", ["type"] = 0, ["iswriteable"] = false, ["descr"] = new JsonObject { ["en"] = "Hours" }, ["value"] = 1200 }),
+            };
+            return new JsonObject
+            {
+                ["users"] = new JsonArray(
+                    new JsonObject { ["name"] = User, ["password"] = Password, ["profiles"] = new JsonObject { ["contentmanager"] = new JsonArray("viewer") } },
+                    new JsonObject { ["name"] = Developer, ["password"] = DeveloperPassword, ["profiles"] = new JsonObject { ["contentmanager"] = new JsonArray("developer") } }),
+                ["plants"] = new JsonArray(new JsonObject
+                {
+                    ["id"] = "p1", ["descr"] = new JsonObject { ["en"] = "Main street" },
+                    ["devices"] = new JsonArray(Device("d1", "Chiller", 21.5), Device("d2", "Heater", 40), Device("d3", "Boiler", 60, offline: true)),
+                }),
+            };
+        }
+
+        /// <summary>
+        /// The first run up to the connection page (disclaimer, setup), with the brand's remote plants (Tera) on as a
+        /// brand's head sets them; the app is pointed at the cloud stand-in.
+        /// </summary>
+        private void StartAtConnection()
+        {
+            app.Start(settings => settings.HeadConstants = () => TeraConstants.TeraSupport = true);
+            // The portal's base URLs and the content manager's public tenant.
+            File.WriteAllText(WorkspacePathsProvider.ApplicationSettingsPath,
+                $"[WELSALIA]\nBaseURL=https://{Tenant}\nPublicTenant={Tenant}\n[TERA]\nBaseURL=https://{Tenant}\n");
+            var disclaimer = (DisclaimerViewModel)app.ShownViewModel;
+            foreach (var element in disclaimer.Elements)
+                element.IsChecked = true;
+            disclaimer.Accept.Execute(null);
+            var setup = (SetupViewModel)app.ShownViewModel;
+            for (int page = 0; page < setup.Elements.Count; page++)
+                setup.CmdButton.Execute(null);
+            AppHost.WaitFor(() => app.ShownViewModel is ConnectionViewModel);
+            // The page finishes appearing 900 ms after it shows.
+            Thread.Sleep(1000);
+        }
+
+        private static IRegistryService Registry => Container.Resolve<IRegistryService>();
+
+        /// <summary>The message popup on top, once one shows <paramref name="text"/>.</summary>
+        private PopupPage Message(string text)
+        {
+            PopupPage found = null;
+            for (int i = 0; i < 100 && found == null; i++) { Thread.Sleep(50); found = app.Host.Popups.LastOrDefault(p => p.BindingContext is ShowMessageViewModel m && m.Message == text || p.BindingContext is ShowMessageAsyncViewModel a && a.Message == text); }
+            if (found == null) output.WriteLine("DEBUG popups: " + string.Join(" | ", app.Host.Popups.Select(p => p.BindingContext is ShowMessageViewModel m ? m.Message : p.BindingContext is ShowMessageAsyncViewModel a ? a.Message : p.BindingContext?.ToString())) + "\n" + File.ReadAllText(Path.Combine(app.DataDirectory, "host.log")) + string.Join("\n", ObvaVex.Commissioning.Utils.DebugLogsUtils.DiagnosticList));
+            AppHost.WaitFor(() => (found = app.Host.Popups.LastOrDefault(p =>
+                p.BindingContext is ShowMessageViewModel m && m.Message == text || p.BindingContext is ShowMessageAsyncViewModel a && a.Message == text)) != null);
+            return found;
+        }
+
+        /// <summary>Closes the message popup showing <paramref name="text"/> with its OK button.</summary>
+        private void Acknowledge(string text)
+        {
+            PopupPage popup = Message(text);
+            app.Press(popup, ((ShowMessageViewModel)popup.BindingContext).PositiveButtonText);
+        }
+
+        private SettingsViewModel OpenSettings(Func<SettingsViewModel, bool> ready)
+        {
+            MasterPageViewModel.SettingsPageViewModelFactory().Appear();
+            // It fills its list while a loading popup shows.
+            AppHost.WaitFor(() => app.ShownViewModel is SettingsViewModel settings && settings.ApplicaSettings?.Count > 0 && ready(settings));
+            return (SettingsViewModel)app.ShownViewModel;
+        }
+
+        private static SettingsViewModel.SettingAdapter Setting(SettingsViewModel settings, string name) =>
+            settings.ApplicaSettings.ToArray().SingleOrDefault(s => s.Name == name);
+
+        // ---------------------------------------------------------------- the content manager's login (settings)
+
+        [Fact]
+        public void ADevelopersLoginInTheSettingsBringsTheDeveloperSettingsAndSyncsTheCloudCache()
+        {
+            StartAtConnection();
+            SettingsViewModel settings = OpenSettings(s => Setting(s, ApplicaStrings.WelsaliaAuth) != null);
+            Assert.Null(Setting(settings, ApplicaStrings.SyncPackets));
+            Setting(settings, ApplicaStrings.WelsaliaAuth).OnClick(null);
+            var login = Assert.IsType<WelsaliaViewModel>(app.ShownViewModel);
+
+            // A wrong password is refused: nothing is kept.
+            login.Tenant = Tenant;
+            login.UserName = Developer;
+            login.Password = "guess";
+            var ended = new ManualResetEventSlim();
+            login.PropertyChanged += (sender, e) => { if (e.PropertyName == nameof(WelsaliaViewModel.ButtonText)) ended.Set(); };
+            login.Login.Execute(null);
+            Acknowledge(ApplicaStrings.LoginFail);
+            Assert.True(ended.Wait(5000));
+            Assert.False(Registry.TryGetValue("ContentToken", out string refused) && !string.IsNullOrEmpty(refused));
+
+            // The button takes a new press once its first press has ended.
+            Thread.Sleep(100);
+            login.Password = DeveloperPassword;
+            login.Login.Execute(null);
+            Message(ApplicaStrings.LoginSucceeded);
+            Assert.True(Registry.TryGetValue("LoggedAsDeveloper", out bool developer) && developer);
+
+            // The developer's settings: the content environment, the diagnostics mode and the cloud cache sync.
+            settings = OpenSettings(s => Setting(s, ApplicaStrings.SyncPackets) != null);
+            Assert.NotNull(Setting(settings, ApplicaStrings.WelsaliaEnvironment));
+            Assert.NotNull(Setting(settings, ApplicaStrings.DiagnosticMode));
+            Assert.Equal($"{Tenant} ({Developer})", Setting(settings, ApplicaStrings.WelsaliaAuth).Value);
+
+            // The cloud cache goes up to the developer's personal folder of the content manager, and comes back.
+            string cached = Path.Combine(CommissioningConstants.CloudCacheDir, "oem", "packet.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(cached));
+            File.WriteAllText(cached, "content");
+            Setting(settings, ApplicaStrings.SyncPackets).OnClick(null);
+            var sync = Assert.IsType<SyncPacketsViewModel>(app.ShownViewModel);
+            sync.Settings[1].OnClick(sync.Settings[1]);
+            Acknowledge(ApplicaStrings.UploadFileSucceded);
+            string stored = cloud.Extra($"personal/BraneTor/{Tenant}-{Developer}/CloudCache.zip");
+            Assert.True(File.Exists(stored));
+
+            File.Delete(cached);
+            sync.Settings[4].OnClick(sync.Settings[4]);
+            Acknowledge(ApplicaStrings.DownloadFileSucceded);
+            Assert.Equal("content", File.ReadAllText(cached));
+        }
+    }
+}

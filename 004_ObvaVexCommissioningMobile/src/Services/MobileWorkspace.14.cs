@@ -413,6 +413,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
                 HttpManager.FirstMonitoringCompleted += (_, __) =>
                     {
+                        FirstMonitoringCompleted = true;
                         OnLoadCompleted();
                     };
 

@@ -35,7 +35,7 @@ namespace ObvaVex.Tests.App
         private readonly AppHost app = new AppHost();
         private readonly CloudStandIn cloud = new CloudStandIn();
         private readonly ITestOutputHelper output;
-        private readonly bool teraSupport = TeraConstants.TeraSupport;
+        private readonly bool teraSupport = TeraConstants.TeraSupport, parametersSupport = TeraConstants.ParametersSupport;
 
         public PortalScreensTests(ITestOutputHelper output)
         {
@@ -54,6 +54,7 @@ namespace ObvaVex.Tests.App
             app.Dispose();
             typeof(MobileWorkspace).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             TeraConstants.TeraSupport = teraSupport;
+            TeraConstants.ParametersSupport = parametersSupport;
             cloud.Dispose();
         }
 
@@ -87,7 +88,7 @@ namespace ObvaVex.Tests.App
         /// </summary>
         private void StartAtConnection()
         {
-            app.Start(settings => settings.HeadConstants = () => TeraConstants.TeraSupport = true);
+            app.Start(settings => settings.HeadConstants = () => TeraConstants.TeraSupport = TeraConstants.ParametersSupport = true);
             // The portal's base URLs and the content manager's public tenant.
             File.WriteAllText(WorkspacePathsProvider.ApplicationSettingsPath,
                 $"[WELSALIA]\nBaseURL=https://{Tenant}\nPublicTenant={Tenant}\n[TERA]\nBaseURL=https://{Tenant}\n");
@@ -184,6 +185,95 @@ namespace ObvaVex.Tests.App
             sync.Settings[4].OnClick(sync.Settings[4]);
             Acknowledge(ApplicaStrings.DownloadFileSucceded);
             Assert.Equal("content", File.ReadAllText(cached));
+        }
+
+        // ---------------------------------------------------------------- the remote plants (connection page)
+
+        /// <summary>The content manager's package of the devices' model: its mobile web UI.</summary>
+        private void AddPackage() =>
+            cloud.AddPackage("chiller",
+                $@"{{ ""packet_revision_id"": 7, ""revision_code"": ""1"", ""description"": ""Chiller"", ""oem"": ""{OemId}"", ""proj"": ""{ProjectGuid}"", " +
+                $@"""version"": ""{Version}"", ""machine"": ""{Machine}"", ""is_linked_content"": ""false"", ""format"": ""zip"" }}",
+                ("cweb/mobile/index.htm", "<html></html>"));
+
+        /// <summary>The remote tab, signed in as the user types it and presses its login button: the plants show.</summary>
+        private ConnectionViewModel LoginOnTheRemoteTab(string password)
+        {
+            var connection = (ConnectionViewModel)app.ShownViewModel;
+            var page = (ConnectionView)app.ShownPage;
+            connection.PageIndex = 3;
+            Assert.True(AppHost.Descendants(page).OfType<Entry>().First(e => e.IsPassword).IsVisible);
+            connection.Tenant = Tenant;
+            connection.UserName = User;
+            connection.Password = password;
+            ((IButtonController)AppHost.Descendants(page).OfType<Button>().Single(b => b.Text == ApplicaStrings.Login)).SendClicked();
+            return connection;
+        }
+
+        /// <summary>Taps the row named <paramref name="name"/> of the plants list.</summary>
+        private static void Tap(RemotePlantsViewModel plants, string name)
+        {
+            AppHost.WaitFor(() => plants.Options.ToArray().Any(o => o.Name == name));
+            var option = plants.Options.ToArray().Single(o => o.Name == name);
+            option.OnClickAsync(option).Wait();
+        }
+
+        /// <summary>Connects to <paramref name="device"/> of the listed plant; returns once the app shows the device's parameters.</summary>
+        private VariableListViewModel Connect(RemotePlantsViewModel plants, string device)
+        {
+            var loaded = new ManualResetEventSlim();
+            EventHandler onLoaded = (s, e) => loaded.Set();
+            MobileWorkspace.Current.LoadCompleted += onLoaded;
+            Tap(plants, device);
+            AppHost.WaitFor(() => plants.IsListLoaded);
+            plants.Connect.Execute(null);
+            if (!loaded.Wait(15000))
+                output.WriteLine(string.Join("\n", app.Host.Popups.Select(p => (p.BindingContext as ShowMessageViewModel)?.Message)) + "\n" +
+                    File.ReadAllText(Path.Combine(app.DataDirectory, "host.log")) + string.Join("\n", ObvaVex.Commissioning.Utils.DebugLogsUtils.DiagnosticList));
+            Assert.True(loaded.IsSet, "the workspace was not loaded");
+            MobileWorkspace.Current.LoadCompleted -= onLoaded;
+            // The home shows the package's web UI; the parameter list is the menu's.
+
+            AppHost.WaitFor(() => app.ShownViewModel is DynamicUIViewModel && app.ShownPage is BaseNavigableContentPage { IsDisappeared: false });
+            Menu().SelectedPageItem(Menu().MasterPageItems.Single(i => i.Title == ApplicaStrings.ParameterList));
+            AppHost.WaitFor(() => app.ShownViewModel is VariableListViewModel && app.ShownPage is BaseNavigableContentPage { IsDisappeared: false });
+            return (VariableListViewModel)app.ShownViewModel;
+        }
+
+        private static MasterPageViewModel Menu() =>
+            (MasterPageViewModel)((FlyoutPage)Container.Resolve<ObvaVex.Commissioning.Mobile.UI.IMobileNavigator>()).Flyout.BindingContext;
+
+        [Fact]
+        public void ARemotePlantsDeviceConnectsThroughThePortalAndItsParametersAreReadAndWrittenThere()
+        {
+            AddPackage();
+            StartAtConnection();
+            ConnectionViewModel connection = LoginOnTheRemoteTab(Password);
+            RemotePlantsViewModel plants = connection.RemotePlantsViewModel;
+            AppHost.WaitFor(() => connection.IsRemotePlantsShown);
+            Tap(plants, "Main street");
+
+            VariableListViewModel list = Connect(plants, "Chiller");
+            Assert.Equal(ObvaVex.Commissioning.ConnectionType.TERA, MobileWorkspace.Current.ConnectionType);
+            Assert.True(File.Exists(Path.Combine(MobileWorkspace.Current.GetCurrentUIFolderPath(), "index.htm")));
+            AppHost.WaitFor(() => list.FilteredParameters.ToArray().Any(p => p.Name == "Setpoint" && p.Value == "21.5"));
+            Assert.Equal("1200", list.FilteredParameters.ToArray().Single(p => p.Name == "Hours").Value);
+
+            // An edit in the list goes to the portal, which keeps the value.
+            list.SelectedParameter = list.FilteredParameters.Single(p => p.Name == "Setpoint");
+            PopupPage editor = null;
+            AppHost.WaitFor(() => (editor = app.Host.Popups.LastOrDefault(p => p.BindingContext is NumericParameterDialogViewModel)) != null);
+            var dialog = (NumericParameterDialogViewModel)editor.BindingContext;
+            dialog.Value = "23.5";
+            app.Press(editor, dialog.OkButtonText);
+            AppHost.WaitFor(() => cloud.Server.Portal.Value("p1", "d1", "Setpoint")?.GetValue<double>() == 23.5);
+
+            // The menu's change device lists the plant's other devices and connects to the chosen one.
+            Menu().SelectedPageItem(Menu().MasterPageItems.Single(i => i.Title == ApplicaStrings.Disconnect));
+            var change = Assert.IsType<ChangeDeviceViewModel>(app.ShownViewModel);
+            list = Connect(change.RemotePlantsViewModel, "Heater");
+            Assert.Equal("d2", MobileWorkspace.Current.RemoteDeviceName);
+            AppHost.WaitFor(() => list.FilteredParameters.ToArray().Any(p => p.Name == "Setpoint" && p.Value == "40"));
         }
     }
 }

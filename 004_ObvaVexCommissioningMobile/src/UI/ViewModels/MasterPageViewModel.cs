@@ -370,7 +370,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
 			if (MobileWorkspace.Current.DataLoaded)
 			{
-                if (MobileWorkspace.Current.ConnectionType == ConnectionType.BLUETOOTH || MobileWorkspace.Current.ConnectionType == ConnectionType.SERIAL || MobileWorkspace.Current.ConnectionType == ConnectionType.WELSALIA)
+                if (MobileWorkspace.Current.ConnectionType == ConnectionType.BLUETOOTH || MobileWorkspace.Current.ConnectionType == ConnectionType.SERIAL
+                    || MobileWorkspace.Current.ConnectionType == ConnectionType.TERA || MobileWorkspace.Current.ConnectionType == ConnectionType.WELSALIA)
                 {
                     items.Add(ChangeDevicePageItem);
                 }

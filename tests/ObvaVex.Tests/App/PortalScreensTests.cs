@@ -110,8 +110,6 @@ namespace ObvaVex.Tests.App
         private PopupPage Message(string text)
         {
             PopupPage found = null;
-            for (int i = 0; i < 100 && found == null; i++) { Thread.Sleep(50); found = app.Host.Popups.LastOrDefault(p => p.BindingContext is ShowMessageViewModel m && m.Message == text || p.BindingContext is ShowMessageAsyncViewModel a && a.Message == text); }
-            if (found == null) output.WriteLine("DEBUG popups: " + string.Join(" | ", app.Host.Popups.Select(p => p.BindingContext is ShowMessageViewModel m ? m.Message : p.BindingContext is ShowMessageAsyncViewModel a ? a.Message : p.BindingContext?.ToString())) + "\n" + File.ReadAllText(Path.Combine(app.DataDirectory, "host.log")) + string.Join("\n", ObvaVex.Commissioning.Utils.DebugLogsUtils.DiagnosticList));
             AppHost.WaitFor(() => (found = app.Host.Popups.LastOrDefault(p =>
                 p.BindingContext is ShowMessageViewModel m && m.Message == text || p.BindingContext is ShowMessageAsyncViewModel a && a.Message == text)) != null);
             return found;
@@ -199,6 +197,7 @@ namespace ObvaVex.Tests.App
         /// <summary>The remote tab, signed in as the user types it and presses its login button: the plants show.</summary>
         private ConnectionViewModel LoginOnTheRemoteTab(string password)
         {
+            AppHost.WaitFor(() => app.ShownViewModel is ConnectionViewModel);
             var connection = (ConnectionViewModel)app.ShownViewModel;
             var page = (ConnectionView)app.ShownPage;
             connection.PageIndex = 3;
@@ -274,6 +273,29 @@ namespace ObvaVex.Tests.App
             list = Connect(change.RemotePlantsViewModel, "Heater");
             Assert.Equal("d2", MobileWorkspace.Current.RemoteDeviceName);
             AppHost.WaitFor(() => list.FilteredParameters.ToArray().Any(p => p.Name == "Setpoint" && p.Value == "40"));
+        }
+
+        [Fact]
+        public void ARefusedRemoteLoginKeepsTheFormAndAnOfflineDevicesReadsLoseTheConnection()
+        {
+            AddPackage();
+            StartAtConnection();
+            ConnectionViewModel connection = LoginOnTheRemoteTab("guess");
+            Acknowledge(ApplicaStrings.LoginFail);
+            Assert.True(connection.IsRemoteLoginShown);
+            Assert.Empty(connection.RemotePlantsViewModel.Options);
+
+            LoginOnTheRemoteTab(Password);
+            AppHost.WaitFor(() => connection.IsRemotePlantsShown);
+            RemotePlantsViewModel plants = connection.RemotePlantsViewModel;
+            Tap(plants, "Main street");
+            Tap(plants, "Boiler");
+            AppHost.WaitFor(() => plants.IsListLoaded);
+            plants.Connect.Execute(null);
+
+            // The portal answers the offline device's reads with a gateway timeout: the app reports the connection lost.
+            Acknowledge(ApplicaStrings.ConnectionLost);
+            Assert.Contains(ObvaVex.Commissioning.Utils.DebugLogsUtils.DiagnosticList.ToArray(), line => line.Contains(ApplicaStrings.DeviceOffline));
         }
     }
 }

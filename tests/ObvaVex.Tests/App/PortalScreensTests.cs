@@ -231,9 +231,10 @@ namespace ObvaVex.Tests.App
                     File.ReadAllText(Path.Combine(app.DataDirectory, "host.log")) + string.Join("\n", ObvaVex.Commissioning.Utils.DebugLogsUtils.DiagnosticList));
             Assert.True(loaded.IsSet, "the workspace was not loaded");
             MobileWorkspace.Current.LoadCompleted -= onLoaded;
-            // The home shows the package's web UI; the parameter list is the menu's.
-
+            // The home shows the package's web UI (once the load and again once the first reads end); the parameter list
+            // is the menu's.
             AppHost.WaitFor(() => app.ShownViewModel is DynamicUIViewModel && app.ShownPage is BaseNavigableContentPage { IsDisappeared: false });
+            Thread.Sleep(1000);
             Menu().SelectedPageItem(Menu().MasterPageItems.Single(i => i.Title == ApplicaStrings.ParameterList));
             AppHost.WaitFor(() => app.ShownViewModel is VariableListViewModel && app.ShownPage is BaseNavigableContentPage { IsDisappeared: false });
             return (VariableListViewModel)app.ShownViewModel;

@@ -18,25 +18,20 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         public ICommand CmdLogin => cmdLogin ?? (cmdLogin = new DelegateCommand(() => _ = DoLoginStonehenge(null, false)));
 
         /// <summary>
-        /// Whether the remote tab shows: the Tera tab, or the cloud page that is not Red's (where the login goes).
-        /// </summary>
-        public bool IsRemoteSelected => IsTeraSelected || PageIndex == 4 && !IsRedSelected;
-
-        /// <summary>
         /// Whether the remote tab shows its login form (until the plants are listed).
         /// </summary>
-        public bool IsRemoteLoginShown => IsRemoteSelected && SubpageIndex != 1;
+        public bool IsRemoteLoginShown => IsTeraSelected && SubpageIndex != 1;
 
         /// <summary>
         /// Whether the remote tab shows the plants and devices (<see cref="RemotePlantsViewModel"/>).
         /// </summary>
-        public bool IsRemotePlantsShown => IsRemoteSelected && SubpageIndex == 1;
+        public bool IsRemotePlantsShown => IsTeraSelected && SubpageIndex == 1;
 
         /// <inheritdoc/>
         public override void OnPropertyChanged([CallerMemberName] string propertyName = "")
         {
             base.OnPropertyChanged(propertyName);
-            if (propertyName == nameof(PageIndex) || propertyName == nameof(SubpageIndex) || propertyName == nameof(IsRedSelected))
+            if (propertyName == nameof(PageIndex) || propertyName == nameof(SubpageIndex))
             {
                 base.OnPropertyChanged(nameof(IsRemoteLoginShown));
                 base.OnPropertyChanged(nameof(IsRemotePlantsShown));

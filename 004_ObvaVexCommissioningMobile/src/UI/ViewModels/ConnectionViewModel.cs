@@ -144,7 +144,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         }
 
         /// <summary>
-        /// The selected tab: 0 NFC, 1 BLE, 2 Wi-Fi, 3 Tera, 4 cloud (Welsalia or Red).
+        /// The selected tab: 0 NFC, 1 BLE, 2 Wi-Fi, 3 remote plants (Tera, Welsalia), 4 Red.
         /// </summary>
         public int PageIndex
         {
@@ -378,7 +378,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 case ConnectionType.REMOTE_PLANT_LOCAL:
                 case ConnectionType.DEVICE_CLOUD:
                 case ConnectionType.DEVICE_LOCAL:
-                    PageIndex = 4;
+                    PageIndex = 3;
                     await DoLoginWelsalia(operation, true);
                     break;
                 default:
@@ -992,7 +992,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         PageTitle = ApplicaStrings.Remote;
                         Title = ApplicaStrings.CloudLogin.ToUpper();
                         token = null;
-                        PageIndex = 4;
+                        PageIndex = 3;
                         SubpageIndex = 2;
                     }
                 });

@@ -28,6 +28,9 @@ namespace Cloud
         /// <summary>What the app names as tenant: 127.0.0.1:port.</summary>
         public string Tenant => $"127.0.0.1:{Port}";
 
+        /// <summary>The portal it serves.</summary>
+        public Portal Portal { get; private set; }
+
         /// <summary>Makes the certificates (when not given), writes their authority and starts listening.</summary>
         public async Task StartAsync()
         {
@@ -43,6 +46,8 @@ namespace Cloud
 
             app.MapGet("/", () => "cloud stand-in");
             new ContentManager(Settings).Map(app);
+            Portal = new Portal(Settings);
+            Portal.Map(app);
 
             await app.StartAsync();
             Port = new Uri(app.Urls.First()).Port;

@@ -10,7 +10,6 @@ using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.UI;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Commissioning.Mobile.UI.Views;
-using ObvaVex.Commissioning.Resources;
 using ObvaVex.Communication;
 using ObvaVex.Components.Resources;
 using ObvaVex.Targeting;
@@ -50,9 +49,14 @@ namespace ObvaVex.Tests.App
         private string Opened(string name) => Path.Combine(app.DataDirectory, "Opened", name);
 
         [Fact]
-        public void QrScanInThePacketsManagerOpensTheScannerAndThePackageItsCodeNamesStartsDownloading()
+        public void QrScanInThePacketsManagerOpensTheScannerThenDownloadsAndListsThePackageItsCodeNames()
         {
-            app.Start();
+            using var cloud = new CloudStandIn();
+            app.StartAtHome();
+            cloud.PointApp();
+            string[] segments = { Guid.NewGuid().ToString(), Guid.NewGuid().ToString(), "1.2.3", "M1" };
+            cloud.AddPackage("chiller", $@"{{ ""packet_revision_id"": 7, ""revision_code"": ""5"", ""description"": ""Chiller"", ""oem"": ""{segments[0]}"", " +
+                $@"""proj"": ""{segments[1]}"", ""version"": ""1.2.3"", ""machine"": ""M1"", ""is_linked_content"": ""false"" }}", ("docs/manual.txt", "the manual"));
             OpenFromTheMenu(ApplicaStrings.PacketsManager);
             var packets = Assert.IsType<PacketsManagerViewModel>(app.ShownViewModel);
 
@@ -61,33 +65,17 @@ namespace ObvaVex.Tests.App
             Assert.True(((QrScannerViewModel)app.ShownViewModel).IsPermissionGranted);
 
             // A camera frame showing the package's code: oem|product|version|machine, each Base64.
-            string[] segments = { "oem", "chiller", "1.2.3", "M1" };
             string code = string.Join("|", segments.Select(s => Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(s))));
             var pixels = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = { Width = 200, Height = 200 } }.Write(code);
             ZXing.Net.Mobile.Forms.ZXingScannerView camera = null;
             AppHost.WaitFor(() => (camera = AppHost.Descendants(app.ShownPage).OfType<ZXing.Net.Mobile.Forms.ZXingScannerView>().SingleOrDefault()) != null);
             camera.ProcessFrame(new ZXing.RGBLuminanceSource(pixels.Pixels, pixels.Width, pixels.Height, ZXing.RGBLuminanceSource.BitmapFormat.BGRA32));
 
-            // The download of that package begins (its lock), and ends as one does with no content manager to reach (the
-            // messages on the way, such as the sign-in's, are answered OK).
-            ShowMessageViewModel failure = null;
-            for (int i = 0; i < 300 && failure == null; i++, Thread.Sleep(50))
-                if (app.Host.Popups.LastOrDefault() is Rg.Plugins.Popup.Pages.PopupPage { BindingContext: ShowMessageViewModel message } popup)
-                {
-                    if (message.Title == ApplicaStrings.Error)
-                        failure = message;
-                    else
-                        app.Press(popup, message.PositiveButtonText);
-                }
-            Assert.NotNull(failure);
             var package = new WorkspacePathsProvider { AppFolder = CommissioningConstants.CloudCacheDir };
             package.SetProductPath(segments[0], segments[1], segments[2], segments[3]);
-            Assert.True(File.Exists(package.PackageLockFilePath));
-            Assert.Contains(failure.Message, new[]
-            {
-                CommissioningStrings.DownloadFailed, CommissioningStrings.InvalidContent,
-                CommissioningStrings.UnableToDownloadContent + Environment.NewLine + CommissioningStrings.PleaseCheckYourInternetConnection,
-            });
+            AppHost.WaitFor(() => ProductManifest.Load(package.ManifestFilePath)?.PackageRevision == "5");
+            Assert.Equal("the manual", File.ReadAllText(Path.Combine(package.VersionFolder, "docs", "manual.txt")));
+            AppHost.WaitFor(() => packets.PackageList.SingleOrDefault()?.ProjectGuid == segments[1]);
         }
 
         [Fact]

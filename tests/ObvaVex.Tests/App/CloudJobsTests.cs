@@ -147,6 +147,22 @@ namespace ObvaVex.Tests.App
             Assert.Contains(ApplicaStrings.UpdateAvailable, File.ReadAllText(notification));
         }
 
+        [Fact]
+        public void TheBackgroundJobDownloadsAContentUpdateWithAutoUpdateOnAndNoDeviceConnected()
+        {
+            app.Start();
+            cloud.PointApp();
+            WorkspacePathsProvider package = LocalPackage("1");
+            cloud.AddPackage("chiller", Packet(package, 43, "4", "zip", null), ("docs/manual.txt", "the new manual"));
+            Container.Resolve<IRegistryService>().TrySetValue("AutoPacketUpdate", AutoUpdatePackageStatus.Enabled);
+
+            app.Restart(settings => settings.BackgroundJobs = true);
+            AppHost.WaitFor(() => ProductManifest.Load(package.ManifestFilePath)?.PackageRevision == "4");
+            Assert.Equal("the new manual", File.ReadAllText(Path.Combine(package.VersionFolder, "docs", "manual.txt")));
+            AppHost.WaitFor(() => AndroidHost.HostLog.Lines.Contains("job ContentManagerNotifyUpdate done"));
+            Assert.False(File.Exists(Path.Combine(app.Host.NotificationsDirectory, "2001.txt")));
+        }
+
         private const string NewsId = "5f0c6f4e-2b1d-4c3a-9e8f-7a6b5c4d3e2f";
 
         private void StartPointedAtTheCloud()

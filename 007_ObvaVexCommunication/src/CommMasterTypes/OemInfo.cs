@@ -7,9 +7,9 @@ namespace ObvaVex.Communication.CommMasterTypes
     /// What the OEM wrote into a device (RT option OemInfo, 128 bytes, little-endian, texts ASCII padded with zeros):
     /// OEM id (GUID, 16) at 0, machine code (20) at 16, overriding OEM id (GUID, 16) at 36, overriding machine code
     /// (20) at 52, three OEM fields (16 each) at 72, 88 and 104, production date u32 (device time) at 120, four spare
-    /// bytes. The overriding pair counts when its id is not empty.
+    /// bytes. The overriding pair counts when its id is not empty. A value: a workspace with no device holds the empty one.
     /// </summary>
-    public class OemInfo
+    public struct OemInfo
     {
         private const int Size = 128;
         private const int MachineCodeLength = 20;

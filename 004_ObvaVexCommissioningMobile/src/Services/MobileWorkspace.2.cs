@@ -250,6 +250,9 @@ namespace ObvaVex.Commissioning.Mobile.Services
             DeviceInfo = null;
             DataLoaded = false;
             LogsChecked = false;
+            // The legacy link is closed here, not through LegacyManager.Disconnect, whose event closes the workspace again.
+            LegacyManager.ModbusManager?.StopMonitoring();
+            LegacyManager.Channel?.Disconnect();
             Channel = null;
             LegacyTarget = false;
             LegacyAlarmsName = null;

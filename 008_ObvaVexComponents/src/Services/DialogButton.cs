@@ -24,9 +24,9 @@ namespace ObvaVex.Components.Services
 		OKSupport,
 		/// <summary>Yes, No and a "don't ask again" option.</summary>
 		DontAskAgainYesNo,
-		/// <summary>Cancel, Now and Later.</summary>
-		CancelNowLater,
 		/// <summary>Buttons whose texts <see cref="DialogMessageSettings.ButtonsTexts"/> gives (also OkTextButton, Custom01).</summary>
-		Custom
+		Custom,
+		/// <summary>A question whose confirming button answers Yes (shown as <see cref="YesNo"/>).</summary>
+		CancelNowLater = YesNo,
 	}
 }

@@ -11,7 +11,7 @@ namespace ObvaVex
     {
         /// <summary>
         /// Parses <paramref name="text"/> as a value of <paramref name="kind"/>: TRUE/FALSE or 1/0 for BOOL, a decimal or
-        /// 16#-prefixed hexadecimal integer, a floating point number with a dot. Returns null or empty when it succeeds,
+        /// 16#-prefixed hexadecimal integer, a floating point number with a dot, a text as it is or between single quotes. Returns null or empty when it succeeds,
         /// else the reason it failed.
         /// </summary>
         public static string TryParseValue(this string text, DataKind kind, out ValueUnion value)
@@ -22,7 +22,9 @@ namespace ObvaVex
 
             if (kind.MatchWith(DataKind.STRING | DataKind.WSTRING))
             {
-                value = new ValueUnion(text);
+                // A text literal comes quoted ('Pump A'): the quotes are not part of the value.
+                bool quoted = text.Length > 1 && text[0] == '\'' && text[text.Length - 1] == '\'';
+                value = new ValueUnion(quoted ? text.Substring(1, text.Length - 2) : text);
                 return null;
             }
 

@@ -106,6 +106,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         {
             NFCManager.ProjectChanged -= NFCManager_ProjectChanged;
             NfcService_NfcOperationCompleted(sender, null);
+            // The page below, whose view model reports this too, stopped listening when this popup covered it.
+            DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.ProjectChanged, null, DialogMessageType.Information, DialogButton.OK));
         }
     }
 }

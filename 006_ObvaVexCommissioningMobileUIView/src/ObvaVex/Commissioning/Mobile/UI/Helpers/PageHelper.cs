@@ -28,7 +28,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Helpers
 
         /// <summary>
         /// Unties <paramref name="page"/> from its view model: the navigator forgets the pair and the binding context is
-        /// cleared. A later appearance of the view model ties them again.
+        /// cleared, once the page has disappeared. A later appearance of the view model ties them again.
         /// </summary>
         public static void ClearBindingContext(Page page)
         {
@@ -41,7 +41,20 @@ namespace ObvaVex.Commissioning.Mobile.UI.Helpers
             if (page.BindingContext is INavigableViewModel viewModel)
                 Navigator.Instance.Disappear(viewModel);
 
-            page.BindingContext = null;
+            // A page still on screen keeps its view model until it has disappeared (its disappearing hooks read it).
+            page.Disappearing -= ClearWhenDisappeared;
+            if (page is BaseNavigableContentPage { IsDisappeared: false })
+                page.Disappearing += ClearWhenDisappeared;
+            else
+                page.BindingContext = null;
+        }
+
+        private static void ClearWhenDisappeared(object sender, System.EventArgs e)
+        {
+            var page = (BaseNavigableContentPage)sender;
+            page.Disappearing -= ClearWhenDisappeared;
+            if (page.IsClosed)
+                page.BindingContext = null;
         }
     }
 }

@@ -15,11 +15,11 @@ namespace ObvaVex.Commissioning
         /// </summary>
         NFC,
         /// <summary>
-        /// Bluetooth Low Energy (also Bluetooth, BlueToothLE, BLE, BluetoothConnection).
+        /// Bluetooth Low Energy (also Bluetooth, BLE, BluetoothConnection).
         /// </summary>
         BLUETOOTH,
         /// <summary>
-        /// A serial or USB cable (also Serial, USBConnection).
+        /// A serial or USB cable (also USBConnection).
         /// </summary>
         SERIAL,
         /// <summary>

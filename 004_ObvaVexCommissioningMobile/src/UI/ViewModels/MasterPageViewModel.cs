@@ -370,7 +370,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
 			if (MobileWorkspace.Current.DataLoaded)
 			{
-                if (MobileWorkspace.Current.ConnectionType == ConnectionType.WELSALIA || MobileWorkspace.Current.ConnectionType == ConnectionType.RED)
+                if (MobileWorkspace.Current.ConnectionType == ConnectionType.WELSALIA || MobileWorkspace.Current.ConnectionType == ConnectionType.TERA)
                 {
                     items.Add(ChangeDevicePageItem);
                 }

@@ -140,6 +140,8 @@ namespace ObvaVex.Tests.App
         public void CloneSavesTheCloneableValuesReadFromTheDevice()
         {
             ConnectOverWifi();
+            // The workspace marks its first read just after the monitoring reports it (the app refuses a clone before).
+            AppHost.WaitFor(() => MobileWorkspace.Current.FirstMonitoringCompleted);
 
             Resolve<CloneViewModel>().Clone();
             Answer("Twin");
@@ -158,7 +160,8 @@ namespace ObvaVex.Tests.App
         {
             ConnectOverWifi();
             var list = (VariableListViewModel)app.ShownViewModel;
-            AppHost.WaitFor(() => !list.ShowProgress);
+            // The list is filled in the background (the app refuses the export meanwhile): it starts with no progress shown.
+            AppHost.WaitFor(() => !list.ShowProgress && list.FilteredParameters.ToArray().Length == 2);
             // The fonts the app bundles, which the file embeds (the host reads its assets beside the program).
             Directory.CreateDirectory(AndroidHost.Services.HostAssetsReader.AssetsDirectory);
             foreach (string font in new[] { "FontRegular", "FontBold" })

@@ -173,7 +173,8 @@ namespace ObvaVex.Tests.App
         {
             Connect(connection => connection.CmdSelectWIFIDevice.Execute(new CommDiscovery.DeviceInfo { IPAddress = server.Host, TCPPort = server.Port }));
             VariableListViewModel list = Home();
-            AppHost.WaitFor(() => list.FilteredParameters.ToArray().Any(p => p.Name == "Label"));
+            // The list opens the editor of a parameter once its value has been read.
+            AppHost.WaitFor(() => list.FilteredParameters.ToArray().Any(p => p.Name == "Label" && p.ValueUnion != null));
 
             list.SelectedParameter = list.FilteredParameters.Single(p => p.Name == "Label");
             PopupPage editor = WaitForPopup<TextParameterDialogViewModel>();

@@ -348,9 +348,10 @@ namespace ObvaVex.Tests.App
             app.Press(select, ((ShowMessageViewModel)select.BindingContext).PositiveButtonText);
             AppHost.WaitFor(() => upload.IsCompleted);
 
-            string log = File.ReadAllText(Path.Combine(app.DataDirectory, "host.log"));
+            // The host logs the end once the app has handled the result (it leaves the device first).
+            string log = null;
+            AppHost.WaitFor(() => (log = File.ReadAllText(Path.Combine(app.DataDirectory, "host.log"))).Contains("firmware update ended"));
             Assert.Contains(firmware, log);
-            Assert.Contains("firmware update ended", log);
             // The app leaves the device after the update and shows no success.
             AppHost.WaitFor(() => app.ShownPage is ConnectionView);
             Assert.DoesNotContain(app.Host.Popups, p => p.BindingContext is ShowMessageViewModel m && m.Message == ApplicaStrings.UpdateSuccessfull);

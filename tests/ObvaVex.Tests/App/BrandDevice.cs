@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.Mobile.Services;
+using ObvaVex.Commissioning.Mobile.UI;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses;
 using ObvaVex.Communication;
@@ -13,6 +14,7 @@ using ObvaVex.Targeting;
 using ObvaVex.Tests.Mobile;
 using ObvaVex.Utils;
 using Rg.Plugins.Popup.Pages;
+using Xamarin.Forms;
 using Xunit;
 using ParameterInfo = ObvaVex.Targeting.ParameterInfo;
 
@@ -82,6 +84,12 @@ namespace ObvaVex.Tests.App
         public void FirstStart(string bleName)
         {
             App.Start(settings => settings.BleDevices = $"{bleName}={Server.Host}:{Server.Port}/D20401");
+            GoThroughFirstRun();
+        }
+
+        /// <summary>On the started app's first run, the user accepts the disclaimer and goes through the setup to the connection page, once it has appeared.</summary>
+        public void GoThroughFirstRun()
+        {
             var disclaimer = (DisclaimerViewModel)App.ShownViewModel;
             foreach (var element in disclaimer.Elements)
                 element.IsChecked = true;
@@ -102,6 +110,9 @@ namespace ObvaVex.Tests.App
         }
 
         public static T Resolve<T>() => ObvaVex.IoC.Instance.Resolve<T>();
+
+        /// <summary>The side menu's view model.</summary>
+        public static MasterPageViewModel Menu() => (MasterPageViewModel)((FlyoutPage)Resolve<IMobileNavigator>()).Flyout.BindingContext;
 
         public void SetRegister(uint register, short value) => DeviceWorkspace.SetRegister(Server, register, value);
 

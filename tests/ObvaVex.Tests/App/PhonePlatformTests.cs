@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using ObvaVex.Commissioning;
 using ObvaVex.Commissioning.DataModels;
@@ -15,6 +14,7 @@ using ObvaVex.Components.Resources;
 using ObvaVex.Targeting;
 using Xamarin.Forms;
 using Xunit;
+using static ObvaVex.Tests.App.BrandDevice;
 using Container = ObvaVex.IoC.Instance;
 using ParameterInfo = ObvaVex.Targeting.ParameterInfo;
 
@@ -27,24 +27,16 @@ namespace ObvaVex.Tests.App
     [Collection("IoC")]
     public class PhonePlatformTests : IDisposable
     {
-        private readonly AppHost app = new AppHost();
-        private string folder;
-        private Controller.ControllerServer server;
+        /// <summary>The app, beside a device of the brand (set point in register 10) that the tests of a content package connect to.</summary>
+        private readonly BrandDevice device = new BrandDevice(new[] { Parameter("Setpoint", 10, min: "-500", max: "5000") });
+        private readonly AppHost app;
 
-        public void Dispose()
+        public PhonePlatformTests()
         {
-            if (server != null)
-            {
-                if (MobileWorkspace.IsInitialized)
-                    MobileWorkspace.Current.Close(false).Wait(5000);
-                app.Dispose();
-                typeof(MobileWorkspace).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-                server.Dispose();
-                Directory.Delete(folder, true);
-            }
-            else
-                app.Dispose();
+            app = device.App;
         }
+
+        public void Dispose() => device.Dispose();
 
         private string Opened(string name) => Path.Combine(app.DataDirectory, "Opened", name);
 
@@ -140,7 +132,7 @@ namespace ObvaVex.Tests.App
         /// <summary>Opens the screen <paramref name="title"/> of the side menu.</summary>
         private static void OpenFromTheMenu(string title)
         {
-            var menu = (MasterPageViewModel)((FlyoutPage)Container.Resolve<IMobileNavigator>()).Flyout.BindingContext;
+            var menu = Menu();
             menu.SelectedPageItem(menu.MasterPageItems.Single(item => item.Title == title));
         }
 
@@ -163,52 +155,15 @@ namespace ObvaVex.Tests.App
         /// </summary>
         private void ConnectWithPackage(Action<WorkspacePathsProvider> write)
         {
-            folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(folder);
-            var info = new CommissioningInfo
-            {
-                Info = new ApplicationInfo { Name = "Chiller", Version = "1.2.3", Guid = Guid.NewGuid() },
-                Parameters = new[] { new ParameterInfo { Name = "Setpoint", DataKind = DataKind.INT, Min = "-500", Max = "5000" } },
-                Layouts = new[]
-                {
-                    new CommissioningLayoutInfo
-                    {
-                        Name = "Modbus", Type = CommissioningLayoutType.Custom,
-                        Parameters = new[] { new ParameterLayoutInfo { Name = "Setpoint", Kind = 2, Offset = 10 } },
-                    },
-                },
-            };
-            string stc = Path.Combine(folder, "info.stc");
-            info.Save(stc);
-            var settings = new Controller.ControllerSettings { Port = 0, OemId = new Guid("77444ade-cb14-404c-acc2-3ba012412ef2") };
-            settings.Files[11] = Path.Combine(folder, "file11.bin");
-            File.WriteAllBytes(settings.Files[11], ObvaVex.Tests.Mobile.DeviceWorkspace.CompressedBlock(File.ReadAllBytes(stc)));
-            server = new Controller.ControllerServer(settings);
-            server.Start();
-            typeof(MobileWorkspace).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            app.StartAtHome();
-            Thread.Sleep(1000);
-            ConnectOverWifi();
+            device.StartAtHome();
+            device.ConnectOverWifi();
 
             ProductManifest.Create().Save(MobileWorkspace.Current.Paths.ManifestFilePath);
             write(MobileWorkspace.Current.Paths);
             MobileWorkspace.Current.Close(true).Wait();
             AppHost.WaitFor(() => app.ShownPage is ConnectionView);
             Thread.Sleep(1000);
-            ConnectOverWifi();
-        }
-
-        /// <summary>Connects as the user does on the Wi-Fi tab; returns once the workspace has read the device.</summary>
-        private void ConnectOverWifi()
-        {
-            var loaded = new ManualResetEventSlim();
-            MobileWorkspace.Current.LoadCompleted += (s, e) => MobileWorkspace.Current.LegacyManager.ModbusManager.FirstMonitoringCompleted += (m, a) => loaded.Set();
-            ((ConnectionViewModel)app.ShownViewModel).CmdSelectWIFIDevice.Execute(new CommDiscovery.DeviceInfo { IPAddress = server.Host, TCPPort = server.Port });
-            // The messages shown on the way are answered OK.
-            for (int i = 0; i < 100 && !loaded.Wait(100); i++)
-                if (app.Host.Popups.LastOrDefault() is Rg.Plugins.Popup.Pages.PopupPage { BindingContext: ShowMessageViewModel message } popup)
-                    app.Press(popup, message.PositiveButtonText);
-            Assert.True(loaded.IsSet, "the workspace was not loaded");
+            device.ConnectOverWifi();
         }
     }
 }

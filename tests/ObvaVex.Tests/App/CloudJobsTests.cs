@@ -12,6 +12,7 @@ using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
 using ObvaVex.Components.Services;
 using Xamarin.Forms;
 using Xunit;
+using static ObvaVex.Tests.App.BrandDevice;
 using Container = ObvaVex.IoC.Instance;
 
 namespace ObvaVex.Tests.App
@@ -204,8 +205,6 @@ namespace ObvaVex.Tests.App
             $@"{{ ""packet_revision_id"": {id}, ""revision_code"": ""{revision}"", ""description"": ""Chiller"", ""oem"": ""{package.OemId}"", " +
             $@"""proj"": ""{package.ProductId}"", ""version"": ""1.2.0"", ""machine"": """", ""is_linked_content"": ""false"", ""format"": ""{format}""" +
             (more != null ? ", " + more : "") + " }";
-
-        private static MasterPageViewModel Menu() => (MasterPageViewModel)((FlyoutPage)Container.Resolve<IMobileNavigator>()).Flyout.BindingContext;
 
         private Rg.Plugins.Popup.Pages.PopupPage WaitForPopup()
         {

@@ -12,6 +12,7 @@ using ObvaVex.Targeting;
 using ObvaVex.Tests.Mobile;
 using ObvaVex.Utils;
 using Xunit;
+using static ObvaVex.Tests.App.BrandDevice;
 using ParameterInfo = ObvaVex.Targeting.ParameterInfo;
 
 namespace ObvaVex.Tests.App
@@ -101,8 +102,6 @@ namespace ObvaVex.Tests.App
             File.Delete(stc);
             return files;
         }
-
-        private static T Resolve<T>() => ObvaVex.IoC.Instance.Resolve<T>();
 
         /// <summary>A stored configuration over the device's parameters: Setpoint 1234 (the device has 300), Limit -7 (as the device).</summary>
         private static Configuration StoredConfiguration() => new Configuration(new ConfigurationData

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
@@ -17,6 +16,7 @@ using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xunit;
 using Xunit.Abstractions;
+using static ObvaVex.Tests.App.BrandDevice;
 using Container = ObvaVex.IoC.Instance;
 using TeraConstants = ObvaVex.Commissioning.Mobile.ApplicationConstants;
 
@@ -32,7 +32,8 @@ namespace ObvaVex.Tests.App
         private const string User = "ann", Password = "secret", Developer = "dev", DeveloperPassword = "code";
         private const string ProjectGuid = "6f1c2c8e-8f0e-4c1e-9a57-2d4c4b1f0a11", Version = "2.1.0", OemId = "77444ade-cb14-404c-acc2-3ba012412ef2", Machine = "chiller";
 
-        private readonly AppHost app = new AppHost();
+        private readonly BrandDevice device = new BrandDevice();
+        private readonly AppHost app;
         private readonly CloudStandIn cloud = new CloudStandIn();
         private readonly ITestOutputHelper output;
         private readonly bool teraSupport = TeraConstants.TeraSupport, parametersSupport = TeraConstants.ParametersSupport;
@@ -40,6 +41,7 @@ namespace ObvaVex.Tests.App
         public PortalScreensTests(ITestOutputHelper output)
         {
             this.output = output;
+            app = device.App;
             string portal = Path.Combine(cloud.Root, "portal.json");
             CloudStandIn.WriteFile(portal, PortalData().ToJsonString());
             cloud.Server.Settings.PortalFile = portal;
@@ -49,10 +51,7 @@ namespace ObvaVex.Tests.App
 
         public void Dispose()
         {
-            if (MobileWorkspace.IsInitialized)
-                MobileWorkspace.Current.Close(false).Wait(5000);
-            app.Dispose();
-            typeof(MobileWorkspace).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            device.Dispose();
             TeraConstants.TeraSupport = teraSupport;
             TeraConstants.ParametersSupport = parametersSupport;
             cloud.Dispose();
@@ -92,16 +91,7 @@ namespace ObvaVex.Tests.App
             // The portal's base URLs and the content manager's public tenant.
             File.WriteAllText(WorkspacePathsProvider.ApplicationSettingsPath,
                 $"[WELSALIA]\nBaseURL=https://{Tenant}\nPublicTenant={Tenant}\n[TERA]\nBaseURL=https://{Tenant}\n");
-            var disclaimer = (DisclaimerViewModel)app.ShownViewModel;
-            foreach (var element in disclaimer.Elements)
-                element.IsChecked = true;
-            disclaimer.Accept.Execute(null);
-            var setup = (SetupViewModel)app.ShownViewModel;
-            for (int page = 0; page < setup.Elements.Count; page++)
-                setup.CmdButton.Execute(null);
-            AppHost.WaitFor(() => app.ShownViewModel is ConnectionViewModel);
-            // The page finishes appearing 900 ms after it shows.
-            Thread.Sleep(1000);
+            device.GoThroughFirstRun();
         }
 
         private static IRegistryService Registry => Container.Resolve<IRegistryService>();
@@ -240,9 +230,6 @@ namespace ObvaVex.Tests.App
             return (VariableListViewModel)app.ShownViewModel;
         }
 
-        private static MasterPageViewModel Menu() =>
-            (MasterPageViewModel)((FlyoutPage)Container.Resolve<ObvaVex.Commissioning.Mobile.UI.IMobileNavigator>()).Flyout.BindingContext;
-
         [Fact]
         public void ARemotePlantsDeviceConnectsThroughThePortalAndItsParametersAreReadAndWrittenThere()
         {
@@ -261,8 +248,7 @@ namespace ObvaVex.Tests.App
 
             // An edit in the list goes to the portal, which keeps the value.
             list.SelectedParameter = list.FilteredParameters.Single(p => p.Name == "Setpoint");
-            PopupPage editor = null;
-            AppHost.WaitFor(() => (editor = app.Host.Popups.LastOrDefault(p => p.BindingContext is NumericParameterDialogViewModel)) != null);
+            PopupPage editor = device.WaitForPopup<NumericParameterDialogViewModel>();
             var dialog = (NumericParameterDialogViewModel)editor.BindingContext;
             dialog.Value = "23.5";
             app.Press(editor, dialog.OkButtonText);

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.Mobile.Resources;
@@ -17,6 +16,7 @@ using WebDevice;
 using Xamarin.Forms;
 using Xunit;
 using Xunit.Abstractions;
+using static ObvaVex.Tests.App.BrandDevice;
 using ParameterAttributes = ObvaVex.Targeting.ParameterAttributes;
 using ParameterInfo = ObvaVex.Targeting.ParameterInfo;
 
@@ -30,32 +30,27 @@ namespace ObvaVex.Tests.App
     public class WebDevicesTests : IDisposable
     {
         private const string User = "service", Secret = "s3cret";
-        private static readonly Guid BrandOem = new Guid("77444ade-cb14-404c-acc2-3ba012412ef2");
 
-        private readonly AppHost app = new AppHost();
+        /// <summary>The brand's app (no Modbus device beside it).</summary>
+        private readonly BrandDevice brand = new BrandDevice();
+        private readonly AppHost app;
         private readonly ITestOutputHelper output;
         private readonly WebDeviceServer controller, display;
 
         public WebDevicesTests(ITestOutputHelper output)
         {
             this.output = output;
+            app = brand.App;
             controller = Device(WebDeviceKind.CpcoV2, "Chiller " + Guid.NewGuid().ToString("N").Substring(0, 6), "Setpoint");
             display = Device(WebDeviceKind.Pgdx, "Display " + Guid.NewGuid().ToString("N").Substring(0, 6), "Speed");
-            typeof(MobileWorkspace).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            app.StartAtHome();
-            // The page finishes appearing 900 ms after it shows.
-            Thread.Sleep(1000);
+            brand.StartAtHome();
         }
 
         public void Dispose()
         {
             if (MobileWorkspace.IsInitialized)
-            {
                 MobileWorkspace.Current.HttpManager?.StopMonitoring();
-                MobileWorkspace.Current.Close(false).Wait(5000);
-            }
-            app.Dispose();
-            typeof(MobileWorkspace).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            brand.Dispose();
             controller.Dispose();
             display.Dispose();
         }
@@ -64,7 +59,7 @@ namespace ObvaVex.Tests.App
         {
             var settings = new WebDeviceSettings
             {
-                Kind = kind, Port = 0, Name = name, User = User, Password = Secret, OemId = BrandOem, ProjectGuid = Guid.NewGuid(), ProjectVersion = "2.0.1",
+                Kind = kind, Port = 0, Name = name, User = User, Password = Secret, OemId = BrandDevice.OemId, ProjectGuid = Guid.NewGuid(), ProjectVersion = "2.0.1",
             };
             settings.Variables.Add(new WebVariable { Name = variable, Register = 10, Type = "INT", Min = "0", Max = "5000" });
             settings.Variables.Add(new WebVariable { Name = "HighPressure", Description = "High pressure", Register = 12, Type = "BOOL", Alarm = true });
@@ -95,7 +90,7 @@ namespace ObvaVex.Tests.App
             Connection.CmdSelectWIFIDevice.Execute(Find(device));
             foreach (string text in device.Settings.Kind == WebDeviceKind.CpcoV1 ? new string[0] : new[] { User, password })
             {
-                PopupPage input = WaitForPopup<RequestInputDialogViewModel>();
+                PopupPage input = brand.WaitForPopup<RequestInputDialogViewModel>();
                 AppHost.Descendants(input).OfType<Entry>().Single().Text = text;
                 app.Press(input, ApplicaStrings.Ok);
             }
@@ -120,7 +115,7 @@ namespace ObvaVex.Tests.App
                     Thread.Sleep(100);
             if (value() != "120") output.WriteLine(File.ReadAllText(Path.Combine(app.DataDirectory, "host.log")) + string.Join("\n", ObvaVex.Commissioning.Utils.DebugLogsUtils.DiagnosticList));
             Assert.Equal("120", value());
-            AppHost.WaitFor(() => app.ShownViewModel is VariableListViewModel && app.ShownPage is BaseNavigableContentPage { IsDisappeared: false });
+            brand.Home();
         }
 
         /// <summary>Edits parameter <paramref name="name"/> in the home page's list, as the user does.</summary>
@@ -129,7 +124,7 @@ namespace ObvaVex.Tests.App
             var list = (VariableListViewModel)app.ShownViewModel;
             AppHost.WaitFor(() => list.FilteredParameters.ToArray().Any(p => p.Name == name));
             list.SelectedParameter = list.FilteredParameters.Single(p => p.Name == name);
-            PopupPage editor = WaitForPopup<NumericParameterDialogViewModel>();
+            PopupPage editor = brand.WaitForPopup<NumericParameterDialogViewModel>();
             var dialog = (NumericParameterDialogViewModel)editor.BindingContext;
             dialog.Value = value;
             app.Press(editor, dialog.OkButtonText);
@@ -156,17 +151,10 @@ namespace ObvaVex.Tests.App
                     },
                 },
             };
-            MobileWorkspace.Current.Paths.SetProductPath(BrandOem.ToString(), settings.ProjectGuid.ToString(), settings.ProjectVersion, settings.MachineCode);
+            MobileWorkspace.Current.Paths.SetProductPath(OemId.ToString(), settings.ProjectGuid.ToString(), settings.ProjectVersion, settings.MachineCode);
             Directory.CreateDirectory(MobileWorkspace.Current.Paths.MemoryLayoutFolder);
             info.Save(Path.Combine(MobileWorkspace.Current.Paths.MemoryLayoutFolder, "layout.stc"));
             ProductManifest.Create().Save(MobileWorkspace.Current.Paths.ManifestFilePath);
-        }
-
-        private PopupPage WaitForPopup<T>(Func<T, bool> which = null)
-        {
-            Func<PopupPage, bool> match = p => p.BindingContext is T model && (which == null || which(model));
-            AppHost.WaitFor(() => app.Host.Popups.Any(match));
-            return app.Host.Popups.Last(match);
         }
 
         [Fact]
@@ -249,7 +237,7 @@ namespace ObvaVex.Tests.App
         public void AWrongPasswordIsRefusedWithItsMessage()
         {
             Tap(controller, "wrong");
-            WaitForPopup<ShowMessageViewModel>(m => m.Message == CommissioningStrings.WrongPassword);
+            brand.WaitForPopup<ShowMessageViewModel>(m => m.Message == CommissioningStrings.WrongPassword);
             Assert.False(MobileWorkspace.Current.HttpManager is ObvaVex.Commissioning.Mobile.CpcoWeb.CpcoWebManager_v2);
         }
     }

@@ -55,32 +55,11 @@ namespace ObvaVex.Tests.App
         /// </summary>
         private static Dictionary<ushort, byte[]> ServedFiles()
         {
-            var info = new CommissioningInfo
+            CommissioningInfo info = DeviceWorkspace.Info(new CommissioningLayoutInfo
             {
-                Info = new ApplicationInfo { Name = "Chiller", Version = "1.2.3", Guid = Guid.NewGuid() },
-                Parameters = new[]
-                {
-                    new ParameterInfo { Name = "Setpoint", DataKind = DataKind.INT, Min = "-500", Max = "5000" },
-                    new ParameterInfo { Name = "Limit", DataKind = DataKind.INT, Min = "-100", Max = "100" },
-                },
-                Layouts = new[]
-                {
-                    new CommissioningLayoutInfo
-                    {
-                        Name = "Modbus", Type = CommissioningLayoutType.Custom,
-                        Parameters = new[]
-                        {
-                            new ParameterLayoutInfo { Name = "Setpoint", Kind = 2, Offset = DeviceWorkspace.SetpointRegister },
-                            new ParameterLayoutInfo { Name = "Limit", Kind = 2, Offset = DeviceWorkspace.LimitRegister },
-                        },
-                    },
-                    new CommissioningLayoutInfo
-                    {
-                        Name = "Trend", Type = CommissioningLayoutType.Log, Id = 1,
-                        Parameters = new[] { new ParameterLayoutInfo { Name = "Setpoint", Offset = 0 }, new ParameterLayoutInfo { Name = "Limit", Offset = 2 } },
-                    },
-                },
-            };
+                Name = "Trend", Type = CommissioningLayoutType.Log, Id = 1,
+                Parameters = new[] { new ParameterLayoutInfo { Name = "Setpoint", Offset = 0 }, new ParameterLayoutInfo { Name = "Limit", Offset = 2 } },
+            });
             string stc = Path.GetTempFileName();
             info.Save(stc);
 

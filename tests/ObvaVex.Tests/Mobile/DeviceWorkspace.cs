@@ -67,27 +67,7 @@ namespace ObvaVex.Tests.Mobile
             Container.Register<ITargetsManager, TargetsManager>(true);
             Container.Register<IConnectivityProfilesService, DefaultConnectivityProfilesService>();
 
-            var info = new CommissioningInfo
-            {
-                Info = new ApplicationInfo { Name = "Chiller", Version = "1.2.3", Guid = Guid.NewGuid() },
-                Parameters = new[]
-                {
-                    new ParameterInfo { Name = "Setpoint", DataKind = DataKind.INT, Min = "-500", Max = "5000" },
-                    new ParameterInfo { Name = "Limit", DataKind = DataKind.INT, Min = "-100", Max = "100" },
-                },
-                Layouts = new[]
-                {
-                    new CommissioningLayoutInfo
-                    {
-                        Name = "Modbus", Type = CommissioningLayoutType.Custom,
-                        Parameters = new[]
-                        {
-                            new ParameterLayoutInfo { Name = "Setpoint", Kind = 2, Offset = SetpointRegister },
-                            new ParameterLayoutInfo { Name = "Limit", Kind = 2, Offset = LimitRegister },
-                        },
-                    },
-                },
-            };
+            CommissioningInfo info = Info();
             string stc = Path.Combine(folder, "info.stc");
             info.Save(stc);
             string file11 = Path.Combine(folder, "file11.bin");
@@ -104,6 +84,32 @@ namespace ObvaVex.Tests.Mobile
             server = new Controller.ControllerServer(settings);
             server.Start();
         }
+
+        /// <summary>
+        /// The commissioning info the stand-in serves: Setpoint and Limit in their holding registers (layout "Modbus"),
+        /// then the layouts <paramref name="more"/>.
+        /// </summary>
+        public static CommissioningInfo Info(params CommissioningLayoutInfo[] more) => new CommissioningInfo
+        {
+            Info = new ApplicationInfo { Name = "Chiller", Version = "1.2.3", Guid = Guid.NewGuid() },
+            Parameters = new[]
+            {
+                new ParameterInfo { Name = "Setpoint", DataKind = DataKind.INT, Min = "-500", Max = "5000" },
+                new ParameterInfo { Name = "Limit", DataKind = DataKind.INT, Min = "-100", Max = "100" },
+            },
+            Layouts = new[]
+            {
+                new CommissioningLayoutInfo
+                {
+                    Name = "Modbus", Type = CommissioningLayoutType.Custom,
+                    Parameters = new[]
+                    {
+                        new ParameterLayoutInfo { Name = "Setpoint", Kind = 2, Offset = SetpointRegister },
+                        new ParameterLayoutInfo { Name = "Limit", Kind = 2, Offset = LimitRegister },
+                    },
+                },
+            }.Concat(more).ToArray(),
+        };
 
         /// <summary>Puts <paramref name="value"/> in holding register <paramref name="register"/> of the stand-in.</summary>
         public void SetRegister(uint register, short value) => SetRegister(server, register, value);

@@ -109,7 +109,12 @@ namespace ObvaVex.Commissioning
                         old.ValueChanged -= OnWatchValueChanged;
                     watchValue = null;
                     if (value is object)
+                    {
                         value.ValueChanged += OnWatchValueChanged;
+                        // A watch monitored as it is made may have read the value before this parameter followed it.
+                        if (value.Values.LastOrDefault() is WatchValue read)
+                            OnWatchValueChanged(value, read);
+                    }
                 }
             }
         }

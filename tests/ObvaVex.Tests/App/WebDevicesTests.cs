@@ -172,10 +172,12 @@ namespace ObvaVex.Tests.App
         [Fact]
         public void TheWifiTabListsTheWebDevicesFoundOverMdns()
         {
+            ConnectionViewModel connection = Connection;
             Find(controller);
-            Find(display);
+            // The same scan goes on and finds the display (a second scan would list the devices anew).
+            AppHost.WaitFor(() => connection.DevicesWeb.ToArray().Any(d => d.Instance == display.Settings.Name));
             Assert.Equal(new[] { ConnectionViewModel.CPCO_WEB_V2_SERVICE, ConnectionViewModel.PGDX_SERVICE },
-                Connection.DevicesWeb.ToArray().Where(d => d.Instance == controller.Settings.Name || d.Instance == display.Settings.Name).Select(d => d.Type).OrderBy(t => t));
+                connection.DevicesWeb.ToArray().Where(d => d.Instance == controller.Settings.Name || d.Instance == display.Settings.Name).Select(d => d.Type).OrderBy(t => t));
         }
 
         [Fact]

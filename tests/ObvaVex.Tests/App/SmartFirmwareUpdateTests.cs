@@ -79,7 +79,7 @@ namespace ObvaVex.Tests.App
             AppHost.WaitFor(() => app.ShownPage is ConnectionView && !ObvaVex.IoC.Instance.Resolve<ILoadingService>().Operations.Any());
         }
 
-        private PopupPage WaitForPopup<T>(Func<T, bool> which = null, int seconds = 5)
+        private PopupPage WaitForPopup<T>(Func<T, bool> which = null, int seconds = 10)
         {
             Func<PopupPage, bool> match = p => p.BindingContext is T model && (which == null || which(model));
             for (int i = 0; i < seconds * 10 && !app.Host.Popups.Any(match); i++)

@@ -73,9 +73,19 @@ namespace ObvaVex.Tests.App
         public static void WaitFor(Func<bool> condition)
         {
             var watch = Stopwatch.StartNew();
-            while (!condition() && watch.ElapsedMilliseconds < 10000)
+            // What the app changes meanwhile may fail a look at it (a parameter between two watches): the last look counts.
+            bool Holds() { try { return condition(); } catch (Exception) { return false; } }
+            while (!Holds() && watch.ElapsedMilliseconds < 10000)
                 Thread.Sleep(10);
             Assert.True(condition());
+        }
+
+        /// <summary>Waits until the page shown is bound to a <typeparamref name="T"/> (a loading popup may cover it a moment) and gives that view model.</summary>
+        public T WaitForShown<T>() where T : class
+        {
+            T shown = null;
+            WaitFor(() => (shown = ShownViewModel as T) != null);
+            return shown;
         }
 
         /// <summary>Presses the button showing <paramref name="text"/> in <paramref name="popup"/> and waits until it closes.</summary>

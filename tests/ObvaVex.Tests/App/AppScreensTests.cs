@@ -40,7 +40,7 @@ namespace ObvaVex.Tests.App
             Assert.Equal(new[] { ApplicaStrings.Connect, ApplicaStrings.PacketsManager, ApplicaStrings.Settings, ApplicaStrings.Info },
                 menu.MasterPageItems.Select(item => item.Title));
             menu.SelectedPageItem(menu.MasterPageItems.Single(item => item.Title == ApplicaStrings.Settings));
-            Assert.IsType<SettingsViewModel>(app.ShownViewModel);
+            app.WaitForShown<SettingsViewModel>();
         }
 
         [Fact]
@@ -120,7 +120,7 @@ namespace ObvaVex.Tests.App
 
             MasterPageViewModel menu = Menu();
             menu.SelectedPageItem(menu.MasterPageItems.Single(item => item.Title == ApplicaStrings.PacketsManager));
-            var packets = Assert.IsType<PacketsManagerViewModel>(app.ShownViewModel);
+            var packets = app.WaitForShown<PacketsManagerViewModel>();
             ManifestPackageAdapter listed = WaitFor(() => packets.PackageList.SingleOrDefault());
             Assert.Equal(("Chiller", "r.7"), (listed.Title, listed.RevisionMessage));
 

@@ -50,7 +50,7 @@ namespace ObvaVex.Tests.App
             MasterPageViewModel menu = Menu();
             MasterPageItem item = menu.MasterPageItems.Single(i => i.Title == ApplicaStrings.PacketsManager);
             menu.SelectedPageItem(item);
-            var packets = Assert.IsType<PacketsManagerViewModel>(app.ShownViewModel);
+            var packets = app.WaitForShown<PacketsManagerViewModel>();
             AppHost.WaitFor(() => packets.PackageList.SingleOrDefault()?.IsUpdateAvailable == true);
             Assert.True(item.HasBadge);
 
@@ -91,11 +91,12 @@ namespace ObvaVex.Tests.App
             {
                 // BraneTor's head hides the news; another brand's head shows them.
                 app.Restart(settings => settings.HeadConstants = () => ApplicationConstants.ShowNews = true);
+                AtHome();
                 AppHost.WaitFor(() => NewsViewModel.ParseCachedNewsFeed(Container.Resolve<IRegistryService>()) != null);
 
                 MasterPageViewModel menu = Menu();
                 menu.SelectedPageItem(menu.MasterPageItems.Single(i => i.Title == ApplicaStrings.News));
-                var news = Assert.IsType<NewsViewModel>(app.ShownViewModel);
+                var news = app.WaitForShown<NewsViewModel>();
                 NewsViewModel.NewsAdapter shown = Assert.Single(news.FilteredNews);
                 Assert.Equal(("New app version", "What is new"), (shown.Title, shown.Description));
 

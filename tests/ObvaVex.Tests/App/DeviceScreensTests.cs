@@ -225,7 +225,8 @@ namespace ObvaVex.Tests.App
             Assert.Null(wizard.LoadPage((WizardPage)null));
             wizard.ShowInChildPage = false;
             wizard.Appear();
-            AppHost.WaitFor(() => app.ShownViewModel == wizard && wizard.Elements.Count == 1);
+            // The parameter's value comes with the monitoring, which may read it after the page shows.
+            AppHost.WaitFor(() => app.ShownViewModel == wizard && wizard.Elements.Count == 1 && wizard.Elements[0].VisibleParameter?.Value != null);
             Assert.Equal(("Setup", "Setpoint", "300"), (wizard.Title, wizard.Elements[0].ParameterName, wizard.Elements[0].VisibleParameter.Value));
 
             Label apply = AppHost.Descendants(app.ShownPage).OfType<Label>().Single(l => l.Text == "Apply");

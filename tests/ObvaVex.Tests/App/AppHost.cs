@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using AndroidHost;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
@@ -103,6 +104,10 @@ namespace ObvaVex.Tests.App
         {
             StopHost();
             ObvaVex.IoC.Instance.Reset();
+            // The closed app's work that failed goes with it, as at the end of its process: its faults are finalized now,
+            // while no app's handler is registered, not later in another app's crash log.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             // The branded app's constants outlive it in this process; the other tests load other OEMs' devices.
             ObvaVex.Commissioning.CommissioningConstants.Whitelist_OEMID.Clear();
             // The closed app's background work may still write there (its crash log of a task that failed as the
@@ -128,6 +133,11 @@ namespace ObvaVex.Tests.App
             // The connection page goes on with its appearing 900 ms after it shows: let that end while the app runs.
             if (host.ShownPage is ConnectionView)
                 Thread.Sleep(1000);
+            // A parameter list on screen refreshes in the background as the workspace changes (its close empties it), and
+            // that work reads the workspace, which the tests reset once the app is closed: it ends first.
+            var refreshing = typeof(VariableListViewModel).GetField("_isDoing", BindingFlags.NonPublic | BindingFlags.Instance);
+            foreach (var list in new[] { host.App?.MainPage }.Where(p => p != null).SelectMany(Descendants).Select(e => e.BindingContext).OfType<VariableListViewModel>().Distinct())
+                WaitFor(() => !(bool)refreshing.GetValue(list));
             host.Dispose();
             host.RestoreEnvironment();
             host = null;

@@ -206,7 +206,12 @@ namespace ObvaVex.Tests.App
         public void Dispose()
         {
             if (MobileWorkspace.IsInitialized)
+            {
                 MobileWorkspace.Current.Close(false).Wait(5000);
+                // The link closes while the app runs: the stand-in's end of it, later, would reach a closed app.
+                MobileWorkspace.Current.LegacyManager.ModbusManager?.StopMonitoring();
+                MobileWorkspace.Current.LegacyManager.Channel?.Disconnect();
+            }
             App.Dispose();
             ResetWorkspace();
             Server?.Dispose();

@@ -39,8 +39,9 @@ namespace ObvaVex.Tests.App
         {
             var settings = new HostSettings { DataDirectory = DataDirectory };
             configure?.Invoke(settings);
-            // A new process shows the landing page once.
+            // A new process shows the landing page once, and runs no firmware update (one a test left is gone with it).
             LandingViewModel.ShowLanding = true;
+            UploadFirmwareViewModel.alreadyUpdating = false;
             host = new Host();
             return host.Start(settings);
         }

@@ -35,6 +35,8 @@ namespace ObvaVex.Commissioning.Mobile.Modbus
 
         private readonly object watchesLock = new object();
         private readonly List<ModbusWatch> watches = new List<ModbusWatch>();
+        /// <summary>The watches registered since the cycle that last began: the next cycle reads them, whatever their priority.</summary>
+        private readonly HashSet<ModbusWatch> unread = new HashSet<ModbusWatch>();
         private readonly object ioLock = new object();
         private CancellationTokenSource monitoringCancellation;
         private Task monitoringTask;
@@ -171,14 +173,20 @@ namespace ObvaVex.Commissioning.Mobile.Modbus
         {
             lock (watchesLock)
                 if (!watches.Contains(watch))
+                {
                     watches.Add(watch);
+                    unread.Add(watch);
+                }
         }
 
         /// <summary>Removes a watch from the monitoring.</summary>
         public void Unregister(ModbusWatch watch)
         {
             lock (watchesLock)
+            {
                 watches.Remove(watch);
+                unread.Remove(watch);
+            }
         }
 
         /// <summary>Starts the monitoring (does nothing when it runs).</summary>
@@ -213,7 +221,10 @@ namespace ObvaVex.Commissioning.Mobile.Modbus
             {
                 ModbusWatch[] due;
                 lock (watchesLock)
-                    due = watches.Where(w => first || (int)w.Priority <= 1 || cycle % (int)w.Priority == 0).ToArray();
+                {
+                    due = watches.Where(w => first || unread.Contains(w) || (int)w.Priority <= 1 || cycle % (int)w.Priority == 0).ToArray();
+                    unread.ExceptWith(due);
+                }
 
                 try
                 {
@@ -227,7 +238,11 @@ namespace ObvaVex.Commissioning.Mobile.Modbus
                     return;
                 }
 
-                if (first && !token.IsCancellationRequested)
+                // The first monitoring ends once every watch was read: those registered as it ran, in the next cycle.
+                bool allRead;
+                lock (watchesLock)
+                    allRead = unread.Count == 0;
+                if (first && allRead && !token.IsCancellationRequested)
                 {
                     first = false;
                     FirstMonitoringCompleted?.Invoke(this, EventArgs.Empty);

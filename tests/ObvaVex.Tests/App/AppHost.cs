@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using AndroidHost;
+using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Commissioning.Mobile.UI.Views;
 using ObvaVex.Components.Services;
@@ -134,11 +136,16 @@ namespace ObvaVex.Tests.App
             // The connection page goes on with its appearing 900 ms after it shows: let that end while the app runs.
             if (host.ShownPage is ConnectionView)
                 Thread.Sleep(1000);
-            // A parameter list on screen refreshes in the background as the workspace changes (its close empties it), and
-            // that work reads the workspace, which the tests reset once the app is closed: it ends first.
-            var refreshing = typeof(VariableListViewModel).GetField("_isDoing", BindingFlags.NonPublic | BindingFlags.Instance);
-            foreach (var list in new[] { host.App?.MainPage }.Where(p => p != null).SelectMany(Descendants).Select(e => e.BindingContext).OfType<VariableListViewModel>().Distinct())
-                WaitFor(() => !(bool)refreshing.GetValue(list));
+            // A parameter list refreshes in the background as the workspace's visible parameters change (its close empties
+            // them), even one whose page is gone; that work reads the workspace and the container, which the tests reset
+            // once the app is closed: it ends first.
+            if (MobileWorkspace.IsInitialized)
+            {
+                var lists = typeof(BindingList<ObvaVex.Commissioning.Parameter>).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Single(f => f.FieldType == typeof(ListChangedEventHandler));
+                var refreshing = typeof(VariableListViewModel).GetField("_isDoing", BindingFlags.NonPublic | BindingFlags.Instance);
+                foreach (var list in ((Delegate)lists.GetValue(MobileWorkspace.Current.VisibleParameters))?.GetInvocationList().Select(d => d.Target).OfType<VariableListViewModel>() ?? Enumerable.Empty<VariableListViewModel>())
+                    WaitFor(() => !(bool)refreshing.GetValue(list));
+            }
             host.Dispose();
             host.RestoreEnvironment();
             host = null;

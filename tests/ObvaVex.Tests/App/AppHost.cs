@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using AndroidHost;
+using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Commissioning.Mobile.UI.Views;
 using ObvaVex.Components.Services;
@@ -38,8 +41,9 @@ namespace ObvaVex.Tests.App
         {
             var settings = new HostSettings { DataDirectory = DataDirectory };
             configure?.Invoke(settings);
-            // A new process shows the landing page once.
+            // A new process shows the landing page once, and runs no firmware update (one a test left is gone with it).
             LandingViewModel.ShowLanding = true;
+            UploadFirmwareViewModel.alreadyUpdating = false;
             host = new Host();
             return host.Start(settings);
         }
@@ -73,9 +77,19 @@ namespace ObvaVex.Tests.App
         public static void WaitFor(Func<bool> condition)
         {
             var watch = Stopwatch.StartNew();
-            while (!condition() && watch.ElapsedMilliseconds < 10000)
+            // What the app changes meanwhile may fail a look at it (a parameter between two watches): the last look counts.
+            bool Holds() { try { return condition(); } catch (Exception) { return false; } }
+            while (!Holds() && watch.ElapsedMilliseconds < 10000)
                 Thread.Sleep(10);
             Assert.True(condition());
+        }
+
+        /// <summary>Waits until the page shown is bound to a <typeparamref name="T"/> (a loading popup may cover it a moment) and gives that view model.</summary>
+        public T WaitForShown<T>() where T : class
+        {
+            T shown = null;
+            WaitFor(() => (shown = ShownViewModel as T) != null);
+            return shown;
         }
 
         /// <summary>Presses the button showing <paramref name="text"/> in <paramref name="popup"/> and waits until it closes.</summary>
@@ -93,6 +107,10 @@ namespace ObvaVex.Tests.App
         {
             StopHost();
             ObvaVex.IoC.Instance.Reset();
+            // The closed app's work that failed goes with it, as at the end of its process: its faults are finalized now,
+            // while no app's handler is registered, not later in another app's crash log.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             // The branded app's constants outlive it in this process; the other tests load other OEMs' devices.
             ObvaVex.Commissioning.CommissioningConstants.Whitelist_OEMID.Clear();
             // The closed app's background work may still write there (its crash log of a task that failed as the
@@ -118,6 +136,16 @@ namespace ObvaVex.Tests.App
             // The connection page goes on with its appearing 900 ms after it shows: let that end while the app runs.
             if (host.ShownPage is ConnectionView)
                 Thread.Sleep(1000);
+            // A parameter list refreshes in the background as the workspace's visible parameters change (its close empties
+            // them), even one whose page is gone; that work reads the workspace and the container, which the tests reset
+            // once the app is closed: it ends first.
+            if (MobileWorkspace.IsInitialized)
+            {
+                var lists = typeof(BindingList<ObvaVex.Commissioning.Parameter>).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Single(f => f.FieldType == typeof(ListChangedEventHandler));
+                var refreshing = typeof(VariableListViewModel).GetField("_isDoing", BindingFlags.NonPublic | BindingFlags.Instance);
+                foreach (var list in ((Delegate)lists.GetValue(MobileWorkspace.Current.VisibleParameters))?.GetInvocationList().Select(d => d.Target).OfType<VariableListViewModel>() ?? Enumerable.Empty<VariableListViewModel>())
+                    WaitFor(() => !(bool)refreshing.GetValue(list));
+            }
             host.Dispose();
             host.RestoreEnvironment();
             host = null;

@@ -164,8 +164,8 @@ namespace ObvaVex.Tests.Mobile
         }
 
         /// <summary>
-        /// Waits (a few seconds at most) until every monitored parameter of the loaded workspace has its value: the first
-        /// monitoring round reads the watches registered as it began, the others follow in the next rounds.
+        /// Waits (a few seconds at most) until every monitored parameter of the loaded workspace has its value: a watch
+        /// registered while a monitoring round runs is read in the next one.
         /// </summary>
         public static void WaitForValues() =>
             SpinWait.SpinUntil(() => MobileWorkspace.Current.Workspace?.Parameters?.All(p => p.Watch == null || !p.Watch.IsMonitored || p.Watch.TextValue != null) ?? true,

@@ -212,6 +212,7 @@ namespace AndroidHost
             application.ModalPushed += (sender, e) => UpdateAppearedPages();
             application.ModalPopped += (sender, e) => UpdateAppearedPages();
             application.DescendantAdded += (sender, e) => Watch(e.Element as Page);
+            application.DescendantAdded += (sender, e) => HostWebViewRenderer.Attach(e.Element);
         }
 
         /// <summary>

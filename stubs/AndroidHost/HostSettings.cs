@@ -54,8 +54,14 @@ namespace AndroidHost
         public bool Verbose { get; set; }
 
         /// <summary>
+        /// What the user types on a web page that asks to sign in (the Red login page): <c>name:password</c>; null types
+        /// nothing. Default: the variable OBVAVEX_HOST_WEB_LOGIN.
+        /// </summary>
+        public string WebLogin { get; set; } = Environment.GetEnvironmentVariable("OBVAVEX_HOST_WEB_LOGIN");
+
+        /// <summary>
         /// Reads the settings from the command line: --data-dir DIR, --tablet, --language CODE, --dark, --pick-file PATH,
-        /// --pick-folder PATH, --ble-devices LIST, --nfc-tag PATH, --background-jobs, --verbose.
+        /// --pick-folder PATH, --ble-devices LIST, --nfc-tag PATH, --background-jobs, --verbose, --web-login NAME:PASSWORD.
         /// </summary>
         public static HostSettings Parse(string[] args)
         {
@@ -82,6 +88,7 @@ namespace AndroidHost
                     case "--nfc-tag": settings.NfcTagFile = Next(); break;
                     case "--background-jobs": settings.BackgroundJobs = true; break;
                     case "--verbose": settings.Verbose = true; break;
+                    case "--web-login": settings.WebLogin = Next(); break;
                     default: throw new ArgumentException($"unknown setting {arg}");
                 }
             }

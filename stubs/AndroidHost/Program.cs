@@ -21,7 +21,7 @@ namespace AndroidHost
             catch (ArgumentException exception)
             {
                 Console.Error.WriteLine(exception.Message);
-                Console.Error.WriteLine("usage: AndroidHost --data-dir DIR [--tablet] [--language CODE] [--dark] [--pick-file PATH] [--pick-folder PATH] [--ble-devices LIST] [--nfc-tag PATH] [--background-jobs] [--verbose]");
+                Console.Error.WriteLine("usage: AndroidHost --data-dir DIR [--tablet] [--language CODE] [--dark] [--pick-file PATH] [--pick-folder PATH] [--ble-devices LIST] [--nfc-tag PATH] [--background-jobs] [--verbose] [--web-login NAME:PASSWORD]");
                 return 2;
             }
 

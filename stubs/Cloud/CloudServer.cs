@@ -33,6 +33,9 @@ namespace Cloud
         /// <summary>The content manager it serves.</summary>
         public ContentManager ContentManager { get; private set; }
 
+        /// <summary>The Red cloud it serves.</summary>
+        public RedCloud Red { get; private set; }
+
         /// <summary>Makes the certificates (when not given), writes their authority and starts listening.</summary>
         public async Task StartAsync()
         {
@@ -49,6 +52,8 @@ namespace Cloud
             app.MapGet("/", () => "cloud stand-in");
             ContentManager = new ContentManager(Settings);
             ContentManager.Map(app);
+            Red = new RedCloud(Settings);
+            Red.Map(app);
 
             await app.StartAsync();
             Port = new Uri(app.Services.GetService(typeof(Microsoft.AspNetCore.Hosting.Server.IServer)) is Microsoft.AspNetCore.Hosting.Server.IServer server

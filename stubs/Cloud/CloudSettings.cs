@@ -31,12 +31,15 @@ namespace Cloud
         /// <summary>The seconds a prepared package takes until it can be downloaded.</summary>
         public int PrepareDelay { get; set; }
 
+        /// <summary>The Red cloud's data (JSON, see RedData); null starts it empty.</summary>
+        public string RedFile { get; set; }
+
         /// <summary>The certificates served; null makes new ones at start.</summary>
         public LoopbackCertificates Certificates { get; set; }
 
         /// <summary>
         /// Reads the command line: --port N, --packages DIR, --extra DIR, --ca-file PATH, --hmac-key KEY,
-        /// --prepare-delay SECONDS.
+        /// --prepare-delay SECONDS, --red FILE.
         /// </summary>
         public static CloudSettings Parse(string[] args)
         {
@@ -59,6 +62,7 @@ namespace Cloud
                     case "--ca-file": settings.AuthorityFile = Next(); break;
                     case "--hmac-key": settings.HmacKey = Next(); break;
                     case "--prepare-delay": settings.PrepareDelay = int.Parse(Next()); break;
+                    case "--red": settings.RedFile = Next(); break;
                     default: throw new ArgumentException($"unknown setting {arg}");
                 }
             }

@@ -16,7 +16,7 @@ namespace Cloud
             catch (Exception exception) when (exception is ArgumentException || exception is FormatException)
             {
                 Console.Error.WriteLine(exception.Message);
-                Console.Error.WriteLine("usage: Cloud --packages DIR --extra DIR --ca-file PATH [--port N] [--hmac-key KEY] [--prepare-delay SECONDS]");
+                Console.Error.WriteLine("usage: Cloud --packages DIR --extra DIR --ca-file PATH [--port N] [--hmac-key KEY] [--prepare-delay SECONDS] [--red FILE]");
                 return 2;
             }
 

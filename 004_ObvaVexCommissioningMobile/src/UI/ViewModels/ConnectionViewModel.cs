@@ -236,9 +236,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         }
 
         /// <summary>
-        /// The redirect that ends the Red login.
+        /// The redirect that ends the Red login: the app's scheme, as the menu's login (MasterPageView) builds it.
         /// </summary>
-        public string RedAuthRedirect => ApplicationConstants.RedAuthRedirect;
+        public string RedAuthRedirect => ApplicationConstants.RedAuthRedirect + "://home";
 
         /// <summary>
         /// Set by the view: adds the Red login web view.

@@ -13,5 +13,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// As the gateways list: the view model loads its devices the first time it appears.
+        /// </summary>
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            (BindingContext as ViewModels.GatewayDetailViewModel)?.OnAppear();
+        }
     }
 }

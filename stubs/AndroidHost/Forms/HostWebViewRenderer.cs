@@ -1,12 +1,14 @@
 // Stand-in for 005's CustomWebViewRenderer (the Android web view behind 006's CustomWebView), the part the app relies
 // on: it loads the view's Uri (again when the Uri changes), follows the server's redirects, and reports a redirect to one
 // of the view's HandledRedirects with the redirect's query (NotifyRedirect), a page loaded (NotifyPageContentLoaded) or
-// a failure to load it (NotifyError). Nothing is drawn. A page that asks for a sign-in (HTTP Basic) gets the user's name
-// and password from the host setting WebLogin, as the user would type them; without it the page stays unsigned.
+// a failure to load it (NotifyError). Nothing is drawn. A page that asks for a sign-in (HTTP Basic) is shown, then the
+// user types the name and password of the host setting WebLogin (which takes a second); without it the page stays.
 using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using ObvaVex.Commissioning.Mobile.UI.CustomControls;
@@ -17,6 +19,9 @@ namespace AndroidHost.Forms
     /// <summary>The web view of one <see cref="CustomWebView"/>.</summary>
     public class HostWebViewRenderer
     {
+        /// <summary>How long the user takes to type the sign-in.</summary>
+        private static readonly TimeSpan TypingTime = TimeSpan.FromSeconds(1);
+
         private readonly CustomWebView view;
         private CancellationTokenSource loading = new CancellationTokenSource();
 
@@ -61,7 +66,6 @@ namespace AndroidHost.Forms
             {
                 AllowAutoRedirect = false,
                 CookieContainer = cookies,
-                Credentials = parts?.Length == 2 ? new NetworkCredential(parts[0], parts[1]) : null,
             })
             using (var client = new HttpClient(handler))
             {
@@ -73,6 +77,15 @@ namespace AndroidHost.Forms
                     {
                         using (HttpResponseMessage response = await client.GetAsync(current, cancel))
                         {
+                            if (response.StatusCode == HttpStatusCode.Unauthorized && parts?.Length == 2 && client.DefaultRequestHeaders.Authorization == null
+                                && response.Headers.WwwAuthenticate.Any(challenge => challenge.Scheme == "Basic"))
+                            {
+                                // The sign-in page shows; the user types and sends.
+                                view.NotifyPageContentLoaded();
+                                await Task.Delay(TypingTime, cancel);
+                                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(login)));
+                                continue;
+                            }
                             Uri location = response.Headers.Location;
                             if ((int)response.StatusCode < 300 || (int)response.StatusCode >= 400 || location == null)
                             {

@@ -35,7 +35,8 @@ namespace Cloud
 
         public void Map(WebApplication app)
         {
-            app.MapMethods(ApiPath, new[] { "GET", "POST" }, Handle);
+            // A delegate taking the HttpContext binds as a RequestDelegate, which drops a returned IResult: it is run here.
+            app.MapMethods(ApiPath, new[] { "GET", "POST" }, async context => await (await Handle(context)).ExecuteAsync(context));
         }
 
         private async Task<IResult> Handle(HttpContext context)

@@ -28,6 +28,9 @@ namespace Cloud
         /// <summary>What the app names as tenant: 127.0.0.1:port.</summary>
         public string Tenant => $"127.0.0.1:{Port}";
 
+        /// <summary>The portal it serves.</summary>
+        public Portal Portal { get; private set; }
+
         /// <summary>The Red cloud it serves.</summary>
         public RedCloud Red { get; private set; }
 
@@ -46,6 +49,8 @@ namespace Cloud
 
             app.MapGet("/", () => "cloud stand-in");
             new ContentManager(Settings).Map(app);
+            Portal = new Portal(Settings);
+            Portal.Map(app);
             Red = new RedCloud(Settings);
             Red.Map(app);
 

@@ -31,6 +31,12 @@ namespace Cloud
         /// <summary>The seconds a prepared package takes until it can be downloaded.</summary>
         public int PrepareDelay { get; set; }
 
+        /// <summary>The portal's data (users, plants, devices, models, metrics): see Portal.cs.</summary>
+        public string PortalFile { get; set; }
+
+        /// <summary>How long a token the portal issues is valid.</summary>
+        public TimeSpan TokenLifetime { get; set; } = TimeSpan.FromHours(1);
+
         /// <summary>The Red cloud's data (JSON, see RedData); null starts it empty.</summary>
         public string RedFile { get; set; }
 
@@ -39,7 +45,7 @@ namespace Cloud
 
         /// <summary>
         /// Reads the command line: --port N, --packages DIR, --extra DIR, --ca-file PATH, --hmac-key KEY,
-        /// --prepare-delay SECONDS, --red FILE.
+        /// --prepare-delay SECONDS, --portal FILE, --red FILE.
         /// </summary>
         public static CloudSettings Parse(string[] args)
         {
@@ -62,6 +68,7 @@ namespace Cloud
                     case "--ca-file": settings.AuthorityFile = Next(); break;
                     case "--hmac-key": settings.HmacKey = Next(); break;
                     case "--prepare-delay": settings.PrepareDelay = int.Parse(Next()); break;
+                    case "--portal": settings.PortalFile = Next(); break;
                     case "--red": settings.RedFile = Next(); break;
                     default: throw new ArgumentException($"unknown setting {arg}");
                 }

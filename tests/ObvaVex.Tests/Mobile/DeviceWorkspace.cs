@@ -152,8 +152,18 @@ namespace ObvaVex.Tests.Mobile
             workspace.LoadWorkspaceModbus(channel, false, false, false, slave);
             if (!done.Wait(TimeSpan.FromSeconds(10)))
                 throw new TimeoutException("neither loaded nor closed: " + string.Join(" | ", Messages));
+            if (loaded)
+                WaitForValues();
             return loaded;
         }
+
+        /// <summary>
+        /// Waits (a few seconds at most) until every monitored parameter of the loaded workspace has its value: the first
+        /// monitoring round reads the watches registered as it began, the others follow in the next rounds.
+        /// </summary>
+        public static void WaitForValues() =>
+            SpinWait.SpinUntil(() => MobileWorkspace.Current.Workspace?.Parameters?.All(p => p.Watch == null || !p.Watch.IsMonitored || p.Watch.TextValue != null) ?? true,
+                TimeSpan.FromSeconds(5));
 
         public void Dispose()
         {
@@ -188,13 +198,13 @@ namespace ObvaVex.Tests.Mobile
         }
 
         /// <summary>The platform's language service: the system speaks English.</summary>
-        private sealed class English : LanguageService
+        internal sealed class English : LanguageService
         {
             public override string GetSystemLanguage() => "en-US";
         }
 
         /// <summary>Runs the "UI thread" work on the calling thread.</summary>
-        private sealed class InlineDispatcher : IDispatcherService
+        internal sealed class InlineDispatcher : IDispatcherService
         {
             public void ExecuteOnUiThread(Action action) => action();
             public T ExecuteOnUiThread<T>(Func<T> action) => action();

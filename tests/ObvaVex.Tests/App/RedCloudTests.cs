@@ -169,6 +169,36 @@ namespace ObvaVex.Tests.App
             Assert.Equal(("P1", "north", "bob@example.com"), ((string)invitation["plant"], (string)invitation["community"], (string)invitation["email"]));
         }
 
+        [Fact]
+        public void AGatewayScannedFromItsQrCodeIsRegisteredInAPlantOfTheUsersCommunities()
+        {
+            GatewaysViewModel gateways = OpenUnits();
+            gateways.AddGateway.Execute(null);
+
+            // The camera sees the gateway's label: kind|part number|serial number|UUID|check code.
+            Until(() => app.ShownViewModel as QrScannerViewModel);
+            var pixels = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = { Width = 200, Height = 200 } }
+                .Write("GTW|GTW000T4A0|SN1|AABBCC|1234");
+            var camera = Until(() => AppHost.Descendants(app.ShownPage).OfType<ZXing.Net.Mobile.Forms.ZXingScannerView>().SingleOrDefault());
+            camera.ProcessFrame(new ZXing.RGBLuminanceSource(pixels.Pixels, pixels.Width, pixels.Height, ZXing.RGBLuminanceSource.BitmapFormat.BGRA32));
+
+            var fields = Until(() => app.Host.Popups.LastOrDefault()?.BindingContext as RequestMultipleInputViewModel);
+            Assert.Equal(new[] { "GTW000T4A0", "SN1", "AABBCC", "1234", "GTW_AABBCC" }, fields.Values.Select(v => v.DefaultValue));
+            app.Press(app.Host.Popups.Last(), fields.PositiveButtonText);
+
+            var plants = Until(() => app.Host.Popups.LastOrDefault()?.BindingContext as CustomRequestViewModel);
+            // A community with sub-communities lists those: North's plant is under Lake.
+            plants.SelectedPlant = plants.Values.Single().Nodes.Single().Nodes.Single(n => n.ID == "P2");
+            app.Press(app.Host.Popups.Last(), plants.PositiveButtonText);
+            Assert.Equal(ApplicaStrings.GatewayAddedSuccessfully, ShownMessage().Message);
+            Press(ShownMessage(), true);
+            Press(Until(() => app.Host.Popups.LastOrDefault()?.BindingContext as ShowMessageViewModel is { } m && m.Message == ApplicaStrings.RegisterUserRequest ? m : null), false);
+
+            RedGatewayData registered = cloud.Server.Red.Data.Gateways.Single(g => g.Uuid == "AABBCC");
+            Assert.Equal(("P2", "GTW_AABBCC"), (registered.Plant, registered.Name));
+            Until(() => gateways.FilteredGateways.Count == 3);
+        }
+
         #region Helpers
 
         /// <summary>The head of a brand with Red and units on, and Red its only connection.</summary>

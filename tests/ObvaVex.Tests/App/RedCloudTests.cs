@@ -125,7 +125,7 @@ namespace ObvaVex.Tests.App
             TapRedUser();
             Until(() => Registry("RedAuthToken") != null);
             Until(() => MobileWorkspace.Current.MenuTitle?.Invoke() == "Ann Installer");
-            Assert.Contains(Menu().MasterPageItems, item => item.Title == ApplicaStrings.Units);
+            Until(() => Menu().MasterPageItems.Any(item => item.Title == ApplicaStrings.Units));
         }
 
         [Fact]

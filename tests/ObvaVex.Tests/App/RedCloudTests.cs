@@ -50,6 +50,8 @@ namespace ObvaVex.Tests.App
 
         public void Dispose()
         {
+            // The workspace is the process's: a chosen Red device leaves it in Red mode, which a new process starts without.
+            MobileWorkspace.Current.ConnectionType = ObvaVex.Commissioning.ConnectionType.NONE;
             app.Dispose();
             cloud.Dispose();
             // As BraneTor's head sets them.

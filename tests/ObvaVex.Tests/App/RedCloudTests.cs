@@ -167,6 +167,7 @@ namespace ObvaVex.Tests.App
             input.Value = "bob@example.com";
             app.Press(app.Host.Popups.Last(), input.PositiveButtonText);
             Assert.Equal(ApplicaStrings.OperationComplete, ShownMessage().Message);
+            Press(ShownMessage(), true);
             var invitation = Assert.Single(cloud.Server.Red.Data.Invitations);
             Assert.Equal(("P1", "north", "bob@example.com"), ((string)invitation["plant"], (string)invitation["community"], (string)invitation["email"]));
         }

@@ -31,6 +31,9 @@ namespace Cloud
         /// <summary>The portal it serves.</summary>
         public Portal Portal { get; private set; }
 
+        /// <summary>The Red cloud it serves.</summary>
+        public RedCloud Red { get; private set; }
+
         /// <summary>Makes the certificates (when not given), writes their authority and starts listening.</summary>
         public async Task StartAsync()
         {
@@ -48,6 +51,8 @@ namespace Cloud
             new ContentManager(Settings).Map(app);
             Portal = new Portal(Settings);
             Portal.Map(app);
+            Red = new RedCloud(Settings);
+            Red.Map(app);
 
             await app.StartAsync();
             Port = new Uri(app.Urls.First()).Port;

@@ -37,12 +37,15 @@ namespace Cloud
         /// <summary>How long a token the portal issues is valid.</summary>
         public TimeSpan TokenLifetime { get; set; } = TimeSpan.FromHours(1);
 
+        /// <summary>The Red cloud's data (JSON, see RedData); null starts it empty.</summary>
+        public string RedFile { get; set; }
+
         /// <summary>The certificates served; null makes new ones at start.</summary>
         public LoopbackCertificates Certificates { get; set; }
 
         /// <summary>
         /// Reads the command line: --port N, --packages DIR, --extra DIR, --ca-file PATH, --hmac-key KEY,
-        /// --prepare-delay SECONDS, --portal FILE.
+        /// --prepare-delay SECONDS, --portal FILE, --red FILE.
         /// </summary>
         public static CloudSettings Parse(string[] args)
         {
@@ -66,6 +69,7 @@ namespace Cloud
                     case "--hmac-key": settings.HmacKey = Next(); break;
                     case "--prepare-delay": settings.PrepareDelay = int.Parse(Next()); break;
                     case "--portal": settings.PortalFile = Next(); break;
+                    case "--red": settings.RedFile = Next(); break;
                     default: throw new ArgumentException($"unknown setting {arg}");
                 }
             }

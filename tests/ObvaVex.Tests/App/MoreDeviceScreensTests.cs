@@ -64,8 +64,9 @@ namespace ObvaVex.Tests.App
         public void CloneSavesTheCloneableValuesReadFromTheDevice()
         {
             device.ConnectOverWifi();
-            // The workspace marks its first read just after the monitoring reports it (the app refuses a clone before).
-            AppHost.WaitFor(() => MobileWorkspace.Current.FirstMonitoringCompleted);
+            // The app refuses a clone before its first read and while a cloneable value is missing.
+            AppHost.WaitFor(() => MobileWorkspace.Current.FirstMonitoringCompleted
+                && MobileWorkspace.Current.Workspace.Parameters.Where(p => p.Cloneable).All(p => !string.IsNullOrEmpty(p.Value)));
 
             Resolve<CloneViewModel>().Clone();
             Answer("Twin");

@@ -21,6 +21,8 @@ namespace ObvaVex.Tests.Mobile
             device.SetRegister(DeviceWorkspace.SetpointRegister, 300);
             Assert.True(device.Load(), string.Join(" | ", DeviceWorkspace.Messages));
             var setpoint = MobileWorkspace.Current.ActiveProfile.Parameters.Single(p => p.Name == "Setpoint");
+            // The monitoring reads the value in the background.
+            ObvaVex.Tests.App.AppHost.WaitFor(() => setpoint.Value == "300");
             var server = Container.Resolve<LocalServersManager>();
             server.StartListen();
             try

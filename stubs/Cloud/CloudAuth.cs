@@ -2,10 +2,12 @@
 // the AUTHAPP cookie (base64 JSON: device_id, time_stamp, uniq_id, sig = hex HMAC-SHA256 of the three); a bearer
 // token, where one is sent, is a JWT whose expiry is checked (its signature belongs to the portal that issues it).
 using System;
+using System.Buffers.Text;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Http;
 
 namespace Cloud
@@ -43,6 +45,33 @@ namespace Cloud
             catch (Exception exception) when (exception is FormatException || exception is JsonException || exception is InvalidOperationException || exception is KeyNotFoundException)
             {
                 return "malformed AUTHAPP cookie";
+            }
+        }
+
+        /// <summary>A JWT of <paramref name="claims"/>, signed HS256 with <paramref name="key"/> (the portal's and Red's tokens).</summary>
+        public static string MakeToken(byte[] key, JsonObject claims)
+        {
+            string unsigned = Base64Url.EncodeToString(Encoding.UTF8.GetBytes("{\"alg\":\"HS256\",\"typ\":\"JWT\"}")) + "."
+                + Base64Url.EncodeToString(Encoding.UTF8.GetBytes(claims.ToJsonString()));
+            return unsigned + "." + Base64Url.EncodeToString(HMACSHA256.HashData(key, Encoding.ASCII.GetBytes(unsigned)));
+        }
+
+        /// <summary>The claims of <paramref name="token"/> when <paramref name="key"/> signed it, else null.</summary>
+        public static JsonObject ReadToken(byte[] key, string token)
+        {
+            string[] parts = token?.Split('.');
+            if (parts?.Length != 3)
+                return null;
+            try
+            {
+                byte[] signature = HMACSHA256.HashData(key, Encoding.ASCII.GetBytes(parts[0] + "." + parts[1]));
+                if (!CryptographicOperations.FixedTimeEquals(signature, Base64Url.DecodeFromChars(parts[2])))
+                    return null;
+                return JsonNode.Parse(Base64Url.DecodeFromChars(parts[1])) as JsonObject;
+            }
+            catch (Exception exception) when (exception is FormatException || exception is JsonException)
+            {
+                return null;
             }
         }
 

@@ -98,9 +98,7 @@ namespace Cloud
                 return Results.Json(new { error = "wrong credentials" }, statusCode: StatusCodes.Status401Unauthorized);
 
             long expiry = DateTimeOffset.UtcNow.Add(settings.TokenLifetime).ToUnixTimeSeconds();
-            string header = Base64Url(Encoding.UTF8.GetBytes("{\"alg\":\"HS256\",\"typ\":\"JWT\"}"));
-            string payload = Base64Url(JsonSerializer.SerializeToUtf8Bytes(new { sub = name, tenant, exp = expiry }));
-            return Results.Json(new { jwt = header + "." + payload + "." + Sign(header + "." + payload) });
+            return Results.Json(new { jwt = CloudAuth.MakeToken(key, new JsonObject { ["sub"] = name, ["tenant"] = tenant, ["exp"] = expiry }) });
         }
 
         private async Task<IResult> ReportName(HttpRequest request, string serial)
@@ -168,13 +166,11 @@ namespace Cloud
         private IResult Authorized(HttpRequest request, Func<IResult> action)
         {
             string header = request.Headers.Authorization;
-            string[] parts = header != null && header.StartsWith("Bearer ", StringComparison.Ordinal) ? header.Substring(7).Trim().Split('.') : new string[0];
-            if (parts.Length != 3 || !CryptographicOperations.FixedTimeEquals(Encoding.ASCII.GetBytes(Sign(parts[0] + "." + parts[1])), Encoding.ASCII.GetBytes(parts[2])))
+            JsonObject claims = header != null && header.StartsWith("Bearer ", StringComparison.Ordinal) ? CloudAuth.ReadToken(key, header.Substring(7).Trim()) : null;
+            if (claims == null)
                 return Results.Json(new { error = "invalid token" }, statusCode: StatusCodes.Status401Unauthorized);
-            string payload = parts[1].Replace('-', '+').Replace('_', '/');
-            using (JsonDocument claims = JsonDocument.Parse(Convert.FromBase64String(payload.PadRight(payload.Length + (4 - payload.Length % 4) % 4, '='))))
-                if (claims.RootElement.GetProperty("exp").GetInt64() < DateTimeOffset.UtcNow.ToUnixTimeSeconds())
-                    return Results.Json(new { error = "token expired" }, statusCode: StatusCodes.Status401Unauthorized);
+            if ((long)claims["exp"] < DateTimeOffset.UtcNow.ToUnixTimeSeconds())
+                return Results.Json(new { error = "token expired" }, statusCode: StatusCodes.Status401Unauthorized);
             return action();
         }
 
@@ -227,8 +223,5 @@ namespace Cloud
             }
         }
 
-        private string Sign(string content) => Base64Url(HMACSHA256.HashData(key, Encoding.ASCII.GetBytes(content)));
-
-        private static string Base64Url(byte[] bytes) => Convert.ToBase64String(bytes).TrimEnd('=').Replace('+', '-').Replace('/', '_');
     }
 }

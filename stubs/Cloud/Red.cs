@@ -7,7 +7,6 @@
 // gateway's devices, the communities tree, gateway registration, units, invitations, and a device's values (504 while
 // the device is offline). Refusals are JSON: timestamp, status, type, errors (field -> [{code, message}]).
 using System;
-using System.Buffers.Text;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
@@ -155,26 +154,18 @@ namespace Cloud
                 payload["resource_access"] = new JsonObject(user.Roles.Select(r =>
                     KeyValuePair.Create(r.Key, (JsonNode)new JsonObject { ["roles"] = new JsonArray(r.Value.Select(role => (JsonNode)role).ToArray()) })));
             }
-            string unsigned = Base64Url.EncodeToString(Encoding.UTF8.GetBytes("{\"alg\":\"HS256\",\"typ\":\"JWT\"}")) + "."
-                + Base64Url.EncodeToString(Encoding.UTF8.GetBytes(payload.ToJsonString()));
-            return unsigned + "." + Base64Url.EncodeToString(HMACSHA256.HashData(key, Encoding.ASCII.GetBytes(unsigned)));
+            return CloudAuth.MakeToken(key, payload);
         }
 
         /// <summary>The claims of a token of this server of <paramref name="type"/> still in time, or null.</summary>
         private JsonObject ReadToken(string token, string type)
         {
-            string[] parts = token?.Split('.');
-            if (parts?.Length != 3)
-                return null;
+            JsonObject claims = CloudAuth.ReadToken(key, token);
             try
             {
-                byte[] signature = HMACSHA256.HashData(key, Encoding.ASCII.GetBytes(parts[0] + "." + parts[1]));
-                if (!CryptographicOperations.FixedTimeEquals(signature, Base64Url.DecodeFromChars(parts[2])))
-                    return null;
-                var claims = JsonNode.Parse(Base64Url.DecodeFromChars(parts[1])) as JsonObject;
                 return (string)claims?["typ"] == type && (long)claims["exp"] >= DateTimeOffset.UtcNow.ToUnixTimeSeconds() ? claims : null;
             }
-            catch (Exception exception) when (exception is FormatException || exception is JsonException || exception is InvalidOperationException)
+            catch (Exception exception) when (exception is FormatException || exception is InvalidOperationException)
             {
                 return null;
             }

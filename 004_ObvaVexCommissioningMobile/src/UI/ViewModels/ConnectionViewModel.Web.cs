@@ -59,23 +59,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         /// <summary>
         /// Connects to the tapped web device.
         /// </summary>
-        private async Task SelectWebDeviceAsync(ServiceAnnouncement service)
-        {
-            if (IsConnecting)
-                return;
-
-            IsConnecting = true;
-            try
-            {
-                StopWifiScan();
-                var operation = new LoadingOperation(ApplicaStrings.PleaseWait, ApplicaStrings.Connecting, 0, -1) { Cancelable = true };
-                await LoadingService.ExecuteOperationAsync(operation, async () => await ConnectToWebDeviceAsync(service));
-            }
-            finally
-            {
-                IsConnecting = false;
-            }
-        }
+        private Task SelectWebDeviceAsync(ServiceAnnouncement service) => ConnectTappedAsync(_ => ConnectToWebDeviceAsync(service));
 
         /// <summary>
         /// Loads the workspace of a web device by the kind its service tells: CPCO web with the names of its parameters;

@@ -649,7 +649,13 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         /// <summary>
         /// Connects to the tapped Wi-Fi device.
         /// </summary>
-        private async Task SelectWifiDeviceAsync(CommDiscovery.DeviceInfo device)
+        private Task SelectWifiDeviceAsync(CommDiscovery.DeviceInfo device) =>
+            ConnectTappedAsync(operation => ConnectToWifiDeviceAsync($"{device.IPAddress}:{device.TCPPort}", operation, false));
+
+        /// <summary>
+        /// Stops the Wi-Fi scan and runs <paramref name="connect"/> under a cancelable "connecting" operation, once at a time.
+        /// </summary>
+        private async Task ConnectTappedAsync(Func<LoadingOperation, Task> connect)
         {
             if (IsConnecting)
                 return;
@@ -659,8 +665,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             {
                 StopWifiScan();
                 var operation = new LoadingOperation(ApplicaStrings.PleaseWait, ApplicaStrings.Connecting, 0, -1) { Cancelable = true };
-                await LoadingService.ExecuteOperationAsync(operation, async () =>
-                    await ConnectToWifiDeviceAsync($"{device.IPAddress}:{device.TCPPort}", operation, false));
+                await LoadingService.ExecuteOperationAsync(operation, async () => await connect(operation));
             }
             finally
             {

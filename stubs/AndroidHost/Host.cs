@@ -41,7 +41,6 @@ namespace AndroidHost
 
         private readonly Dictionary<string, string> savedEnvironment = new Dictionary<string, string>();
         private readonly List<Page> appearedPages = new List<Page>();
-        private readonly object pagesSync = new object();
         private readonly HashSet<Page> watchedPages = new HashSet<Page>();
         private HostJobs jobs;
         private bool pagesShown;
@@ -92,7 +91,7 @@ namespace AndroidHost
         public IReadOnlyList<PopupPage> Popups => PopupNavigation.Instance.PopupStack;
 
         /// <summary>
-        /// Starts the app: the steps of the Android head's OnCreate, then the app's OnStart.
+        /// Starts the app on the UI thread: the steps of the Android head's OnCreate, then the app's OnStart.
         /// </summary>
         /// <returns>The page the app shows.</returns>
         public Page Start(HostSettings settings)
@@ -101,6 +100,11 @@ namespace AndroidHost
                 throw new ArgumentNullException(nameof(settings));
             if (string.IsNullOrWhiteSpace(settings.DataDirectory))
                 throw new ArgumentException("the data directory is not given", nameof(settings));
+            return HostMainThread.Invoke(() => StartOnMainThread(settings));
+        }
+
+        private Page StartOnMainThread(HostSettings settings)
+        {
 
             lock (syncRoot)
             {
@@ -238,13 +242,15 @@ namespace AndroidHost
         }
 
         /// <summary>
-        /// Sends Disappearing to the pages no longer on screen and Appearing to those now on it, one change at a time, as
-        /// the platform's UI thread does (navigation may start on any thread here).
+        /// Sends Disappearing to the pages no longer on screen and Appearing to those now on it, on the UI thread, as the
+        /// platform's renderers do (navigation may start on any thread here).
         /// </summary>
         private void UpdateAppearedPages()
         {
-            lock (pagesSync)
+            if (HostMainThread.IsCurrent)
                 UpdateAppearedPagesNow();
+            else
+                HostMainThread.Post(UpdateAppearedPagesNow);
         }
 
         private void UpdateAppearedPagesNow()
@@ -252,10 +258,9 @@ namespace AndroidHost
             if (!pagesShown || App == null)
                 return;
 
-            // Popups are drawn over the page, which stays on screen below them; a modal page covers it.
-            List<Page> modals = App.MainPage?.Navigation?.ModalStack?.ToList() ?? new List<Page>();
-            int covering = modals.FindLastIndex(modal => !(modal is PopupPage));
-            Page page = covering < 0 ? App.MainPage : modals[covering];
+            // A modal page covers the main page.
+            IReadOnlyList<Page> modals = App.MainPage?.Navigation?.ModalStack;
+            Page page = modals == null || modals.Count == 0 ? App.MainPage : modals[modals.Count - 1];
             List<Page> shown = new List<Page>();
             while (page != null)
             {
@@ -265,7 +270,6 @@ namespace AndroidHost
                     : page is NavigationPage navigation ? navigation.CurrentPage
                     : (page as TabbedPage)?.CurrentPage;
             }
-            shown.AddRange(modals.Skip(covering + 1));
 
             List<Page> gone, come;
             lock (appearedPages)
@@ -311,7 +315,7 @@ namespace AndroidHost
             pagesShown = false;
             try
             {
-                App?.SendSleep();
+                HostMainThread.Invoke(() => App?.SendSleep());
             }
             finally
             {

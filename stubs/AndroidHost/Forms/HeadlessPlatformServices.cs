@@ -1,6 +1,6 @@
 // Stand-in for the Xamarin.Forms Android platform (Forms.Init on the activity): a headless platform that runs the
-// pages without drawing them. Code posted to the main thread runs at once on the calling thread, animations run to
-// their end at once, and the application's property store is a folder under the host's data directory.
+// pages without drawing them. Code posted to the main thread runs on the host's UI thread (HostMainThread), animations
+// run to their end at once, and the application's property store is a folder under the host's data directory.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -36,16 +36,16 @@ namespace AndroidHost.Forms
         /// <summary>The platform the pages believe they run on: the Android head this host stands in for.</summary>
         public string RuntimePlatform => Device.Android;
 
-        /// <summary>Never: the calling thread is the main thread.</summary>
-        public bool IsInvokeRequired => false;
+        /// <summary>Whether the calling thread is not the UI thread.</summary>
+        public bool IsInvokeRequired => !HostMainThread.IsCurrent;
 
         /// <summary>The theme the system asks for.</summary>
         public OSAppTheme RequestedTheme { get; }
 
-        /// <summary>Runs <paramref name="action"/> at once on the calling thread.</summary>
+        /// <summary>Queues <paramref name="action"/> on the UI thread, as Android's main looper does (from the UI thread too).</summary>
         public void BeginInvokeOnMainThread(Action action)
         {
-            action();
+            HostMainThread.Post(action);
         }
 
         public Ticker CreateTicker()
@@ -115,11 +115,11 @@ namespace AndroidHost.Forms
             HostLog.Write($"open uri {uri}");
         }
 
-        /// <summary>Calls <paramref name="callback"/> on a timer thread every <paramref name="interval"/> until it returns false.</summary>
+        /// <summary>Calls <paramref name="callback"/> on the UI thread every <paramref name="interval"/> until it returns false.</summary>
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             Timer timer = null;
-            timer = new Timer(_ =>
+            timer = new Timer(_ => HostMainThread.Post(() =>
             {
                 bool again;
                 try
@@ -135,7 +135,7 @@ namespace AndroidHost.Forms
                     timer.Change(interval, Timeout.InfiniteTimeSpan);
                 else
                     timer.Dispose();
-            }, null, interval, Timeout.InfiniteTimeSpan);
+            }), null, interval, Timeout.InfiniteTimeSpan);
         }
 
         public void QuitApplication()

@@ -1,5 +1,5 @@
 // Stand-in for the outside library Rg.Plugins.Popup (not served by NuGet here), written from its callers.
-// A popup page is a ContentPage that PopupNavigation pushes as a modal page.
+// A popup page is a ContentPage that PopupNavigation shows over the application's pages.
 using Xamarin.Forms;
 
 namespace Rg.Plugins.Popup.Pages
@@ -37,11 +37,5 @@ namespace Rg.Plugins.Popup.Pages
             get => (bool)GetValue(HasKeyboardOffsetProperty);
             set => SetValue(HasKeyboardOffsetProperty, value);
         }
-
-        /// <summary>
-        /// Consumes the back button, so the modal stack changes only through PopupNavigation and its
-        /// popup stack stays true.
-        /// </summary>
-        protected override bool OnBackButtonPressed() => true;
     }
 }

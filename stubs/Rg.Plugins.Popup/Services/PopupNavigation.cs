@@ -1,5 +1,7 @@
 // Stand-in for the outside library Rg.Plugins.Popup (not served by NuGet here), written from its callers.
-// PopupNavigation keeps the popup stack and shows each popup as a modal page of the current application.
+// PopupNavigation keeps the popup stack: popups are shown in a layer of their own over the application's pages, which
+// stay on screen below them (the navigation's modal stack does not hold them); a popup page itself gets its Appearing
+// when it opens and its Disappearing when it closes, on the main thread.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -47,7 +49,12 @@ namespace Rg.Plugins.Popup.Services
                 stack.Add(page);
             }
 
-            return OnNavigation(navigation => navigation.PushModalAsync(page, animate));
+            return OnMainThread(() =>
+            {
+                // The popup takes the application's resources, as a page of it.
+                page.Parent = Application.Current;
+                page.SendAppearing();
+            });
         }
 
         /// <summary>Closes the newest popup.</summary>
@@ -61,7 +68,7 @@ namespace Rg.Plugins.Popup.Services
                 stack.RemoveAt(stack.Count - 1);
             }
 
-            return CloseAsync(new[] { page }, animate);
+            return CloseAsync(new[] { page });
         }
 
         /// <summary>Closes every open popup, the newest first.</summary>
@@ -74,7 +81,7 @@ namespace Rg.Plugins.Popup.Services
                 stack.Clear();
             }
 
-            return CloseAsync(pages, animate);
+            return CloseAsync(pages);
         }
 
         /// <summary>Closes an open popup wherever it is in the stack.</summary>
@@ -92,47 +99,29 @@ namespace Rg.Plugins.Popup.Services
                     throw new InvalidOperationException("The page is not in the popup stack.");
             }
 
-            return CloseAsync(new[] { page }, true);
+            return CloseAsync(new[] { page });
         }
 
-        /// <summary>Takes the pages off the modal stack.</summary>
-        private static async Task CloseAsync(IEnumerable<PopupPage> pages, bool animate)
+        /// <summary>Sends each closed popup its Disappearing on the main thread.</summary>
+        private static Task CloseAsync(IEnumerable<PopupPage> pages)
         {
-            foreach (PopupPage page in pages)
-                await OnNavigation(navigation => RemoveModalAsync(navigation, page, animate));
+            return OnMainThread(() =>
+            {
+                foreach (PopupPage page in pages)
+                {
+                    page.SendDisappearing();
+                    page.Parent = null;
+                }
+            });
         }
 
-        /// <summary>
-        /// Pops a page from the modal stack; pages above it are popped first and pushed back after.
-        /// </summary>
-        private static async Task RemoveModalAsync(INavigation navigation, Page page, bool animate)
+        /// <summary>Runs <paramref name="action"/> on the main thread: at once when called there, or with no application (headless).</summary>
+        private static Task OnMainThread(Action action)
         {
-            List<Page> modals = navigation.ModalStack.ToList();
-            int index = modals.IndexOf(page);
-            if (index < 0)
-                return;
-
-            List<Page> above = modals.Skip(index + 1).ToList();
-            for (int i = 0; i < above.Count; i++)
-                await navigation.PopModalAsync(false);
-
-            await navigation.PopModalAsync(animate && above.Count == 0);
-
-            foreach (Page restored in above)
-                await navigation.PushModalAsync(restored, false);
-        }
-
-        /// <summary>
-        /// Runs a navigation step on the main thread, on the navigation of the current application's main
-        /// page; with no application (e.g. headless) only the popup stack changes.
-        /// </summary>
-        private static Task OnNavigation(Func<INavigation, Task> step)
-        {
-            INavigation navigation = Application.Current?.MainPage?.Navigation;
-            if (navigation == null)
-                return Task.CompletedTask;
-
-            return Device.InvokeOnMainThreadAsync(() => step(navigation));
+            if (Application.Current != null && Device.IsInvokeRequired)
+                return Device.InvokeOnMainThreadAsync(action);
+            action();
+            return Task.CompletedTask;
         }
     }
 }

@@ -30,8 +30,11 @@ namespace ObvaVex.Tests.App
         /// <summary>The running host.</summary>
         public Host Host => host;
 
-        /// <summary>The page the user sees.</summary>
-        public Page ShownPage => host.ShownPage;
+        /// <summary>The page the user sees, once the UI thread has done what it was given.</summary>
+        public Page ShownPage => Settled(() => host.ShownPage);
+
+        /// <summary>The popups open over the page, the top one last, once the UI thread has done what it was given.</summary>
+        public IReadOnlyList<Rg.Plugins.Popup.Pages.PopupPage> Popups => Settled(() => host.Popups);
 
         /// <summary>The view model bound to the shown page.</summary>
         public object ShownViewModel => ShownPage?.BindingContext;
@@ -95,8 +98,22 @@ namespace ObvaVex.Tests.App
         /// <summary>Presses the button showing <paramref name="text"/> in <paramref name="popup"/> and waits until it closes.</summary>
         public void Press(Rg.Plugins.Popup.Pages.PopupPage popup, string text)
         {
-            ((IButtonController)Descendants(popup).OfType<Button>().First(b => b.Text == text)).SendClicked();
-            WaitFor(() => !host.Popups.Contains(popup));
+            AndroidHost.Forms.HostMainThread.Invoke(() => ((IButtonController)Descendants(popup).OfType<Button>().First(b => b.Text == text)).SendClicked());
+            WaitFor(() => !Popups.Contains(popup));
+        }
+
+        /// <summary>Does what the user does on the UI thread, as a touch comes there, and waits until that thread is idle.</summary>
+        public static void Ui(Action action)
+        {
+            AndroidHost.Forms.HostMainThread.Invoke(action);
+            AndroidHost.Forms.HostMainThread.WaitForIdle(TimeSpan.FromSeconds(10));
+        }
+
+        /// <summary>What <paramref name="look"/> sees once the UI thread is idle, as a UI test looks at the screen.</summary>
+        private static T Settled<T>(Func<T> look)
+        {
+            AndroidHost.Forms.HostMainThread.WaitForIdle(TimeSpan.FromSeconds(10));
+            return look();
         }
 
         /// <summary><paramref name="element"/> and every element inside it.</summary>

@@ -139,8 +139,8 @@ namespace ObvaVex.Tests.App
             LogSettingsViewModel.LogAdapter mail = logs.LogSettings.Single(s => s.Title == ApplicaStrings.LogFeatureDefaultReceiverMail);
 
             Task click = Task.Run(() => mail.OnClick(mail));
-            PopupPage input = WaitFor(() => app.Host.Popups.LastOrDefault(p => p.BindingContext is RequestInputDialogViewModel));
-            AppHost.Descendants(input).OfType<Entry>().Single().Text = "ann@example.com,not a mail,bob@example.com";
+            PopupPage input = WaitFor(() => app.Popups.LastOrDefault(p => p.BindingContext is RequestInputDialogViewModel));
+            AppHost.Ui(() => AppHost.Descendants(input).OfType<Entry>().Single().Text = "ann@example.com,not a mail,bob@example.com");
             app.Press(input, ApplicaStrings.Ok);
             WaitFor(() => click.IsCompleted ? click : null);
 
@@ -163,7 +163,7 @@ namespace ObvaVex.Tests.App
             Assert.Equal(("Night", "1.4"), (listed.Name, listed.Version));
 
             Task sharing = share.ExecuteShare(listed.Name, listed.Path);
-            PopupPage export = WaitFor(() => app.Host.Popups.LastOrDefault(p => p.BindingContext is ExportDialogViewModel));
+            PopupPage export = WaitFor(() => app.Popups.LastOrDefault(p => p.BindingContext is ExportDialogViewModel));
             app.Press(export, ApplicaStrings.Ok);
             WaitFor(() => sharing.IsCompleted ? sharing : null);
 
@@ -193,23 +193,23 @@ namespace ObvaVex.Tests.App
         }
 
         private ShowMessageViewModel ShownMessage() =>
-            WaitFor(() => app.Host.Popups.LastOrDefault()?.BindingContext as ShowMessageViewModel);
+            WaitFor(() => app.Popups.LastOrDefault()?.BindingContext as ShowMessageViewModel);
 
         /// <summary>Presses a button of a message popup.</summary>
         private void Press(ShowMessageViewModel message, bool positive) =>
-            app.Press(app.Host.Popups.Last(p => p.BindingContext == message), positive ? message.PositiveButtonText : message.NegativeButtonText);
+            app.Press(app.Popups.Last(p => p.BindingContext == message), positive ? message.PositiveButtonText : message.NegativeButtonText);
 
         /// <summary>Taps the row showing <paramref name="text"/> in the list popup on top.</summary>
         private void Choose(string text)
         {
-            PopupPage popup = WaitFor(() => app.Host.Popups.LastOrDefault(p => p.BindingContext?.GetType().Name.StartsWith("SelectInputDialogViewModel") == true));
+            PopupPage popup = WaitFor(() => app.Popups.LastOrDefault(p => p.BindingContext?.GetType().Name.StartsWith("SelectInputDialogViewModel") == true));
             var list = AppHost.Descendants(popup).OfType<CollectionView>().Single();
             object row = ((System.Collections.IEnumerable)list.ItemsSource).Cast<object>().Single(r => (string)r.GetType().GetProperty("Value").GetValue(r) == text);
             var cell = (View)list.ItemTemplate.CreateContent();
             cell.Parent = popup;
             cell.BindingContext = row;
             cell.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(cell);
-            WaitFor(() => app.Host.Popups.Contains(popup) ? null : popup);
+            WaitFor(() => app.Popups.Contains(popup) ? null : popup);
         }
 
         private static T WaitFor<T>(Func<T> probe) where T : class

@@ -91,12 +91,15 @@ namespace ObvaVex.Tests.App
         public void GoThroughFirstRun()
         {
             var disclaimer = (DisclaimerViewModel)App.ShownViewModel;
-            foreach (var element in disclaimer.Elements)
-                element.IsChecked = true;
-            disclaimer.Accept.Execute(null);
+            AppHost.Ui(() =>
+            {
+                foreach (var element in disclaimer.Elements)
+                    element.IsChecked = true;
+            });
+            AppHost.Ui(() => disclaimer.Accept.Execute(null));
             var setup = (SetupViewModel)App.ShownViewModel;
             for (int page = 0; page < setup.Elements.Count; page++)
-                setup.CmdButton.Execute(null);
+                AppHost.Ui(() => setup.CmdButton.Execute(null));
             AppHost.WaitFor(() => App.ShownViewModel is ConnectionViewModel);
             // The page finishes appearing 900 ms after it shows (leaving it earlier crashes the view: reported).
             Thread.Sleep(1000);
@@ -129,7 +132,7 @@ namespace ObvaVex.Tests.App
             MobileWorkspace.Current.LoadCompleted += (s, e) => MobileWorkspace.Current.LegacyManager.ModbusManager.FirstMonitoringCompleted += (m, a) => loaded.Set();
             tap((ConnectionViewModel)App.ShownViewModel);
             for (int i = 0; i < 100 && !loaded.Wait(100); i++)
-                if (App.Host.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
+                if (App.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
                 {
                     messages.Add(message.Message);
                     App.Press(popup, message.PositiveButtonText);
@@ -143,7 +146,7 @@ namespace ObvaVex.Tests.App
 
         /// <summary>Connects as the user does on the Wi-Fi tab: taps the device found; see <see cref="Connect"/>.</summary>
         public MobileWorkspace ConnectOverWifi() => Connect(connection =>
-            connection.CmdSelectWIFIDevice.Execute(new CommDiscovery.DeviceInfo { IPAddress = Server.Host, TCPPort = Server.Port }));
+            AppHost.Ui(() => connection.CmdSelectWIFIDevice.Execute(new CommDiscovery.DeviceInfo { IPAddress = Server.Host, TCPPort = Server.Port })));
 
         /// <summary>The home page the connection leads to: the device's parameter list, once it has appeared.</summary>
         public VariableListViewModel Home()
@@ -156,10 +159,10 @@ namespace ObvaVex.Tests.App
         public PopupPage WaitForPopup<T>(Func<T, bool> which = null)
         {
             Func<PopupPage, bool> match = p => p.BindingContext is T model && (which == null || which(model));
-            SpinWait.SpinUntil(() => App.Host.Popups.ToArray().Any(match), TimeSpan.FromSeconds(10));
-            PopupPage popup = App.Host.Popups.ToArray().LastOrDefault(match);
+            SpinWait.SpinUntil(() => App.Popups.ToArray().Any(match), TimeSpan.FromSeconds(10));
+            PopupPage popup = App.Popups.ToArray().LastOrDefault(match);
             Assert.True(popup != null, $"no {typeof(T).Name} shows; the popups: "
-                + string.Join(", ", App.Host.Popups.ToArray().Select(p => p.BindingContext is ShowMessageViewModel m ? m.Message : p.BindingContext?.GetType().Name))
+                + string.Join(", ", App.Popups.ToArray().Select(p => p.BindingContext is ShowMessageViewModel m ? m.Message : p.BindingContext?.GetType().Name))
                 + "; the page: " + App.ShownViewModel?.GetType().Name);
             return popup;
         }

@@ -209,8 +209,8 @@ namespace ObvaVex.Tests.App
 
         private Rg.Plugins.Popup.Pages.PopupPage WaitForPopup()
         {
-            AppHost.WaitFor(() => app.Host.Popups.LastOrDefault()?.BindingContext is ShowMessageViewModel);
-            return app.Host.Popups.Last();
+            AppHost.WaitFor(() => app.Popups.LastOrDefault()?.BindingContext is ShowMessageViewModel);
+            return app.Popups.Last();
         }
     }
 }

@@ -100,10 +100,10 @@ namespace ObvaVex.Tests.App
             // The list opens the editor of a parameter once its value has been read.
             AppHost.WaitFor(() => list.FilteredParameters.ToArray().Any(p => p.Name == "Label" && p.ValueUnion != null));
 
-            list.SelectedParameter = list.FilteredParameters.Single(p => p.Name == "Label");
+            AppHost.Ui(() => list.SelectedParameter = list.FilteredParameters.Single(p => p.Name == "Label"));
             PopupPage editor = device.WaitForPopup<TextParameterDialogViewModel>();
             var dialog = (TextParameterDialogViewModel)editor.BindingContext;
-            dialog.Value = "Pump A";
+            AppHost.Ui(() => dialog.Value = "Pump A");
             app.Press(editor, dialog.OkButtonText);
 
             AppHost.WaitFor(() =>
@@ -127,7 +127,7 @@ namespace ObvaVex.Tests.App
 
             Task read = workspace.NfcManager.ReadHeaderAndCacheDataRequest();
             for (int i = 0; i < 100 && !(app.ShownViewModel is VariableListViewModel); i++)
-                if (app.Host.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
+                if (app.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
                     app.Press(popup, message.PositiveButtonText);
                 else
                     Thread.Sleep(100);
@@ -162,7 +162,7 @@ namespace ObvaVex.Tests.App
             // The popup shows before the user holds the tag of another device; the phone's NFC layer then hands the
             // pending request on, as the Android head does when a tag comes.
             File.Delete(tag);
-            list.NFCRead.Execute(null);
+            AppHost.Ui(() => list.NFCRead.Execute(null));
             AppHost.WaitFor(() => app.ShownViewModel is NfcPopupViewModel && app.ShownPage is BaseNavigableContentPage { IsDisappeared: false });
             File.WriteAllBytes(tag, TagImage(new byte[] { 0, 0, 0x01, 0x90 }, OemId, 0x99AABBCCDDEEFF00UL));
             _ = Task.Run(() => MobileWorkspace.Current.NfcManager.ManageRequest(null));

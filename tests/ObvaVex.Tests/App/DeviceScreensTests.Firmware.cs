@@ -62,7 +62,7 @@ namespace ObvaVex.Tests.App
             string error = Resolve<UploadFirmwareViewModel>().OnUpdate(Encoding.ASCII.GetBytes("release notes")).Result;
 
             Assert.Equal($"{ApplicaStrings.UpdateFailed}: {ApplicaStrings.InvalidZipFile}", error);
-            Assert.DoesNotContain(app.Host.Popups, p => p.BindingContext is ShowMessageViewModel m && m.Message == ApplicaStrings.UpdateSuccessfull);
+            Assert.DoesNotContain(app.Popups, p => p.BindingContext is ShowMessageViewModel m && m.Message == ApplicaStrings.UpdateSuccessfull);
             Assert.False(device.Server.Device.Modbus.InBootLoader);
             // The app leaves the device after the update.
             AppHost.WaitFor(() => app.ShownPage is ConnectionView && !Resolve<ILoadingService>().Operations.Any());

@@ -99,10 +99,10 @@ namespace ObvaVex.Tests.App
             VariableListViewModel list = device.Home();
             AppHost.WaitFor(() => list.FilteredParameters.ToArray().Any(p => p.Name == "Setpoint")); // a copy: the app fills the list meanwhile
 
-            list.SelectedParameter = list.FilteredParameters.Single(p => p.Name == "Setpoint");
+            AppHost.Ui(() => list.SelectedParameter = list.FilteredParameters.Single(p => p.Name == "Setpoint"));
             PopupPage editor = device.WaitForPopup<NumericParameterDialogViewModel>();
             var dialog = (NumericParameterDialogViewModel)editor.BindingContext;
-            dialog.Value = "1234";
+            AppHost.Ui(() => dialog.Value = "1234");
             app.Press(editor, dialog.OkButtonText);
 
             AppHost.WaitFor(() => device.Register(SetpointRegister) == 1234);
@@ -117,7 +117,7 @@ namespace ObvaVex.Tests.App
             // Saved as the device's web page saves it (the configuration screen): the user names it.
             var save = System.Threading.Tasks.Task.Run(() => Resolve<ConfigurationViewModel>().Configuration());
             PopupPage input = device.WaitForPopup<RequestInputDialogViewModel>();
-            AppHost.Descendants(input).OfType<Entry>().Single().Text = "Summer";
+            AppHost.Ui(() => AppHost.Descendants(input).OfType<Entry>().Single().Text = "Summer");
             app.Press(input, ApplicaStrings.Ok);
             AppHost.WaitFor(() => save.IsCompleted && File.Exists(Path.Combine(MobileWorkspace.Current.PersonalPaths.ConfigurationsFolder, "Summer.stconfiguration")));
 
@@ -142,7 +142,9 @@ namespace ObvaVex.Tests.App
             device.SetRegister(HighPressureRegister, 1);
             device.ConnectOverWifi();
 
-            device.Home().GoToAlarms.Execute(null);
+            // The page opens while its alarms load.
+            VariableListViewModel home = device.Home();
+            AppHost.Ui(() => home.GoToAlarms.Execute(null));
             AppHost.WaitFor(() => app.ShownViewModel is AlarmListViewModel);
             var alarms = (AlarmListViewModel)app.ShownViewModel;
             AppHost.WaitFor(() => alarms.ActiveAlarmItemList?.Count > 0);
@@ -192,7 +194,7 @@ namespace ObvaVex.Tests.App
             logs.CmdEditFilter.Execute(null);
             AppHost.WaitFor(() => app.ShownViewModel is EditLogFilterViewModel { LiveCollection: not null });
             var edit = (EditLogFilterViewModel)app.ShownViewModel;
-            edit.LiveCollection.OfType<FilterVariableViewModel>().Single(v => v.VarName == "Limit").IsSelected = true;
+            AppHost.Ui(() => edit.LiveCollection.OfType<FilterVariableViewModel>().Single(v => v.VarName == "Limit").IsSelected = true);
             edit.IniMeaningfulName = "Mine";
             edit.CmdSaveFilter.Execute(null);
 

@@ -56,7 +56,7 @@ namespace ObvaVex.Tests.App
         private void Answer(string text)
         {
             PopupPage input = device.WaitForPopup<RequestInputDialogViewModel>();
-            AppHost.Descendants(input).OfType<Entry>().Single().Text = text;
+            AppHost.Ui(() => AppHost.Descendants(input).OfType<Entry>().Single().Text = text);
             app.Press(input, ApplicaStrings.Ok);
         }
 
@@ -140,7 +140,7 @@ namespace ObvaVex.Tests.App
             var watch = Stopwatch.StartNew();
             while (!(app.ShownViewModel is VariableListViewModel) && watch.ElapsedMilliseconds < 20000)
             {
-                if (app.Host.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
+                if (app.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
                     app.Press(popup, message.PositiveButtonText);
                 Thread.Sleep(50);
             }
@@ -192,7 +192,7 @@ namespace ObvaVex.Tests.App
             logs.CmdSetLimits.Execute(null);
             PopupPage dialog = device.WaitForPopup<CustomLimitsDialogViewModel>();
             var limits = (CustomLimitsDialogViewModel)dialog.BindingContext;
-            limits.IsManualSelected = true;
+            AppHost.Ui(() => limits.IsManualSelected = true);
             (limits.MinVal, limits.MaxVal) = ("-10", "40");
             app.Press(dialog, limits.PositiveButtonText);
 

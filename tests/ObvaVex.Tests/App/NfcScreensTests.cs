@@ -54,7 +54,7 @@ namespace ObvaVex.Tests.App
             // messages on the way (no cloud here) are answered OK.
             Task read = workspace.NfcManager.ReadHeaderAndCacheDataRequest();
             for (int i = 0; i < 100 && !(app.ShownViewModel is VariableListViewModel); i++)
-                if (app.Host.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
+                if (app.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
                     app.Press(popup, message.PositiveButtonText);
                 else
                     Thread.Sleep(100);

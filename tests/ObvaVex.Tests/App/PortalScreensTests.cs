@@ -100,7 +100,7 @@ namespace ObvaVex.Tests.App
         private PopupPage Message(string text)
         {
             PopupPage found = null;
-            AppHost.WaitFor(() => (found = app.Host.Popups.LastOrDefault(p =>
+            AppHost.WaitFor(() => (found = app.Popups.LastOrDefault(p =>
                 p.BindingContext is ShowMessageViewModel m && m.Message == text || p.BindingContext is ShowMessageAsyncViewModel a && a.Message == text)) != null);
             return found;
         }
@@ -217,7 +217,7 @@ namespace ObvaVex.Tests.App
             AppHost.WaitFor(() => plants.IsListLoaded);
             plants.Connect.Execute(null);
             if (!loaded.Wait(15000))
-                output.WriteLine(string.Join("\n", app.Host.Popups.Select(p => (p.BindingContext as ShowMessageViewModel)?.Message)) + "\n" +
+                output.WriteLine(string.Join("\n", app.Popups.Select(p => (p.BindingContext as ShowMessageViewModel)?.Message)) + "\n" +
                     File.ReadAllText(Path.Combine(app.DataDirectory, "host.log")) + string.Join("\n", ObvaVex.Commissioning.Utils.DebugLogsUtils.DiagnosticList));
             Assert.True(loaded.IsSet, "the workspace was not loaded");
             MobileWorkspace.Current.LoadCompleted -= onLoaded;
@@ -247,10 +247,10 @@ namespace ObvaVex.Tests.App
             Assert.Equal("1200", list.FilteredParameters.ToArray().Single(p => p.Name == "Hours").Value);
 
             // An edit in the list goes to the portal, which keeps the value.
-            list.SelectedParameter = list.FilteredParameters.Single(p => p.Name == "Setpoint");
+            AppHost.Ui(() => list.SelectedParameter = list.FilteredParameters.Single(p => p.Name == "Setpoint"));
             PopupPage editor = device.WaitForPopup<NumericParameterDialogViewModel>();
             var dialog = (NumericParameterDialogViewModel)editor.BindingContext;
-            dialog.Value = "23.5";
+            AppHost.Ui(() => dialog.Value = "23.5");
             app.Press(editor, dialog.OkButtonText);
             AppHost.WaitFor(() => cloud.Server.Portal.Value("p1", "d1", "Setpoint")?.GetValue<double>() == 23.5);
 

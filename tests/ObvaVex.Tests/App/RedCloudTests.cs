@@ -163,9 +163,9 @@ namespace ObvaVex.Tests.App
             Press(ShownMessage(), true);
 
             detail.RegisterEnduser.Execute(null);
-            var input = Until(() => app.Host.Popups.LastOrDefault()?.BindingContext as RequestInputDialogViewModel);
-            input.Value = "bob@example.com";
-            app.Press(app.Host.Popups.Last(), input.PositiveButtonText);
+            var input = Until(() => app.Popups.LastOrDefault()?.BindingContext as RequestInputDialogViewModel);
+            AppHost.Ui(() => input.Value = "bob@example.com");
+            app.Press(app.Popups.Last(), input.PositiveButtonText);
             Assert.Equal(ApplicaStrings.OperationComplete, ShownMessage().Message);
             Press(ShownMessage(), true);
             var invitation = Assert.Single(cloud.Server.Red.Data.Invitations);
@@ -185,17 +185,17 @@ namespace ObvaVex.Tests.App
             var camera = Until(() => AppHost.Descendants(app.ShownPage).OfType<ZXing.Net.Mobile.Forms.ZXingScannerView>().SingleOrDefault());
             camera.ProcessFrame(new ZXing.RGBLuminanceSource(pixels.Pixels, pixels.Width, pixels.Height, ZXing.RGBLuminanceSource.BitmapFormat.BGRA32));
 
-            var fields = Until(() => app.Host.Popups.LastOrDefault()?.BindingContext as RequestMultipleInputViewModel);
+            var fields = Until(() => app.Popups.LastOrDefault()?.BindingContext as RequestMultipleInputViewModel);
             Assert.Equal(new[] { "GTW000T4A0", "SN1", "AABBCC", "1234", "GTW_AABBCC" }, fields.Values.Select(v => v.DefaultValue));
-            app.Press(app.Host.Popups.Last(), fields.PositiveButtonText);
+            app.Press(app.Popups.Last(), fields.PositiveButtonText);
 
-            var plants = Until(() => app.Host.Popups.LastOrDefault()?.BindingContext as CustomRequestViewModel);
+            var plants = Until(() => app.Popups.LastOrDefault()?.BindingContext as CustomRequestViewModel);
             // A community with sub-communities lists those: North's plant is under Lake.
-            plants.SelectedPlant = plants.Values.Single().Nodes.Single().Nodes.Single(n => n.ID == "P2");
-            app.Press(app.Host.Popups.Last(), plants.PositiveButtonText);
+            AppHost.Ui(() => plants.SelectedPlant = plants.Values.Single().Nodes.Single().Nodes.Single(n => n.ID == "P2"));
+            app.Press(app.Popups.Last(), plants.PositiveButtonText);
             Assert.Equal(ApplicaStrings.GatewayAddedSuccessfully, ShownMessage().Message);
             Press(ShownMessage(), true);
-            Press(Until(() => app.Host.Popups.LastOrDefault()?.BindingContext as ShowMessageViewModel is { } m && m.Message == ApplicaStrings.RegisterUserRequest ? m : null), false);
+            Press(Until(() => app.Popups.LastOrDefault()?.BindingContext as ShowMessageViewModel is { } m && m.Message == ApplicaStrings.RegisterUserRequest ? m : null), false);
 
             RedGatewayData registered = cloud.Server.Red.Data.Gateways.Single(g => g.Uuid == "AABBCC");
             Assert.Equal(("P2", "GTW_AABBCC"), (registered.Plant, registered.Name));
@@ -259,11 +259,14 @@ namespace ObvaVex.Tests.App
         private void AddUnit(GatewayDetailViewModel detail, string model, string address, string description)
         {
             detail.AddDevice.Execute(null);
-            var dialog = Until(() => app.Host.Popups.LastOrDefault()?.BindingContext as NewRedUnitDialogViewModel);
-            dialog.SelectedModel = dialog.ModelsSource.Single(m => m.Description == model);
-            dialog.SelectedAddress = address;
-            dialog.Description = description;
-            app.Press(app.Host.Popups.Last(), dialog.PositiveButtonText);
+            var dialog = Until(() => app.Popups.LastOrDefault()?.BindingContext as NewRedUnitDialogViewModel);
+            AppHost.Ui(() =>
+            {
+                dialog.SelectedModel = dialog.ModelsSource.Single(m => m.Description == model);
+                dialog.SelectedAddress = address;
+                dialog.Description = description;
+            });
+            app.Press(app.Popups.Last(), dialog.PositiveButtonText);
         }
 
         /// <summary>Taps the user area at the top of the side menu.</summary>
@@ -278,10 +281,10 @@ namespace ObvaVex.Tests.App
 
         private static string Registry(string key) => Container.Resolve<IRegistryService>().TryGetValue(key, out string value, null) ? value : null;
 
-        private ShowMessageViewModel ShownMessage() => Until(() => app.Host.Popups.LastOrDefault()?.BindingContext as ShowMessageViewModel);
+        private ShowMessageViewModel ShownMessage() => Until(() => app.Popups.LastOrDefault()?.BindingContext as ShowMessageViewModel);
 
         private void Press(ShowMessageViewModel message, bool positive) =>
-            app.Press(app.Host.Popups.Last(p => p.BindingContext == message), positive ? message.PositiveButtonText : message.NegativeButtonText);
+            app.Press(app.Popups.Last(p => p.BindingContext == message), positive ? message.PositiveButtonText : message.NegativeButtonText);
 
         /// <summary>Waits (15 seconds at most: the sign-in crosses several requests) until <paramref name="value"/> gives one.</summary>
         private static T Until<T>(Func<T> value) where T : class

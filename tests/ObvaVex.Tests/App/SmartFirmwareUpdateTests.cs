@@ -82,11 +82,11 @@ namespace ObvaVex.Tests.App
         private PopupPage WaitForPopup<T>(Func<T, bool> which = null, int seconds = 10)
         {
             Func<PopupPage, bool> match = p => p.BindingContext is T model && (which == null || which(model));
-            for (int i = 0; i < seconds * 10 && !app.Host.Popups.Any(match); i++)
+            for (int i = 0; i < seconds * 10 && !app.Popups.Any(match); i++)
                 Thread.Sleep(100);
-            if (!app.Host.Popups.Any(match))
-                output.WriteLine(File.ReadAllText(Path.Combine(app.DataDirectory, "host.log")) + string.Join("\n", app.Host.Popups.Select(p => p.BindingContext?.ToString())));
-            return app.Host.Popups.Last(match);
+            if (!app.Popups.Any(match))
+                output.WriteLine(File.ReadAllText(Path.Combine(app.DataDirectory, "host.log")) + string.Join("\n", app.Popups.Select(p => p.BindingContext?.ToString())));
+            return app.Popups.Last(match);
         }
     }
 }

@@ -18,15 +18,18 @@ namespace ObvaVex.Tests.App
             Assert.IsType<DisclaimerView>(app.Start());
             var disclaimer = Assert.IsType<DisclaimerViewModel>(app.ShownViewModel);
             Assert.False(disclaimer.Accept.CanExecute(null));
-            foreach (var element in disclaimer.Elements)
-                element.IsChecked = true;
-            disclaimer.Accept.Execute(null);
+            AppHost.Ui(() =>
+            {
+                foreach (var element in disclaimer.Elements)
+                    element.IsChecked = true;
+            });
+            AppHost.Ui(() => disclaimer.Accept.Execute(null));
 
             Assert.IsType<SetupView>(app.ShownPage);
             var setup = Assert.IsType<SetupViewModel>(app.ShownViewModel);
             // Next through the carousel's pages; on the last one the button finishes the setup.
             for (int page = 0; page < setup.Elements.Count; page++)
-                setup.CmdButton.Execute(null);
+                AppHost.Ui(() => setup.CmdButton.Execute(null));
 
             // Home: the landing page, which goes on to the connection page (no device was used before).
             AppHost.WaitFor(() => app.ShownPage is ConnectionView);

@@ -41,16 +41,17 @@ namespace ObvaVex.Tests.App
 
             Task<DialogResult> answer = Container.Resolve<IPopupService>().ShowMessage(
                 new DialogMessageSettings("Overwrite the device's parameters?", DialogMessageType.Question, DialogButton.YesNo));
-            AppHost.WaitFor(() => app.Host.Popups.Count == 1);
-            var popup = app.Host.Popups.Single();
-            Assert.Same(popup, app.ShownPage);
+            AppHost.WaitFor(() => app.Popups.Count == 1);
+            var popup = app.Popups.Single();
+            // The popup is drawn over the page, which stays on screen below it.
+            Assert.False(Assert.IsType<ConnectionView>(app.ShownPage).IsDisappeared);
             var message = Assert.IsType<ShowMessageViewModel>(popup.BindingContext);
             Assert.False(answer.IsCompleted);
 
-            AppHost.Descendants(popup).OfType<Button>().Single(button => button.Text == message.NegativeButtonText).SendClicked();
+            app.Press(popup, message.NegativeButtonText);
 
             Assert.Equal(DialogResult.No, await answer.WaitAsync(TimeSpan.FromSeconds(5)));
-            Assert.Empty(app.Host.Popups);
+            Assert.Empty(app.Popups);
         }
     }
 }

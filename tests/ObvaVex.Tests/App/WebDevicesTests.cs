@@ -91,7 +91,7 @@ namespace ObvaVex.Tests.App
             foreach (string text in device.Settings.Kind == WebDeviceKind.CpcoV1 ? new string[0] : new[] { User, password })
             {
                 PopupPage input = brand.WaitForPopup<RequestInputDialogViewModel>();
-                AppHost.Descendants(input).OfType<Entry>().Single().Text = text;
+                AppHost.Ui(() => AppHost.Descendants(input).OfType<Entry>().Single().Text = text);
                 app.Press(input, ApplicaStrings.Ok);
             }
         }
@@ -106,7 +106,7 @@ namespace ObvaVex.Tests.App
             string name = device.Settings.Variables[0].Name;
             Func<string> value = () => MobileWorkspace.Current.ActiveProfile?.Parameters.FirstOrDefault(p => p.Name == name)?.Value;
             for (int i = 0; i < 100 && value() != "120"; i++)
-                if (app.Host.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
+                if (app.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
                 {
                     output.WriteLine("message: " + message.Message);
                     app.Press(popup, message.PositiveButtonText);
@@ -123,10 +123,10 @@ namespace ObvaVex.Tests.App
         {
             var list = (VariableListViewModel)app.ShownViewModel;
             AppHost.WaitFor(() => list.FilteredParameters.ToArray().Any(p => p.Name == name));
-            list.SelectedParameter = list.FilteredParameters.Single(p => p.Name == name);
+            AppHost.Ui(() => list.SelectedParameter = list.FilteredParameters.Single(p => p.Name == name));
             PopupPage editor = brand.WaitForPopup<NumericParameterDialogViewModel>();
             var dialog = (NumericParameterDialogViewModel)editor.BindingContext;
-            dialog.Value = value;
+            AppHost.Ui(() => dialog.Value = value);
             app.Press(editor, dialog.OkButtonText);
         }
 
@@ -160,12 +160,17 @@ namespace ObvaVex.Tests.App
         [Fact]
         public void TheWifiTabListsTheWebDevicesFoundOverMdns()
         {
-            ConnectionViewModel connection = Connection;
-            Find(controller);
-            // The same scan goes on and finds the display (a second scan would list the devices anew).
-            AppHost.WaitFor(() => connection.DevicesWeb.ToArray().Any(d => d.Instance == display.Settings.Name));
-            Assert.Equal(new[] { ConnectionViewModel.CPCO_WEB_V2_SERVICE, ConnectionViewModel.PGDX_SERVICE },
-                connection.DevicesWeb.ToArray().Where(d => d.Instance == controller.Settings.Name || d.Instance == display.Settings.Name).Select(d => d.Type).OrderBy(t => t));
+            // Three devices answer the scan at once, each reported on a thread of its own.
+            using (WebDeviceServer boiler = Device(WebDeviceKind.CpcoV1, "Boiler " + Guid.NewGuid().ToString("N").Substring(0, 6), "Level"))
+            {
+                ConnectionViewModel connection = Connection;
+                Find(controller);
+                // The same scan goes on and finds the others (a second scan would list the devices anew).
+                string[] names = { controller.Settings.Name, display.Settings.Name, boiler.Settings.Name };
+                AppHost.WaitFor(() => names.All(name => connection.DevicesWeb.ToArray().Any(d => d.Instance == name)));
+                Assert.Equal(new[] { ConnectionViewModel.CPCO_WEB_SERVICE, ConnectionViewModel.CPCO_WEB_V2_SERVICE, ConnectionViewModel.PGDX_SERVICE },
+                    connection.DevicesWeb.ToArray().Where(d => names.Contains(d.Instance)).Select(d => d.Type).OrderBy(t => t, StringComparer.Ordinal));
+            }
         }
 
         [Fact]

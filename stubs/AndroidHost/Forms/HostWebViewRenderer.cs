@@ -3,7 +3,9 @@
 // of the view's HandledRedirects with the redirect's query (NotifyRedirect), a page loaded (NotifyPageContentLoaded) or
 // a failure to load it (NotifyError). Nothing is drawn. A page that asks for a sign-in (HTTP Basic) is shown, then the
 // user types the name and password of the host setting WebLogin (which takes a second); without it the page stays.
+// A file:// page is read from the disk, as the Android web view reads it; a file it cannot read is a failure to load.
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -73,6 +75,12 @@ namespace AndroidHost.Forms
                 {
                     var current = new Uri(url);
                     HostLog.Write($"web view loads {current}");
+                    if (current.IsFile)
+                    {
+                        File.ReadAllBytes(current.LocalPath);
+                        view.NotifyPageContentLoaded();
+                        return;
+                    }
                     for (int redirects = 0; redirects < 20; redirects++)
                     {
                         using (HttpResponseMessage response = await client.GetAsync(current, cancel))
@@ -109,7 +117,7 @@ namespace AndroidHost.Forms
                     }
                     throw new HttpRequestException("too many redirects");
                 }
-                catch (Exception exception) when (exception is HttpRequestException || exception is UriFormatException)
+                catch (Exception exception) when (exception is HttpRequestException || exception is UriFormatException || exception is IOException)
                 {
                     HostLog.Write($"web view error: {exception.Message}");
                     view.NotifyError(exception.Message);

@@ -105,6 +105,23 @@ namespace ObvaVex.Tests.App
         }
 
         [Fact]
+        public void AnHtmlManualShowsItsPageAndTheLoadingGoes()
+        {
+            ConnectWithPackage(paths =>
+            {
+                Directory.CreateDirectory(Path.Combine(paths.DocumentsFolder, "Guide"));
+                File.WriteAllText(Path.Combine(paths.DocumentsFolder, "Guide", "index.htm"), "<html>Guide</html>");
+            });
+            OpenFromTheMenu(ApplicaStrings.Manuals);
+            var manuals = Assert.IsType<ManualsListViewModel>(app.ShownViewModel);
+
+            Tap(app.ShownPage, manuals.Manuals.Single(m => m.Name == "Guide"));
+
+            // The web view shows the page once it has loaded, and the progress shown meanwhile goes.
+            AppHost.WaitFor(() => app.ShownPage is HtmlManualView { Browser: { IsVisible: true } } && !app.Host.Popups.ToArray().OfType<ProgressDialogView>().Any());
+        }
+
+        [Fact]
         public void AWizardButtonOpensItsDocument()
         {
             ConnectWithPackage(paths =>

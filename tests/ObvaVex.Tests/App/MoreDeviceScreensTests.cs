@@ -87,10 +87,6 @@ namespace ObvaVex.Tests.App
             var list = (VariableListViewModel)app.ShownViewModel;
             // The list is filled in the background (the app refuses the export meanwhile): it starts with no progress shown.
             AppHost.WaitFor(() => !list.ShowProgress && list.FilteredParameters.ToArray().Length == 2);
-            // The fonts the app bundles, which the file embeds (the host reads its assets beside the program).
-            Directory.CreateDirectory(AndroidHost.Services.HostAssetsReader.AssetsDirectory);
-            foreach (string font in new[] { "FontRegular", "FontBold" })
-                File.WriteAllBytes(Path.Combine(AndroidHost.Services.HostAssetsReader.AssetsDirectory, (string)Xamarin.Forms.Application.Current.Resources[font]), new byte[] { 0 });
 
             list.ExportParameters.Execute(null);
             // The export dialog: sending by mail is chosen first.

@@ -12,6 +12,7 @@ using ObvaVex.Commissioning.Mobile.UI.Views;
 using ObvaVex.Communication;
 using ObvaVex.Components.Resources;
 using ObvaVex.Targeting;
+using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xunit;
 using static ObvaVex.Tests.App.BrandDevice;
@@ -119,6 +120,29 @@ namespace ObvaVex.Tests.App
 
             // The web view shows the page once it has loaded, and the progress shown meanwhile goes.
             AppHost.WaitFor(() => app.ShownPage is HtmlManualView { Browser: { IsVisible: true } } && !app.Host.Popups.ToArray().OfType<ProgressDialogView>().Any());
+        }
+
+        [Fact]
+        public void TheDeviceInfoExportedFromInfoIsMailed()
+        {
+            // The manifest of a package from the cloud: its description names it.
+            ConnectWithPackage(paths => new ProductManifest { PackageMeaningufulName = "Chiller" }.Save(paths.ManifestFilePath));
+            OpenFromTheMenu(ApplicaStrings.Info);
+            AppHost.WaitFor(() => app.ShownViewModel is InfoViewModel);
+
+            ((IButtonController)AppHost.Descendants(app.ShownPage).OfType<Button>().Single(b => b.Text == ApplicaStrings.Export)).SendClicked();
+            // The app asks whether to add the phone's position: no; then how to send the file: by mail.
+            PopupPage position = device.WaitForPopup<ShowMessageViewModel>(m => m.Message == ApplicaStrings.SharePosition);
+            app.Press(position, ((ShowMessageViewModel)position.BindingContext).NegativeButtonText);
+            PopupPage export = device.WaitForPopup<ExportDialogViewModel>();
+            app.Press(export, ((ExportDialogViewModel)export.BindingContext).PositiveButtonText);
+
+            string mail = app.Host.MailDirectory;
+            AppHost.WaitFor(() => Directory.Exists(mail) && Directory.GetFiles(mail, "message.eml", SearchOption.AllDirectories).Length == 1);
+            string pdf = File.ReadAllText(Directory.GetFiles(mail, "*.pdf", SearchOption.AllDirectories).Single());
+            // A row per info: the device's project version, the package's name.
+            Assert.Contains($"({ApplicaStrings.Version}   1.2.3) Tj", pdf);
+            Assert.Contains($"({ApplicaStrings.MeaningfulName}   Chiller) Tj", pdf);
         }
 
         [Fact]

@@ -3,7 +3,7 @@
 // of the view's HandledRedirects with the redirect's query (NotifyRedirect), a page loaded (NotifyPageContentLoaded) or
 // a failure to load it (NotifyError). Nothing is drawn. A page that asks for a sign-in (HTTP Basic) is shown, then the
 // user types the name and password of the host setting WebLogin (which takes a second); without it the page stays.
-// A file:// page is read from the disk, as the Android web view reads it; a file it cannot read is a failure to load.
+// A file:// page comes from the disk: reported loaded when its file is there, else failed to load.
 using System;
 using System.IO;
 using System.Linq;
@@ -77,8 +77,9 @@ namespace AndroidHost.Forms
                     HostLog.Write($"web view loads {current}");
                     if (current.IsFile)
                     {
-                        File.ReadAllBytes(current.LocalPath);
-                        view.NotifyPageContentLoaded();
+                        // As the Android web view's client, on the UI thread: after the page has taken the view's events.
+                        bool found = File.Exists(current.LocalPath);
+                        Device.BeginInvokeOnMainThread(() => { if (found) view.NotifyPageContentLoaded(); else view.NotifyError("net::ERR_FILE_NOT_FOUND"); });
                         return;
                     }
                     for (int redirects = 0; redirects < 20; redirects++)
@@ -117,7 +118,7 @@ namespace AndroidHost.Forms
                     }
                     throw new HttpRequestException("too many redirects");
                 }
-                catch (Exception exception) when (exception is HttpRequestException || exception is UriFormatException || exception is IOException)
+                catch (Exception exception) when (exception is HttpRequestException || exception is UriFormatException)
                 {
                     HostLog.Write($"web view error: {exception.Message}");
                     view.NotifyError(exception.Message);

@@ -3,7 +3,9 @@
 // of the view's HandledRedirects with the redirect's query (NotifyRedirect), a page loaded (NotifyPageContentLoaded) or
 // a failure to load it (NotifyError). Nothing is drawn. A page that asks for a sign-in (HTTP Basic) is shown, then the
 // user types the name and password of the host setting WebLogin (which takes a second); without it the page stays.
+// A file:// page comes from the disk: reported loaded when its file is there, else failed to load.
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -73,6 +75,13 @@ namespace AndroidHost.Forms
                 {
                     var current = new Uri(url);
                     HostLog.Write($"web view loads {current}");
+                    if (current.IsFile)
+                    {
+                        // As the Android web view's client, on the UI thread: after the page has taken the view's events.
+                        bool found = File.Exists(current.LocalPath);
+                        Device.BeginInvokeOnMainThread(() => { if (found) view.NotifyPageContentLoaded(); else view.NotifyError("net::ERR_FILE_NOT_FOUND"); });
+                        return;
+                    }
                     for (int redirects = 0; redirects < 20; redirects++)
                     {
                         using (HttpResponseMessage response = await client.GetAsync(current, cancel))

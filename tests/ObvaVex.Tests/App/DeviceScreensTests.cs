@@ -9,6 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using AndroidHost;
 using ObvaVex.Commissioning.DataModels;
+using ObvaVex.Commissioning.Mobile;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
@@ -134,6 +135,66 @@ namespace ObvaVex.Tests.App
             app.Press(confirm, ((ShowMessageViewModel)confirm.BindingContext).PositiveButtonText);
 
             AppHost.WaitFor(() => device.Register(SetpointRegister) == 300);
+        }
+
+        [Fact]
+        public void AConfigurationEditedAfterAValueWrittenFromTheListWritesWhatDiffersFromTheDevice()
+        {
+            // As a brand's head that shows the parameter list and the configurations sets them (BraneTor turns them off).
+            ApplicationConstants.ParametersSupport = ApplicationConstants.ConfigurationsSupport = true;
+            try
+            {
+                device.SetRegister(SetpointRegister, 1234);
+                device.ConnectOverWifi();
+                var save = Task.Run(() => Resolve<ConfigurationViewModel>().Configuration());
+                PopupPage input = device.WaitForPopup<RequestInputDialogViewModel>();
+                AppHost.Descendants(input).OfType<Entry>().Single().Text = "Summer";
+                app.Press(input, ApplicaStrings.Ok);
+                AppHost.WaitFor(() => save.IsCompleted && File.Exists(Path.Combine(MobileWorkspace.Current.PersonalPaths.ConfigurationsFolder, "Summer.stconfiguration")));
+
+                // Summer written from the menu's configurations, then the set point from the menu's parameter list.
+                MasterPageViewModel menu = Menu();
+                ConfigurationsListViewModel Configurations()
+                {
+                    AppHost.WaitFor(() => menu.MasterPageItems.Any(i => i.Title == ApplicaStrings.Configurations));
+                    menu.SelectedPageItem(menu.MasterPageItems.Single(i => i.Title == ApplicaStrings.Configurations));
+                    var shown = app.WaitForShown<ConfigurationsListViewModel>();
+                    AppHost.WaitFor(() => shown.ListPersonal.ToArray().Any(e => e.Name.ToString() == "Summer"));
+                    return shown;
+                }
+                ConfigurationsListViewModel configurations = Configurations();
+                var summer = configurations.ListPersonal.Single(e => e.Name.ToString() == "Summer");
+                summer.GetMenuActions(summer)[ApplicaStrings.Apply](summer);
+                PopupPage confirm = device.WaitForPopup<ShowMessageViewModel>(m => m.DialogSettings.Buttons == DialogButton.OkCancel);
+                app.Press(confirm, ((ShowMessageViewModel)confirm.BindingContext).PositiveButtonText);
+                AppHost.WaitFor(() => configurations.ConfigurationAdapterWithDiagnostic == summer);
+
+                menu.SelectedPageItem(menu.MasterPageItems.Single(i => i.Title == ApplicaStrings.ParameterList));
+                VariableListViewModel list = device.Home();
+                AppHost.WaitFor(() => list.FilteredParameters.ToArray().Any(p => p.Name == "Setpoint"));
+                list.SelectedParameter = list.FilteredParameters.Single(p => p.Name == "Setpoint");
+                PopupPage editor = device.WaitForPopup<NumericParameterDialogViewModel>();
+                var dialog = (NumericParameterDialogViewModel)editor.BindingContext;
+                dialog.Value = "1600";
+                app.Press(editor, dialog.OkButtonText);
+                AppHost.WaitFor(() => device.Register(SetpointRegister) == 1600 && list.FilteredParameters.Single(p => p.Name == "Setpoint").Value == "1600");
+
+                // Summer opened for editing; its write shows what differs from the device, and writes it.
+                summer = Configurations().ListPersonal.Single(e => e.Name.ToString() == "Summer");
+                summer.GetMenuActions(summer)[ApplicaStrings.Edit](summer);
+                confirm = device.WaitForPopup<ShowMessageViewModel>(m => m.DialogSettings.Buttons == DialogButton.OkCancel);
+                app.Press(confirm, ((ShowMessageViewModel)confirm.BindingContext).PositiveButtonText);
+                AppHost.WaitFor(() => app.ShownViewModel is VariableListViewModel { CurrentConfiguration: { Name: "Summer" } });
+                ((VariableListViewModel)app.ShownViewModel).NFCWrite.Execute(null);
+                var changes = app.WaitForShown<ChangesListViewModel>();
+                Assert.Equal(new[] { ("Setpoint", "1600", "1234") }, changes.Changes.Select(c => (c.Alias, c.OldValue, c.NewValue)));
+                changes.WriteNfc.Execute(null);
+                AppHost.WaitFor(() => device.Register(SetpointRegister) == 1234);
+            }
+            finally
+            {
+                ApplicationConstants.ParametersSupport = ApplicationConstants.ConfigurationsSupport = false;
+            }
         }
 
         [Fact]

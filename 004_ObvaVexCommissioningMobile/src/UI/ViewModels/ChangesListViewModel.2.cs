@@ -27,8 +27,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     bool modified = parameter.IsModified;
                     if (parameter is ConfigurationParameter)
                     {
-                        oldValue ??= parameter.Parameter.ValueUnion;
-                        modified |= parameter.ValueUnion.HasValue && !parameter.ValueUnion.Equals(oldValue);
+                        oldValue = parameter.Parameter.ValueUnion;
+                        modified = parameter.ValueUnion.HasValue && !parameter.ValueUnion.Equals(oldValue);
                     }
 
                     if (!modified)

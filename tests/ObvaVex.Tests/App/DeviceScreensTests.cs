@@ -141,6 +141,7 @@ namespace ObvaVex.Tests.App
         public void AConfigurationEditedAfterAValueWrittenFromTheListWritesWhatDiffersFromTheDevice()
         {
             // As a brand's head that shows the parameter list and the configurations sets them (BraneTor turns them off).
+            (bool parameters, bool configurationsSupport) = (ApplicationConstants.ParametersSupport, ApplicationConstants.ConfigurationsSupport);
             ApplicationConstants.ParametersSupport = ApplicationConstants.ConfigurationsSupport = true;
             try
             {
@@ -148,7 +149,7 @@ namespace ObvaVex.Tests.App
                 device.ConnectOverWifi();
                 var save = Task.Run(() => Resolve<ConfigurationViewModel>().Configuration());
                 PopupPage input = device.WaitForPopup<RequestInputDialogViewModel>();
-                AppHost.Descendants(input).OfType<Entry>().Single().Text = "Summer";
+                AppHost.Ui(() => AppHost.Descendants(input).OfType<Entry>().Single().Text = "Summer");
                 app.Press(input, ApplicaStrings.Ok);
                 AppHost.WaitFor(() => save.IsCompleted && File.Exists(Path.Combine(MobileWorkspace.Current.PersonalPaths.ConfigurationsFolder, "Summer.stconfiguration")));
 
@@ -157,43 +158,44 @@ namespace ObvaVex.Tests.App
                 ConfigurationsListViewModel Configurations()
                 {
                     AppHost.WaitFor(() => menu.MasterPageItems.Any(i => i.Title == ApplicaStrings.Configurations));
-                    menu.SelectedPageItem(menu.MasterPageItems.Single(i => i.Title == ApplicaStrings.Configurations));
+                    AppHost.Ui(() => menu.SelectedPageItem(menu.MasterPageItems.Single(i => i.Title == ApplicaStrings.Configurations)));
                     var shown = app.WaitForShown<ConfigurationsListViewModel>();
                     AppHost.WaitFor(() => shown.ListPersonal.ToArray().Any(e => e.Name.ToString() == "Summer"));
                     return shown;
                 }
                 ConfigurationsListViewModel configurations = Configurations();
                 var summer = configurations.ListPersonal.Single(e => e.Name.ToString() == "Summer");
-                summer.GetMenuActions(summer)[ApplicaStrings.Apply](summer);
+                AppHost.Ui(() => summer.GetMenuActions(summer)[ApplicaStrings.Apply](summer));
                 PopupPage confirm = device.WaitForPopup<ShowMessageViewModel>(m => m.DialogSettings.Buttons == DialogButton.OkCancel);
                 app.Press(confirm, ((ShowMessageViewModel)confirm.BindingContext).PositiveButtonText);
                 AppHost.WaitFor(() => configurations.ConfigurationAdapterWithDiagnostic == summer);
 
-                menu.SelectedPageItem(menu.MasterPageItems.Single(i => i.Title == ApplicaStrings.ParameterList));
+                AppHost.Ui(() => menu.SelectedPageItem(menu.MasterPageItems.Single(i => i.Title == ApplicaStrings.ParameterList)));
                 VariableListViewModel list = device.Home();
                 AppHost.WaitFor(() => list.FilteredParameters.ToArray().Any(p => p.Name == "Setpoint"));
-                list.SelectedParameter = list.FilteredParameters.Single(p => p.Name == "Setpoint");
+                AppHost.Ui(() => list.SelectedParameter = list.FilteredParameters.Single(p => p.Name == "Setpoint"));
                 PopupPage editor = device.WaitForPopup<NumericParameterDialogViewModel>();
                 var dialog = (NumericParameterDialogViewModel)editor.BindingContext;
-                dialog.Value = "1600";
+                AppHost.Ui(() => dialog.Value = "1600");
                 app.Press(editor, dialog.OkButtonText);
                 AppHost.WaitFor(() => device.Register(SetpointRegister) == 1600 && list.FilteredParameters.Single(p => p.Name == "Setpoint").Value == "1600");
 
                 // Summer opened for editing; its write shows what differs from the device, and writes it.
                 summer = Configurations().ListPersonal.Single(e => e.Name.ToString() == "Summer");
-                summer.GetMenuActions(summer)[ApplicaStrings.Edit](summer);
+                AppHost.Ui(() => summer.GetMenuActions(summer)[ApplicaStrings.Edit](summer));
                 confirm = device.WaitForPopup<ShowMessageViewModel>(m => m.DialogSettings.Buttons == DialogButton.OkCancel);
                 app.Press(confirm, ((ShowMessageViewModel)confirm.BindingContext).PositiveButtonText);
                 AppHost.WaitFor(() => app.ShownViewModel is VariableListViewModel { CurrentConfiguration: { Name: "Summer" } });
-                ((VariableListViewModel)app.ShownViewModel).NFCWrite.Execute(null);
+                var edited = (VariableListViewModel)app.ShownViewModel;
+                AppHost.Ui(() => edited.NFCWrite.Execute(null));
                 var changes = app.WaitForShown<ChangesListViewModel>();
                 Assert.Equal(new[] { ("Setpoint", "1600", "1234") }, changes.Changes.Select(c => (c.Alias, c.OldValue, c.NewValue)));
-                changes.WriteNfc.Execute(null);
+                AppHost.Ui(() => changes.WriteNfc.Execute(null));
                 AppHost.WaitFor(() => device.Register(SetpointRegister) == 1234);
             }
             finally
             {
-                ApplicationConstants.ParametersSupport = ApplicationConstants.ConfigurationsSupport = false;
+                (ApplicationConstants.ParametersSupport, ApplicationConstants.ConfigurationsSupport) = (parameters, configurationsSupport);
             }
         }
 

@@ -119,7 +119,7 @@ namespace ObvaVex.Tests.App
             Tap(app.ShownPage, manuals.Manuals.Single(m => m.Name == "Guide"));
 
             // The web view shows the page once it has loaded, and the progress shown meanwhile goes.
-            AppHost.WaitFor(() => app.ShownPage is HtmlManualView { Browser: { IsVisible: true } } && !app.Host.Popups.ToArray().OfType<ProgressDialogView>().Any());
+            AppHost.WaitFor(() => app.ShownPage is HtmlManualView { Browser: { IsVisible: true } } && !app.Popups.ToArray().OfType<ProgressDialogView>().Any());
         }
 
         [Fact]
@@ -130,7 +130,8 @@ namespace ObvaVex.Tests.App
             OpenFromTheMenu(ApplicaStrings.Info);
             AppHost.WaitFor(() => app.ShownViewModel is InfoViewModel);
 
-            ((IButtonController)AppHost.Descendants(app.ShownPage).OfType<Button>().Single(b => b.Text == ApplicaStrings.Export)).SendClicked();
+            Page info = app.ShownPage;
+            AppHost.Ui(() => ((IButtonController)AppHost.Descendants(info).OfType<Button>().Single(b => b.Text == ApplicaStrings.Export)).SendClicked());
             // The app asks whether to add the phone's position: no; then how to send the file: by mail.
             PopupPage position = device.WaitForPopup<ShowMessageViewModel>(m => m.Message == ApplicaStrings.SharePosition);
             app.Press(position, ((ShowMessageViewModel)position.BindingContext).NegativeButtonText);
@@ -174,7 +175,7 @@ namespace ObvaVex.Tests.App
         private static void OpenFromTheMenu(string title)
         {
             var menu = Menu();
-            menu.SelectedPageItem(menu.MasterPageItems.Single(item => item.Title == title));
+            AppHost.Ui(() => menu.SelectedPageItem(menu.MasterPageItems.Single(item => item.Title == title)));
         }
 
         /// <summary>
@@ -186,7 +187,7 @@ namespace ObvaVex.Tests.App
             var row = (View)AppHost.Descendants(page).OfType<CollectionView>().Single().ItemTemplate.CreateContent();
             row.Parent = page;
             row.BindingContext = item;
-            row.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(row);
+            AppHost.Ui(() => row.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(row));
         }
 
         /// <summary>

@@ -77,14 +77,14 @@ namespace ObvaVex.Tests.App
         }
 
         /// <summary>Waits (ten seconds at most: the machine may be busy) for what the app does in the background, and asserts it happened.</summary>
-        public static void WaitFor(Func<bool> condition)
+        public static void WaitFor(Func<bool> condition, Func<string> whatIsSeen = null)
         {
             var watch = Stopwatch.StartNew();
             // What the app changes meanwhile may fail a look at it (a parameter between two watches): the last look counts.
             bool Holds() { try { return condition(); } catch (Exception) { return false; } }
             while (!Holds() && watch.ElapsedMilliseconds < 10000)
                 Thread.Sleep(10);
-            Assert.True(condition());
+            Assert.True(condition(), whatIsSeen?.Invoke());
         }
 
         /// <summary>Waits until the page shown is bound to a <typeparamref name="T"/> (a loading popup may cover it a moment) and gives that view model.</summary>
@@ -101,6 +101,10 @@ namespace ObvaVex.Tests.App
             AndroidHost.Forms.HostMainThread.Invoke(() => ((IButtonController)Descendants(popup).OfType<Button>().First(b => b.Text == text)).SendClicked());
             WaitFor(() => !Popups.Contains(popup));
         }
+
+        /// <summary>The page and popups shown, and the host's log: what a failed wait saw.</summary>
+        public string Seen() => $"page {Host.Describe(host.ShownPage)}; popups {string.Join(", ", host.Popups.Select(Host.Describe))}\n"
+            + File.ReadAllText(Path.Combine(DataDirectory, "host.log"));
 
         /// <summary>Does what the user does on the UI thread, as a touch comes there, and waits until that thread is idle.</summary>
         public static void Ui(Action action)

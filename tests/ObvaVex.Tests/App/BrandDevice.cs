@@ -151,7 +151,7 @@ namespace ObvaVex.Tests.App
         /// <summary>The home page the connection leads to: the device's parameter list, once it has appeared.</summary>
         public VariableListViewModel Home()
         {
-            AppHost.WaitFor(() => App.ShownViewModel is VariableListViewModel && App.ShownPage is BaseNavigableContentPage { IsDisappeared: false });
+            AppHost.WaitFor(() => App.ShownViewModel is VariableListViewModel && App.ShownPage is BaseNavigableContentPage { IsDisappeared: false }, App.Seen);
             return (VariableListViewModel)App.ShownViewModel;
         }
 

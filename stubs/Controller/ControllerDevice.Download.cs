@@ -56,8 +56,7 @@ namespace Controller
                 case FullDownloadEnd:
                     return Status.ExecError;
                 default:
-                    result = new byte[0];
-                    return Status.UnknownCommand;
+                    return Upload(command, data, out result);
             }
         }
 

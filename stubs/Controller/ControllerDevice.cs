@@ -79,6 +79,7 @@ namespace Controller
             options[OptBreakTasksMode] = new byte[1];
             options[OptControllerFeatures] = new byte[2];
             options[OptOemInfo] = new byte[128];
+            Buffer.BlockCopy(settings.OemId.ToByteArray(), 0, options[OptOemInfo], 0, 16);
             options[OptReplyToBroadCast] = new byte[1];
             options[OptTimeUTC] = new byte[4];
             options[OptCommissioningCrc] = new byte[(compat.Major == 1 && compat.Minor <= 6) ? 16 : 22];
@@ -89,6 +90,7 @@ namespace Controller
             options[OptIsDefaultApp] = new byte[1];
 
             ResetSession();
+            LoadBlocks();
             Modbus = new ControllerModbus(this);
         }
 

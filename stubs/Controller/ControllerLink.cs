@@ -10,7 +10,8 @@ namespace Controller
     /// FF FF 00 00 is the raw configuration probe (encapsulation None: bare command messages),
     /// [seq][FF][02 00] a Frames Config frame, [transaction u16][00 00] Modbus TCP, [node][100] Modbus RTU,
     /// [node][function] plain Modbus RTU (a function <see cref="ControllerModbus"/> serves). Over Modbus TCP each frame
-    /// whose function is not 100 is a plain Modbus request, answered by <see cref="ControllerModbus"/>.
+    /// whose function is not 100 is a plain Modbus request, answered by <see cref="ControllerModbus"/>; so is, between
+    /// Frames frames, a plain Modbus RTU request (its function code where the frame type would be).
     /// The framed encapsulations split long messages in First/Middle/Last frames: the device acks each request
     /// First/Middle frame with an empty frame of that type, and sends a long reply frame by frame, each after the
     /// app's Continue frame. Replies carry the sequence id (and Modbus node and transaction id) of the last frame received.
@@ -90,10 +91,10 @@ namespace Controller
             return Framing.None;
         }
 
-        /// <summary>Serves plain Modbus RTU requests: the length of each follows from its function code</summary>
-        void RunPlainRtu()
+        /// <summary>Serves plain Modbus RTU requests (one when <paramref name="once"/>): the length of each follows from its function code</summary>
+        void RunPlainRtu(bool once = false)
         {
-            while (true)
+            do
             {
                 var head = ReadExactly(2);
                 byte[] rest;
@@ -130,7 +131,7 @@ namespace Controller
 
                 var reply = new[] { body[0] }.Concat(device.Modbus.Execute(body[0], body.Skip(1).ToArray())).ToArray();
                 Write(reply.Concat(BitConverter.GetBytes(Crc16Modbus(reply, reply.Length))).ToArray());
-            }
+            } while (!once);
         }
 
         bool PlainAddressed(byte address) => device.Settings.ModbusNode < 0 || address == device.Settings.ModbusNode;
@@ -269,6 +270,13 @@ namespace Controller
                 case Framing.Frames:
                 {
                     var header = ReadExactly(4);
+                    if (!Enum.IsDefined(typeof(FrameType), header[1]) && ControllerModbus.Serves(header[1]))
+                    {
+                        // a plain Modbus RTU request between the frames (the app's own Modbus requests on the same link)
+                        pending = header.Concat(pending).ToArray();
+                        RunPlainRtu(once: true);
+                        return null;
+                    }
                     return new Frame { Seq = header[0], Type = (FrameType)header[1], Payload = ReadExactly(BitConverter.ToUInt16(header, 2)) };
                 }
 

@@ -34,7 +34,7 @@ namespace Controller
         /// <summary>Modbus node the device answers to; -1 answers every node</summary>
         public int ModbusNode { get; set; } = -1;
 
-        /// <summary>OEM id the device reports over plain Modbus (report slave id)</summary>
+        /// <summary>OEM id the device reports: over plain Modbus (report slave id) and in its OemInfo option</summary>
         public Guid OemId { get; set; } = new Guid("0e0e0e0e-0000-4000-8000-000000000001");
 
         /// <summary>False for a device on the binary protocol alone: plain Modbus requests get exception 1</summary>
@@ -44,8 +44,15 @@ namespace Controller
         public Dictionary<ushort, string> Files { get; } = new Dictionary<ushort, string>();
 
         /// <summary>
+        /// Application blocks the device holds and uploads, by code and sub-code (0x3BB.1 commissioning info, 0x3BB.2
+        /// profiles, 0x3BB.4 languages): the file of each block's bytes
+        /// </summary>
+        public Dictionary<(ushort Code, ushort SubCode), string> Blocks { get; } = new Dictionary<(ushort, ushort), string>();
+
+        /// <summary>
         /// Reads --host, --port, --memory-size, --frame-size, --max-message, --compat (x.y.z), --device-id, --node,
-        /// --oem-id (guid), --file N=path (repeatable), --plain-modbus (on/off)
+        /// --oem-id (guid), --file N=path (repeatable), --block CODE.SUB=path
+        /// (hexadecimal, repeatable), --plain-modbus (on/off)
         /// </summary>
         public static ControllerSettings Parse(string[] args)
         {
@@ -73,6 +80,13 @@ namespace Controller
                         if (equals < 1) throw new ArgumentException("--file needs N=path");
                         if (!System.IO.File.Exists(value.Substring(equals + 1))) throw new ArgumentException($"--file {value}: no such file");
                         settings.Files[ushort.Parse(value.Substring(0, equals), CultureInfo.InvariantCulture)] = value.Substring(equals + 1);
+                        break;
+                    case "--block":
+                        string[] block = value.Split(new[] { '=' }, 2);
+                        string[] codes = block[0].Replace("0x", "").Split('.');
+                        if (block.Length < 2 || codes.Length != 2) throw new ArgumentException("--block needs CODE.SUB=path");
+                        if (!System.IO.File.Exists(block[1])) throw new ArgumentException($"--block {value}: no such file");
+                        settings.Blocks[(ushort.Parse(codes[0], NumberStyles.HexNumber), ushort.Parse(codes[1], NumberStyles.HexNumber))] = block[1];
                         break;
                     default: throw new ArgumentException($"unknown option {name}");
                 }

@@ -16,7 +16,7 @@ namespace Controller
             catch (Exception e) when (e is ArgumentException || e is FormatException || e is OverflowException)
             {
                 Console.Error.WriteLine(e.Message);
-                Console.Error.WriteLine("usage: Controller [--host 127.0.0.1] [--port 4122] [--memory-size 65536] [--frame-size 1024] [--max-message 4096] [--compat 1.9.9] [--device-id N] [--node N] [--oem-id GUID] [--file N=path]...");
+                Console.Error.WriteLine("usage: Controller [--host 127.0.0.1] [--port 4122] [--memory-size 65536] [--frame-size 1024] [--max-message 4096] [--compat 1.9.9] [--device-id N] [--node N] [--oem-id GUID] [--file N=path]... [--block CODE.SUB=path]...");
                 return 2;
             }
 

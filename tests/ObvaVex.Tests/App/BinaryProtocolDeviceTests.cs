@@ -102,7 +102,8 @@ namespace ObvaVex.Tests.App
                     messages.Add(message.Message);
                     brand.App.Press(popup, message.PositiveButtonText);
                 }
-            Assert.True(Opened(), $"the device did not open; the page: {brand.App.ShownViewModel?.GetType().Name}; messages: {string.Join(" | ", messages)}");
+            Assert.True(Opened(), $"the device did not open; the page: {brand.App.ShownViewModel?.GetType().Name}; messages: {string.Join(" | ", messages)}\n"
+                + string.Join("\n", ObvaVex.Commissioning.Utils.DebugLogsUtils.DiagnosticList));
 
             MobileWorkspace workspace = MobileWorkspace.Current;
             Assert.Equal(("Boiler", "2.1"), (workspace.CurrentCommissioningInfo.Info.Name, workspace.CurrentCommissioningInfo.Info.Version));

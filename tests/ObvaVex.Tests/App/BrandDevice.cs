@@ -2,17 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.UI;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses;
-using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Communication;
 using ObvaVex.Targeting;
-using ObvaVex.Targeting.Messages;
 using ObvaVex.Tests.Mobile;
 using ObvaVex.Utils;
 using Rg.Plugins.Popup.Pages;
@@ -212,17 +209,8 @@ namespace ObvaVex.Tests.App
             return image;
         }
 
-        /// <summary>
-        /// Resets the process's workspace: the next use builds a new one. The old one no longer hears the targets' and
-        /// workspaces' messages, as when its process ended (else it would load a device the next app connects too).
-        /// </summary>
-        public static void ResetWorkspace()
-        {
-            FieldInfo current = typeof(MobileWorkspace).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static);
-            Messenger.Instance.Unregister<TargetMessage>(current.GetValue(null));
-            Messenger.Instance.Unregister<WorkspaceMessage>(current.GetValue(null));
-            current.SetValue(null, null);
-        }
+        /// <summary>Resets the process's workspace: the next use builds a new one.</summary>
+        public static void ResetWorkspace() => DeviceWorkspace.ResetWorkspace();
 
         public void Dispose()
         {

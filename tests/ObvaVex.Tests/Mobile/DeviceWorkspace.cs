@@ -12,10 +12,12 @@ using ObvaVex.Commissioning.Mobile.Modbus;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Commissioning.Mobile.WebServices;
+using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Communication;
 using ObvaVex.Components.Services;
 using ObvaVex.Services;
 using ObvaVex.Targeting;
+using ObvaVex.Targeting.Messages;
 using ObvaVex.Targeting.Services;
 using ObvaVex.Utils;
 using Container = ObvaVex.IoC.Instance;
@@ -48,7 +50,7 @@ namespace ObvaVex.Tests.Mobile
             Directory.CreateDirectory(folder);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
             Container.Reset();
-            typeof(MobileWorkspace).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            ResetWorkspace();
             Container.Register<IPlatformService, DefaultPlatformService>();
             Messages.Clear();
             // As the Android head sets them at start.
@@ -179,10 +181,23 @@ namespace ObvaVex.Tests.Mobile
                 MobileWorkspace.Current.LegacyManager.Disconnect(null);
             }
             server.Dispose();
-            typeof(MobileWorkspace).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            ResetWorkspace();
             Container.Reset();
             System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = null;
             Directory.Delete(folder, true);
+        }
+
+        /// <summary>
+        /// Resets the process's workspace (<see cref="MobileWorkspace.Current"/>): the next use builds a new one. The old
+        /// one no longer hears the targets' and workspaces' messages, as when its process ended (else it would load the
+        /// devices that later apps connect too).
+        /// </summary>
+        internal static void ResetWorkspace()
+        {
+            FieldInfo current = typeof(MobileWorkspace).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static);
+            Messenger.Instance.Unregister<TargetMessage>(current.GetValue(null));
+            Messenger.Instance.Unregister<WorkspaceMessage>(current.GetValue(null));
+            current.SetValue(null, null);
         }
 
         /// <summary>A file as the device keeps it: the compression header, then the LZ4 block, padded to whole registers.</summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.Mobile;
@@ -41,7 +40,7 @@ namespace ObvaVex.Tests.Mobile
             tag = Path.Combine(folder, "tag.bin");
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
             Container.Reset();
-            typeof(MobileWorkspace).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            DeviceWorkspace.ResetWorkspace();
             Container.Register<IPlatformService, DefaultPlatformService>();
             DialogRecorder.Messages.Clear();
             Container.Register<IDialogService, DialogRecorder>();
@@ -61,7 +60,7 @@ namespace ObvaVex.Tests.Mobile
         public void Dispose()
         {
             manager.Dispose();
-            typeof(MobileWorkspace).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            DeviceWorkspace.ResetWorkspace();
             Container.Reset();
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = null;
             Directory.Delete(folder, true);

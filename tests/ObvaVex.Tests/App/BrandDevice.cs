@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.Mobile.Services;
@@ -214,8 +213,7 @@ namespace ObvaVex.Tests.App
         }
 
         /// <summary>Resets the process's workspace: the next use builds a new one.</summary>
-        public static void ResetWorkspace() =>
-            typeof(MobileWorkspace).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        public static void ResetWorkspace() => DeviceWorkspace.ResetWorkspace();
 
         public void Dispose()
         {

@@ -208,7 +208,7 @@ namespace ObvaVex.Tests.App
             var cell = (View)list.ItemTemplate.CreateContent();
             cell.Parent = popup;
             cell.BindingContext = row;
-            cell.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(cell);
+            AppHost.Ui(() => cell.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(cell));
             WaitFor(() => app.Popups.Contains(popup) ? null : popup);
         }
 

@@ -88,16 +88,16 @@ namespace ObvaVex.Tests.App
                 connection.PageIndex = 1;
                 _ = connection.ScanDevicesAsync();
                 AppHost.WaitFor(() => connection.DevicesBle.Count == 1);
-                connection.CmdSelectBLEDevice.Execute(connection.DevicesBle.Single());
+                AppHost.Ui(() => connection.CmdSelectBLEDevice.Execute(connection.DevicesBle.Single()));
             }
             else
-                connection.CmdSelectWIFIDevice.Execute(new CommDiscovery.DeviceInfo { IPAddress = server.Host, TCPPort = server.Port });
+                AppHost.Ui(() => connection.CmdSelectWIFIDevice.Execute(new CommDiscovery.DeviceInfo { IPAddress = server.Host, TCPPort = server.Port }));
 
             // The user answers OK to the messages on the way (no cloud here), until the device's parameters show.
             bool Opened() => brand.App.ShownViewModel is VariableListViewModel && brand.App.ShownPage is BaseNavigableContentPage { IsDisappeared: false };
             var messages = new List<string>();
             for (int i = 0; i < 100 && !Opened(); i++, Thread.Sleep(100))
-                if (brand.App.Host.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
+                if (brand.App.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
                 {
                     messages.Add(message.Message);
                     brand.App.Press(popup, message.PositiveButtonText);

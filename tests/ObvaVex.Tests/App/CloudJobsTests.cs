@@ -129,7 +129,7 @@ namespace ObvaVex.Tests.App
             MasterPageViewModel menu = Menu();
             menu.SelectedPageItem(menu.MasterPageItems.Single(i => i.Title == ApplicaStrings.Info));
             var info = Assert.IsType<InfoViewModel>(app.ShownViewModel);
-            info.ExportDiagnostic.Execute(null);
+            AppHost.Ui(() => info.ExportDiagnostic.Execute(null));
             AppHost.WaitFor(() => Directory.Exists(cloud.Extra("diagnostic-logs")) && Directory.GetFiles(cloud.Extra("diagnostic-logs")).Length == 1);
             AppHost.WaitFor(() => Directory.GetFiles(CommissioningConstants.DiagnosticLogsDir).Length == 0);
         }

@@ -97,7 +97,7 @@ namespace ObvaVex.Tests.App
             Assert.Equal(new[] { ("Setpoint", "300", "1234") }, changes.Changes.Select(c => (c.Alias, c.OldValue, c.NewValue)));
 
             ObvaVex.IoC.Instance.Register<ObvaVex.Commissioning.Mobile.UI.IMobileNavigator, Navigator>(true);
-            changes.WriteNfc.Execute(null);
+            AppHost.Ui(() => changes.WriteNfc.Execute(null));
 
             AppHost.WaitFor(() => device.GetRegister(DeviceWorkspace.SetpointRegister) == 1234);
             // Then the app leaves the changes list and the configuration it came from.
@@ -158,7 +158,7 @@ namespace ObvaVex.Tests.App
             var logs = Resolve<LogManagementViewModel>();
             logs.Appear();
             AppHost.WaitFor(() => logs.Timestamps != null);
-            logs.CmdRefreshData.Execute(null);
+            AppHost.Ui(() => logs.CmdRefreshData.Execute(null));
 
             AppHost.WaitFor(() => logs.Timestamps?.Count == 2);
             Assert.Equal(Samples.Reverse().Cast<DateTime?>(), logs.Timestamps.Select(t => t.TimeStamp));

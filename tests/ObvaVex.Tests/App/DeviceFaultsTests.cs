@@ -77,7 +77,7 @@ namespace ObvaVex.Tests.App
                 connection.PageIndex = 1;
                 _ = connection.ScanDevicesAsync();
                 AppHost.WaitFor(() => connection.DevicesBle.Count == 1);
-                connection.CmdSelectBLEDevice.Execute(connection.DevicesBle.Single());
+                AppHost.Ui(() => connection.CmdSelectBLEDevice.Execute(connection.DevicesBle.Single()));
             });
             Assert.Equal(ConnectionType.BLUETOOTH, workspace.ConnectionType);
 
@@ -145,9 +145,9 @@ namespace ObvaVex.Tests.App
             Assert.True(MobileWorkspace.Current.Workspace.Parameters.Single(p => p.Name == "Level").Watch.Write(new ValueUnion(512L)));
 
             // The write button shows the changes first; their write button opens the NFC popup.
-            list.NFCWrite.Execute(null);
+            AppHost.Ui(() => list.NFCWrite.Execute(null));
             AppHost.WaitFor(() => app.ShownViewModel is ChangesListViewModel && app.ShownPage is BaseNavigableContentPage { IsDisappeared: false });
-            ((ChangesListViewModel)app.ShownViewModel).WriteNfc.Execute(null);
+            AppHost.Ui(() => ((ChangesListViewModel)app.ShownViewModel).WriteNfc.Execute(null));
 
             AppHost.WaitFor(() => { try { return File.ReadAllBytes(tag).Skip(TagHeaderSize).Take(TagDataSize).SequenceEqual(new byte[] { 0, 0, 0x02, 0x00 }); } catch (IOException) { return false; } });
             AppHost.WaitFor(() => MobileWorkspace.Current.NfcManager.PendingRequest?.Operation == NFCOperation.WritePerformed);

@@ -87,7 +87,7 @@ namespace ObvaVex.Tests.App
                 connection.PageIndex = 1;
                 _ = connection.ScanDevicesAsync();
                 AppHost.WaitFor(() => connection.DevicesBle.Count == 1);
-                connection.CmdSelectBLEDevice.Execute(connection.DevicesBle.Single());
+                AppHost.Ui(() => connection.CmdSelectBLEDevice.Execute(connection.DevicesBle.Single()));
             });
             Assert.Equal(ConnectionType.BLUETOOTH, workspace.ConnectionType);
             Assert.Equal("Chiller", workspace.CurrentCommissioningInfo.Info.Name);
@@ -232,7 +232,7 @@ namespace ObvaVex.Tests.App
         {
             device.ConnectOverWifi();
             var info = Resolve<InfoViewModel>();
-            info.ChangePage.Execute(info.DevicePageIndex);
+            AppHost.Ui(() => info.ChangePage.Execute(info.DevicePageIndex));
 
             Assert.Contains((ApplicaStrings.SerialNumberAcu, "0000ABCD12345678"), info.DeviceInfos.Select(i => (i.Name, i.Value)));
             Assert.Contains((ApplicaStrings.Version, "1.2.3"), info.DeviceInfos.Select(i => (i.Name, i.Value)));
@@ -254,12 +254,12 @@ namespace ObvaVex.Tests.App
             logs.Appear();
             AppHost.WaitFor(() => logs.SelectedDataFilter != null);
 
-            logs.CmdEditFilter.Execute(null);
+            AppHost.Ui(() => logs.CmdEditFilter.Execute(null));
             AppHost.WaitFor(() => app.ShownViewModel is EditLogFilterViewModel { LiveCollection: not null });
             var edit = (EditLogFilterViewModel)app.ShownViewModel;
             AppHost.Ui(() => edit.LiveCollection.OfType<FilterVariableViewModel>().Single(v => v.VarName == "Limit").IsSelected = true);
             edit.IniMeaningfulName = "Mine";
-            edit.CmdSaveFilter.Execute(null);
+            AppHost.Ui(() => edit.CmdSaveFilter.Execute(null));
 
             // The log page reloads its presets: the user's version of the package's one.
             AppHost.WaitFor(() => logs.VisualizationDataFilters.SequenceEqual(new[] { "Mine" }));
@@ -295,7 +295,7 @@ namespace ObvaVex.Tests.App
             Assert.Equal(("Setup", "Setpoint", "300"), (wizard.Title, wizard.Elements[0].ParameterName, wizard.Elements[0].VisibleParameter.Value));
 
             Label apply = AppHost.Descendants(app.ShownPage).OfType<Label>().Single(l => l.Text == "Apply");
-            apply.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(apply);
+            AppHost.Ui(() => apply.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(apply));
 
             AppHost.WaitFor(() => device.Register(SetpointRegister) == 1234);
         }

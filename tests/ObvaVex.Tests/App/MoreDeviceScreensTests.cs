@@ -88,7 +88,7 @@ namespace ObvaVex.Tests.App
             // The list is filled in the background (the app refuses the export meanwhile): it starts with no progress shown.
             AppHost.WaitFor(() => !list.ShowProgress && list.FilteredParameters.ToArray().Length == 2);
 
-            list.ExportParameters.Execute(null);
+            AppHost.Ui(() => list.ExportParameters.Execute(null));
             // The export dialog: sending by mail is chosen first.
             PopupPage export = device.WaitForPopup<ExportDialogViewModel>();
             app.Press(export, ((ExportDialogViewModel)export.BindingContext).PositiveButtonText);
@@ -109,7 +109,7 @@ namespace ObvaVex.Tests.App
                 connection.PageIndex = 1;
                 _ = connection.ScanDevicesAsync();
                 AppHost.WaitFor(() => connection.DevicesBle.Count == 1);
-                connection.CmdSelectBLEDevice.Execute(connection.DevicesBle.Single());
+                AppHost.Ui(() => connection.CmdSelectBLEDevice.Execute(connection.DevicesBle.Single()));
             });
 
             // The app also tells the device cloud the new name: here the cloud does not answer.
@@ -161,12 +161,12 @@ namespace ObvaVex.Tests.App
             app.Press(confirm, ((ShowMessageViewModel)confirm.BindingContext).PositiveButtonText);
             AppHost.WaitFor(() => configurations.Warning.CanExecute(null));
 
-            configurations.Warning.Execute(null);
+            AppHost.Ui(() => configurations.Warning.Execute(null));
             AppHost.WaitFor(() => app.ShownViewModel is WarningsListViewModel);
             var warnings = (WarningsListViewModel)app.ShownViewModel;
             Assert.Contains(warnings.Warnings, w => w.DiagnosticEntity.Name == "Setpoint" && w.Description.Contains("5000"));
 
-            warnings.ExportLog.Execute(null);
+            AppHost.Ui(() => warnings.ExportLog.Execute(null));
             string mail = app.Host.MailDirectory;
             AppHost.WaitFor(() => Directory.Exists(mail) && Directory.GetFiles(mail, "message.eml", SearchOption.AllDirectories).Length == 1);
             Assert.Contains("Setpoint", File.ReadAllText(Directory.GetFiles(mail, "*.csv", SearchOption.AllDirectories).Single()));
@@ -185,7 +185,7 @@ namespace ObvaVex.Tests.App
             logs.Appear();
             AppHost.WaitFor(() => logs.SelectedDataFilter != null);
 
-            logs.CmdSetLimits.Execute(null);
+            AppHost.Ui(() => logs.CmdSetLimits.Execute(null));
             PopupPage dialog = device.WaitForPopup<CustomLimitsDialogViewModel>();
             var limits = (CustomLimitsDialogViewModel)dialog.BindingContext;
             AppHost.Ui(() => limits.IsManualSelected = true);

@@ -65,7 +65,7 @@ namespace ObvaVex.Tests.App
 
             // The device changed the value: the popup reads the tag again.
             File.WriteAllBytes(tag, TagImage(new byte[] { 0, 0, 0x01, 0x90 }, OemId));
-            list.NFCRead.Execute(null);
+            AppHost.Ui(() => list.NFCRead.Execute(null));
             AppHost.WaitFor(() => level() == "400");
             AppHost.WaitFor(() => Operation() == NFCOperation.ReadParametersDataPerformed);
 

@@ -53,7 +53,7 @@ namespace ObvaVex.Tests.App
             OpenFromTheMenu(ApplicaStrings.PacketsManager);
             var packets = Assert.IsType<PacketsManagerViewModel>(app.ShownViewModel);
 
-            packets.QrScan.Execute(null);
+            AppHost.Ui(() => packets.QrScan.Execute(null));
             AppHost.WaitFor(() => app.ShownPage is QrScannerView);
             Assert.True(((QrScannerViewModel)app.ShownViewModel).IsPermissionGranted);
 
@@ -165,7 +165,7 @@ namespace ObvaVex.Tests.App
             wizard.Appear();
             AppHost.WaitFor(() => app.ShownViewModel == wizard && wizard.Elements.Count == 1);
             Label guide = AppHost.Descendants(app.ShownPage).OfType<Label>().Single(l => l.Text == "Guide");
-            guide.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(guide);
+            AppHost.Ui(() => guide.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(guide));
 
             AppHost.WaitFor(() => File.Exists(Opened("guide.pdf")));
             Assert.Equal("%PDF guide", File.ReadAllText(Opened("guide.pdf")));

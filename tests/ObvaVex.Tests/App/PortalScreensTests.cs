@@ -140,7 +140,7 @@ namespace ObvaVex.Tests.App
             login.Password = "guess";
             var ended = new ManualResetEventSlim();
             login.PropertyChanged += (sender, e) => { if (e.PropertyName == nameof(WelsaliaViewModel.ButtonText)) ended.Set(); };
-            login.Login.Execute(null);
+            AppHost.Ui(() => login.Login.Execute(null));
             Acknowledge(ApplicaStrings.LoginFail);
             Assert.True(ended.Wait(5000));
             Assert.False(Registry.TryGetValue("ContentToken", out string refused) && !string.IsNullOrEmpty(refused));
@@ -148,7 +148,7 @@ namespace ObvaVex.Tests.App
             // The button takes a new press once its first press has ended.
             Thread.Sleep(100);
             login.Password = DeveloperPassword;
-            login.Login.Execute(null);
+            AppHost.Ui(() => login.Login.Execute(null));
             Message(ApplicaStrings.LoginSucceeded);
             Assert.True(Registry.TryGetValue("LoggedAsDeveloper", out bool developer) && developer);
 
@@ -195,7 +195,7 @@ namespace ObvaVex.Tests.App
             connection.Tenant = Tenant;
             connection.UserName = User;
             connection.Password = password;
-            ((IButtonController)AppHost.Descendants(page).OfType<Button>().Single(b => b.Text == ApplicaStrings.Login)).SendClicked();
+            AppHost.Ui(() => ((IButtonController)AppHost.Descendants(page).OfType<Button>().Single(b => b.Text == ApplicaStrings.Login)).SendClicked());
             return connection;
         }
 
@@ -215,7 +215,7 @@ namespace ObvaVex.Tests.App
             MobileWorkspace.Current.LoadCompleted += onLoaded;
             Tap(plants, device);
             AppHost.WaitFor(() => plants.IsListLoaded);
-            plants.Connect.Execute(null);
+            AppHost.Ui(() => plants.Connect.Execute(null));
             if (!loaded.Wait(15000))
                 output.WriteLine(string.Join("\n", app.Popups.Select(p => (p.BindingContext as ShowMessageViewModel)?.Message)) + "\n" +
                     File.ReadAllText(Path.Combine(app.DataDirectory, "host.log")) + string.Join("\n", ObvaVex.Commissioning.Utils.DebugLogsUtils.DiagnosticList));
@@ -278,7 +278,7 @@ namespace ObvaVex.Tests.App
             Tap(plants, "Main street");
             Tap(plants, "Boiler");
             AppHost.WaitFor(() => plants.IsListLoaded);
-            plants.Connect.Execute(null);
+            AppHost.Ui(() => plants.Connect.Execute(null));
 
             // The portal answers the offline device's reads with a gateway timeout: the app reports the connection lost.
             Acknowledge(ApplicaStrings.ConnectionLost);

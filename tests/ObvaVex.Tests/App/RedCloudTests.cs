@@ -162,7 +162,7 @@ namespace ObvaVex.Tests.App
             Assert.Contains(ApplicaStrings.RED_invalidlineconfigurationexception, refused);
             Press(ShownMessage(), true);
 
-            detail.RegisterEnduser.Execute(null);
+            AppHost.Ui(() => detail.RegisterEnduser.Execute(null));
             var input = Until(() => app.Popups.LastOrDefault()?.BindingContext as RequestInputDialogViewModel);
             AppHost.Ui(() => input.Value = "bob@example.com");
             app.Press(app.Popups.Last(), input.PositiveButtonText);
@@ -176,7 +176,7 @@ namespace ObvaVex.Tests.App
         public void AGatewayScannedFromItsQrCodeIsRegisteredInAPlantOfTheUsersCommunities()
         {
             GatewaysViewModel gateways = OpenUnits();
-            gateways.AddGateway.Execute(null);
+            AppHost.Ui(() => gateways.AddGateway.Execute(null));
 
             // The camera sees the gateway's label: kind|part number|serial number|UUID|check code.
             Until(() => app.ShownViewModel as QrScannerViewModel);
@@ -258,7 +258,7 @@ namespace ObvaVex.Tests.App
         /// <summary>Adds a unit of the model <paramref name="model"/> through the new unit popup.</summary>
         private void AddUnit(GatewayDetailViewModel detail, string model, string address, string description)
         {
-            detail.AddDevice.Execute(null);
+            AppHost.Ui(() => detail.AddDevice.Execute(null));
             var dialog = Until(() => app.Popups.LastOrDefault()?.BindingContext as NewRedUnitDialogViewModel);
             AppHost.Ui(() =>
             {
@@ -274,7 +274,7 @@ namespace ObvaVex.Tests.App
         {
             var flyout = (FlyoutPage)Container.Resolve<IMobileNavigator>();
             var grid = (Grid)AppHost.Descendants(flyout.Flyout).OfType<Grid>().First(g => g.GestureRecognizers.Count > 0);
-            ((TapGestureRecognizer)grid.GestureRecognizers[0]).SendTapped(grid);
+            AppHost.Ui(() => ((TapGestureRecognizer)grid.GestureRecognizers[0]).SendTapped(grid));
         }
 
         private static MasterPageViewModel Menu() => (MasterPageViewModel)((FlyoutPage)Container.Resolve<IMobileNavigator>()).Flyout.BindingContext;

@@ -63,7 +63,7 @@ namespace ObvaVex.Tests.App
             File.WriteAllBytes(file, packet);
             app.Host.Settings.PickFile = file;
 
-            ((ConnectionViewModel)app.ShownViewModel).CmdSelectWIFIDevice.Execute(new CommDiscovery.DeviceInfo { IPAddress = server.Host, TCPPort = server.Port });
+            AppHost.Ui(() => ((ConnectionViewModel)app.ShownViewModel).CmdSelectWIFIDevice.Execute(new CommDiscovery.DeviceInfo { IPAddress = server.Host, TCPPort = server.Port }));
             // No application on the device: the app asks for a firmware, shows what changes and downloads it.
             PopupPage select = WaitForPopup<ShowMessageViewModel>(m => m.Message == ApplicaStrings.PleaseSelectFirmware);
             app.Press(select, ((ShowMessageViewModel)select.BindingContext).PositiveButtonText);

@@ -87,7 +87,8 @@ namespace ObvaVex.Tests.App
         /// <summary>Taps <paramref name="device"/> and answers the credentials it asks for (none for CPCO web v1).</summary>
         private void Tap(WebDeviceServer device, string password)
         {
-            Connection.CmdSelectWIFIDevice.Execute(Find(device));
+            Tmds.MDns.ServiceAnnouncement found = Find(device);
+            AppHost.Ui(() => Connection.CmdSelectWIFIDevice.Execute(found));
             foreach (string text in device.Settings.Kind == WebDeviceKind.CpcoV1 ? new string[0] : new[] { User, password })
             {
                 PopupPage input = brand.WaitForPopup<RequestInputDialogViewModel>();
@@ -190,14 +191,14 @@ namespace ObvaVex.Tests.App
             Package(controller);
             Connect(controller);
 
-            ((VariableListViewModel)app.ShownViewModel).GoToAlarms.Execute(null);
+            AppHost.Ui(() => ((VariableListViewModel)app.ShownViewModel).GoToAlarms.Execute(null));
             AppHost.WaitFor(() => app.ShownViewModel is AlarmListViewModel);
             var alarms = (AlarmListViewModel)app.ShownViewModel;
             AppHost.WaitFor(() => alarms.ActiveAlarmItemList?.Count > 0);
             AlarmInfoModel alarm = Assert.Single(alarms.ActiveAlarmItemList);
             Assert.Equal(("2", "HighPressure", "High pressure"), (alarm.AlarmCode, alarm.AlarmName, alarm.Description));
 
-            alarms.CmdHistoryPage.Execute(null);
+            AppHost.Ui(() => alarms.CmdHistoryPage.Execute(null));
             AppHost.WaitFor(() => alarms.HistoryAlarmItemList?.Count > 0);
             Assert.Equal("2", Assert.Single(alarms.HistoryAlarmItemList).AlarmCode);
         }

@@ -140,7 +140,7 @@ namespace ObvaVex.Tests.App
                     app.Press(popup, message.PositiveButtonText);
                 Thread.Sleep(50);
             }
-            Assert.IsType<VariableListViewModel>(app.ShownViewModel);
+            Assert.True(app.ShownViewModel is VariableListViewModel, app.Seen());
             Assert.True(MobileWorkspace.Current.FirstMonitoringCompleted);
             Assert.Equal("Chiller", MobileWorkspace.Current.CurrentCommissioningInfo.Info.Name);
         }

@@ -105,7 +105,6 @@ namespace AndroidHost
 
         private Page StartOnMainThread(HostSettings settings)
         {
-
             lock (syncRoot)
             {
                 Host previous = Current;

@@ -37,6 +37,8 @@ namespace ObvaVex.Tests.App
             device.SetRegister(DeviceWorkspace.SetpointRegister, 300);
             device.SetRegister(DeviceWorkspace.LimitRegister, -7);
             Assert.True(device.Load(), string.Join(" | ", DeviceWorkspace.Messages));
+            // The values read reach the parameters on the UI thread.
+            AppHost.WaitFor(() => new[] { "Setpoint", "Limit" }.All(name => MobileWorkspace.Current.Workspace.Parameters.Single(p => p.Name == name).ValueUnion.HasValue));
         }
 
         public void Dispose()

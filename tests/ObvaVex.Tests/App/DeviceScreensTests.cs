@@ -192,6 +192,8 @@ namespace ObvaVex.Tests.App
                 Assert.Equal(new[] { ("Setpoint", "1600", "1234") }, changes.Changes.Select(c => (c.Alias, c.OldValue, c.NewValue)));
                 AppHost.Ui(() => changes.WriteNfc.Execute(null));
                 AppHost.WaitFor(() => device.Register(SetpointRegister) == 1234);
+                // Then the app leaves the changes list (with the device gone, it would ask for an NFC tag instead).
+                AppHost.WaitFor(() => !(app.ShownViewModel is ChangesListViewModel));
             }
             finally
             {

@@ -82,6 +82,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                 return;
             await (this.ViewModel.PageIndex == 4 ? this.ViewModel.RefreshToken(showsLoading: false) : Task.CompletedTask);
             this.OnAppear();
+            this.ViewModel?.OnAppear();
             // NFC scanning stays paused unless NFC is the selected option; the progress bar is
             // shown only for NFC.
             this.NFCManager.IsPaused = !this.ViewModel.IsNFCSelected;
@@ -97,6 +98,13 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
             if (e.PropertyName == nameof(this.ViewModel.Progress))
             {
                 this.UpdateProgress();
+            }
+            // A tab selected starts what it shows, as the page appearing on it does; the tab left keeps no login web view.
+            if (e.PropertyName == nameof(this.ViewModel.PageIndex) && this.ViewModel != null)
+            {
+                this.ViewModel.UnloadRedLoginWebView?.Invoke();
+                _ = this.ViewModel.PageIndex == 4 ? this.ViewModel.RefreshToken(showsLoading: false) : Task.CompletedTask;
+                this.ViewModel.OnAppear();
             }
             if (e.PropertyName == nameof(this.ViewModel.IsNFCSelected) && this.ViewModel != null)
             {

@@ -156,6 +156,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             get => pageIndex;
             set
             {
+                // Set before the change is told: a handler of the change (the Red tab's token refresh) reads it.
+                IsRedSelected = value == 4;
                 if (SetProperty(ref pageIndex, value))
                 {
                     OnPropertyChanged(nameof(IsNFCSelected));
@@ -340,13 +342,19 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         #region Public Methods
 
         /// <summary>
-        /// Called by the view when it appears: starts the scan of the selected tab.
+        /// Called by the view when it appears and when a tab is selected: starts the scan of the selected tab, and stops
+        /// the scans on the tabs without one.
         /// </summary>
         public void OnAppear()
         {
             PageTitle ??= ApplicaStrings.Connect;
             if (IsBleSelected || IsWifiSelected)
                 _ = ScanDevicesAsync();
+            else
+            {
+                _ = StopBleScan();
+                StopWifiScan();
+            }
         }
 
         /// <summary>

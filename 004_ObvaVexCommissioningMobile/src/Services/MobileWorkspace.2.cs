@@ -244,6 +244,9 @@ namespace ObvaVex.Commissioning.Mobile.Services
         private void OnDisconnect(bool navigate = true)
         {
             //interrompo la connessione e restore del monitoring
+            // Closing ends the link of the binary protocol too; a target's own disconnection (not closing) leads here after it.
+            if (closing)
+                DisconnectDeviceTarget();
             CloseWorkspace();
             UIBackgroundColor = null;
             UnsupportedDataTypes = null;

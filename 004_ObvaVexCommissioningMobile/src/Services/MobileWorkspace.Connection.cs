@@ -70,5 +70,18 @@ namespace ObvaVex.Commissioning.Mobile.Services
             Messenger.Instance.Send(new TargetMessage(TargetOperation.Connection, target));
             return true;
         }
+
+        /// <summary>
+        /// Closes the link of the active target, when it is on line, and announces the disconnection, so that the device
+        /// status loop and the monitoring stop.
+        /// </summary>
+        public void DisconnectDeviceTarget()
+        {
+            if (!(TargetsManager?.ActiveTarget is RuntimeTarget target) || !target.OnLine)
+                return;
+
+            target.Disconnect();
+            Messenger.Instance.Send(new TargetMessage(TargetOperation.AfterDisconnection, target));
+        }
     }
 }

@@ -210,9 +210,13 @@ namespace ObvaVex.Tests.App
             return image;
         }
 
-        /// <summary>Resets the process's workspace: the next use builds a new one.</summary>
-        public static void ResetWorkspace() =>
+        /// <summary>Resets the process's workspace: the next use builds a new one; the old one no longer hears the targets.</summary>
+        public static void ResetWorkspace()
+        {
+            if (MobileWorkspace.IsInitialized)
+                Messenger.Instance.Unregister<ObvaVex.Targeting.Messages.TargetMessage>(MobileWorkspace.Current);
             typeof(MobileWorkspace).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
 
         public void Dispose()
         {

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.NetworkInformation;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -16,8 +18,10 @@ using ObvaVex.Commissioning.Mobile.UI.Views;
 using ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses;
 using ObvaVex.Commissioning.Utils;
 using ObvaVex.Communication;
+using ObvaVex.Communication.CommMasterTypes;
 using ObvaVex.Components.Services;
 using ObvaVex.Targeting;
+using ObvaVex.Targeting.BusinessModels;
 using ObvaVex.Utils;
 using ParameterInfo = ObvaVex.Targeting.ParameterInfo;
 using Rg.Plugins.Popup.Pages;
@@ -29,8 +33,8 @@ namespace ObvaVex.Tests.App
 {
     /// <summary>
     /// Device jobs run from the start of the app the host starts, as a new user runs them: the Info page with no device,
-    /// the menu's Disconnect over Bluetooth LE, a text parameter edited in the list, and NFC writes and reads after the
-    /// changes list (with NFC on, as a brand's head sets it).
+    /// the menu's Disconnect over Bluetooth LE and from a device on the binary protocol, a text parameter edited in the
+    /// list, and NFC writes and reads after the changes list (with NFC on, as a brand's head sets it).
     /// </summary>
     [Collection("IoC")]
     public class DeviceFaultsTests : IDisposable
@@ -91,6 +95,52 @@ namespace ObvaVex.Tests.App
             Assert.False(workspace.LegacyManager.Connected);
             Assert.False(workspace.LegacyManager.ModbusManager.IsMonitoring);
         }
+
+        [Fact]
+        public void DisconnectFromTheMenuClosesTheLinkOfADeviceOnTheBinaryProtocol()
+        {
+            using var controller = new Controller.ControllerServer(new Controller.ControllerSettings { Port = 0, PlainModbus = false });
+            controller.Start();
+            // The OEM wrote the brand's OEM id into the device; the project's content package is on the phone, and the
+            // device's commissioning info in the app's cache of application blocks (the stand-in uploads none): block
+            // 0x3BB.1 of the application whose binary CRC the device reports (0).
+            var oem = new RuntimeTarget("oem") { CommType = CommTypes.TcpIp, Address = controller.Host, Port = controller.Port };
+            Assert.True(oem.Connect());
+            Assert.Null(oem.Master.SetRTOption(RTOptions.OemInfo, new OemInfo { OemId = OemId }));
+            oem.Disconnect();
+            MobileWorkspace workspace = MobileWorkspace.Current;
+            SaveNfcPackage(workspace, OemId);
+            string blocks = Path.Combine(Resolve<IPlatformService>().ApplicationDataDirectory, "TargetBlocks", $"{controller.Device.Settings.DeviceId:X16}");
+            Directory.CreateDirectory(blocks);
+            File.Copy(Path.Combine(workspace.Paths.MemoryLayoutFolder, "layout.stc"), Path.Combine(blocks, "00000000_03BB_0001.stc"));
+
+            ((ConnectionViewModel)app.ShownViewModel).CmdSelectWIFIDevice.Execute(new CommDiscovery.DeviceInfo { IPAddress = controller.Host, TCPPort = controller.Port });
+            var messages = new List<string>();
+            for (int i = 0; i < 100 && !workspace.DataLoaded; i++)
+                if (app.Host.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
+                {
+                    messages.Add(message.Message);
+                    app.Press(popup, message.PositiveButtonText);
+                }
+                else
+                    Thread.Sleep(100);
+            Assert.True(workspace.DataLoaded, "the device was not loaded; messages: " + string.Join(" | ", messages));
+            device.Home();
+            Assert.Equal(1, Links(controller.Port));
+
+            MasterPageViewModel menu = Menu();
+            AppHost.WaitFor(() => menu.MasterPageItems.Any(item => item.Title == ApplicaStrings.Disconnect));
+            menu.SelectedPageItem(menu.MasterPageItems.Single(item => item.Title == ApplicaStrings.Disconnect));
+            PopupPage confirm = device.WaitForPopup<ShowMessageViewModel>(m => m.Message == ApplicaStrings.DisconnectRequest);
+            app.Press(confirm, ((ShowMessageViewModel)confirm.BindingContext).PositiveButtonText);
+
+            AppHost.WaitFor(() => app.ShownPage is ConnectionView && !workspace.DataLoaded);
+            AppHost.WaitFor(() => Links(controller.Port) == 0);
+        }
+
+        /// <summary>The connections open at the device's end of its port.</summary>
+        private static int Links(int port) => IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+            .Count(c => c.LocalEndPoint.Port == port && c.State == TcpState.Established);
 
         [Fact]
         public void ATextParameterEditedInTheListReachesTheDeviceWithoutQuotes()

@@ -9,7 +9,6 @@ using ObvaVex.Commissioning.Mobile.UI.Views;
 using ObvaVex.Components.Services;
 using ObvaVex.Communication;
 using ObvaVex.Targeting;
-using ObvaVex.Targeting.BusinessModels;
 using Rg.Plugins.Popup.Pages;
 using Xunit;
 using Xunit.Abstractions;
@@ -45,8 +44,6 @@ namespace ObvaVex.Tests.App
 
         public void Dispose()
         {
-            // Leaving the device keeps the link of the binary protocol open: it closes here, while the app runs.
-            (ObvaVex.Commissioning.Mobile.Services.MobileWorkspace.Current.TargetsManager?.ActiveTarget as RuntimeTarget)?.Disconnect();
             AppHost.WaitFor(() => !ObvaVex.IoC.Instance.Resolve<ILoadingService>().Operations.Any());
             app.Dispose();
             server.Dispose();

@@ -39,7 +39,7 @@ namespace ObvaVex.Tests.App
 
             Assert.Equal(new[] { ApplicaStrings.Connect, ApplicaStrings.PacketsManager, ApplicaStrings.Settings, ApplicaStrings.Info },
                 menu.MasterPageItems.Select(item => item.Title));
-            menu.SelectedPageItem(menu.MasterPageItems.Single(item => item.Title == ApplicaStrings.Settings));
+            AppHost.Ui(() => menu.SelectedPageItem(menu.MasterPageItems.Single(item => item.Title == ApplicaStrings.Settings)));
             app.WaitForShown<SettingsViewModel>();
         }
 
@@ -119,7 +119,7 @@ namespace ObvaVex.Tests.App
             new ProductManifest { PackageMeaningufulName = "Chiller", PackageRevision = "7" }.Save(package.ManifestFilePath);
 
             MasterPageViewModel menu = Menu();
-            menu.SelectedPageItem(menu.MasterPageItems.Single(item => item.Title == ApplicaStrings.PacketsManager));
+            AppHost.Ui(() => menu.SelectedPageItem(menu.MasterPageItems.Single(item => item.Title == ApplicaStrings.PacketsManager)));
             var packets = app.WaitForShown<PacketsManagerViewModel>();
             ManifestPackageAdapter listed = WaitFor(() => packets.PackageList.SingleOrDefault());
             Assert.Equal(("Chiller", "r.7"), (listed.Title, listed.RevisionMessage));

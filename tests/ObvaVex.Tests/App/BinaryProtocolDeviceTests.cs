@@ -85,10 +85,7 @@ namespace ObvaVex.Tests.App
             var connection = (ConnectionViewModel)brand.App.ShownViewModel;
             if (overBluetooth)
             {
-                connection.PageIndex = 1;
-                _ = connection.ScanDevicesAsync();
-                AppHost.WaitFor(() => connection.DevicesBle.Count == 1);
-                AppHost.Ui(() => connection.CmdSelectBLEDevice.Execute(connection.DevicesBle.Single()));
+                BrandDevice.TapBleDevice(connection);
             }
             else
                 AppHost.Ui(() => connection.CmdSelectWIFIDevice.Execute(new CommDiscovery.DeviceInfo { IPAddress = server.Host, TCPPort = server.Port }));

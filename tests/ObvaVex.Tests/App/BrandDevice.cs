@@ -147,6 +147,15 @@ namespace ObvaVex.Tests.App
         public MobileWorkspace ConnectOverWifi() => Connect(connection =>
             AppHost.Ui(() => connection.CmdSelectWIFIDevice.Execute(new CommDiscovery.DeviceInfo { IPAddress = Server.Host, TCPPort = Server.Port })));
 
+        /// <summary>The user opens the Bluetooth tab of the connection page, whose scan finds one device, and taps it.</summary>
+        public static void TapBleDevice(ConnectionViewModel connection)
+        {
+            AppHost.Ui(() => connection.PageIndex = 1);
+            CustomBleScanResult found = null;
+            AppHost.WaitFor(() => (found = connection.DevicesBle.ToArray().SingleOrDefault()) != null);
+            AppHost.Ui(() => connection.CmdSelectBLEDevice.Execute(found));
+        }
+
         /// <summary>The home page the connection leads to: the device's parameter list, once it has appeared.</summary>
         public VariableListViewModel Home()
         {

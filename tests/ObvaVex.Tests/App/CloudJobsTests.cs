@@ -50,7 +50,7 @@ namespace ObvaVex.Tests.App
 
             MasterPageViewModel menu = Menu();
             MasterPageItem item = menu.MasterPageItems.Single(i => i.Title == ApplicaStrings.PacketsManager);
-            menu.SelectedPageItem(item);
+            AppHost.Ui(() => menu.SelectedPageItem(item));
             var packets = app.WaitForShown<PacketsManagerViewModel>();
             AppHost.WaitFor(() => packets.PackageList.SingleOrDefault()?.IsUpdateAvailable == true);
             Assert.True(item.HasBadge);
@@ -96,7 +96,7 @@ namespace ObvaVex.Tests.App
                 AppHost.WaitFor(() => NewsViewModel.ParseCachedNewsFeed(Container.Resolve<IRegistryService>()) != null);
 
                 MasterPageViewModel menu = Menu();
-                menu.SelectedPageItem(menu.MasterPageItems.Single(i => i.Title == ApplicaStrings.News));
+                AppHost.Ui(() => menu.SelectedPageItem(menu.MasterPageItems.Single(i => i.Title == ApplicaStrings.News)));
                 var news = app.WaitForShown<NewsViewModel>();
                 NewsViewModel.NewsAdapter shown = Assert.Single(news.FilteredNews);
                 Assert.Equal(("New app version", "What is new"), (shown.Title, shown.Description));
@@ -127,7 +127,7 @@ namespace ObvaVex.Tests.App
                 && !File.Exists(Path.Combine(app.Host.DocumentsDirectory, "DeviceSystemErrors", "error1.xml")));
 
             MasterPageViewModel menu = Menu();
-            menu.SelectedPageItem(menu.MasterPageItems.Single(i => i.Title == ApplicaStrings.Info));
+            AppHost.Ui(() => menu.SelectedPageItem(menu.MasterPageItems.Single(i => i.Title == ApplicaStrings.Info)));
             var info = Assert.IsType<InfoViewModel>(app.ShownViewModel);
             AppHost.Ui(() => info.ExportDiagnostic.Execute(null));
             AppHost.WaitFor(() => Directory.Exists(cloud.Extra("diagnostic-logs")) && Directory.GetFiles(cloud.Extra("diagnostic-logs")).Length == 1);

@@ -84,10 +84,7 @@ namespace ObvaVex.Tests.App
         {
             MobileWorkspace workspace = device.Connect(connection =>
             {
-                connection.PageIndex = 1;
-                _ = connection.ScanDevicesAsync();
-                AppHost.WaitFor(() => connection.DevicesBle.Count == 1);
-                AppHost.Ui(() => connection.CmdSelectBLEDevice.Execute(connection.DevicesBle.Single()));
+                TapBleDevice(connection);
             });
             Assert.Equal(ConnectionType.BLUETOOTH, workspace.ConnectionType);
             Assert.Equal("Chiller", workspace.CurrentCommissioningInfo.Info.Name);

@@ -86,7 +86,7 @@ namespace ObvaVex.Tests.App
             device.ConnectOverWifi();
             var list = (VariableListViewModel)app.ShownViewModel;
             // The list is filled in the background (the app refuses the export meanwhile): it starts with no progress shown.
-            AppHost.WaitFor(() => !list.ShowProgress && list.FilteredParameters.ToArray().Length == 2);
+            AppHost.WaitFor(() => !list.ShowProgress && list.FilteredParameters.ToArray().Length == 2 && list.FilteredParameters.ToArray().All(p => p.Value != null));
 
             AppHost.Ui(() => list.ExportParameters.Execute(null));
             // The export dialog: sending by mail is chosen first.
@@ -106,10 +106,7 @@ namespace ObvaVex.Tests.App
         {
             MobileWorkspace workspace = device.Connect(connection =>
             {
-                connection.PageIndex = 1;
-                _ = connection.ScanDevicesAsync();
-                AppHost.WaitFor(() => connection.DevicesBle.Count == 1);
-                AppHost.Ui(() => connection.CmdSelectBLEDevice.Execute(connection.DevicesBle.Single()));
+                TapBleDevice(connection);
             });
 
             // The app also tells the device cloud the new name: here the cloud does not answer.

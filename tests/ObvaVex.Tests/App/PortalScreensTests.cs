@@ -225,7 +225,7 @@ namespace ObvaVex.Tests.App
             // is the menu's.
             AppHost.WaitFor(() => app.ShownViewModel is DynamicUIViewModel && app.ShownPage is BaseNavigableContentPage { IsDisappeared: false });
             Thread.Sleep(1000);
-            Menu().SelectedPageItem(Menu().MasterPageItems.Single(i => i.Title == ApplicaStrings.ParameterList));
+            AppHost.Ui(() => Menu().SelectedPageItem(Menu().MasterPageItems.Single(i => i.Title == ApplicaStrings.ParameterList)));
             AppHost.WaitFor(() => app.ShownViewModel is VariableListViewModel && app.ShownPage is BaseNavigableContentPage { IsDisappeared: false });
             return (VariableListViewModel)app.ShownViewModel;
         }
@@ -255,7 +255,7 @@ namespace ObvaVex.Tests.App
             AppHost.WaitFor(() => cloud.Server.Portal.Value("p1", "d1", "Setpoint")?.GetValue<double>() == 23.5);
 
             // The menu's change device lists the plant's other devices and connects to the chosen one.
-            Menu().SelectedPageItem(Menu().MasterPageItems.Single(i => i.Title == ApplicaStrings.Disconnect));
+            AppHost.Ui(() => Menu().SelectedPageItem(Menu().MasterPageItems.Single(i => i.Title == ApplicaStrings.Disconnect)));
             var change = Assert.IsType<ChangeDeviceViewModel>(app.ShownViewModel);
             list = Connect(change.RemotePlantsViewModel, "Heater");
             Assert.Equal("d2", MobileWorkspace.Current.RemoteDeviceName);

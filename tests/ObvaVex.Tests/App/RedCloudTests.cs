@@ -241,7 +241,7 @@ namespace ObvaVex.Tests.App
             Until(() => connection.SubpageIndex == 1);
             MasterPageViewModel menu = Menu();
             Until(() => menu.MasterPageItems.Any(item => item.Title == ApplicaStrings.Units));
-            menu.SelectedPageItem(menu.MasterPageItems.Single(item => item.Title == ApplicaStrings.Units));
+            AppHost.Ui(() => menu.SelectedPageItem(menu.MasterPageItems.Single(item => item.Title == ApplicaStrings.Units)));
             var gateways = Until(() => app.ShownViewModel as GatewaysViewModel);
             Until(() => gateways.FilteredGateways.Count == 2);
             return gateways;

@@ -78,8 +78,7 @@ namespace ObvaVex.Tests.App
         private Tmds.MDns.ServiceAnnouncement Find(WebDeviceServer device)
         {
             ConnectionViewModel connection = Connection;
-            connection.PageIndex = 2;
-            _ = connection.ScanDevicesAsync();
+            AppHost.Ui(() => connection.PageIndex = 2);
             AppHost.WaitFor(() => connection.DevicesWeb.ToArray().Any(d => d.Instance == device.Settings.Name));
             return connection.DevicesWeb.ToArray().Single(d => d.Instance == device.Settings.Name);
         }

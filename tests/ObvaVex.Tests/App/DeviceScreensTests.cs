@@ -169,7 +169,8 @@ namespace ObvaVex.Tests.App
 
                 AppHost.Ui(() => menu.SelectedPageItem(menu.MasterPageItems.Single(i => i.Title == ApplicaStrings.ParameterList)));
                 VariableListViewModel list = device.Home();
-                AppHost.WaitFor(() => list.FilteredParameters.ToArray().Any(p => p.Name == "Setpoint"));
+                // The list opens the editor of a parameter once its value has been read.
+                AppHost.WaitFor(() => list.FilteredParameters.ToArray().Any(p => p.Name == "Setpoint" && p.Value != null));
                 AppHost.Ui(() => list.SelectedParameter = list.FilteredParameters.Single(p => p.Name == "Setpoint"));
                 PopupPage editor = device.WaitForPopup<NumericParameterDialogViewModel>();
                 var dialog = (NumericParameterDialogViewModel)editor.BindingContext;

@@ -167,7 +167,10 @@ namespace ObvaVex.Tests.App
                 foreach (var list in ((Delegate)lists.GetValue(MobileWorkspace.Current.VisibleParameters))?.GetInvocationList().Select(d => d.Target).OfType<VariableListViewModel>() ?? Enumerable.Empty<VariableListViewModel>())
                     WaitFor(() => !(bool)refreshing.GetValue(list));
             }
+            // What the app gave the UI thread is done while it runs, and what its close gives it before the next app starts.
+            AndroidHost.Forms.HostMainThread.WaitForIdle(TimeSpan.FromSeconds(10));
             host.Dispose();
+            AndroidHost.Forms.HostMainThread.WaitForIdle(TimeSpan.FromSeconds(10));
             host.RestoreEnvironment();
             host = null;
         }

@@ -125,6 +125,8 @@ namespace ObvaVex.Tests.App
             device.ConnectOverWifi();
             Resolve<IRegistryService>().TrySetValue("AutoConnectStatus", true);
             MobileWorkspace.Current.Close(false).Wait(5000);
+            // What the close gave the UI thread is done first: it would use the next workspace.
+            AppHost.Ui(() => { });
             ResetWorkspace();
 
             app.Restart();

@@ -96,20 +96,14 @@ namespace ObvaVex.Tests.App
         [Fact]
         public void DisconnectFromTheMenuClosesTheLinkOfADeviceOnTheBinaryProtocol()
         {
-            using var controller = new Controller.ControllerServer(new Controller.ControllerSettings { Port = 0, PlainModbus = false });
-            controller.Start();
-            // The OEM wrote the brand's OEM id into the device; the project's content package is on the phone, and the
-            // device's commissioning info in the app's cache of application blocks (the stand-in uploads none): block
-            // 0x3BB.1 of the application whose binary CRC the device reports (0).
-            var oem = new RuntimeTarget("oem") { CommType = CommTypes.TcpIp, Address = controller.Host, Port = controller.Port };
-            Assert.True(oem.Connect());
-            Assert.Null(oem.Master.SetRTOption(RTOptions.OemInfo, new OemInfo { OemId = OemId }));
-            oem.Disconnect();
+            // The project's content package is on the phone; the device holds the brand's OEM id and the project's
+            // commissioning info (application block 0x3BB.1), which the app uploads from it.
             MobileWorkspace workspace = MobileWorkspace.Current;
             SaveNfcPackage(workspace, OemId);
-            string blocks = Path.Combine(Resolve<IPlatformService>().ApplicationDataDirectory, "TargetBlocks", $"{controller.Device.Settings.DeviceId:X16}");
-            Directory.CreateDirectory(blocks);
-            File.Copy(Path.Combine(workspace.Paths.MemoryLayoutFolder, "layout.stc"), Path.Combine(blocks, "00000000_03BB_0001.stc"));
+            var settings = new Controller.ControllerSettings { Port = 0, PlainModbus = false, OemId = OemId };
+            settings.Blocks[(0x3BB, 1)] = Path.Combine(workspace.Paths.MemoryLayoutFolder, "layout.stc");
+            using var controller = new Controller.ControllerServer(settings);
+            controller.Start();
 
             AppHost.Ui(() => ((ConnectionViewModel)app.ShownViewModel).CmdSelectWIFIDevice.Execute(new CommDiscovery.DeviceInfo { IPAddress = controller.Host, TCPPort = controller.Port }));
             var messages = new List<string>();

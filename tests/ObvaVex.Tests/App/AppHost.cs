@@ -120,6 +120,24 @@ namespace ObvaVex.Tests.App
             return look();
         }
 
+        /// <summary>
+        /// Answers OK (the positive button) to each message the app shows until <paramref name="done"/> holds, a hundred
+        /// looks at most, a tenth of a second apart when no message shows; gives the messages answered.
+        /// </summary>
+        public List<string> AnswerMessagesUntil(Func<bool> done)
+        {
+            var messages = new List<string>();
+            for (int i = 0; i < 100 && !done(); i++)
+                if (Popups.LastOrDefault() is Rg.Plugins.Popup.Pages.PopupPage { BindingContext: ShowMessageViewModel message } popup)
+                {
+                    messages.Add(message.Message);
+                    Press(popup, message.PositiveButtonText);
+                }
+                else
+                    Thread.Sleep(100);
+            return messages;
+        }
+
         /// <summary><paramref name="element"/> and every element inside it.</summary>
         public static IEnumerable<Element> Descendants(Element element) =>
             new[] { element }.Concat(element.LogicalChildren.SelectMany(Descendants));

@@ -92,13 +92,7 @@ namespace ObvaVex.Tests.App
 
             // The user answers OK to the messages on the way (no cloud here), until the device's parameters show.
             bool Opened() => brand.App.ShownViewModel is VariableListViewModel && brand.App.ShownPage is BaseNavigableContentPage { IsDisappeared: false };
-            var messages = new List<string>();
-            for (int i = 0; i < 100 && !Opened(); i++, Thread.Sleep(100))
-                if (brand.App.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
-                {
-                    messages.Add(message.Message);
-                    brand.App.Press(popup, message.PositiveButtonText);
-                }
+            List<string> messages = brand.App.AnswerMessagesUntil(Opened);
             Assert.True(Opened(), $"the device did not open; the page: {brand.App.ShownViewModel?.GetType().Name}; messages: {string.Join(" | ", messages)}\n"
                 + string.Join("\n", ObvaVex.Commissioning.Utils.DebugLogsUtils.DiagnosticList));
 

@@ -127,15 +127,9 @@ namespace ObvaVex.Tests.App
         public MobileWorkspace Connect(Action<ConnectionViewModel> tap)
         {
             var loaded = new ManualResetEventSlim();
-            var messages = new List<string>();
             MobileWorkspace.Current.LoadCompleted += (s, e) => MobileWorkspace.Current.LegacyManager.ModbusManager.FirstMonitoringCompleted += (m, a) => loaded.Set();
             tap((ConnectionViewModel)App.ShownViewModel);
-            for (int i = 0; i < 100 && !loaded.Wait(100); i++)
-                if (App.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
-                {
-                    messages.Add(message.Message);
-                    App.Press(popup, message.PositiveButtonText);
-                }
+            List<string> messages = App.AnswerMessagesUntil(() => loaded.IsSet);
             Assert.True(loaded.IsSet, "the workspace was not loaded; messages: " + string.Join(" | ", messages) + "\n"
                 + File.ReadAllText(Path.Combine(App.DataDirectory, "host.log")) + string.Join("\n", ObvaVex.Commissioning.Utils.DebugLogsUtils.DiagnosticList));
             DeviceWorkspace.WaitForValues();

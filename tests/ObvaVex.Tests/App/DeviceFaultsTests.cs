@@ -106,15 +106,7 @@ namespace ObvaVex.Tests.App
             controller.Start();
 
             AppHost.Ui(() => ((ConnectionViewModel)app.ShownViewModel).CmdSelectWIFIDevice.Execute(new CommDiscovery.DeviceInfo { IPAddress = controller.Host, TCPPort = controller.Port }));
-            var messages = new List<string>();
-            for (int i = 0; i < 100 && !workspace.DataLoaded; i++)
-                if (app.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
-                {
-                    messages.Add(message.Message);
-                    app.Press(popup, message.PositiveButtonText);
-                }
-                else
-                    Thread.Sleep(100);
+            List<string> messages = app.AnswerMessagesUntil(() => workspace.DataLoaded);
             Assert.True(workspace.DataLoaded, "the device was not loaded; messages: " + string.Join(" | ", messages));
             device.Home();
             Assert.Equal(1, Links(controller.Port));
@@ -167,11 +159,7 @@ namespace ObvaVex.Tests.App
             File.WriteAllBytes(tag, TagImage(new byte[] { 0, 0, 0x01, 0x2C }, OemId));
 
             Task read = workspace.NfcManager.ReadHeaderAndCacheDataRequest();
-            for (int i = 0; i < 100 && !(app.ShownViewModel is VariableListViewModel); i++)
-                if (app.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
-                    app.Press(popup, message.PositiveButtonText);
-                else
-                    Thread.Sleep(100);
+            app.AnswerMessagesUntil(() => app.ShownViewModel is VariableListViewModel);
             Assert.True(read.Wait(5000));
             VariableListViewModel list = device.Home();
             AppHost.WaitFor(() => MobileWorkspace.Current.Workspace.Parameters.Single(p => p.Name == "Level").Watch.TextValue == "300");

@@ -53,11 +53,7 @@ namespace ObvaVex.Tests.App
             // The tag held to the phone on the connection page: its whole memory is read, the device loads; the
             // messages on the way (no cloud here) are answered OK.
             Task read = workspace.NfcManager.ReadHeaderAndCacheDataRequest();
-            for (int i = 0; i < 100 && !(app.ShownViewModel is VariableListViewModel); i++)
-                if (app.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
-                    app.Press(popup, message.PositiveButtonText);
-                else
-                    Thread.Sleep(100);
+            app.AnswerMessagesUntil(() => app.ShownViewModel is VariableListViewModel);
             Assert.True(read.Wait(5000));
             var list = device.Home();
             Func<string> level = () => MobileWorkspace.Current.Workspace.Parameters.Single(p => p.Name == "Level").Watch.TextValue;

@@ -105,14 +105,8 @@ namespace ObvaVex.Tests.App
             Tap(device, Secret);
             string name = device.Settings.Variables[0].Name;
             Func<string> value = () => MobileWorkspace.Current.ActiveProfile?.Parameters.FirstOrDefault(p => p.Name == name)?.Value;
-            for (int i = 0; i < 100 && value() != "120"; i++)
-                if (app.Popups.LastOrDefault() is PopupPage { BindingContext: ShowMessageViewModel message } popup)
-                {
-                    output.WriteLine("message: " + message.Message);
-                    app.Press(popup, message.PositiveButtonText);
-                }
-                else
-                    Thread.Sleep(100);
+            foreach (string message in app.AnswerMessagesUntil(() => value() == "120"))
+                output.WriteLine("message: " + message);
             if (value() != "120") output.WriteLine(File.ReadAllText(Path.Combine(app.DataDirectory, "host.log")) + string.Join("\n", ObvaVex.Commissioning.Utils.DebugLogsUtils.DiagnosticList));
             Assert.Equal("120", value());
             brand.Home();

@@ -270,26 +270,16 @@ namespace AndroidHost
                     : (page as TabbedPage)?.CurrentPage;
             }
 
-            List<Page> gone, come;
-            lock (appearedPages)
-            {
-                gone = appearedPages.Where(item => !shown.Contains(item)).Reverse().ToList();
-                come = shown.Where(item => !appearedPages.Contains(item)).ToList();
-                appearedPages.Clear();
-                appearedPages.AddRange(shown);
-            }
+            List<Page> gone = appearedPages.Where(item => !shown.Contains(item)).Reverse().ToList();
+            List<Page> come = shown.Where(item => !appearedPages.Contains(item)).ToList();
+            appearedPages.Clear();
+            appearedPages.AddRange(shown);
             foreach (Page item in gone)
                 item.SendDisappearing();
+            // An Appearing handler may have navigated on: only a page still on screen appears.
             foreach (Page item in come)
-            {
-                // An Appearing handler may have navigated on: only a page still on screen appears.
-                lock (appearedPages)
-                {
-                    if (!appearedPages.Contains(item))
-                        continue;
-                }
-                item.SendAppearing();
-            }
+                if (appearedPages.Contains(item))
+                    item.SendAppearing();
         }
 
         /// <summary>Names <paramref name="page"/>: its type, its view model's type and its title.</summary>

@@ -13,8 +13,8 @@ namespace ObvaVex.Commissioning.Mobile.Services
     /// <summary>
     /// The application's <see cref="IDialogService"/>: messages and inputs are shown by the <see cref="IPopupService"/>
     /// on the UI thread, files are picked with the platform's file picker and handed on through the share sheet.
-    /// The synchronous members wait for the user's answer, so they must be called off the UI thread (as the view
-    /// models do inside their loading operations). A platform head overrides the file members where it has better ones.
+    /// The synchronous members wait for the user's answer off the UI thread (as the view models call them inside their
+    /// loading operations); on it they cannot, and go on without it. A platform head overrides the file members where it has better ones.
     /// </summary>
     public class MobileDialogService : IMobileDialogService
     {
@@ -281,10 +281,16 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
         /// <summary>
         /// Shows a popup on the UI thread (once the application is in the foreground) and waits for its answer.
+        /// Called on the UI thread, which the popup needs, it shows the popup and returns the fallback at once.
         /// </summary>
         private T WaitPopup<T>(Func<Task<T>> popup, T fallback)
         {
             awake.Wait();
+            if (DispatcherService is ObvaVex.Mobile.Services.MobileDispatcherService dispatcher && dispatcher.CheckAccess())
+            {
+                _ = OnUiThread(popup);
+                return fallback;
+            }
             try
             {
                 return OnUiThread(popup).GetAwaiter().GetResult();

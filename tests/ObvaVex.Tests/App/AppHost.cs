@@ -98,7 +98,21 @@ namespace ObvaVex.Tests.App
         /// <summary>Presses the button showing <paramref name="text"/> in <paramref name="popup"/> and waits until it closes.</summary>
         public void Press(Rg.Plugins.Popup.Pages.PopupPage popup, string text)
         {
-            AndroidHost.Forms.HostMainThread.Invoke(() => ((IButtonController)Descendants(popup).OfType<Button>().First(b => b.Text == text)).SendClicked());
+            Ui(() => ((IButtonController)Descendants(popup).OfType<Button>().First(b => b.Text == text)).SendClicked());
+            WaitFor(() => !Popups.Contains(popup));
+        }
+
+        /// <summary>Taps the row showing <paramref name="text"/> in the list popup on top and waits until it closes.</summary>
+        public void Choose(string text)
+        {
+            Rg.Plugins.Popup.Pages.PopupPage popup = null;
+            WaitFor(() => (popup = Popups.LastOrDefault(p => p.BindingContext?.GetType().Name.StartsWith("SelectInputDialogViewModel") == true)) != null, Seen);
+            var list = Descendants(popup).OfType<CollectionView>().Single();
+            object row = ((System.Collections.IEnumerable)list.ItemsSource).Cast<object>().Single(r => (string)r.GetType().GetProperty("Value").GetValue(r) == text);
+            var cell = (View)list.ItemTemplate.CreateContent();
+            cell.Parent = popup;
+            cell.BindingContext = row;
+            Ui(() => cell.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(cell));
             WaitFor(() => !Popups.Contains(popup));
         }
 
@@ -109,7 +123,10 @@ namespace ObvaVex.Tests.App
         /// <summary>Does what the user does on the UI thread, as a touch comes there, and waits until that thread is idle.</summary>
         public static void Ui(Action action)
         {
-            AndroidHost.Forms.HostMainThread.Invoke(action);
+            // A touch whose work never ends (the UI thread waits for itself) fails the test instead of stopping the run.
+            var touch = System.Threading.Tasks.Task.Factory.StartNew(() => AndroidHost.Forms.HostMainThread.Invoke(action), System.Threading.Tasks.TaskCreationOptions.LongRunning);
+            Assert.True(System.Threading.Tasks.Task.WaitAny(new[] { touch }, TimeSpan.FromSeconds(30)) == 0, "the UI thread is blocked");
+            touch.GetAwaiter().GetResult();
             AndroidHost.Forms.HostMainThread.WaitForIdle(TimeSpan.FromSeconds(10));
         }
 
@@ -186,7 +203,12 @@ namespace ObvaVex.Tests.App
                     WaitFor(() => !(bool)refreshing.GetValue(list));
             }
             // What the app gave the UI thread is done while it runs, and what its close gives it before the next app starts.
-            AndroidHost.Forms.HostMainThread.WaitForIdle(TimeSpan.FromSeconds(10));
+            // A UI thread blocked for good (the test failed on it) can close nothing: the app is left as it is.
+            if (!AndroidHost.Forms.HostMainThread.WaitForIdle(TimeSpan.FromSeconds(10)))
+            {
+                host = null;
+                return;
+            }
             host.Dispose();
             AndroidHost.Forms.HostMainThread.WaitForIdle(TimeSpan.FromSeconds(10));
             host.RestoreEnvironment();

@@ -54,7 +54,7 @@ namespace ObvaVex.Tests.App
             SettingsViewModel.SettingAdapter language = settings.ApplicaSettings.Single(s => s.Name == ApplicaStrings.Language);
             Assert.NotEqual(english, language.Value);
             language.OnClick(language);
-            Choose(english);
+            app.Choose(english);
 
             Assert.Equal("en-US", WaitFor(() => Container.Resolve<IRegistryService>().TryGetValue("ApplicationLanguage", out string key) ? key : null));
             Assert.Equal("en-US", CultureInfo.DefaultThreadCurrentUICulture.Name);
@@ -71,7 +71,7 @@ namespace ObvaVex.Tests.App
             File.WriteAllText(cached, "content");
             BackupViewModel backup = OpenBackup();
 
-            backup.Settings[0].OnClick(backup.Settings[0]);
+            AppHost.Ui(() => backup.Settings[0].OnClick(backup.Settings[0]));
             Press(ShownMessage(), positive: true);
             string shared = Path.Combine(app.DataDirectory, "Shared");
             string file = WaitFor(() => Directory.Exists(shared) ? Directory.GetFiles(shared, "*.bkp").FirstOrDefault() : null);
@@ -79,7 +79,7 @@ namespace ObvaVex.Tests.App
             registry.TrySetValue("ParametersListMaxDigits", 1);
             File.Delete(cached);
             app.Host.Settings.PickFile = file;
-            backup.Settings[1].OnClick(backup.Settings[1]);
+            AppHost.Ui(() => backup.Settings[1].OnClick(backup.Settings[1]));
             Press(ShownMessage(), positive: true);
             ShowMessageViewModel done = ShownMessage();
             Assert.Equal(ApplicaStrings.RestoreDataSucceded, done.Message);
@@ -100,7 +100,7 @@ namespace ObvaVex.Tests.App
             app.Host.Settings.PickFile = file;
             BackupViewModel backup = OpenBackup();
 
-            backup.Settings[1].OnClick(backup.Settings[1]);
+            AppHost.Ui(() => backup.Settings[1].OnClick(backup.Settings[1]));
             Press(ShownMessage(), positive: true);
             ShowMessageViewModel failed = ShownMessage();
             Assert.Equal((ApplicaStrings.Error, DialogMessageType.Error), (failed.Title, failed.DialogSettings.Type));
@@ -198,19 +198,6 @@ namespace ObvaVex.Tests.App
         /// <summary>Presses a button of a message popup.</summary>
         private void Press(ShowMessageViewModel message, bool positive) =>
             app.Press(app.Popups.Last(p => p.BindingContext == message), positive ? message.PositiveButtonText : message.NegativeButtonText);
-
-        /// <summary>Taps the row showing <paramref name="text"/> in the list popup on top.</summary>
-        private void Choose(string text)
-        {
-            PopupPage popup = WaitFor(() => app.Popups.LastOrDefault(p => p.BindingContext?.GetType().Name.StartsWith("SelectInputDialogViewModel") == true));
-            var list = AppHost.Descendants(popup).OfType<CollectionView>().Single();
-            object row = ((System.Collections.IEnumerable)list.ItemsSource).Cast<object>().Single(r => (string)r.GetType().GetProperty("Value").GetValue(r) == text);
-            var cell = (View)list.ItemTemplate.CreateContent();
-            cell.Parent = popup;
-            cell.BindingContext = row;
-            AppHost.Ui(() => cell.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(cell));
-            WaitFor(() => app.Popups.Contains(popup) ? null : popup);
-        }
 
         private static T WaitFor<T>(Func<T> probe) where T : class
         {

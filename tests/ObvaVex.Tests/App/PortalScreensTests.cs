@@ -284,5 +284,21 @@ namespace ObvaVex.Tests.App
             Acknowledge(ApplicaStrings.ConnectionLost);
             Assert.Contains(ObvaVex.Commissioning.Utils.DebugLogsUtils.DiagnosticList.ToArray(), line => line.Contains(ApplicaStrings.DeviceOffline));
         }
+
+        [Fact]
+        public void ConnectWithNoDeviceChosenSaysSoAndThePageAnswersAgain()
+        {
+            StartAtConnection();
+            ConnectionViewModel connection = LoginOnTheRemoteTab(Password);
+            AppHost.WaitFor(() => connection.IsRemotePlantsShown);
+            RemotePlantsViewModel plants = connection.RemotePlantsViewModel;
+            Tap(plants, "Main street");
+            AppHost.WaitFor(() => plants.IsListLoaded);
+
+            AppHost.Ui(() => plants.Connect.Execute(null));
+            Acknowledge(ApplicaStrings.DeviceListingFailed);
+            AppHost.Ui(() => plants.Connect.Execute(null));
+            Acknowledge(ApplicaStrings.DeviceListingFailed);
+        }
     }
 }

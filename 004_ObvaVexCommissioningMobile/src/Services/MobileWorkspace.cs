@@ -402,7 +402,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 // when NotifyFirmwareUpdate returns false.
                 if (!await NotifyFirmwareUpdate())
                 {
-                    RegistryService.TryGetValue("ContentUoM", out string temperatureMode);
+                    RegistryService.TryGetValue("ContentUoM", out string temperatureMode, ConversionService.NoConversionZoneId);
                     if (CanChangeUoM(ActiveProfile) && temperatureMode.Equals("NO"))
                     {
                         await NotifyUoMChange();

@@ -131,7 +131,11 @@ namespace ObvaVex.Tests.App
             AppHost.WaitFor(() => app.ShownViewModel is InfoViewModel);
 
             Page info = app.ShownPage;
-            AppHost.Ui(() => ((IButtonController)AppHost.Descendants(info).OfType<Button>().Single(b => b.Text == ApplicaStrings.Export)).SendClicked());
+            Button Shown(string text) => AppHost.Descendants(info).OfType<Button>().Single(b => b.Text == text);
+            // Export sends the device's rows: it shows with the device's tab alone.
+            Assert.False(Shown(ApplicaStrings.Export).IsVisible);
+            AppHost.Ui(() => ((IButtonController)Shown(ApplicaStrings.Device)).SendClicked());
+            AppHost.Ui(() => ((IButtonController)Shown(ApplicaStrings.Export)).SendClicked());
             // The app asks whether to add the phone's position: no; then how to send the file: by mail.
             PopupPage position = device.WaitForPopup<ShowMessageViewModel>(m => m.Message == ApplicaStrings.SharePosition);
             app.Press(position, ((ShowMessageViewModel)position.BindingContext).NegativeButtonText);

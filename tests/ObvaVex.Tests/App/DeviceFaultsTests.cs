@@ -183,7 +183,62 @@ namespace ObvaVex.Tests.App
         }
 
         [Fact]
-        public void ATagOfAnotherDeviceReadThroughThePopupIsReported()
+        public void AWriteRefusedAsTheTagChangedReadsItAgainAndTheReadPopupLeaves()
+        {
+            string tag = Path.Combine(app.DataDirectory, "nfc", "tag.bin");
+            VariableListViewModel list = LoadFromTag(tag);
+            Assert.True(MobileWorkspace.Current.Workspace.Parameters.Single(p => p.Name == "Level").Watch.Write(new ValueUnion(512L)));
+
+            AppHost.Ui(() => list.NFCWrite.Execute(null));
+            AppHost.WaitFor(() => app.ShownViewModel is ChangesListViewModel && app.ShownPage is BaseNavigableContentPage { IsDisappeared: false }, app.Seen);
+            // The tag changed from outside since it was read (Level 400), and stays on the phone.
+            File.WriteAllBytes(tag, TagImage(new byte[] { 0, 0, 0x01, 0x90 }, OemId));
+            AppHost.Ui(() => ((ChangesListViewModel)app.ShownViewModel).WriteNfc.Execute(null));
+            PopupPage refused = device.WaitForPopup<ShowMessageViewModel>(m => m.Message == ApplicaStrings.DataHasChanged + ApplicaStrings.ANewReadIsRquired);
+            // The tag on the phone is read before the read popup's push lands, as a slow phone does it.
+            LatePopupNavigator.Shown = Resolve<IMobileNavigator>();
+            ObvaVex.IoC.Instance.Register<IMobileNavigator, LatePopupNavigator>();
+            app.Press(refused, ((ShowMessageViewModel)refused.BindingContext).PositiveButtonText);
+
+            // The read popup reads the tag at once and leaves: once the write is over, the list shows again, with the tag's value.
+            AppHost.WaitFor(() => MobileWorkspace.Current.Workspace.Parameters.Single(p => p.Name == "Level").Watch.TextValue == "400");
+            AppHost.WaitFor(() => !((MobileLoadingService)Resolve<ILoadingService>()).Operations.Any(), app.Seen);
+            AppHost.WaitFor(() => app.ShownViewModel is VariableListViewModel && app.ShownPage is BaseNavigableContentPage { IsDisappeared: false }, app.Seen);
+        }
+
+        /// <summary>Pushes an NFC popup once no read is left but the write that asked for it (the host's navigator does the rest).</summary>
+        private sealed class LatePopupNavigator : IMobileNavigator
+        {
+            public static IMobileNavigator Shown;
+
+            public void NavigateTo(object view, bool showModal = false)
+            {
+                if (view is NfcPopupView)
+                    SpinWait.SpinUntil(() => ((MobileLoadingService)Resolve<ILoadingService>()).Operations.Count() <= 1, TimeSpan.FromSeconds(10));
+                Shown.NavigateTo(view, showModal);
+            }
+
+            public void GoBack(bool hideModal = false) => Shown.GoBack(hideModal);
+            public void GoBackAsync(bool hideModal = false) => Shown.GoBackAsync(hideModal);
+            public void GestureMenu(bool isActivated = true) => Shown.GestureMenu(isActivated);
+        }
+
+        [Fact]
+        public void ATagOfAnotherDeviceOnThePhoneWhenReadIsTappedIsReportedOnceAndClosesTheDevice()
+        {
+            string tag = Path.Combine(app.DataDirectory, "nfc", "tag.bin");
+            VariableListViewModel list = LoadFromTag(tag);
+
+            // The tag of another device is on the phone when the user taps Read: it is read before the popup shows.
+            File.WriteAllBytes(tag, TagImage(new byte[] { 0, 0, 0x01, 0x90 }, OemId, 0x99AABBCCDDEEFF00UL));
+            AppHost.Ui(() => list.NFCRead.Execute(null));
+
+            // The read ends once the report is answered.
+            ReportedOnceThenClosed(() => Resolve<ILoadingService>() is MobileLoadingService loading && !loading.Operations.Any());
+        }
+
+        [Fact]
+        public void ATagOfAnotherDeviceHeldToTheReadPopupIsReportedOnceAndClosesTheDevice()
         {
             string tag = Path.Combine(app.DataDirectory, "nfc", "tag.bin");
             VariableListViewModel list = LoadFromTag(tag);
@@ -194,9 +249,24 @@ namespace ObvaVex.Tests.App
             AppHost.Ui(() => list.NFCRead.Execute(null));
             AppHost.WaitFor(() => app.ShownViewModel is NfcPopupViewModel && app.ShownPage is BaseNavigableContentPage { IsDisappeared: false });
             File.WriteAllBytes(tag, TagImage(new byte[] { 0, 0, 0x01, 0x90 }, OemId, 0x99AABBCCDDEEFF00UL));
-            _ = Task.Run(() => MobileWorkspace.Current.NfcManager.ManageRequest(null));
+            MobileWorkspace workspace = MobileWorkspace.Current;
+            Task read = Task.Run(() => workspace.NfcManager.ManageRequest(null));
 
-            device.WaitForPopup<ShowMessageViewModel>(m => m.Message == ApplicaStrings.ProjectChanged);
+            ReportedOnceThenClosed(() => read.IsCompleted);
+        }
+
+        /// <summary>
+        /// "Project changed" shows, its OK closes the device, and the read ends (<paramref name="readDone"/>) with nothing
+        /// said again (a second message would hold the read).
+        /// </summary>
+        private void ReportedOnceThenClosed(Func<bool> readDone)
+        {
+            MobileWorkspace workspace = MobileWorkspace.Current;
+            PopupPage changed = device.WaitForPopup<ShowMessageViewModel>(m => m.Message == ApplicaStrings.ProjectChanged);
+            app.Press(changed, ((ShowMessageViewModel)changed.BindingContext).PositiveButtonText);
+            AppHost.WaitFor(() => app.ShownPage is ConnectionView && !workspace.DataLoaded, app.Seen);
+            AppHost.WaitFor(readDone, app.Seen);
+            Assert.DoesNotContain(app.Popups, p => p.BindingContext is ShowMessageViewModel { Message: var message } && message == ApplicaStrings.ProjectChanged);
         }
     }
 }

@@ -106,8 +106,30 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         {
             NFCManager.ProjectChanged -= NFCManager_ProjectChanged;
             NfcService_NfcOperationCompleted(sender, null);
-            // The page below, whose view model reports this too, stopped listening when this popup covered it.
-            DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.ProjectChanged, null, DialogMessageType.Information, DialogButton.OK));
+        }
+
+        /// <summary>
+        /// Shown, this popup covers the page below, which stops listening: from then on, until it leaves, the popup
+        /// reports a tag of another project in its stead. A tag read before it covered the page is the page's to report.
+        /// </summary>
+        public override void Initialize()
+        {
+            base.Initialize();
+            MobileWorkspace.Current.NfcManager.ProjectChanged += NFCManager_ProjectChangedReport;
+        }
+
+        /// <inheritdoc/>
+        public override void Release()
+        {
+            MobileWorkspace.Current.NfcManager.ProjectChanged -= NFCManager_ProjectChangedReport;
+            base.Release();
+        }
+
+        private void NFCManager_ProjectChangedReport(object sender, NFCHeaderEventArg e)
+        {
+            MobileWorkspace.Current.NfcManager.ProjectChanged -= NFCManager_ProjectChangedReport;
+            if (DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.ProjectChanged, null, DialogMessageType.Information, DialogButton.OK)) == DialogResult.Ok)
+                MobileWorkspace.Current.Close(true).ConfigureAwait(false);
         }
     }
 }

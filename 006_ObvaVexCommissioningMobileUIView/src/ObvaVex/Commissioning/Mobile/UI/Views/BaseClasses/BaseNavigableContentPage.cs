@@ -21,6 +21,10 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses
         /// </summary>
         internal bool IsClosed { get; set; }
 
+        private readonly object syncRoot = new object();
+        private bool appeared;
+        private bool leaveWhenShown;
+
         /// <inheritdoc/>
         public virtual void Appear(INavigableViewModel viewModel)
         {
@@ -29,6 +33,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses
                 return;
 
             IsClosed = false;
+            lock (syncRoot)
+                appeared = !IsDisappeared;
             BindingContext = viewModel;
             IoC.Instance.Resolve<IMobileNavigator>()?.NavigateTo(this, viewModel?.IsModal ?? false);
         }
@@ -40,6 +46,15 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses
                 return;
 
             IsClosed = true;
+            // Asked to leave before its push has landed, the page leaves once it appears.
+            lock (syncRoot)
+            {
+                if (!appeared)
+                {
+                    leaveWhenShown = true;
+                    return;
+                }
+            }
             IoC.Instance.Resolve<IMobileNavigator>()?.GoBack((BindingContext as INavigableViewModel)?.IsModal ?? false);
         }
 
@@ -58,6 +73,15 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses
         {
             IsDisappeared = false;
             base.OnAppearing();
+            lock (syncRoot)
+            {
+                appeared = true;
+                if (!leaveWhenShown)
+                    return;
+                leaveWhenShown = false;
+            }
+            IsClosed = true;
+            Device.BeginInvokeOnMainThread(() => IoC.Instance.Resolve<IMobileNavigator>()?.GoBack((BindingContext as INavigableViewModel)?.IsModal ?? false));
         }
 
         /// <inheritdoc/>

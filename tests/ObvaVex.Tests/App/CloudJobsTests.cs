@@ -145,8 +145,8 @@ namespace ObvaVex.Tests.App
 
             app.Restart(settings => settings.BackgroundJobs = true);
             string notification = Path.Combine(app.Host.NotificationsDirectory, "2001.txt");
-            AppHost.WaitFor(() => File.Exists(notification));
-            Assert.Contains(ApplicaStrings.UpdateAvailable, File.ReadAllText(notification));
+            // The host writes the notification's file as it shows it: it is read once written.
+            AppHost.WaitFor(() => File.Exists(notification) && File.ReadAllText(notification).Contains(ApplicaStrings.UpdateAvailable));
         }
 
         [Fact]

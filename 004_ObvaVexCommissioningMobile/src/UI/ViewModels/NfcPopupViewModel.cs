@@ -37,6 +37,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         public Action CancelAction { get; set; }
         public event EventHandler OperationCompleted;
 
+        // Set once the request is over: a tag already on the phone may end it before the popup is shown.
+        volatile bool completed;
+
         public NfcPopupViewModel()
         {
             CancelText = ApplicaStrings.Cancel;
@@ -65,6 +68,16 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             MobileWorkspace.Current.NfcManager.NfcReadNeededBeforeWrite -= NFCManager_NfcReadNeededBeforeWrite;
             MobileWorkspace.Current.NfcManager.ProjectChanged -= NFCManager_ProjectChanged;
             base.Disappear();
+        }
+
+        /// <summary>
+        /// Shows the popup; a popup whose request ended before it was shown leaves at once.
+        /// </summary>
+        public override void Appear()
+        {
+            base.Appear();
+            if (completed)
+                Disappear();
         }
 
         protected override void ExecuteOnCancel()
@@ -98,6 +111,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             IoC.Instance.Resolve<BaseNFCManager>().Stop();
             IoC.Instance.Resolve<IFirebaseAnalyticsService>()?.LogEvent($"Action_NFC{NfcRequest}_V2");
 
+            completed = true;
             Disappear();
             OperationCompleted?.Invoke(this, EventArgs.Empty);
         }

@@ -55,8 +55,13 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses
                     return;
                 }
             }
-            IoC.Instance.Resolve<IMobileNavigator>()?.GoBack((BindingContext as INavigableViewModel)?.IsModal ?? false);
+            GoBack();
         }
+
+        /// <summary>
+        /// Takes the page off its navigation stack.
+        /// </summary>
+        private void GoBack() => IoC.Instance.Resolve<IMobileNavigator>()?.GoBack((BindingContext as INavigableViewModel)?.IsModal ?? false);
 
         /// <summary>
         /// Raises the appearing hooks by hand (the application coming back from sleep).
@@ -81,7 +86,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses
                 leaveWhenShown = false;
             }
             IsClosed = true;
-            Device.BeginInvokeOnMainThread(() => IoC.Instance.Resolve<IMobileNavigator>()?.GoBack((BindingContext as INavigableViewModel)?.IsModal ?? false));
+            Device.BeginInvokeOnMainThread(GoBack);
         }
 
         /// <inheritdoc/>

@@ -111,6 +111,26 @@ namespace ObvaVex.Tests.App
         }
 
         [Fact]
+        public void AnOperationThatEndsBeforeItsProgressShowsLeavesNoPopupOverTheNextMessage()
+        {
+            app.Start();
+            var loading = Container.Resolve<ILoadingService>();
+            var dialogs = Container.Resolve<IDialogService>();
+
+            // The UI thread is busy while an operation started off it runs and ends: its progress is shown only afterwards.
+            var busy = new ManualResetEventSlim();
+            AndroidHost.Forms.HostMainThread.Post(busy.Wait);
+            Assert.True(Task.Run(() => loading.ExecuteOperationAsync(new LoadingOperation(ApplicaStrings.PleaseWait, ApplicaStrings.Loading, 0, -1), () => { })).Wait(10000));
+            busy.Set();
+            Task.Run(() => dialogs.ShowMessage(new DialogMessageSettings("Done", DialogMessageType.Information)));
+
+            ShowMessageViewModel shown = ShownMessage();
+            Assert.Equal("Done", shown.Message);
+            Assert.DoesNotContain(app.Popups, p => p.BindingContext is ProgressDialogViewModel);
+            Press(shown, positive: true);
+        }
+
+        [Fact]
         public void PacketsManagerListsTheLocalPackagesAndDeletesOne()
         {
             app.Start();

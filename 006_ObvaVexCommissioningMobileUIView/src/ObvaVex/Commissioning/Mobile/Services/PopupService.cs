@@ -27,6 +27,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
     {
         private readonly object progressLock = new object();
         private ProgressDialogView progressView;
+        private int progressHides;
 
         #region Parameters
 
@@ -145,11 +146,18 @@ namespace ObvaVex.Commissioning.Mobile.Services
         /// <inheritdoc/>
         public Task ShowProgress(LoadingOperation operation)
         {
+            int hides;
+            lock (progressLock)
+                hides = progressHides;
+
             return OnUiThreadAsync(async () =>
             {
                 ProgressDialogView view;
                 lock (progressLock)
                 {
+                    // a hide that came since this call, or an operation already over, wins: nothing is shown
+                    if (hides != progressHides || operation?.IsCompleted == true)
+                        return;
                     view = progressView;
                     if (view == null)
                         progressView = view = new ProgressDialogView { BindingContext = new ProgressDialogViewModel(operation) };
@@ -170,6 +178,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             {
                 view = progressView;
                 progressView = null;
+                progressHides++;
             }
 
             return CloseAsync(view);

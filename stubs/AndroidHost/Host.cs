@@ -315,9 +315,9 @@ namespace AndroidHost
         }
 
         /// <summary>
-        /// Closes the app and frees what the end of its process would (the local web server's port). The process's
-        /// folders stay in the data directory (the app's work left running in the background still writes there);
-        /// <see cref="RestoreEnvironment"/> gives them back.
+        /// Closes the app and frees what the end of its process would (the local web server's port, and the port the
+        /// process picked for it). The process's folders stay in the data directory (the app's work left running in the
+        /// background still writes there); <see cref="RestoreEnvironment"/> gives them back.
         /// </summary>
         public void Dispose()
         {
@@ -327,9 +327,11 @@ namespace AndroidHost
                 {
                     Close();
 
-                    // What the end of the app's process frees: the local web server's port, and the app's handler of
-                    // unobserved task exceptions (each app registers its own; work left running must not reach it).
+                    // What the end of the app's process frees: the local web server's port, which the next process picks
+                    // anew (another socket may take this one meanwhile), and the app's handler of unobserved task
+                    // exceptions (each app registers its own; work left running must not reach it).
                     IoC.Instance.Resolve<LocalServersManager>()?.StopListen();
+                    typeof(LocalServersManager).GetField("currentPort", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1);
                     MethodInfo handler = typeof(ObvaVex.Commissioning.Mobile.UI.App).GetMethod("UnobservedTaskException", BindingFlags.NonPublic | BindingFlags.Instance);
                     System.Threading.Tasks.TaskScheduler.UnobservedTaskException -= (EventHandler<System.Threading.Tasks.UnobservedTaskExceptionEventArgs>)handler.CreateDelegate(typeof(EventHandler<System.Threading.Tasks.UnobservedTaskExceptionEventArgs>), App);
                 }

@@ -50,9 +50,8 @@ namespace ObvaVex.CloudServices
                 {
                     var buffer = new Byte[this.BufferSize];
                     var size = this.Content.Length;
-                    var uploaded = 0;
+                    long uploaded = 0;
 
-                    using (this.Content)
                         while (true)
                         {
                             var length = this.Content.Read(buffer, 0, buffer.Length);
@@ -139,6 +138,8 @@ namespace ObvaVex.CloudServices
         }
 
         private static HMACSHA256 hMACSHA;
+
+        private static readonly object hMACSHALock = new object();
 
         private static HMACSHA256 HMACSHA
         {
@@ -343,7 +344,7 @@ namespace ObvaVex.CloudServices
             var client = new HttpClient(handler);
 
             var method = new HttpMethod(HTTP_METHOD_POST);
-            var url = new Uri($"https://{publicTenant}{API_PATH}?{FUNCTION_KEY}={FUNCTION_EXTRA_UPLOAD}&{PATH_KEY}={destination}&overwrite=1");
+            var url = new Uri($"https://{publicTenant}{API_PATH}?{FUNCTION_KEY}={FUNCTION_EXTRA_UPLOAD}&{PATH_KEY}={Uri.EscapeDataString(destination ?? "")}&overwrite=1");
 
             var stream = File.Open(source, FileMode.Open, FileAccess.Read);
 
@@ -366,6 +367,10 @@ namespace ObvaVex.CloudServices
                 firebasePerformance?.StopMetric();
                 return new HttpResponseMessage(HttpStatusCode.Conflict);
             }
+            finally
+            {
+                request.Dispose();
+            }
         }
 
         public static async Task<HttpResponseMessage> ExtraDownload(string path, string publicTenant, double? timeout = null, IFirebasePerformanceService firebasePerformance = null)
@@ -385,7 +390,7 @@ namespace ObvaVex.CloudServices
             }
 
             var method = new HttpMethod(HTTP_METHOD_POST);
-            var url = new Uri($"https://{publicTenant}{API_PATH}?{FUNCTION_KEY}={FUNCTION_EXTRA_DOWNLOAD}&{PATH_KEY}={path}");
+            var url = new Uri($"https://{publicTenant}{API_PATH}?{FUNCTION_KEY}={FUNCTION_EXTRA_DOWNLOAD}&{PATH_KEY}={Uri.EscapeDataString(path ?? "")}");
 
             var request = new HttpRequestMessage(method, url);
 
@@ -415,7 +420,13 @@ namespace ObvaVex.CloudServices
             var timestamp = GetUnixTimestamp();
             var uniqID = message ?? Guid.NewGuid().ToString();
 
-            var sig = string.Concat(HMACSHA.ComputeHash(Encoding.UTF8.GetBytes(deviceID + timestamp + uniqID)).Select(b => b.ToString($"x2")));
+            byte[] hash;
+            lock (hMACSHALock)
+            {
+                hash = HMACSHA.ComputeHash(Encoding.UTF8.GetBytes(deviceID + timestamp + uniqID));
+            }
+
+            var sig = string.Concat(hash.Select(b => b.ToString($"x2")));
 
             string jTemp = JsonConvert.SerializeObject(new
             {

@@ -127,7 +127,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         operation.Message = ApplicaStrings.PleaseWait;
 
                         string filePath = zipFilePath;
-                        string destinationFileName = $"personal/{Uri.EscapeDataString(ApplicationConstants.AppName)}/{contentTenant}-{contentUser}/CloudCache.zip";
+                        string destinationFileName = $"personal/{ApplicationConstants.AppName}/{contentTenant}-{contentUser}/CloudCache.zip";
                         string publicTenant = ApplicationSettings.WelsaliaPublicTenant ?? ContentManagerApi.PUBLIC_TENANT();
 
                         using (var response = await ContentManagerApi.ExtraUpload(filePath, destinationFileName, publicTenant, (p, t) => operation.UpdateProgress(p, t), firebasePerf))
@@ -181,7 +181,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     try
                     {
                         //Get Zip file from Cloud
-                        string filePath = $"personal/{Uri.EscapeDataString(ApplicationConstants.AppName)}/{contentTenant}-{contentUser}/CloudCache.zip";
+                        string filePath = $"personal/{ApplicationConstants.AppName}/{contentTenant}-{contentUser}/CloudCache.zip";
                         string publicTenant = ApplicationSettings.WelsaliaPublicTenant ?? ContentManagerApi.PUBLIC_TENANT();
 
                         using (var response = await ContentManagerApi.ExtraDownload(filePath, publicTenant, null, firebasePerf))

@@ -15,7 +15,7 @@ namespace ObvaVex.CloudServices.Extensions
             {
                 if (operation is null || !contentLength.HasValue)
                 {
-                    await download.CopyToAsync(destination);
+                    await download.CopyToAsync(destination, 81920, cancellationToken);
                     return;
                 }
 

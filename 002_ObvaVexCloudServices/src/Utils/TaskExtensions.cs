@@ -16,6 +16,7 @@ namespace ObvaVex.CloudServices.Utils
             }
 
             timeoutCancellationTokenSource.Cancel();
+            await task;
         }
 
         public static async Task<TResult> TimeoutAfter<TResult>(this Task<TResult> task, TimeSpan timeout)

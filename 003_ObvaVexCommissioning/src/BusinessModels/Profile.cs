@@ -110,6 +110,9 @@ namespace ObvaVex.Commissioning.BusinessModels
                     ReadOnly = item.ReadOnly,
                     ReadOnlySpecified = item.ReadOnly != item.Data.ReadOnly,
                     Visibility = item.Visibility,
+                    Attributes = item.Attributes,
+                    LegacyAttributes = item.LegacyAttributes,
+                    Tags = string.IsNullOrEmpty(item.Data.TagsString) ? null : item.Data.TagsString.Split(','),
                 });
             return new ProfileData()
             {
@@ -117,6 +120,7 @@ namespace ObvaVex.Commissioning.BusinessModels
                 Type = Type,
                 Password = Password?.Name,
                 CloningPassword = CloningPassword,
+                LocalizedNames = LocalizedNames,
                 Parameters = parameters.ToArray()
             };
         }

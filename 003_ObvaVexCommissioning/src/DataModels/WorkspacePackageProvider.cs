@@ -147,7 +147,9 @@ namespace ObvaVex.Commissioning.DataModels
                 string tempFolder = PathUtils.Combine(pathsProvider.ProductPath, "tmp");
                 if (Directory.Exists(tempFolder))
                     Directory.Delete(tempFolder, true);
-                bool isSucess = ZipUtils.ExtractZipFile(zipFile, tempFolder, token).Success;
+                var extract = ZipUtils.ExtractZipFile(zipFile, tempFolder, token);
+                bool isSucess = extract.Success;
+                error = extract.Error;
                 if (isSucess)
                 {
                     try
@@ -176,27 +178,35 @@ namespace ObvaVex.Commissioning.DataModels
             if (lzmaFile != null)
             {
                 var tempFile = FileUtils.GetTempFile();
-                FileStream stream = new FileStream(tempFile, FileMode.Create, FileAccess.ReadWrite);
-
                 try
                 {
-                    LZMAUtils.Decompress(lzmaFile, stream, token);
-                }
-                catch (Exception e)
-                {
-                    // decompression error
-                }
+                    using (FileStream stream = new FileStream(tempFile, FileMode.Create, FileAccess.ReadWrite))
+                    {
+                        try
+                        {
+                            LZMAUtils.Decompress(lzmaFile, stream, token);
+                        }
+                        catch (Exception)
+                        {
+                            // decompression error
+                            return "invalid *.lzma file";
+                        }
 
-                if (stream == null || stream.Length == 0)
-                {
-                    return "invalid *.lzma file";
-                }
-                
-                stream.Position = 0;
+                        if (stream == null || stream.Length == 0)
+                        {
+                            return "invalid *.lzma file";
+                        }
 
-                string error = UntarFile(pathsProvider, stream, token);
-                FileUtils.DeleteSafe(tempFile);
-                return error;
+                        stream.Position = 0;
+
+                        string error = UntarFile(pathsProvider, stream, token);
+                        return error;
+                    }
+                }
+                finally
+                {
+                    FileUtils.DeleteSafe(tempFile);
+                }
             }
 
             return null;
@@ -443,15 +453,22 @@ namespace ObvaVex.Commissioning.DataModels
                                         if (operation != null)
                                             operation.Cancelled += cancelHandler;
 
-                                        await response.DownloadAsync(stream, operation, cts.Token);
+                                        try
+                                        {
+                                            await response.DownloadAsync(stream, operation, cts.Token);
 
-                                        performanceService?.SendMetric((int)response.StatusCode, response.Content?.Headers.ContentLength ?? 0);
-                                        performanceService?.StopMetric();
+                                            performanceService?.SendMetric((int)response.StatusCode, response.Content?.Headers.ContentLength ?? 0);
+                                            performanceService?.StopMetric();
 
-                                        await stream.FlushAsync();
-                                        stream.Close();
-                                        if (operation != null)
-                                            operation.Cancelled -= cancelHandler;
+                                            await stream.FlushAsync();
+                                            stream.Close();
+                                        }
+                                        finally
+                                        {
+                                            if (operation != null)
+                                                operation.Cancelled -= cancelHandler;
+                                            cts.Dispose();
+                                        }
 
                                         if (operation != null && operation.IsCanceled)
                                             return null;
@@ -499,23 +516,29 @@ namespace ObvaVex.Commissioning.DataModels
                     if (operation != null)
                         operation.Cancelled += cancelHandler;
 
-                    switch (Path.GetExtension(resolvedFile))
+                    string error = null;
+                    using (var packageStream = new FileStream(resolvedFile, FileMode.Open, FileAccess.Read))
                     {
-                        case ZIP_FILE_EXTENSION:
-                            UnzipFile(pathsProvider, new FileStream(resolvedFile, FileMode.Open, FileAccess.Read), cts.Token);
-                            break;
-                        case LZMA_FILE_EXTENSION:
-                            UntarLZMAFile(pathsProvider, new FileStream(resolvedFile, FileMode.Open, FileAccess.Read), cts.Token);
-                            break;
-                        case TAR_FILE_EXTENSION:
-                            UntarFile(pathsProvider, new FileStream(resolvedFile, FileMode.Open, FileAccess.Read), cts.Token);
-                            break;
+                        switch (Path.GetExtension(resolvedFile))
+                        {
+                            case ZIP_FILE_EXTENSION:
+                                error = UnzipFile(pathsProvider, packageStream, cts.Token);
+                                break;
+                            case LZMA_FILE_EXTENSION:
+                                error = UntarLZMAFile(pathsProvider, packageStream, cts.Token);
+                                break;
+                            case TAR_FILE_EXTENSION:
+                                error = UntarFile(pathsProvider, packageStream, cts.Token);
+                                break;
+                        }
                     }
 
                     if (operation != null)
                         operation.Cancelled -= cancelHandler;
                     if (operation != null && operation.IsCanceled)
                         return null;
+                    if (error != null)
+                        return CommissioningStrings.UnzipFailed;
 
 
                     if (Directory.Exists(pathsProvider.VersionFolder) && File.Exists(pathsProvider.PackageInfoFilePath))

@@ -36,7 +36,7 @@ namespace ObvaVex.Commissioning.Utils
         /// </summary>
         public static string LineBreak(string date)
         {
-            var newDate = string.Empty;
+            var newDate = date;
             var i = date.IndexOf(" ");
             if (i != -1)
                 newDate = date.Substring(0, i) + Environment.NewLine + date.Substring(i + 1);

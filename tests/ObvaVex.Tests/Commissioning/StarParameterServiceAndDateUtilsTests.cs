@@ -64,7 +64,7 @@ namespace ObvaVex.Tests.Commissioning
         public void DatesSplitAtTheFirstSpaceAndBadFormatsGiveNothing()
         {
             Assert.Equal("18/12/2026" + Environment.NewLine + "10:00 AM", DateUtils.LineBreak("18/12/2026 10:00 AM"));
-            Assert.Equal(string.Empty, DateUtils.LineBreak("18/12/2026"));
+            Assert.Equal("18/12/2026", DateUtils.LineBreak("18/12/2026"));
             Assert.Equal("2026-12-18", DateUtils.FormatDate("yyyy-MM-dd", new DateTime(2026, 12, 18), isStandard: false));
             Assert.Equal(string.Empty, DateUtils.FormatDate("%", new DateTime(2026, 12, 18), isStandard: false));
         }

@@ -199,6 +199,12 @@ namespace ObvaVex.Commissioning.ViewModels
                             this.StatusBoot = false;
                     }
                 }
+                else
+                {
+                    this.StatusApp = !appNeeded;
+                    this.StatusFw = !fwNeeded;
+                    this.StatusBoot = !bootNeeded;
+                }
             }
             this.CanApply = (this.StatusApp && this.StatusFw && this.StatusBoot);
         }

@@ -18,6 +18,7 @@ namespace ObvaVex.Commissioning.ViewModels
         #region Fields
 
         private bool isClosed;
+        private bool isExiting;
 
         #endregion
 
@@ -110,7 +111,11 @@ namespace ObvaVex.Commissioning.ViewModels
             if (isClosed == false)
             {
                 e.Cancel = true;
-                ExitAsync();
+                if (isExiting)
+                    return;
+
+                isExiting = true;
+                ExitAsync().ContinueWith(t => { isExiting = false; });
             }
         }
 

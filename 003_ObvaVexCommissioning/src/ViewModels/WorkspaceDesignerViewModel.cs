@@ -269,7 +269,7 @@ namespace ObvaVex.Commissioning.ViewModels
                     visibleParameters.Add(param);
                 }
 
-                if (param.Visibility is object)
+                if (param.Visibility is object && param.VisibilityParameter is object)
                 {
                     visibilityParameters.Add(param.VisibilityParameter);
                 }
@@ -638,7 +638,7 @@ namespace ObvaVex.Commissioning.ViewModels
             }
 
 
-            if (Directory.Exists(Paths.ConfigurationsFolder) && Directory.Exists(PersonalPaths.ConfigurationsFolder))
+            if (Directory.Exists(PersonalPaths.ConfigurationsFolder))
             {
                 foreach (var file in Directory.GetFiles(PersonalPaths.ConfigurationsFolder, "*.stconfiguration").Union(Directory.GetFiles(PersonalPaths.ConfigurationsFolder, "*.stclone")))
                 {
@@ -1169,7 +1169,7 @@ namespace ObvaVex.Commissioning.ViewModels
                         {
                             embeddedLanguages = RetrieveLanguages(currentTarget, operation);
                         }
-                        var embeddedLanguageList = new List<LanguageData>(CurrentWorkspaceData.Languages);
+                        var embeddedLanguageList = new List<LanguageData>(CurrentWorkspaceData.Languages ?? new LanguageData[0]);
 
                         foreach (var embeddedLanguage in embeddedLanguages)
                         {
@@ -1518,7 +1518,8 @@ namespace ObvaVex.Commissioning.ViewModels
                 .GroupBy(alarm => alarm.Code.Value)
                 .Select(g =>
                 {
-                    if (g.FirstOrDefault().Status.ValueUnion.Value.INT == 0)
+                    var status = g.FirstOrDefault().Status?.ValueUnion;
+                    if (status.HasValue && status.Value.INT == 0)
                     {
                         return g.FirstOrDefault();
                     }

@@ -56,6 +56,9 @@ namespace ObvaVex.Commissioning.ViewModels
         private Task deviceStatusTask;
         private IParametersManager parametersManager;
 
+        private readonly object setParameterValueLock = new object();
+        private Task setParameterValueTask = Task.CompletedTask;
+
         protected WorkspaceUserOptionsData.ChartsUserOptionsData.ChartParameter[] chartParameters;
 
         protected bool chartParametersInialized;
@@ -171,7 +174,8 @@ namespace ObvaVex.Commissioning.ViewModels
         {
             bool ret = ApplyClone(configuration, operation, out var diagnostics);
 
-            ShowDiagnostics(diagnostics, "Apply Cloned Configuration", configuration.Name);
+            if (diagnostics is not null)
+                ShowDiagnostics(diagnostics, "Apply Cloned Configuration", configuration.Name);
 
             return ret;
         }
@@ -669,6 +673,7 @@ namespace ObvaVex.Commissioning.ViewModels
         protected virtual void UnregisterMessages()
         {
             Messenger.Instance.Unregister<TargetMessage>(this);
+            Messenger.Instance.Unregister<WorkspaceMessage>(this);
         }
 
         public void ShowCredits()
@@ -750,16 +755,19 @@ namespace ObvaVex.Commissioning.ViewModels
             if (parameter is null || newValue is null)
                 return;
 
-            Task.Run(() =>
+            lock (setParameterValueLock)
             {
-                string lastValue = parameter.Value;
-                parameter.Value = newValue;
-                if (!string.IsNullOrWhiteSpace(parameter.GetPropertyError("Value")))
-                    parameter.Value = lastValue;
+                setParameterValueTask = setParameterValueTask.ContinueWith(_ =>
+                {
+                    string lastValue = parameter.Value;
+                    parameter.Value = newValue;
+                    if (!string.IsNullOrWhiteSpace(parameter.GetPropertyError("Value")))
+                        parameter.Value = lastValue;
 
-                if (parameter.Value != lastValue)
-                    OnParameterChanged(parameter, "Value");
-            });
+                    if (parameter.Value != lastValue)
+                        OnParameterChanged(parameter, "Value");
+                }, TaskScheduler.Default);
+            }
         }
 
         protected Configuration AddConfiguration(string name, IEnumerable<ParameterData> parametersData, ApplicationInfo info = null, ConfigurationType type = ConfigurationType.Personal)
@@ -1691,6 +1699,8 @@ namespace ObvaVex.Commissioning.ViewModels
             }
 
             var newCfg = MigrateConfiguration(configuration, out var diagnose);
+            if (diagnose.HasErrors)
+                ShowDiagnostics(diagnose, "Migrate Configuration", configuration.Name);
             var cfg = new Configuration(newCfg, Workspace);
 
             if (clonedConfiguration)

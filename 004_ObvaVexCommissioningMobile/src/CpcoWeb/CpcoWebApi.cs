@@ -27,7 +27,7 @@ namespace ObvaVex.Commissioning.Mobile.CpcoWeb
             HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, new Uri($"http://{ip}{PARAMETERS}"));
             try
             {
-                return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
+                using (client) return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
             }
             catch
             {
@@ -52,7 +52,7 @@ namespace ObvaVex.Commissioning.Mobile.CpcoWeb
             };
             try
             {
-                return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
+                using (client) return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
             }
             catch
             {

@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace ObvaVex.Commissioning.Mobile.CpcoWeb
@@ -149,7 +150,7 @@ namespace ObvaVex.Commissioning.Mobile.CpcoWeb
             request.Headers.Add("X-Authorization", $"Digest {CalculateNonceAuthenticationValue(method.Method, "/rest/system/info.cgi")}");
             try
             {
-                return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
+                using (client) return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
             }
             catch
             {
@@ -167,7 +168,7 @@ namespace ObvaVex.Commissioning.Mobile.CpcoWeb
             request.Headers.Add("X-Authorization", $"Digest {CalculateNonceAuthenticationValue(method.Method, "/rest/variables.cgi")}");
             try
             {
-                return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
+                using (client) return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
             }
             catch
             {
@@ -185,7 +186,7 @@ namespace ObvaVex.Commissioning.Mobile.CpcoWeb
             request.Headers.Add("X-Authorization", $"Digest {CalculateNonceAuthenticationValue(method.Method, "/rest/variables.cgi")}");
             try
             {
-                return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
+                using (client) return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
             }
             catch
             {
@@ -202,7 +203,7 @@ namespace ObvaVex.Commissioning.Mobile.CpcoWeb
             request.Headers.Add("X-Authorization", $"Digest {CalculateNonceAuthenticationValue(method.Method, "/rest/alarms/active.cgi")}");
             try
             {
-                return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
+                using (client) return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
             }
             catch
             {
@@ -219,7 +220,7 @@ namespace ObvaVex.Commissioning.Mobile.CpcoWeb
             request.Headers.Add("X-Authorization", $"Digest {CalculateNonceAuthenticationValue(method.Method, "/rest/alarms/history.cgi")}");
             try
             {
-                return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
+                using (client) return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
             }
             catch
             {
@@ -236,7 +237,7 @@ namespace ObvaVex.Commissioning.Mobile.CpcoWeb
             request.Headers.Add("X-Authorization", $"Digest {CalculateNonceAuthenticationValue(method.Method, "/rest/alarms/info.cgi")}");
             try
             {
-                return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
+                using (client) return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
             }
             catch
             {
@@ -253,7 +254,7 @@ namespace ObvaVex.Commissioning.Mobile.CpcoWeb
             request.Headers.Add("X-Authorization", $"Digest {CalculateNonceAuthenticationValue(method.Method, "/rest/alarms/history.cgi")}");
             try
             {
-                return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
+                using (client) return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
             }
             catch
             {
@@ -270,7 +271,7 @@ namespace ObvaVex.Commissioning.Mobile.CpcoWeb
             request.Headers.Add("X-Authorization", $"Digest {CalculateNonceAuthenticationValue(method.Method, "/rest/alarms/reset.cgi")}");
             try
             {
-                return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
+                using (client) return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
             }
             catch
             {
@@ -291,7 +292,7 @@ namespace ObvaVex.Commissioning.Mobile.CpcoWeb
             request.Headers.Add("X-Authorization", $"Digest {CalculateNonceAuthenticationValue(method.Method, "/rest/logs/data.cgi")}");
             try
             {
-                return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
+                using (client) return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
             }
             catch
             {
@@ -333,8 +334,7 @@ namespace ObvaVex.Commissioning.Mobile.CpcoWeb
                 string HA2 = ToMD5($"{method}:{uri}");
 
                 string cnoncevalue = GetRandomHexNumber(8);
-                requestCount++;
-                string nccount = requestCount.ToString("D8");
+                string nccount = Interlocked.Increment(ref requestCount).ToString("D8");
                 string response = ToMD5($"{HA1}:{cpcoManager.nonce}:{nccount}:{cnoncevalue}:{cpcoManager.qop}:{HA2}");
 
                 authenticationValue = $"username=\"{cpcoManager.username}\",realm=\"{cpcoManager.realm}\",nonce=\"{cpcoManager.nonce}\",uri=\"{uri}\",qop=\"{cpcoManager.qop}\",nc=\"{nccount}\",cnonce=\"{cnoncevalue}\",response=\"{response}\"";
@@ -353,7 +353,7 @@ namespace ObvaVex.Commissioning.Mobile.CpcoWeb
             HttpClient client = new HttpClient(new HttpClientHandler() { Credentials = credentials }) { Timeout = TimeSpan.FromMilliseconds(3000) };
             try
             {
-                return await client.GetAsync(requestUri);
+                using (client) return await client.GetAsync(requestUri);
             }
             catch
             {
@@ -369,7 +369,7 @@ namespace ObvaVex.Commissioning.Mobile.CpcoWeb
             HttpRequestMessage request = new HttpRequestMessage(method, requestUri) { Content = new StringContent(JsonUtils.ToJson(new { username = username, password = password }), Encoding.UTF8, MimeTypeJson) };
             try
             {
-                return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
+                using (client) return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
             }
             catch
             {

@@ -48,7 +48,7 @@ namespace ObvaVex.Commissioning.Mobile.Red
         public string GetErrorMessage()
         {
             var all = new List<RedServerError>();
-            foreach (var err in errors)
+            foreach (var err in errors ?? new Dictionary<object, RedServerError[]>())
             {
                 try
                 {

@@ -49,7 +49,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             return System.IO.Directory
                 .EnumerateDirectories(manufacturerFolder, $"{folderSearchPattern}*")
                 .Select(fullDirectoryName => System.IO.Path.GetFileName(fullDirectoryName))
-                .Where(directoryName => directoryName.Length <= (folderSearchPattern.Length + 2))
+                .Where(directoryName => directoryName.Length == folderSearchPattern.Length || (directoryName.Length == (folderSearchPattern.Length + 2) && directoryName.Skip(folderSearchPattern.Length).All(c => c >= '0' && c <= '9')))
                 .Select(directoryName => ((directoryName.Length == folderSearchPattern.Length)
                     ? 1 :
                     int.Parse(directoryName.Substring(folderSearchPattern.Length, 2), System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture)))
@@ -76,7 +76,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             return System.IO.Directory
                 .EnumerateDirectories(resourcesFolder, $"{folderSearchPattern}*")
                 .Select(fullDirectoryName => System.IO.Path.GetFileName(fullDirectoryName))
-                .Where(directoryName => directoryName.Length <= (folderSearchPattern.Length + 2))
+                .Where(directoryName => directoryName.Length == folderSearchPattern.Length || (directoryName.Length == (folderSearchPattern.Length + 2) && directoryName.Skip(folderSearchPattern.Length).All(c => c >= '0' && c <= '9')))
                 .Select(directoryName =>
                 {
                     var workspaceID = directoryName.Length == folderSearchPattern.Length ? 1 : int.Parse(directoryName.Substring(folderSearchPattern.Length, 2), System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture);
@@ -318,7 +318,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
                     NewWorkspacePathsProvider = new WorkspacePathsProvider(backupWorkspacePath);
 
-                    throw;
+                    return;
                 }
                 catch (ArgumentException argException)
                 {
@@ -336,7 +336,12 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
                     NewWorkspacePathsProvider = new WorkspacePathsProvider(backupWorkspacePath);
 
-                    throw;
+                    if (argException.Message != Strings.InvalidOemId && argException.Message != Strings.ErrorCommunicatingWithDevice)
+                    {
+                        throw;
+                    }
+
+                    return;
                 }
                 catch (Exception)
                 {

@@ -168,7 +168,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                                 ? !applicaOptionalSection.OvOemID.IsValid()
                                     ? applicaOptionalSection.OemID.ToString() 
                                     : applicaOptionalSection.OvOemID.ToString() 
-                                : officialDataOptionalSection is LegacyPJFirmwareOptionalSection legacy 
+                                : slaveIDResponse.Data.OptionalSections.FirstOrDefault(option => option.SectionType == OptionalSectionType.v2_Legacy_PJ_Firmware) is LegacyPJFirmwareOptionalSection legacy 
                                     ? legacy.OemID.ToString() 
                                     : null;
 
@@ -254,7 +254,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     return;
                 }
 
-                string lastPercentProgress = $"{(DateTime.Now-operation.StartTime).Value.Milliseconds}";
+                string lastPercentProgress = $"{(long)(DateTime.Now-operation.StartTime).Value.TotalMilliseconds}";
 
                 if (!IsAutoConnecting)
                 {
@@ -644,7 +644,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     return;
                 }
 
-                string currentPercentProgress = $"{(DateTime.Now - operation.StartTime).Value.Milliseconds}";
+                string currentPercentProgress = $"{(long)(DateTime.Now - operation.StartTime).Value.TotalMilliseconds}";
 
                 #region "SYTERIA anomalies"
                 this.RegistryService.TryGetValue<bool>("LogMgmtDownloadOnConnection", out bool logMgmtDownloadOnConnection, false);
@@ -669,7 +669,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                         await this.RetrieveLogsFromDevice(operation, false);
                     }
 
-                    anomaliesPercentProgress = $"{(DateTime.Now - operation.StartTime).Value.Milliseconds}";
+                    anomaliesPercentProgress = $"{(long)(DateTime.Now - operation.StartTime).Value.TotalMilliseconds}";
                 }
                 #endregion
 
@@ -852,7 +852,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     lastPercentProgress,
                     currentPercentProgress,
                     anomaliesPercentProgress,
-                    $"{(DateTime.Now-operation.StartTime).Value.Milliseconds}",
+                    $"{(long)(DateTime.Now-operation.StartTime).Value.TotalMilliseconds}",
                 }, null);
 
                 this.OnLoadCompleted();

@@ -232,7 +232,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     return;
                 }
 
-                string d = $"{(DateTime.Now - operation.StartTime).Value.Milliseconds}";
+                string d = $"{(long)(DateTime.Now - operation.StartTime).Value.TotalMilliseconds}";
 
                 if (!IsAutoConnecting)
                 {
@@ -307,7 +307,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
                 CurrentWorkspaceData.Profiles = profiles.ToArray();
 
-                string i = $"{(DateTime.Now - operation.StartTime).Value.Milliseconds}";
+                string i = $"{(long)(DateTime.Now - operation.StartTime).Value.TotalMilliseconds}";
 
                 if (operation != null && operation.IsCanceled)
                 {
@@ -459,7 +459,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 perfService?
                     .SendTrace(new[] { "pribero_ConnectSteps_deviceInfo", "pribero_ConnectSteps_step1", "pribero_ConnectSteps_step2", "pribero_ConnectSteps_step3", "pribero_ConnectSteps_step4" },
                                         new[] { $"{HWCode}|{MachineType}|{CurrentCommissioningInfo.Info.Guid}|{CurrentCommissioningInfo.Info.Version}",
-                                        d, i, "0", $"{(DateTime.Now - operation.StartTime).Value.Milliseconds}" });
+                                        d, i, "0", $"{(long)(DateTime.Now - operation.StartTime).Value.TotalMilliseconds}" });
 
 
                 OnLoadCompleted();

@@ -36,7 +36,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
             var resources = IoC.Instance.Resolve<IResourcesDictionaryService>();
 
-            string name = (MenuTitle != null && !string.IsNullOrWhiteSpace(MenuTitle()) ? MenuTitle() : ApplicaStrings.NamelessDevice);
+            string name = (MenuTitle != null && !string.IsNullOrWhiteSpace(MenuTitle()) ? MenuTitle() : ApplicaStrings.NamelessDevice).RemoveInvalidCharacters();
             string machineCode = TargetOemInfo.OV_OemID.IsValid() ? TargetOemInfo.OV_MachineCode : TargetOemInfo.MachineCode;
             string project = Workspace.Info.Version;
             string time = DateTime.Now.ToString(DateUtils.DateTimeFormat).RemoveInvalidCharacters().Replace(':', '.');
@@ -163,7 +163,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                             settings = JsonConvert.DeserializeObject<CpcoV2_Response<SystemInfoPayload>>(contentResponse);
 
                             if (settings.error == 0)
-                                return DateTime.TryParse(settings.payload.payload.time, out var date) ? date : DateTime.UtcNow;
+                                return DateTime.TryParse(settings.payload.payload.time, out var date) ? date : (DateTime?)null;
                         }
 
                         if (response.StatusCode != HttpStatusCode.OK || settings.error != 0)

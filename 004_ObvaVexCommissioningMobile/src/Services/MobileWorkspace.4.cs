@@ -204,7 +204,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     string tempPath = LogSettingsViewModel.GetAttachmentSubtitle();
                     string now = ApplicationUtils.RemoveInvalidCharacters(DateTime.Now.ToString(DateUtils.DateTimeFormat)).Replace(":", ".");
                     RegistryService.TryGetValue("LogMgmtExtension", out string fileExtension, "xlsx");
-                    string filename = ((!string.IsNullOrWhiteSpace(tempPath)) ? tempPath : $"{deviceName}_{TargetOemInfo.OV_MachineCode}_{Workspace.Info.Version}") + $"_logs_{now}.{fileExtension}";
+                    string filename = ((!string.IsNullOrWhiteSpace(tempPath)) ? tempPath : $"{ApplicationUtils.RemoveInvalidCharacters(deviceName)}_{TargetOemInfo.OV_MachineCode}_{Workspace.Info.Version}") + $"_logs_{now}.{fileExtension}";
                     string path = Path.Combine(CommissioningConstants.DatabasesDir, filename);
                     GenerateLogsFile(path, logs);
 

@@ -48,7 +48,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
         {
             // Load resources from dictionaries
             IResourcesDictionaryService resources = IoC.Instance.Resolve<IResourcesDictionaryService>();
-            string deviceName = MenuTitle?.Invoke() is { } menuTitle && !string.IsNullOrWhiteSpace(menuTitle) ? menuTitle : ApplicaStrings.NamelessDevice;
+            string deviceName = (MenuTitle?.Invoke() is { } menuTitle && !string.IsNullOrWhiteSpace(menuTitle) ? menuTitle : ApplicaStrings.NamelessDevice).RemoveInvalidCharacters();
             string applicationName = TargetOemInfo.OV_OemID.IsValid() ? TargetOemInfo.OV_MachineCode : TargetOemInfo.MachineCode;
             string applicationVersion = Workspace.Info.Version;
             string date = DateTime.Now.ToString(DateUtils.DateTimeFormat).RemoveInvalidCharacters().Replace(':', '.');
@@ -113,7 +113,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
         {
             // Load resources from dictionaries
             IResourcesDictionaryService resources = IoC.Instance.Resolve<IResourcesDictionaryService>();
-            string deviceName = MenuTitle?.Invoke() is { } menuTitle && !string.IsNullOrWhiteSpace(menuTitle) ? menuTitle : ApplicaStrings.NamelessDevice;
+            string deviceName = (MenuTitle?.Invoke() is { } menuTitle && !string.IsNullOrWhiteSpace(menuTitle) ? menuTitle : ApplicaStrings.NamelessDevice).RemoveInvalidCharacters();
             string applicationName = TargetOemInfo.OV_OemID.IsValid() ? TargetOemInfo.OV_MachineCode : TargetOemInfo.MachineCode;
             string applicationVersion = Workspace.Info.Version;
             string date = DateTime.Now.ToString(DateUtils.DateTimeFormat).RemoveInvalidCharacters().Replace(':', '.');
@@ -221,7 +221,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             }
             string zipFilePath = null;
 
-            string deviceName = MenuTitle?.Invoke() is { } menuTitle && !string.IsNullOrWhiteSpace(menuTitle) ? menuTitle : ApplicaStrings.NamelessDevice.Replace(' ', '_');
+            string deviceName = (MenuTitle?.Invoke() is { } menuTitle && !string.IsNullOrWhiteSpace(menuTitle) ? menuTitle : ApplicaStrings.NamelessDevice.Replace(' ', '_')).RemoveInvalidCharacters();
             string applicationName = TargetOemInfo.OV_OemID.IsValid() ? TargetOemInfo.OV_MachineCode : TargetOemInfo.MachineCode;
             string applicationVersion = Workspace.Info?.Version;
             string date = DateTime.Now.ToString(DateUtils.DateTimeFormat).RemoveInvalidCharacters().Replace(':', '.');

@@ -145,7 +145,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     && conversions.TryGetValue(mainItem?.uom ?? ISAI_VarUoMT.None, out var conversion)
                     ? conversion.To
                     : mainItem?.uom;
-                parameter.ISAI_UoM = (int)uom.Value;
+                parameter.ISAI_UoM = (int)uom.GetValueOrDefault();
 
                 // Any alarm item whose actId equals the variable id adds 16384 to Attributes; with
                 // 512 already set this gives 16896.
@@ -219,7 +219,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     && conversions.TryGetValue(mainItem?.uom ?? ISAI_VarUoMT.None, out var conversion)
                     ? conversion.To
                     : mainItem?.uom;
-                parameter.ISAI_UoM = (int)uom.Value;
+                parameter.ISAI_UoM = (int)uom.GetValueOrDefault();
                 return parameter;
             }
 

@@ -213,6 +213,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 catch (Exception ex) 
                 {
                     Debug.WriteLine(ex.StackTrace);
+                    DialogService.ShowMessage(new DialogMessageSettings((ex.InnerException ?? ex).Message, null, DialogMessageType.Information, DialogButton.OK));
                 }
             });
 

@@ -403,7 +403,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 if (!await NotifyFirmwareUpdate())
                 {
                     RegistryService.TryGetValue("ContentUoM", out string temperatureMode, ConversionService.NoConversionZoneId);
-                    if (CanChangeUoM(ActiveProfile) && temperatureMode.Equals("NO"))
+                    if (CanChangeUoM(ActiveProfile) && string.Equals(temperatureMode, "NO"))
                     {
                         await NotifyUoMChange();
                     }

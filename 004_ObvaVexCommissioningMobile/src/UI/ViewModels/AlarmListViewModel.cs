@@ -256,12 +256,17 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
             UpdatingAlarmActive = TaskUtils.DoAction(async () =>
             {
-                while (LastAlarmActiveChanged.AddMilliseconds(500) > DateTime.Now)
-                    await Task.Delay(100);
+                try
+                {
+                    while (LastAlarmActiveChanged.AddMilliseconds(500) > DateTime.Now)
+                        await Task.Delay(100);
 
-                await LoadAlarmsDataActive();
-
-                UpdatingAlarmActive = null;
+                    await LoadAlarmsDataActive();
+                }
+                finally
+                {
+                    UpdatingAlarmActive = null;
+                }
             });
         }
 
@@ -287,12 +292,17 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
             UpdatingAlarmHistory = TaskUtils.DoAction(async () =>
             {
-                while (LastAlarmHistoryChanged.AddMilliseconds(500) > DateTime.Now)
-                    await Task.Delay(100);
+                try
+                {
+                    while (LastAlarmHistoryChanged.AddMilliseconds(500) > DateTime.Now)
+                        await Task.Delay(100);
 
-                await LoadAlarmsDataHistory(null);
-
-                UpdatingAlarmHistory = null;
+                    await LoadAlarmsDataHistory(null);
+                }
+                finally
+                {
+                    UpdatingAlarmHistory = null;
+                }
             });
         }
 
@@ -424,7 +434,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                    string exportFilePath;
                    if (IsActiveSelected)
                    {
-                       fileName = $"{deviceName}_{ApplicaStrings.ActiveAlarms}_{CommissioningStrings.Logs}_{applicationName}_{applicationVersion}_{stringNow}.{LogMgmtExtension}".Replace(' ', '_');
+                       fileName = $"{ApplicationUtils.RemoveInvalidCharacters(deviceName)}_{ApplicaStrings.ActiveAlarms}_{CommissioningStrings.Logs}_{applicationName}_{applicationVersion}_{stringNow}.{LogMgmtExtension}".Replace(' ', '_');
                        exportFilePath = Path.Combine(MobileWorkspace.Current.PersonalPaths.ReportsFolder, fileName);
 
                        Directory.CreateDirectory(MobileWorkspace.Current.PersonalPaths.ReportsFolder);
@@ -434,7 +444,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                    }
                    else
                    {
-                       fileName = $"{deviceName}_{ApplicaStrings.AlarmHistory}_{CommissioningStrings.Logs}_{applicationName}_{applicationVersion}_{stringNow}.{LogMgmtExtension}".Replace(' ', '_');
+                       fileName = $"{ApplicationUtils.RemoveInvalidCharacters(deviceName)}_{ApplicaStrings.AlarmHistory}_{CommissioningStrings.Logs}_{applicationName}_{applicationVersion}_{stringNow}.{LogMgmtExtension}".Replace(' ', '_');
                        exportFilePath = Path.Combine(MobileWorkspace.Current.PersonalPaths.ReportsFolder, fileName);
 
                        Directory.CreateDirectory(MobileWorkspace.Current.PersonalPaths.ReportsFolder);

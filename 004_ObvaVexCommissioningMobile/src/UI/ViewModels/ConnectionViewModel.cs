@@ -1097,7 +1097,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     },
                     new string[]
                     {
-                        $"{MobileWorkspace.Current.HWCode}|{MobileWorkspace.Current.MachineType}|{MobileWorkspace.Current.CurrentCommissioningInfo.Info.Guid}|{MobileWorkspace.Current.CurrentCommissioningInfo.Info.Version}",
+                        $"{MobileWorkspace.Current.HWCode}|{MobileWorkspace.Current.MachineType}|{MobileWorkspace.Current.CurrentCommissioningInfo.Info?.Guid}|{MobileWorkspace.Current.CurrentCommissioningInfo.Info?.Version}",
                         MobileWorkspace.Current.NFCDurationStep1,
                         MobileWorkspace.Current.NFCDurationStep2,
                         "0",

@@ -25,7 +25,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 			this.Value = Parameter.MultistateValue ?? Parameter.Data?.Value ?? string.Empty;
 			this.Value = Value.Trim('\'');
 
-			ValueDate = DateTime.TryParseExact(this.Value, DateUtils.DateTimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime d) ? d : default;
+			ValueDate = DateTime.TryParseExact(this.Value, DateUtils.DateTimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime d) ? d : ValueDate;
 		}
 
 		public override void SetVariableFromView()

@@ -48,7 +48,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
 			if (DateTime.TryParseExact(this.Value, DateUtils.DateTimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime d))
 			{
-				ValueDate = d;
+				ValueDate = d.Date;
 				ValueTime = d.TimeOfDay;
 			}
 			OkButtonText = Resources.ApplicaStrings.Next;

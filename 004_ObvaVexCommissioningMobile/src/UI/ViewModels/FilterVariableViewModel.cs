@@ -35,11 +35,12 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
         public bool IsVariableDescriptionEdited => !string.IsNullOrWhiteSpace(data.VariableDescriptionCustom);
 
+        static readonly Random random = new Random();
+
         public string Color
         {
             get
             {
-                Random random = new Random();
                 data.Color = string.IsNullOrWhiteSpace(data.Color) ? $"#{(byte)(random.NextDouble() * 0xff):X2}{(byte)(random.NextDouble() * 0xff):X2}{(byte)(random.NextDouble() * 0xff):X2}" : data.Color;
                 return data.Color;
             }
@@ -163,7 +164,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
                 string color = await IoC.Instance.Resolve<IPopupService>().ShowHSLSliders(item.VarName, item.Color, false);
                 if (color != null)
-                    Color = color;
+                    IoC.Instance.Resolve<IDispatcherService>().ExecuteOnUiThread(() => Color = color);
             });
         }
 
@@ -181,7 +182,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
                 if (varDesc != null)
                 {
-                    VarDesc = varDesc;
+                    IoC.Instance.Resolve<IDispatcherService>().ExecuteOnUiThread(() => VarDesc = varDesc);
                     success = true;
                 }
 

@@ -294,6 +294,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     {
                         return await RedAPI.CreateUnit(accessToken, CurrentGateway.ID.ToString(), selectedModel.Port, selectedModel.Protocol, selectedModel.Baudrate, selectedModel.IPAddress, selectedModel.Address, selectedModel.Code, description);
                     });
+                    using (result)
                     if (result.StatusCode != System.Net.HttpStatusCode.OK)
                     {
                         try
@@ -376,7 +377,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     {
                         if (string.IsNullOrWhiteSpace(s))
                             return ApplicaStrings.EmptyValueIsInvalid;
-                        if (s.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries).All((m) => Regex.IsMatch(m, "^[a-zA-Z0-9_]+[_.-]?[a-zA-Z0-9_]+@[a-zA-Z0-9]+[a-zA-Z0-9-]*[a-zA-Z0-9](?:\\.[a-zA-Z0-9]+)*$")) == false)
+                        if (s.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries).All((m) => Regex.IsMatch(m.Trim(), "^[a-zA-Z0-9_]+[_.-]?[a-zA-Z0-9_]+@[a-zA-Z0-9]+[a-zA-Z0-9-]*[a-zA-Z0-9](?:\\.[a-zA-Z0-9]+)*$")) == false)
                             return ApplicaStrings.InvalidValue;
                         return null;
                     }));
@@ -385,7 +386,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 var emails = input.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (var email in emails)
                 {
-                    using (var response = await RedAPI.InviteEnduser(accessToken, email, CultureInfo.DefaultThreadCurrentUICulture.TwoLetterISOLanguageName.ToLower(), CurrentGateway.Plant.ID, CurrentGateway.Plant.Community.Node))
+                    using (var response = await RedAPI.InviteEnduser(accessToken, email.Trim(), CultureInfo.DefaultThreadCurrentUICulture.TwoLetterISOLanguageName.ToLower(), CurrentGateway.Plant.ID, CurrentGateway.Plant.Community.Node))
                         if (response.StatusCode != System.Net.HttpStatusCode.OK)
                         {
                             try

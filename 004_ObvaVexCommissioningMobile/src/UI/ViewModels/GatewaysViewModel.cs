@@ -142,8 +142,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
                 Gateways = gateways?.Select(g => new GatewayAdapter(g, OnDeviceAdded)).ToList();
 
-                Categories.Clear();
-                Categories = new List<GatewayCategoryAdapter>()
+                List<GatewayCategoryAdapter> categories = new List<GatewayCategoryAdapter>()
                 {
                     GatewayCategoryAdapter.FromStatus(GTW_STATUS_OFFLINE),
                     GatewayCategoryAdapter.FromStatus(GTW_STATUS_ONLINE),
@@ -151,15 +150,16 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 };
                 Gateways.Select(c => c.Item?.Plant?.Community).Distinct().OrderBy(c => c?.Description).ForEach(c =>
                 {
-                    if (!Categories.Any(cat => cat.Type == GatewaysViewModel.GatewayCategoryType.Community && cat.Key == c?.Node))
+                    if (!categories.Any(cat => cat.Type == GatewaysViewModel.GatewayCategoryType.Community && cat.Key == c?.Node))
                     {
-                        Categories.Add(GatewaysViewModel.GatewayCategoryAdapter.FromName(c));
+                        categories.Add(GatewaysViewModel.GatewayCategoryAdapter.FromName(c));
                     }
                 });
-                foreach(GatewayCategoryAdapter cat in Categories)
+                foreach(GatewayCategoryAdapter cat in categories)
                 {
                     cat.StatusChanged += Categories_StatusChanged;
                 }
+                Categories = categories;
 
                 IoC.Instance.Resolve<IDispatcherService>().ExecuteOnUiThreadAsync(() =>
                 {
@@ -284,6 +284,12 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     RegistryService.TrySetValue("RedRefreshToken", response.RefreshToken);
                     return response.AccessToken;
                 });
+
+                if (accessToken == null)
+                {
+                    firebase?.LogEvent(firebaseEvent);
+                    return;
+                }
 
                 List<string> data = await IoC.Instance.Resolve<IPopupService>().RequestMultipleInput(
                     null,
@@ -426,6 +432,10 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     {
                         DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.OperationFailed, DialogMessageType.Warning, DialogButton.OK));
                     }
+                    finally
+                    {
+                        createGateway.Dispose();
+                    }
                     firebase?.LogEvent(firebaseEvent);
                     return;
                 }
@@ -437,6 +447,10 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     }
                     catch (Exception)
                     {
+                    }
+                    finally
+                    {
+                        createGateway.Dispose();
                     }
                 }
 
@@ -460,7 +474,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                             return ApplicaStrings.EmptyValueIsInvalid;
                         }
                         return s.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries)
-                            .All(m => Regex.IsMatch(m, "^[a-zA-Z0-9_]+[_.-]?[a-zA-Z0-9_]+@[a-zA-Z0-9]+[a-zA-Z0-9-]*[a-zA-Z0-9](?:\\.[a-zA-Z0-9]+)*$"))
+                            .All(m => Regex.IsMatch(m.Trim(), "^[a-zA-Z0-9_]+[_.-]?[a-zA-Z0-9_]+@[a-zA-Z0-9]+[a-zA-Z0-9-]*[a-zA-Z0-9](?:\\.[a-zA-Z0-9]+)*$"))
                             ? null
                             : ApplicaStrings.InvalidValue;
                     }));
@@ -471,7 +485,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
                     foreach (string mail in mails.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries))
                     {
-                        using (System.Net.Http.HttpResponseMessage inviteResponse = await RedAPI.InviteEnduser(accessToken, mail, CultureInfo.DefaultThreadCurrentUICulture.TwoLetterISOLanguageName.ToLower(), plantCode, selectPlantResponse?.community))
+                        using (System.Net.Http.HttpResponseMessage inviteResponse = await RedAPI.InviteEnduser(accessToken, mail.Trim(), CultureInfo.DefaultThreadCurrentUICulture.TwoLetterISOLanguageName.ToLower(), plantCode, selectPlantResponse?.community))
                         {
                             if (inviteResponse.StatusCode != System.Net.HttpStatusCode.OK)
                             {
@@ -502,7 +516,11 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
                     await IoC.Instance.Resolve<IPopupService>().ShowMessage(new DialogMessageSettings(ApplicaStrings.OperationComplete, ApplicaStrings.User, DialogMessageType.Warning, DialogButton.OK));
                 }
-            });
+            }).ContinueWith(t =>
+            {
+                _ = t.Exception;
+                DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.OperationFailed, DialogMessageType.Warning, DialogButton.OK));
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         private void OnDeviceAdded()

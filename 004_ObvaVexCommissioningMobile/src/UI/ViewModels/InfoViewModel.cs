@@ -112,8 +112,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     DeviceDateTime = await MobileWorkspace.Current.CanGetTimeAsync();
                     if (DeviceDateTime.HasValue == false)
                     {
-                        DeviceInfos.Remove(infoDateAdapter);
-                        continue;
+                        DispatcherService.ExecuteOnUiThreadAsync(() => DeviceInfos.Remove(infoDateAdapter));
+                        break;
                     }
                     infoDateAdapter.Value = DeviceDateTime?.ToString(DateUtils.DateTimeFormat);
                     DeviceDateTime = DeviceDateTime?.AddSeconds(0.25);
@@ -131,9 +131,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 _ = Task.Run(() =>
                 {
                     var (isSigned, signerName) = MobileWorkspace.Current.IsSigned();
-                    AddDeviceInfo(ComponentsStrings.Signature, isSigned 
+                    DispatcherService.ExecuteOnUiThreadAsync(() => AddDeviceInfo(ComponentsStrings.Signature, isSigned 
                                                             ? ApplicaStrings.Signed + " - " + signerName
-                                                            : ApplicaStrings.Unsigned);
+                                                            : ApplicaStrings.Unsigned));
                 });
             }
 

@@ -168,7 +168,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
             // Make empty nomedia file
             if (!File.Exists(nomediaPath))
-                File.Create(nomediaPath);
+                File.Create(nomediaPath).Dispose();
 
             // Get minimum app version
             try

@@ -64,9 +64,10 @@ public partial class LogManagementViewModel : BaseMobileNavigableViewModel
                 result[i].Name = vars?.ElementAt(i).Value;
 
                 int labelIndex = labels?.IndexOf(x => x.Value == vars?.ElementAt(i).Value) ?? -1;
-                result[i].Label = labelIndex < 0 ?
+                string? labelDefinition = labelIndex >= 0 && labelsDefinition?.ContainsKey(labels!.ElementAt(labelIndex).Key) == true ? labelsDefinition[labels.ElementAt(labelIndex).Key] : null;
+                result[i].Label = labelDefinition == null ?
                                   (labels_defaults?.ContainsKey(vars?.ElementAt(i).Key!) == true ? labels_defaults[vars?.ElementAt(i).Key!] : result[i].Name) :
-                                  labelsDefinition!.ElementAt(labelIndex).Value;
+                                  labelDefinition;
 
                 result[i].Source = GenerateSerie(result[i].Name, new() { vars?.ElementAt(i).Key?.Replace("." + vars?.ElementAt(i).Value, string.Empty) }, autoSample?.ContainsKey(vars?.ElementAt(i).Key!) == true);
                 result[i].Color = colors?.ContainsKey(vars?.ElementAt(i).Key!) == true ? colors[vars?.ElementAt(i).Key!] : DefaultColors[i];
@@ -103,6 +104,7 @@ public partial class LogManagementViewModel : BaseMobileNavigableViewModel
             }
 
             double separator = AreBoolsSeparated ? 1 : 0.05;
+            List<string> varKeys = vars.Keys.Where((key, idx) => idx < result.Count && result[idx].Source?.Count > 0).ToList();
             result = result.Where(item => item.Source?.Count > 0).ToList();
             int count = result.Count(item => item.Source!.Any(data => data?.IsBoolean == true));
             RegistryService.TryGetValue("GraphsLimitsType", out ExtentType extent, ExtentType.Default);
@@ -137,7 +139,7 @@ public partial class LogManagementViewModel : BaseMobileNavigableViewModel
 
                 double? vmax;
                 if (maxs?.Count > i &&
-                    string.IsNullOrWhiteSpace(DataTypeConverter.TryParseValue(maxs!.TryGetValue(vars?.ElementAt(i).Key!, out string? maxValue) ? maxValue : null, paramAux?.DataKind ?? DataKind.None, out ValueUnion vmaxaux)))
+                    string.IsNullOrWhiteSpace(DataTypeConverter.TryParseValue(maxs!.TryGetValue(varKeys[i], out string? maxValue) ? maxValue : null, paramAux?.DataKind ?? DataKind.None, out ValueUnion vmaxaux)))
                 {
                     vmax = BaseDataPresentationItem.GetConvertedDoubleValue(vmaxaux, paramAux?.DataKind ?? DataKind.None, UnitOfMeasure.Parse(paramAux?.UoM), (Pribero.Compiler.DataModel.ISAI_VarUoMT?)paramAux?.ISAI_UoM);
                 }
@@ -148,7 +150,7 @@ public partial class LogManagementViewModel : BaseMobileNavigableViewModel
 
                 double? vmin;
                 if (mins?.Count > i &&
-                    string.IsNullOrWhiteSpace(DataTypeConverter.TryParseValue(mins!.TryGetValue(vars?.ElementAt(i).Key!, out string? minValue) ? minValue : null, paramAux?.DataKind ?? DataKind.None, out ValueUnion vminaux)))
+                    string.IsNullOrWhiteSpace(DataTypeConverter.TryParseValue(mins!.TryGetValue(varKeys[i], out string? minValue) ? minValue : null, paramAux?.DataKind ?? DataKind.None, out ValueUnion vminaux)))
                 {
                     vmin = BaseDataPresentationItem.GetConvertedDoubleValue(vminaux, paramAux?.DataKind ?? DataKind.None, UnitOfMeasure.Parse(paramAux?.UoM), (Pribero.Compiler.DataModel.ISAI_VarUoMT?)paramAux?.ISAI_UoM);
                 }

@@ -67,17 +67,23 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
         int source0I = -1;
         int source1I = -1;
-        for (int j = 0; j < series[i].Source0.Count + series[i].Source1.Count - 1; j++)
+        for (int j = 0; j < series[i].Source0.Count + series[i].Source1.Count; j++)
         {
           if (source0I + 1 >= series[i].Source0.Count)
           {
             source1I++;
-            series[i].AreaSource.Add((series[i].Source1[source1I].Date, series[i].Source0.Last(), series[i].Source1[source1I]));
+            if (source0I >= 0)
+            {
+              series[i].AreaSource.Add((series[i].Source1[source1I].Date, series[i].Source0.Last(), series[i].Source1[source1I]));
+            }
           }
           else if (source1I + 1 >= series[i].Source1.Count)
           {
             source0I++;
-            series[i].AreaSource.Add((series[i].Source0[source0I].Date, series[i].Source0[source0I], series[i].Source1.Last()));
+            if (source1I >= 0)
+            {
+              series[i].AreaSource.Add((series[i].Source0[source0I].Date, series[i].Source0[source0I], series[i].Source1.Last()));
+            }
           }
           else if (series[i].Source0[source0I + 1].Date == series[i].Source1[source1I + 1].Date)
           {

@@ -106,7 +106,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     VarName = p.Name
                 }))
                 .OrderBy(l => l.Date)
-                .ToList();
+                .ToList() ?? new List<LogItem>();
 
             var newList = samples.ToList();
             var varsName = samples.Select(log => log.VarName).Distinct();

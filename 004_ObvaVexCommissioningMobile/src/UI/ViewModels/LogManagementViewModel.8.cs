@@ -538,7 +538,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         List<string> ReadValues(string valueKey)
                         {
                             List<string> values = null;
-                            if (dataIniFile[section]?.Any(elem => elem.Item1.ToLower().EndsWith(("." + valueKey).ToLower()) || elem.Item1.ToLower().Equals(valueKey.ToLower())) == true)
+                            if (dataIniFile[section]?.Any(elem => elem.Item1.ToLower().Equals((key + "." + valueKey).ToLower()) || elem.Item1.ToLower().Equals(valueKey.ToLower())) == true)
                             {
                                 values = String.Join(",", dataIniFile[section].Where(elem => elem.Item1.ToLower().Equals((key + "." + valueKey).ToLower()) || elem.Item1.ToLower().Equals(valueKey.ToLower())).Select(elem => elem.Item2).ToList()).Split(',').ToList();
                             }

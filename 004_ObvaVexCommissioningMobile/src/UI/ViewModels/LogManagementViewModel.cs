@@ -667,7 +667,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     }
                     await Task.Delay(1000);
                 }
-                catch (Exception) { }
+                catch (Exception) { await Task.Delay(1000); }
             }
         }
         #endregion

@@ -193,7 +193,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             }
             var defaultMails = new List<string>();
             bool wrongMail = false;
-            set_mailInput.Split(',').ForEach(mail =>
+            set_mailInput.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ForEach(mail =>
             {
                 if (IsEmailValid(mail))
                 {

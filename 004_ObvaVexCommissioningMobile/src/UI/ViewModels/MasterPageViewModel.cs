@@ -277,8 +277,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 		
 		public static Func<BaseMobileNavigableViewModel> HomeViewModelFactory { get; set; } = () =>
 		{
-			var vm = IoC.Instance.Resolve<BaseMobileNavigableViewModel>(GetHomeViewModelType());
-            if (GetHomeViewModelType().Equals(typeof(WizardViewModel)))
+			var homeType = GetHomeViewModelType();
+			var vm = IoC.Instance.Resolve<BaseMobileNavigableViewModel>(homeType);
+            if (homeType.Equals(typeof(WizardViewModel)))
 			    (vm as WizardViewModel)?.LoadPage((WizardPage)null);
 			vm.ShowInChildPage = false;
 			return vm;
@@ -333,7 +334,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
     		       && !param.Attributes.Contains(ObvaVex.Targeting.ParameterAttributes.STOREDEVICEPARAM)
     		       && !param.Attributes.Contains(ObvaVex.Targeting.ParameterAttributes.WATCH_WIZARD)
     		       ).Count() > 0
-    		    && MobileWorkspace.Current.ActiveProfile.Parameters.Where(param =>  param.Parameter.IsModified && param.Watch !=null).Count() > 1)
+    		    && MobileWorkspace.Current.ActiveProfile.Parameters.Where(param =>  param.Parameter != null && param.Parameter.IsModified && param.Watch !=null).Count() > 1)
                 vm = IoC.Instance.Resolve<ChangesListViewModel>();
 	        else
 	        {
@@ -425,9 +426,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             {
                 var headers = MobileWorkspace.DeserializeJWTToken(token);
                 var resourceAccess = headers["resource_access"]?.FirstOrDefault();
-                var roles = JsonConvert.DeserializeObject<Dictionary<string, ResourceAccess>>(resourceAccess);
-                if (roles != null && ((roles.ContainsKey(ApplicationConstants.RedClient) && roles[ApplicationConstants.RedClient].Roles.Contains("installer"))
-                                            || roles.ContainsKey("red-control") && roles["red-control"].Roles.Contains("installer")))
+                var roles = resourceAccess != null ? JsonConvert.DeserializeObject<Dictionary<string, ResourceAccess>>(resourceAccess) : null;
+                if (roles != null && ((roles.ContainsKey(ApplicationConstants.RedClient) && roles[ApplicationConstants.RedClient]?.Roles?.Contains("installer") == true)
+                                            || roles.ContainsKey("red-control") && roles["red-control"]?.Roles?.Contains("installer") == true))
                 {
                     items.Add(UnitsPageItem);
                 }

@@ -189,7 +189,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             }
         }
 
-        private List<string> _baudrates = new List<string> { "9600", "19200", "38400", "56800", "115200", };
+        private List<string> _baudrates = new List<string> { "9600", "19200", "38400", "57600", "115200", };
 
         public List<string> BaudratesSource
         {

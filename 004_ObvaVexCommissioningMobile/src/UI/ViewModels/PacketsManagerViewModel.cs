@@ -218,8 +218,17 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         AppFolder = CommissioningConstants.CloudCacheDir
                     };
 
-                    var segments = options.Take(4).Select(option => Encoding.UTF8.GetString(Convert.FromBase64String(option))).ToArray();
-                    if (!segments.All(IsPlainFolderName))
+                    string[] segments;
+                    try
+                    {
+                        segments = options.Take(4).Select(option => Encoding.UTF8.GetString(Convert.FromBase64String(option))).ToArray();
+                    }
+                    catch (FormatException)
+                    {
+                        segments = null;
+                    }
+
+                    if (segments == null || !segments.All(IsPlainFolderName))
                     {
                         DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.InvalidQR, ApplicaStrings.Error, DialogMessageType.Warning, DialogButton.OK));
                         return;
@@ -332,7 +341,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             {
                 foreach (var prv in packageAdapter.PackageAdapterList)
                 {
-                    await WorkspacePackageProvider.EnsureWorkspacePackage(
+                    var result = await WorkspacePackageProvider.EnsureWorkspacePackage(
                         platformService,
                         prv.PathProvider,
                         operation,
@@ -344,6 +353,11 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         MobileWorkspace.Current.GetEnvironment(),
                         MobileWorkspace.Current.GetTenant(),
                         await MobileWorkspace.Current.GetToken());
+
+                    if (result != null)
+                    {
+                        DialogService.ShowMessage(new DialogMessageSettings(result, ApplicaStrings.Error, DialogMessageType.Warning, DialogButton.OK));
+                    }
                 }
 
                 InitListAsync();

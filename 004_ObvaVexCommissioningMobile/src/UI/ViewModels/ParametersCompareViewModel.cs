@@ -107,7 +107,11 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 {
                     ExportDocument(res.Value.Item2, fileName);                
                 }
-            });
+            }).ContinueWith(t =>
+            {
+                if (t.Exception != null)
+                    DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.UnknownError, ApplicaStrings.Error, DialogMessageType.Error));
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         private void ExportDocument(ExportType type, string path)

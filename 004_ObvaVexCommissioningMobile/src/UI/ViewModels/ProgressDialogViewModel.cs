@@ -47,17 +47,21 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
 		private bool canUpdate = true;
 		private bool needRefresh;
+		private readonly object updateLock = new object();
 		private LoadingOperation lastOperation;
 		public void Update(LoadingOperation operation)
 		{
-			if (!canUpdate)
+			lock (updateLock)
 			{
-				lastOperation = operation;
-				needRefresh = true;
-				return;
-			}
+				if (!canUpdate)
+				{
+					lastOperation = operation;
+					needRefresh = true;
+					return;
+				}
 
-			canUpdate = false;
+				canUpdate = false;
+			}
 			Task.Run(() =>
 			{
 				try
@@ -78,11 +82,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 				}
 				finally
 				{
-					canUpdate = true;
-					if (needRefresh)
+					lock (updateLock)
 					{
-						needRefresh = false;
-						this.Update(lastOperation);
+						canUpdate = true;
+						if (needRefresh)
+						{
+							needRefresh = false;
+							this.Update(lastOperation);
+						}
 					}
 				}
 			});

@@ -80,6 +80,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             }
             catch (Exception)
             {
+                DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.LoginFail, DialogMessageType.Warning));
             }
             finally
             {

@@ -36,7 +36,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             // Read saved unit of measure.
             long savedUoM;
             RegistryService.TryGetValue(RegistryKeys.GetProductKey("ISAIUoM", this.Paths.ProductId), out savedUoM, 0L);
-            var savedUomIndex = Math.Max(ISAIConversionService.AvailableZones.IndexOf((ISAI_UoMZoneIndexT)savedUoM), 0);
+            var savedUomIndex = savedUoM >= 0 && savedUoM < ISAIConversionService.AvailableZones.Count ? (int)savedUoM : 0;
             ISAIConversionService.ConversionZone = ISAIConversionService.AvailableZones.ElementAt(savedUomIndex);
 
 

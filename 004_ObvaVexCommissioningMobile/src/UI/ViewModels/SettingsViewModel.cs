@@ -180,6 +180,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         private ICommand cmdApplicaSettingsPage;
 
         private ICommand cmdDeviceSettingsPage;
+
+        private int refreshGeneration;
         #endregion
 
         #region [   PROPERTIES   ]
@@ -315,6 +317,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         /// </summary>
         private async Task RefreshSettings()
         {
+            int generation = Interlocked.Increment(ref refreshGeneration);
             List<SettingAdapter> tmpAppSettings = new List<SettingAdapter>();
 
             #region [   WELSALIA/CONTENT PART   ]
@@ -462,7 +465,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     tmpDeviceSettings.Add(setTimeAdapter);
                     Task.Run(async () =>
                     {
-                        while (setTimeAdapter != null && ((tmpDeviceSettings?.Contains(setTimeAdapter) ?? false) || (DeviceSettings?.Contains(setTimeAdapter) ?? false)))
+                        while (setTimeAdapter != null && generation == Volatile.Read(ref refreshGeneration) && ((tmpDeviceSettings?.Contains(setTimeAdapter) ?? false) || (DeviceSettings?.Contains(setTimeAdapter) ?? false)))
                         {
                             DateTime = await MobileWorkspace.Current.CanGetTimeAsync();
                             setTimeAdapter.Value = DateTime?.ToString(DateUtils.DateTimeFormat);
@@ -482,7 +485,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 if (ISAIConversionService.AvailableZones?.Count() > 0)
                 {
                     RegistryService.TryGetValue(RegistryKeys.GetProductKey("ISAIUoM", MobileWorkspace.Current.Paths.ProductId), out long savedUoM, 0);
-                    int uom = Math.Max(ISAIConversionService.AvailableZones.IndexOf((ISAI_UoMZoneIndexT)savedUoM), 0);
+                    int uom = savedUoM >= 0 && savedUoM < ISAIConversionService.AvailableZones.Count() ? (int)savedUoM : 0;
                     tmpDeviceSettings.Add(new SettingAdapter(() => ApplicaStrings.UoM, (ISAIConversionService.GetLocalizedString(ISAIConversionService.AvailableZones.ElementAt(uom))), ExecuteSelectISAIUoM));
                 }
                 if (ApplicationSettings.EnableFirmwareUpdate)

@@ -115,28 +115,36 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 {
                     foreach (string filePath in Directory.GetFiles(path).Where(p => p.Contains(".stconfiguration", StringComparison.OrdinalIgnoreCase)))
                     {
-                        WorkspacePathsProvider paths = providerInfos.FirstOrDefault(info => (info.OemId + "-" + info.ProductId).Equals(Path.GetFileName(DirectoryUtils.GetParentFullPathExtended(filePath, 2))));
-
-                        ProductManifest manifest = ProductManifest.Load(paths?.ManifestFilePath) ??
-                                                   ProductManifest.Load(paths?.PackageInfoFilePath);
-
-                        string moduleName = manifest?.PackageMeaningufulName + " ";
-                        string[] version = Path.GetFileName(DirectoryUtils.GetParentFullPathExtended(filePath, 1)).Split('_');
-                        string conFigVersion = version[version.Length - 1].TrimStart('v');
-
-                        Configuration configuration = MobileWorkspace.Current.LoadConfiguration(filePath);
-                        configurations.Add(new ShareConfigAdapter()
+                        try
                         {
-                            DeviceName = deviceName,
-                            Name = configuration.Name,
-                            Path = filePath,
-                            Version = (string.IsNullOrWhiteSpace(moduleName) ? string.Empty : moduleName) + conFigVersion
-                        });
+                            WorkspacePathsProvider paths = providerInfos.FirstOrDefault(info => (info.OemId + "-" + info.ProductId).Equals(Path.GetFileName(DirectoryUtils.GetParentFullPathExtended(filePath, 2))));
+
+                            ProductManifest manifest = ProductManifest.Load(paths?.ManifestFilePath) ??
+                                                       ProductManifest.Load(paths?.PackageInfoFilePath);
+
+                            string moduleName = manifest?.PackageMeaningufulName + " ";
+                            string[] version = Path.GetFileName(DirectoryUtils.GetParentFullPathExtended(filePath, 1)).Split('_');
+                            string conFigVersion = version[version.Length - 1].TrimStart('v');
+
+                            Configuration configuration = MobileWorkspace.Current.LoadConfiguration(filePath);
+                            configurations.Add(new ShareConfigAdapter()
+                            {
+                                DeviceName = deviceName,
+                                Name = configuration.Name,
+                                Path = filePath,
+                                Version = (string.IsNullOrWhiteSpace(moduleName) ? string.Empty : moduleName) + conFigVersion
+                            });
+                        }
+                        catch (Exception ex)
+                        {
+                            System.Diagnostics.Debug.WriteLine($"{nameof(this.GetConfigurations)}: {filePath}: {ex}");
+                        }
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                System.Diagnostics.Debug.WriteLine($"{nameof(this.GetConfigurations)}: {path}: {ex}");
             }
             return configurations;
         }

@@ -205,11 +205,12 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                                     return ($"{ex.Message}{Environment.NewLine}{ex.StackTrace}", ApplicaStrings.Error, DialogMessageType.Error);
                                 }
 
-                                if (File.Exists(zipFilePath))
+                                if (File.Exists(zipFilePath) && IsValidZip(zipFilePath))
                                 {
                                     //Delete old folder
                                     operation.Message = DeletingOldFolder;
-                                    Directory.Delete(CommissioningConstants.CloudCacheDir, true);
+                                    if (Directory.Exists(CommissioningConstants.CloudCacheDir))
+                                        Directory.Delete(CommissioningConstants.CloudCacheDir, true);
 
                                     //Extract Zip file
                                     operation.Message = ExtractingFile;
@@ -289,13 +290,25 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         return (InvalidZipFile, ApplicaStrings.Error, DialogMessageType.Error);
                     }
 
-                    //Delete old folder
+                    //Move old folder aside until extraction succeeds
                     operation.Message = DeletingOldFolder;
-                    Directory.Delete(CommissioningConstants.CloudCacheDir, true);
+                    string backupDir = CommissioningConstants.CloudCacheDir.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + ".bak";
+                    if (Directory.Exists(backupDir))
+                        Directory.Delete(backupDir, true);
+                    if (Directory.Exists(CommissioningConstants.CloudCacheDir))
+                        Directory.Move(CommissioningConstants.CloudCacheDir, backupDir);
 
                     //Extract Zip file
                     operation.Message = ExtractingFile;
-                    ZipExtract extractResult = ZipUtils.ExtractZipFile(zipStream, CommissioningConstants.ApplicationDataDir, CancellationToken.None, "CloudCache");
+                    ZipExtract extractResult = null;
+                    try
+                    {
+                        extractResult = ZipUtils.ExtractZipFile(zipStream, CommissioningConstants.ApplicationDataDir, CancellationToken.None, "CloudCache");
+                    }
+                    finally
+                    {
+                        RestoreOrDiscardBackup(backupDir, extractResult != null && string.IsNullOrWhiteSpace(extractResult.Error) && extractResult.Success);
+                    }
 
                     if (extractResult != null && string.IsNullOrWhiteSpace(extractResult.Error) && extractResult.Success)
                     {
@@ -360,6 +373,33 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             {
                 return ($"{ex.Message}{Environment.NewLine}{ex.StackTrace}", null);
             }
+        }
+
+        static bool IsValidZip(string path)
+        {
+            try
+            {
+                using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(path))
+                    return zip.TestArchive(true);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        static void RestoreOrDiscardBackup(string backupDir, bool extracted)
+        {
+            if (!Directory.Exists(backupDir))
+                return;
+            if (extracted)
+            {
+                Directory.Delete(backupDir, true);
+                return;
+            }
+            if (Directory.Exists(CommissioningConstants.CloudCacheDirPath))
+                Directory.Delete(CommissioningConstants.CloudCacheDirPath, true);
+            Directory.Move(backupDir, CommissioningConstants.CloudCacheDirPath);
         }
 
         #endregion

@@ -71,7 +71,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     }
 
                     if(messageResult.Length == 1 && messageResult[0] != ApplicaStrings.Browse)
-                        file = File.ReadAllBytes(paths.First(f => f.EndsWith(messageResult[0])));
+                        file = File.ReadAllBytes(paths.First(f => Path.GetFileName(f) == messageResult[0]));
                     
 
                 }
@@ -181,10 +181,6 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     {
                         DialogService.ShowMessage(new DialogMessageSettings(e.Message + Environment.NewLine + e.StackTrace, ApplicaStrings.UpdateFileCorruptedOrNotValid, DialogMessageType.Error, DialogButton.OK));
                     }
-                    else
-                    {
-                        DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.UpdateFileCorruptedOrNotValid,DialogMessageType.UserInteractionRequired, DialogButton.OK));
-                    }
 
                     alreadyUpdating = false;
                     return;
@@ -222,9 +218,11 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
                 alreadyUpdating = false;
             }
-            catch (Exception)
+            catch (Exception e)
             {
                 firebasePerf?.StopTrace();
+                DebugLogsUtils.WriteLine(e.Message + Environment.NewLine + e.StackTrace);
+                alreadyUpdating = false;
             }
             finally
             {
@@ -243,15 +241,16 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
             await LoadingService.ExecuteOperationAsync(operation, async () =>
             {
-                var waitHandle = new System.Threading.ManualResetEvent(false);
-
-                IoC.Instance.Resolve<IUpdateService>().Update(MobileWorkspace.Current, (s) =>
+                using (var waitHandle = new System.Threading.ManualResetEvent(false))
                 {
-                    error = s;
-                    waitHandle.Set();
-                }, file, operation);
+                    IoC.Instance.Resolve<IUpdateService>().Update(MobileWorkspace.Current, (s) =>
+                    {
+                        error = s;
+                        waitHandle.Set();
+                    }, file, operation);
 
-                await waitHandle.WaitOneAsync();
+                    await waitHandle.WaitOneAsync();
+                }
             });
 
             Disconnect();

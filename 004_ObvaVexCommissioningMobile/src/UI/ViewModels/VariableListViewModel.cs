@@ -154,6 +154,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
         private bool _isDoing;
         private bool _queue;
+        private readonly object _refreshLock = new object();
 
         #endregion
 
@@ -222,8 +223,11 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
         public void RefreshFilteredParameters()
         {
-            if (_isDoing) { _queue = true; return; }
-            _isDoing = true;
+            lock (_refreshLock)
+            {
+                if (_isDoing) { _queue = true; return; }
+                _isDoing = true;
+            }
             Task.Run(() =>
             {
                 Progress = 0;
@@ -304,11 +308,16 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 finally
                 {
                     ShowProgress = false;
-                    _isDoing = false;
-
-                    if (_queue)
+                    bool requeue;
+                    lock (_refreshLock)
                     {
+                        _isDoing = false;
+                        requeue = _queue;
                         _queue = false;
+                    }
+
+                    if (requeue)
+                    {
                         RefreshFilteredParameters();
                     }
                 }

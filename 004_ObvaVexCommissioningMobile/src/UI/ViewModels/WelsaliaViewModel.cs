@@ -126,7 +126,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         IFirebaseAnalyticsService firebaseAnalytics = IoC.Instance.Resolve<IFirebaseAnalyticsService>();
                         firebaseAnalytics?.PutString("pribero_PackLogin_tenant", Tenant);
                         firebaseAnalytics?.LogEvent("Action_PackLogin");
-                        DialogService.ShowMessageAsync(new DialogMessageSettings(ApplicaStrings.LoginSucceeded, DialogMessageType.Error, DialogButton.OK), 2000);
+                        DialogService.ShowMessageAsync(new DialogMessageSettings(ApplicaStrings.LoginSucceeded, DialogMessageType.Information, DialogButton.OK), 2000);
                     }
                 });
         }

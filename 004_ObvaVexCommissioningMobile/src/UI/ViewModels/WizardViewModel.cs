@@ -286,7 +286,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     {
                         if (cond.Contains(prm.Name, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            cond = cond.Replace(prm.Name, $"{{{i++}}}");
+                            cond = System.Text.RegularExpressions.Regex.Replace(cond, System.Text.RegularExpressions.Regex.Escape(prm.Name), $"{{{i++}}}", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.CultureInvariant);
 
                             var val = (string.IsNullOrWhiteSpace(prm.Value)) ?
                                 (prm.Watch?.Read(out var watchValue) == true ? prm.ConvertAndFormatValue(watchValue) : "null") :

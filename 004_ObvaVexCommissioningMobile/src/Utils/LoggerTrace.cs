@@ -9,6 +9,7 @@ namespace ObvaVex.Commissioning.Mobile.Utils
     public static class LoggerTrace
     {
         private static StringBuilder builder = new StringBuilder();
+        private static readonly object syncRoot = new object();
 
         /// <summary>
         /// Writes information about errors or application behavior
@@ -16,9 +17,12 @@ namespace ObvaVex.Commissioning.Mobile.Utils
         /// <param name="lines"></param>
         public static void Write(params string[] lines)
         {
-            foreach(var line in lines)
+            lock (syncRoot)
             {
-                builder.AppendLine(line);
+                foreach(var line in lines)
+                {
+                    builder.AppendLine(line);
+                }
             }
         }
 
@@ -28,7 +32,10 @@ namespace ObvaVex.Commissioning.Mobile.Utils
         /// <returns></returns>
         public static new string ToString()
         {
-            return builder.ToString();
+            lock (syncRoot)
+            {
+                return builder.ToString();
+            }
         }
 
         /// <summary>
@@ -36,7 +43,10 @@ namespace ObvaVex.Commissioning.Mobile.Utils
         /// </summary>
         public static void Clear()
         {
-            builder.Clear();
+            lock (syncRoot)
+            {
+                builder.Clear();
+            }
         }
     }
 }

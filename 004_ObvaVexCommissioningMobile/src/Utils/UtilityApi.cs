@@ -15,18 +15,19 @@ namespace ObvaVex.Commissioning.Mobile.Utils
         /// </summary>
         public static async Task<HttpResponseMessage> DownloadFile(string path)
         {
-            var client = new HttpClient();
             var httpMethod = new HttpMethod("GET");
-            var httpRequestMessage = new HttpRequestMessage(httpMethod, new Uri(path));
-
-            try
+            using (var client = new HttpClient())
+            using (var httpRequestMessage = new HttpRequestMessage(httpMethod, new Uri(path)))
             {
-                var result = await client.SendAsync(httpRequestMessage, HttpCompletionOption.ResponseContentRead);
-                return result;
-            }
-            catch
-            {
-                return new HttpResponseMessage(HttpStatusCode.Conflict);
+                try
+                {
+                    var result = await client.SendAsync(httpRequestMessage, HttpCompletionOption.ResponseContentRead);
+                    return result;
+                }
+                catch
+                {
+                    return new HttpResponseMessage(HttpStatusCode.Conflict);
+                }
             }
         }
     }

@@ -44,9 +44,9 @@ namespace ObvaVex.Commissioning.Mobile.ViewModels.DataModel
         public string Version { get; set; }
         public string MachineCode { get; set; }
 
-        public string Revision => File.Exists(PackageAdapterList?[0].PathProvider.PackageLockFilePath) ? null : Manifest?.PackageRevision;
+        public string Revision => File.Exists(PackageAdapterList?.FirstOrDefault()?.PathProvider.PackageLockFilePath) ? null : Manifest?.PackageRevision;
         public string Title => Manifest?.PackageMeaningufulName ?? "-----";
-        public string SubTitle => (Manifest?.MachineCode ?? PackageAdapterList.FirstOrDefault().MachineCode) + " (" + (Version ?? PackageAdapterList.FirstOrDefault().Version) + ")";
+        public string SubTitle => (Manifest?.MachineCode ?? PackageAdapterList.FirstOrDefault()?.MachineCode) + " (" + (Version ?? PackageAdapterList.FirstOrDefault()?.Version) + ")";
         public string RevisionMessage => string.IsNullOrWhiteSpace(Revision) ? string.Empty : $"r.{Revision ?? PackageAdapterList.FirstOrDefault().Revision}";
         public string Icon => Revision == null && !IsUpdateAvailable ? "ic_state_error.png" : (!IsUpdateAvailable ? "ic_state_success.png" : "ic_state_update.png");
         public List<PackageAdapter> PackageAdapterList { get; set; } = new List<PackageAdapter>();

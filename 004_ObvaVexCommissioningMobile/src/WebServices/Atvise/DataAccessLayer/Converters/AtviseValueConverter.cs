@@ -13,7 +13,10 @@ namespace ObvaVex.Commissioning.Mobile.WebServices.Atvise.DataAccessLayer.Conver
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            return ConvertAtviseBoolValue(reader.Value);
+            if (reader.TokenType == JsonToken.StartObject || reader.TokenType == JsonToken.StartArray)
+                return JToken.Load(reader);
+
+            return reader.Value == null ? null : ConvertAtviseBoolValue(reader.Value);
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)

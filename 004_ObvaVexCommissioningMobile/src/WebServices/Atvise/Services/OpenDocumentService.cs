@@ -138,7 +138,7 @@ namespace ObvaVex.Commissioning.Mobile.WebServices.Atvise.Services
                         manual.Path = targetFilePath;
                         break;
                     default:
-                        break;
+                        return false;
                 }
 
                 // Open definitive doc

@@ -117,7 +117,11 @@ namespace ObvaVex.Commissioning.Mobile.WebServices
 					if (stream.ReadByte() == 0x1f && stream.ReadByte() == 0x8b)
 					{
 						if (!ClientAcceptGzip(ctx.Request))
-							throw new ApplicationException("The files are gzip compressed but the client can't manage compressed files");
+						{
+							// The files are gzip compressed but the client can't manage compressed files
+							ctx.Response.StatusCode = (int)HttpStatusCode.NotAcceptable;
+							return true;
+						}
 						// Indicate to client that we are serving a GZIP file.
 						ctx.Response.AddHeader("Content-Encoding", "gzip");
 					}
@@ -248,6 +252,8 @@ namespace ObvaVex.Commissioning.Mobile.WebServices
 					if (!isRequestManage)
 						if (TryServeFile(context))
 							context.Response.Close();
+						else
+							context.Response.StatusCode = (int)HttpStatusCode.NotFound;
 				}
 				finally
 				{

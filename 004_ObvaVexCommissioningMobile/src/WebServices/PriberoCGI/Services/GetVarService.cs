@@ -46,6 +46,10 @@ namespace ObvaVex.Commissioning.Mobile.WebServices.PriberoCGI.Services
                 }
                 foreach (var requestParam in requestBody.Split('&'))
                 {
+                    if (requestParam.IndexOf(VALUE_SEPARATOR) < 0)
+                    {
+                        continue;
+                    }
                     ProfileParameter parameter = null;
                     switch (requestParam.Substring(0, requestParam.IndexOf(VALUE_SEPARATOR)))
                     {

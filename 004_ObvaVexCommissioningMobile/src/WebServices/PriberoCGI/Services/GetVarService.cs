@@ -54,7 +54,7 @@ namespace ObvaVex.Commissioning.Mobile.WebServices.PriberoCGI.Services
                     switch (requestParam.Substring(0, requestParam.IndexOf(VALUE_SEPARATOR)))
                     {
                         case NAME:
-                            MobileWorkspace.Current.ActiveProfile.TryGetParameter(requestParam.Substring(requestParam.IndexOf(VALUE_SEPARATOR) + 1), out parameter);
+                            MobileWorkspace.Current.ActiveProfile.TryGetParameter(WebUtility.UrlDecode(requestParam.Substring(requestParam.IndexOf(VALUE_SEPARATOR) + 1)), out parameter);
                             break;
                         case ID:
                             {

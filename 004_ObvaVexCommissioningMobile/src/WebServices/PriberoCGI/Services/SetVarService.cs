@@ -35,11 +35,17 @@ namespace ObvaVex.Commissioning.Mobile.WebServices.PriberoCGI.Services
             foreach (var requestParam in requestBody.Split('&'))
             {
                 SetVarResult result;
-                var value = requestParam.Substring(requestParam.IndexOf(VALUE_SEPARATOR) + 1);
-                if (!MobileWorkspace.Current.ActiveProfile.TryGetParameter(requestParam.Substring(0, requestParam.IndexOf(VALUE_SEPARATOR)), out ProfileParameter parameter))
+                var separatorIndex = requestParam.IndexOf(VALUE_SEPARATOR);
+                if (separatorIndex < 0)
+                {
+                    continue;
+                }
+                var name = WebUtility.UrlDecode(requestParam.Substring(0, separatorIndex));
+                var value = WebUtility.UrlDecode(requestParam.Substring(separatorIndex + 1));
+                if (!MobileWorkspace.Current.ActiveProfile.TryGetParameter(name, out ProfileParameter parameter))
                 {
                     int id = -1;
-                    if (int.TryParse(requestParam.Substring(0, requestParam.IndexOf(VALUE_SEPARATOR)), out id))
+                    if (int.TryParse(name, out id))
                     {
                         parameter = MobileWorkspace.Current.ActiveProfile.Parameters.FirstOrDefault(param =>
                             PriberoCGIUtilities.GetParameterGeneratedId(param) == id);

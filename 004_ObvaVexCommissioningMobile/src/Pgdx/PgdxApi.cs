@@ -120,7 +120,7 @@ namespace ObvaVex.Commissioning.Mobile.Pgdx
                 request.Content = new StringContent(json, Encoding.UTF8, MimeTypeJson);
             try
             {
-                return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
+                using (client) return await client.SendAsync(request, HttpCompletionOption.ResponseContentRead);
             }
             catch
             {

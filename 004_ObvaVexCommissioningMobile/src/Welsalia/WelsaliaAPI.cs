@@ -96,6 +96,10 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
                 firebase?.StopMetric();
                 return new HttpResponseMessage(HttpStatusCode.Conflict);
             }
+            finally
+            {
+                client.Dispose();
+            }
         }
 
         /// <summary>
@@ -138,6 +142,10 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
                 firebase?.StopMetric();
                 return new HttpResponseMessage(HttpStatusCode.Conflict);
             }
+            finally
+            {
+                client.Dispose();
+            }
         }
 
         /// <summary>
@@ -173,6 +181,10 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
                 firebase?.StopMetric();
                 return new HttpResponseMessage(HttpStatusCode.Conflict);
             }
+            finally
+            {
+                client.Dispose();
+            }
         }
 
         /// <summary>
@@ -205,6 +217,10 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
                 firebase?.StopMetric();
                 return new HttpResponseMessage(HttpStatusCode.Conflict);
             }
+            finally
+            {
+                client.Dispose();
+            }
         }
 
         /// <summary>
@@ -236,6 +252,10 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
             {
                 firebase?.StopMetric();
                 return new HttpResponseMessage(HttpStatusCode.Conflict);
+            }
+            finally
+            {
+                client.Dispose();
             }
         }
 
@@ -287,6 +307,10 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
                 firebase?.StopMetric();
                 return new HttpResponseMessage(HttpStatusCode.Conflict);
             }
+            finally
+            {
+                client.Dispose();
+            }
         }
 
         /// <summary>
@@ -325,6 +349,10 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
                 firebase?.StopMetric();
                 return new HttpResponseMessage(HttpStatusCode.Conflict);
             }
+            finally
+            {
+                client.Dispose();
+            }
         }
 
         /// <summary>
@@ -355,6 +383,10 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
             {
                 firebase?.StopMetric();
                 return new HttpResponseMessage(HttpStatusCode.Conflict);
+            }
+            finally
+            {
+                client.Dispose();
             }
         }
 
@@ -393,6 +425,10 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
                 firebase?.StopMetric();
                 return new HttpResponseMessage(HttpStatusCode.Conflict);
             }
+            finally
+            {
+                client.Dispose();
+            }
         }
 
         /// <summary>
@@ -425,6 +461,10 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
             {
                 firebase?.StopMetric();
                 return new HttpResponseMessage(HttpStatusCode.Conflict);
+            }
+            finally
+            {
+                client.Dispose();
             }
         }
 
@@ -470,6 +510,10 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
                 firebase?.StopMetric();
                 return new HttpResponseMessage(HttpStatusCode.Conflict);
             }
+            finally
+            {
+                client.Dispose();
+            }
         }
 
         /// <summary>
@@ -503,6 +547,10 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
                 firebase?.StopMetric();
                 return new HttpResponseMessage(HttpStatusCode.Conflict);
             }
+            finally
+            {
+                client.Dispose();
+            }
         }
 
         /// <summary>
@@ -533,6 +581,10 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
             {
                 firebase?.StopMetric();
                 return new HttpResponseMessage(HttpStatusCode.Conflict);
+            }
+            finally
+            {
+                client.Dispose();
             }
         }
 
@@ -609,6 +661,10 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
             {
                 firebase?.StopMetric();
                 return new HttpResponseMessage(HttpStatusCode.Conflict);
+            }
+            finally
+            {
+                client.Dispose();
             }
         }
 
@@ -688,6 +744,10 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
                 firebase?.StopMetric();
                 return new HttpResponseMessage(HttpStatusCode.Conflict);
             }
+            finally
+            {
+                client.Dispose();
+            }
         }
 
         /// <summary>
@@ -766,6 +826,10 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
             {
                 firebase?.StopMetric();
                 return new HttpResponseMessage(HttpStatusCode.Conflict);
+            }
+            finally
+            {
+                client.Dispose();
             }
         }
 
@@ -850,6 +914,10 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
                 firebase?.StopMetric();
                 return new HttpResponseMessage(HttpStatusCode.Conflict);
             }
+            finally
+            {
+                client.Dispose();
+            }
         }
 
         /// <summary>
@@ -892,6 +960,10 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
             {
                 firebase?.StopMetric();
                 return new HttpResponseMessage(HttpStatusCode.Conflict);
+            }
+            finally
+            {
+                client.Dispose();
             }
         }
 
@@ -936,6 +1008,10 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
             {
                 firebase?.StopMetric();
                 return new HttpResponseMessage(HttpStatusCode.Conflict);
+            }
+            finally
+            {
+                client.Dispose();
             }
         }
     }

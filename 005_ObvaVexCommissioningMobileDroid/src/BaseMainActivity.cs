@@ -341,7 +341,7 @@ namespace ObvaVex.Commissioning.Mobile.Droid
                     ManualResetEvent waitHandle = new ManualResetEvent(true);
                     devices.ForEach((d) =>
                     {
-                        count++;
+                        Interlocked.Increment(ref count);
                         waitHandle.Reset();
                         TaskUtils.DoAction(() =>
                         {
@@ -353,7 +353,7 @@ namespace ObvaVex.Commissioning.Mobile.Droid
                             {
                                 // Decremented in finally, so a device whose cancellation throws
                                 // still counts as finished and cannot leave the wait blocked.
-                                if (--count <= 0)
+                                if (Interlocked.Decrement(ref count) <= 0)
                                 {
                                     waitHandle.Set();
                                 }

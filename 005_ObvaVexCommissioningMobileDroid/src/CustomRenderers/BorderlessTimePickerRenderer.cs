@@ -37,6 +37,11 @@ namespace ObvaVex.Commissioning.Mobile.Droid.CustomRenderers
         {
             base.OnElementChanged(e);
 
+            if (e.NewElement == null)
+            {
+                return;
+            }
+
             SetNativeControl(new EditText(Xamarin.Essentials.Platform.CurrentActivity));
 
             Control.Click += Control_Click;

@@ -25,12 +25,20 @@ namespace ObvaVex.Commissioning.Mobile.Droid.CustomRenderers
         {
             base.OnElementChanged(e);
 
-            SetNativeControl(new EditText(Xamarin.Essentials.Platform.CurrentActivity));
-            Control.Click += Control_Click;
+            if (e.NewElement == null)
+            {
+                return;
+            }
+
+            if (Control == null)
+            {
+                SetNativeControl(new EditText(Xamarin.Essentials.Platform.CurrentActivity));
+                Control.Click += Control_Click;
+                Control.SetTextColor(Android.Graphics.Color.ParseColor("#3b4961"));
+                Control.KeyListener = null;
+                Control.FocusChange += Control_FocusChange;
+            }
             SetCurrentDateAndTextValue(e.NewElement.Time);
-            Control.SetTextColor(Android.Graphics.Color.ParseColor("#3b4961"));
-            Control.KeyListener = null;
-            Control.FocusChange += Control_FocusChange;
         }
 
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)

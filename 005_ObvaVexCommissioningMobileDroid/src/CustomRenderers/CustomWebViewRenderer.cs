@@ -62,7 +62,7 @@ namespace ObvaVex.Commissioning.Mobile.Droid.CustomRenderers
                         + "; Path=" + c.Path + ";"
                         + (c.Secure ? " Secure; SameSite=None;" : "")
                         + (c.HttpOnly ? " HttpOnly;" : "")
-                        + (c.Expires > DateTime.Now ? $" Expires={c.Expires:r};" : "");
+                        + (c.Expires > DateTime.Now ? $" Expires={c.Expires.ToUniversalTime():r};" : "");
                     CookieManager.Instance.SetCookie((c.Secure ? "https://" : "") + c.Domain, cookieValue);
                 });
 

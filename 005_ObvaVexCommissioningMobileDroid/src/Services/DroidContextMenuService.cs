@@ -63,7 +63,12 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
             {
                 popupMenu.Show();
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Debug.WriteLine(ex);
+                isShowing = false;
+                optionSelected = false;
+            }
         }
     }
 }

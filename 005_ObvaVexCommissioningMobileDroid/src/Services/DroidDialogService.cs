@@ -63,10 +63,17 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
                     {
                         Android.Net.Uri uri = result.Data;
                         ICursor cursor = Platform.CurrentActivity.ContentResolver.Query(uri, null, null, null, null);
-                        int nameIndex = cursor.GetColumnIndex(MediaStore.MediaColumns.DisplayName);
-                        int sizeIndex = cursor.GetColumnIndex(MediaStore.MediaColumns.Size);
-                        cursor.MoveToFirst();
-                        b = Path.GetFileName(cursor.GetString(nameIndex));
+                        try
+                        {
+                            int nameIndex = cursor.GetColumnIndex(MediaStore.MediaColumns.DisplayName);
+                            int sizeIndex = cursor.GetColumnIndex(MediaStore.MediaColumns.Size);
+                            cursor.MoveToFirst();
+                            b = Path.GetFileName(cursor.GetString(nameIndex));
+                        }
+                        finally
+                        {
+                            cursor?.Close();
+                        }
                     }
                     if (!string.IsNullOrWhiteSpace(settings.DefaultExtension) && !Path.GetExtension(b).Equals(settings.DefaultExtension))
                     {
@@ -135,10 +142,17 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
                     {
                         Android.Net.Uri uri = result.Data;
                         ICursor cursor = Platform.CurrentActivity.ContentResolver.Query(uri, null, null, null, null);
-                        int nameIndex = cursor.GetColumnIndex(MediaStore.MediaColumns.DisplayName);
-                        int sizeIndex = cursor.GetColumnIndex(MediaStore.MediaColumns.Size);
-                        cursor.MoveToFirst();
-                        fileExtension = cursor.GetString(nameIndex);
+                        try
+                        {
+                            int nameIndex = cursor.GetColumnIndex(MediaStore.MediaColumns.DisplayName);
+                            int sizeIndex = cursor.GetColumnIndex(MediaStore.MediaColumns.Size);
+                            cursor.MoveToFirst();
+                            fileExtension = cursor.GetString(nameIndex);
+                        }
+                        finally
+                        {
+                            cursor?.Close();
+                        }
                     }
 
                     var searchedExtension = defaultExtension?.Replace("*", "");
@@ -213,7 +227,10 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                dest.Delete();
+            }
         }
 
         public static string GetPath(Context context, Android.Net.Uri uri)

@@ -24,9 +24,9 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
             info.Add("app_name=" + ApplicationConstants.AppName);
             info.Add("os=Android");
             info.Add("os_version=Android " + Build.VERSION.Release);
-            // The timestamp is taken in UTC with the yyMMdd_hhmm pattern: two-digit year, month
-            // and day, an underscore, then hour and minute.
-            info.Add("timestamp=" + DateTime.UtcNow.ToString("yyMMdd_hhmm"));
+            // The timestamp is taken in UTC with the yyMMdd_HHmm pattern: two-digit year, month
+            // and day, an underscore, then 24-hour hour and minute.
+            info.Add("timestamp=" + DateTime.UtcNow.ToString("yyMMdd_HHmm"));
 
             return info;
         }

@@ -23,7 +23,7 @@ namespace AndroidHost.Services
             info.Add("app_name=" + ApplicationConstants.AppName);
             info.Add("os=" + BraneTorHead.PlatformName);
             info.Add("os_version=" + RuntimeInformation.OSDescription);
-            info.Add("timestamp=" + DateTime.UtcNow.ToString("yyMMdd_hhmm"));
+            info.Add("timestamp=" + DateTime.UtcNow.ToString("yyMMdd_HHmm"));
 
             return info;
         }

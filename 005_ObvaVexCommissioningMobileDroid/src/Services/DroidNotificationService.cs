@@ -80,7 +80,7 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
 
             manager?.Notify(id, notification);
 
-            manager?.Notify(0, channelInofNotification);
+            manager?.Notify(channelName, channelId, channelInofNotification);
         }
 
         public void Cancel(int id)

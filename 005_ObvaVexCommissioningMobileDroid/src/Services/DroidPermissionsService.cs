@@ -34,7 +34,7 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
                 status = await Permissions.RequestAsync<Permissions.LocationWhenInUse>();
             }
 
-            return true;
+            return status == PermissionStatus.Granted;
         }
     }
 }

@@ -118,7 +118,11 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
                 // wait for all of them to finish, the dnsTaskResultSource task or the delay, which ever comes first
                 try
                 {
-                    await Task.WhenAny(Task.WhenAll(dnsTasks.ToArray()), dnsTaskResultSource.Task, pingTimeOut.Token.WaitHandle.ToTask());
+                    // The wait on the token's handle ends when the timeout fires; only then is the
+                    // source released, since a handle disposed earlier would leave that wait pending.
+                    Task timeOutTask = pingTimeOut.Token.WaitHandle.ToTask();
+                    _ = timeOutTask.ContinueWith(t1 => pingTimeOut.Dispose());
+                    await Task.WhenAny(Task.WhenAll(dnsTasks.ToArray()), dnsTaskResultSource.Task, timeOutTask);
                 }
                 catch { return false; }
 

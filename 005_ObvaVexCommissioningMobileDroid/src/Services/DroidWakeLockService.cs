@@ -16,6 +16,7 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
     {
         public static Dictionary<string, PowerManager.WakeLock> WakeLocks { get; } = new Dictionary<string, PowerManager.WakeLock>();
         public static Dictionary<string, WakeLockServiceBinder> Binders { get; } = new Dictionary<string, WakeLockServiceBinder>();
+        private static readonly Dictionary<string, (Context Context, IServiceConnection Connection)> Connections = new Dictionary<string, (Context Context, IServiceConnection Connection)>();
 
         public void Acquire(string tag)
         {
@@ -31,9 +32,13 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
 
             var wakeLockIntent = new Intent(activity, typeof(WakeLockService));
             var sConn = new WakeLockServiceConnection(tag);
+            Connections[tag] = (activity, sConn);
             sConn.ServiceConnected += (sender, e) =>
             {
-                wlock?.Acquire();
+                if (!WakeLocks.TryGetValue(tag, out var current) || current != wlock)
+                    return;
+                if (!wlock.IsHeld)
+                    wlock.Acquire();
                 Binders[tag]?.Service?.ExecuteStart(tag);
             };
             sConn.ServiceDisconnected += (sender, e) => Release(tag);
@@ -50,6 +55,11 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
                     binder?.Service?.ExecuteStop();
                 WakeLocks[tag].Release();
                 WakeLocks.Remove(tag);
+                if (Connections.TryGetValue(tag, out var conn))
+                {
+                    Connections.Remove(tag);
+                    conn.Context.UnbindService(conn.Connection);
+                }
             }
         }
     }

@@ -36,7 +36,7 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Workers
 
                     completer.Set(ListenableWorker.Result.InvokeSuccess());
                 }
-                catch (Java.Lang.Exception ex)
+                catch (Exception ex)
                 {
                     completer.Set(ListenableWorker.Result.InvokeFailure(new Data(new Dictionary<string, object>()
                     {

@@ -90,7 +90,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
             // Paired with the unsubscribe in OnDisappearing, so each visible period has exactly
             // one subscription.
             ViewModel.TabChanged += ViewModel_TabChanged;
-            if (MobileWorkspace.Current.ActiveProfile.Parameters.FirstOrDefault(p => p.HasAttribute(ParameterAttributes.AlarmReset)) != null)
+            if (resetAlarmsToolbarItem == null && MobileWorkspace.Current.ActiveProfile.Parameters.FirstOrDefault(p => p.HasAttribute(ParameterAttributes.AlarmReset)) != null)
             {
                 // Reset and clear-logs both bind to ClearResetCommand and
                 // ClearResetToolbarItemText, so the view model decides the label and the action
@@ -100,7 +100,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                 resetAlarmsToolbarItem.SetBinding(MenuItem.TextProperty, nameof(AlarmListViewModel.ClearResetToolbarItemText));
             }
 
-            if (MobileWorkspace.Current.ActiveProfile.Parameters.FirstOrDefault(p => p.HasAttribute(ParameterAttributes.AlarmLog)) != null)
+            if (clearLogsToolbarItem == null && MobileWorkspace.Current.ActiveProfile.Parameters.FirstOrDefault(p => p.HasAttribute(ParameterAttributes.AlarmLog)) != null)
             {
                 clearLogsToolbarItem = new ToolbarItem { Order = ToolbarItemOrder.Secondary };
                 clearLogsToolbarItem.SetBinding(MenuItem.CommandProperty, nameof(AlarmListViewModel.ClearResetCommand));

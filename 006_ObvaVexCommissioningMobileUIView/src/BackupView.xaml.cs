@@ -68,8 +68,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                     if (!isPerformingAction)
                     {
                         isPerformingAction = true;
-                        a?.OnClick(a);
-                        isPerformingAction = false;
+                        try
+                        {
+                            a?.OnClick(a);
+                        }
+                        finally
+                        {
+                            isPerformingAction = false;
+                        }
                     }
                 }, nameof(ListView_ItemSelected));
             }

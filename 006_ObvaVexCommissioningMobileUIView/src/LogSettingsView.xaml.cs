@@ -62,8 +62,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                     if (!isPerformingAction && adapter.IsEnabled)
                     {
                         isPerformingAction = true;
-                        adapter.IsSwitchToggled = !adapter.IsSwitchToggled;
-                        isPerformingAction = false;
+                        try
+                        {
+                            adapter.IsSwitchToggled = !adapter.IsSwitchToggled;
+                        }
+                        finally
+                        {
+                            isPerformingAction = false;
+                        }
                     }
                 },nameof(ListView_ItemSelected));
         }

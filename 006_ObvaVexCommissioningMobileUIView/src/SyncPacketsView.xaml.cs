@@ -58,11 +58,16 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                         // Lock the access to the event
                         isPerformingAction = true;
 
-                        // Perform the action
-                        adapter?.OnClick.Invoke(adapter);
-
-                        // Unlock the access to the event
-                        isPerformingAction = false;
+                        try
+                        {
+                            // Perform the action
+                            adapter?.OnClick.Invoke(adapter);
+                        }
+                        finally
+                        {
+                            // Unlock the access to the event
+                            isPerformingAction = false;
+                        }
                     }
                 });
 

@@ -36,6 +36,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         /// </summary>
         private ToolbarItem warningToolbarItem;
         private ToolbarItem importConfigurationToolbarItem;
+        private ConfigurationsListViewModel subscribedViewModel;
 
         /// <summary>
         /// Gets the view model.
@@ -71,17 +72,19 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         #region [ View Overrides ]
 
         /// <summary>
-        /// At this point ViewModel already returns the new context, so removing the handler before
-        /// adding it keeps it from being attached twice to the same view model.
+        /// At this point ViewModel already returns the new context, so the handler is removed from
+        /// the previously subscribed view model before it is added to the new one.
         /// </summary>
         protected override void OnBindingContextChanged()
         {
-            if (ViewModel != null)
+            if (subscribedViewModel != null)
             {
-                ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
+                subscribedViewModel.PropertyChanged -= ViewModel_PropertyChanged;
             }
 
             base.OnBindingContextChanged();
+
+            subscribedViewModel = ViewModel;
 
             if (ViewModel != null)
             {
@@ -167,8 +170,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                 {
                     // The item is inserted at index 0 so it comes before the other toolbar items.
                     // An item is created only when CanWarning is true and none exists; any other
-                    // call that finds an item removes it, whatever CanWarning returns.
-                    if (this.ViewModel.CanWarning() && this.warningToolbarItem == null)
+                    // call that finds an item removes it only when CanWarning is false.
+                    bool canWarning = this.ViewModel.CanWarning();
+                    if (canWarning && this.warningToolbarItem == null)
                     {
                         this.warningToolbarItem = new ToolbarItem()
                         {
@@ -178,7 +182,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                         this.warningToolbarItem.SetBinding(ToolbarItem.CommandProperty, nameof(ConfigurationsListViewModel.Warning));
                         this.ToolbarItems.Insert(0, this.warningToolbarItem);
                     }
-                    else if (this.warningToolbarItem != null)
+                    else if (!canWarning && this.warningToolbarItem != null)
                     {
                         this.ToolbarItems.Remove(this.warningToolbarItem);
                         this.OnToolbarItemRemoved(this.warningToolbarItem);

@@ -51,6 +51,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
 
         private bool _needToCheckAlarms = false;
 
+        private readonly object _alarmsLock = new object();
+
         /// <summary>
         /// Same guard and re-run pair as the alarm flags, used for the write check.
         /// </summary>
@@ -218,18 +220,29 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                 return;
             }
 
-            if (_isUpdatingAlarmsIcon)
+            lock (_alarmsLock)
             {
-                _needToCheckAlarms = true;
-                return;
+                if (_isUpdatingAlarmsIcon)
+                {
+                    _needToCheckAlarms = true;
+                    return;
+                }
             }
 
             // Nothing is shown or hidden until the first monitoring pass has finished;
             // MobileWorkspace_PropertyChanged runs this again once it has.
             if (MobileWorkspace.Current.FirstMonitoringCompleted)
             {
-                _isUpdatingAlarmsIcon = true;
-                _needToCheckAlarms = false;
+                lock (_alarmsLock)
+                {
+                    if (_isUpdatingAlarmsIcon)
+                    {
+                        _needToCheckAlarms = true;
+                        return;
+                    }
+                    _isUpdatingAlarmsIcon = true;
+                    _needToCheckAlarms = false;
+                }
 
                 TaskUtils.DoAction(() =>
                 {
@@ -261,8 +274,13 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                     {
                         // Cleared in finally so that an exception in the scan cannot leave the
                         // guard set and block every later check.
-                        _isUpdatingAlarmsIcon = false;
-                        if (_needToCheckAlarms)
+                        bool rerunAlarms;
+                        lock (_alarmsLock)
+                        {
+                            _isUpdatingAlarmsIcon = false;
+                            rerunAlarms = _needToCheckAlarms;
+                        }
+                        if (rerunAlarms)
                         {
                             AlarmsIconManagement();
                         }

@@ -34,7 +34,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
             if (BindingContext == null)
             {
                 // With no binding context, nothing is subscribed and base.OnAppearing is skipped.
-                MasterPageViewModel.HomeViewModelFactory()?.Appear();
+                MasterPageViewModel.HomeViewModelFactory?.Invoke()?.Appear();
                 return;
             }
 

@@ -268,12 +268,11 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         /// <param name="hideModal">Whether the view has to be hidden as modal or not (if not needed)</param>
         public void GoBackAsync(bool hideModal)
         {
-            // Unlike GoBack, the pop is started but not awaited before App.CurrentPage is read
-            // from the stack.
-            DispatcherService.ExecuteOnUiThreadAsync(() =>
+            // Like GoBack, the pop is awaited before App.CurrentPage is read from the stack.
+            DispatcherService.ExecuteOnUiThreadAsync(async () =>
             {
-                if (hideModal) Navigation.PopModalAsync();
-                else Navigation.PopAsync();
+                if (hideModal) await Navigation.PopModalAsync();
+                else await Navigation.PopAsync();
 
                 App.CurrentPage = Navigation?.NavigationStack?.Last() as BaseNavigableContentPage;
             });

@@ -99,9 +99,11 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
             Container.Padding = On<iOS>().SafeAreaInsets();
         }
 
+        private MasterPageViewModel subscribedViewModel;
+
         protected override void OnBindingContextChanged()
         {
-            if (ViewModel != null)
+            if (subscribedViewModel != null)
             {
                 // Handlers are removed before they are added, so setting the context again does
                 // not register each workspace handler twice.
@@ -109,7 +111,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                 MobileWorkspace.Current.Disconnected -= MobileWorkspace_Disconnected;
                 MobileWorkspace.Current.RedConnected -= MobileWorkspace_RedConnected;
                 MobileWorkspace.Current.RedDisconnected -= MobileWorkspace_RedDisconnected;
-                ViewModel.PropertyChanged -= this.ViewModel_PropertyChanged;
+                subscribedViewModel.PropertyChanged -= this.ViewModel_PropertyChanged;
+                subscribedViewModel = null;
             }
 
             base.OnBindingContextChanged();
@@ -121,6 +124,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                 MobileWorkspace.Current.RedConnected += MobileWorkspace_RedConnected;
                 MobileWorkspace.Current.RedDisconnected += MobileWorkspace_RedDisconnected;
                 ViewModel.PropertyChanged += this.ViewModel_PropertyChanged;
+                subscribedViewModel = ViewModel;
             }
         }
 
@@ -185,7 +189,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                         // not, the local placeholder is used.
                         if (await IoC.Instance.Resolve<ObvaVex.Components.Services.IPlatformService>()?.IsConnectedAsync(5000))
                         {
-                            CustomImage.Source = new ImageSourceConverter().ConvertFromInvariantString($"https://ui-avatars.com/api/?name={MobileWorkspace.Current.MenuTitle?.Invoke() ?? String.Empty }&format=png&size=256^bold=true&&background=random&color=random") as ImageSource;
+                            CustomImage.Source = new ImageSourceConverter().ConvertFromInvariantString($"https://ui-avatars.com/api/?name={System.Uri.EscapeDataString(MobileWorkspace.Current.MenuTitle?.Invoke() ?? String.Empty)}&format=png&size=256&bold=true&&background=random&color=random") as ImageSource;
                         }
                         else
                         {

@@ -155,10 +155,10 @@ namespace ObvaVex.Commissioning.Mobile.UI.CustomControls
         /// </value>
         public bool IsDebuggable
         {
-            get { return isDebuggable; }
+            get { return (bool)GetValue(IsDebuggableProperty); }
             set
             {
-                isDebuggable = value;
+                SetValue(IsDebuggableProperty, value);
                 OnPropertyChanged("IsDebuggable");
             }
         }

@@ -22,20 +22,22 @@ namespace ObvaVex.Commissioning.Mobile.UI.CustomControls
     {
       // Get selected remote communication device
       OptionAdapter comDevice = (sender as VisualElement)?.BindingContext as OptionAdapter;
-      if (comDevice != null)
+      // Check whether no action is already being executed
+      if (comDevice != null && !isPerformingAction)
       {
+        // Update status
+        isPerformingAction = true;
+
         Task.Run(async () =>
         {
-          // Check whether no action is already being executed
-          if (!isPerformingAction)
+          try
           {
-            // Update status
-            isPerformingAction = true;
-
             // Check whether a new action has been requested
             if (comDevice?.OnClickAsync != null)
               await comDevice?.OnClickAsync(comDevice);
-
+          }
+          finally
+          {
             // Update status
             isPerformingAction = false;
           }

@@ -52,7 +52,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                 case DialogInputType.Email: this.CustomEntry.Keyboard = Keyboard.Email; break;
                 case DialogInputType.NumberDecimal: this.CustomEntry.Keyboard = Keyboard.Numeric; break;
                 case DialogInputType.NumberOnly: this.CustomEntry.Keyboard = Keyboard.Numeric; break;
-                case DialogInputType.Password: this.CustomEntry.Keyboard = Keyboard.Numeric; break;
+                case DialogInputType.Password: this.CustomEntry.Keyboard = Keyboard.Default; break;
                 default: this.CustomEntry.Keyboard = Keyboard.Default; break;
             }
 
@@ -91,6 +91,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
 
         private async void NoBorderEntry_Completed(object sender, EventArgs e)
         {
+            //Validation
+            if (ViewModel.Validate != null) ViewModel.ErrorText = ViewModel.Validate(ViewModel.Value);
+
             //Check if valid and return
             if (ViewModel.IsErrorVisible) return;
 

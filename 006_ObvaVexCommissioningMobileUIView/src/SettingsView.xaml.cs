@@ -45,6 +45,16 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
             }
         }
 
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+
+            if (ViewModel != null)
+            {
+                ViewModel.UpdateButtonColor -= UpdateButtonColor;
+            }
+        }
+
         private void ListView_ItemSelected(object sender, System.EventArgs e)
         {
             if ((sender as VisualElement)?.BindingContext is SettingsViewModel.SettingAdapter Item && !isPerformingAction)

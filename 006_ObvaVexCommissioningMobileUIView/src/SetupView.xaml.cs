@@ -55,6 +55,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         protected override void OnDisappearing()
         {
             NavigationPage.SetHasNavigationBar(this, true);
+            if (ViewModel != null)
+                ViewModel.UpdateButtonColor -= UpdateButtonColor;
             IoC.Instance.Resolve<IMobileNavigator>()?.GestureMenu(true);
             base.OnDisappearing();
         }

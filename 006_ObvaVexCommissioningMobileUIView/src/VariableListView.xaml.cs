@@ -30,6 +30,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
     public partial class VariableListView : OptionMenuContentPage
     {
         private DateTime lastSearchTextRefreshTime;
+        private DateTime lastCategoryRefreshTime;
 
         private const int DELAY_REFRESH_MILLISECONDS = 500;
 
@@ -45,6 +46,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         List<Parameter> alarmParamList;
 
         private VariableListViewModel ViewModel => BindingContext as VariableListViewModel;
+        private VariableListViewModel subscribedViewModel;
 
         public Animation ProgressAnimation { get; }
 
@@ -169,16 +171,18 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
 
         protected override void OnBindingContextChanged()
         {
-            if (BindingContext != null)
+            if (subscribedViewModel != null)
             {
-                (BindingContext as VariableListViewModel).PropertyChanged -= VariableListView_PropertyChanged;
+                subscribedViewModel.PropertyChanged -= VariableListView_PropertyChanged;
             }
 
             base.OnBindingContextChanged();
 
+            subscribedViewModel = BindingContext as VariableListViewModel;
+
             if (BindingContext != null)
             {
-                (BindingContext as VariableListViewModel).PropertyChanged += VariableListView_PropertyChanged;
+                subscribedViewModel.PropertyChanged += VariableListView_PropertyChanged;
             }
         }
 
@@ -248,6 +252,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         private bool _initialized;
         private bool _isUpdatingAlarmsIcon;
         private bool _needToCheckAlarms;
+        private readonly object _alarmsLock = new object();
 
         private void AlarmsIconManagement()
         {
@@ -256,16 +261,27 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                 return;
             }
 
-            if (_isUpdatingAlarmsIcon)
+            lock (_alarmsLock)
             {
-                _needToCheckAlarms = true;
-                return;
+                if (_isUpdatingAlarmsIcon)
+                {
+                    _needToCheckAlarms = true;
+                    return;
+                }
             }
 
             if (MobileWorkspace.Current.FirstMonitoringCompleted)
             {
-                _isUpdatingAlarmsIcon = true;
-                _needToCheckAlarms = false;
+                lock (_alarmsLock)
+                {
+                    if (_isUpdatingAlarmsIcon)
+                    {
+                        _needToCheckAlarms = true;
+                        return;
+                    }
+                    _isUpdatingAlarmsIcon = true;
+                    _needToCheckAlarms = false;
+                }
 
                 TaskUtils.DoAction(() =>
                 {
@@ -294,9 +310,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                     }
                     finally
                     {
-                        _isUpdatingAlarmsIcon = false;
+                        bool recheckAlarms;
+                        lock (_alarmsLock)
+                        {
+                            _isUpdatingAlarmsIcon = false;
+                            recheckAlarms = _needToCheckAlarms;
+                        }
 
-                        if (_needToCheckAlarms)
+                        if (recheckAlarms)
                         {
                             AlarmsIconManagement();
                         }
@@ -377,11 +398,11 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
 
                 Task.Run(async () =>
                 {
-                    lastSearchTextRefreshTime = DateTime.UtcNow;
+                    lastCategoryRefreshTime = DateTime.UtcNow;
 
                     await Task.Delay(DELAY_REFRESH_MILLISECONDS);
 
-                    if (DateTime.UtcNow - lastSearchTextRefreshTime >= DELAY_REFRESH)
+                    if (DateTime.UtcNow - lastCategoryRefreshTime >= DELAY_REFRESH)
                     {
                         if (ViewModel != null)
                         {

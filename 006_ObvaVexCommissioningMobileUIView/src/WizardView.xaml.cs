@@ -296,6 +296,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                                             popup.Appear();
                                             await manualResetEvent.WaitOneAsync();
                                             popup.OperationCompleted -= operationCompleted;
+                                            manualResetEvent.Dispose();
                                             await ObvaVex.IoC.Instance.Resolve<IPopupService>()?.ShowProgress(loadingOperation);
                                         }
 
@@ -336,9 +337,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                                 try
                                 {
                                     string pathDoc = PathUtils.Combine(MobileWorkspace.Current.Paths.WizardFolder, action.Value) ?? "";
-                                    ObvaVex.IoC.Instance.Resolve<IDispatcherService>().ExecuteOnUiThreadAsync(() =>
+                                    await ObvaVex.IoC.Instance.Resolve<IDispatcherService>().ExecuteOnUiThreadAsync(() =>
                                     {
-                                        Launcher.OpenAsync(new OpenFileRequest { File = new ReadOnlyFile(pathDoc) });
+                                        return Launcher.OpenAsync(new OpenFileRequest { File = new ReadOnlyFile(pathDoc) });
                                     });
                                 }
                                 catch (Exception ex)
@@ -350,9 +351,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                             case ActionType.Link:
                                 try
                                 {
-                                    ObvaVex.IoC.Instance.Resolve<IDispatcherService>().ExecuteOnUiThreadAsync(() =>
+                                    await ObvaVex.IoC.Instance.Resolve<IDispatcherService>().ExecuteOnUiThreadAsync(() =>
                                     {
-                                        Browser.OpenAsync(action.Value);
+                                        return Browser.OpenAsync(action.Value);
                                     });
                                 }
                                 catch (Exception ex)

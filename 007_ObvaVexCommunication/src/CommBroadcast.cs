@@ -129,7 +129,7 @@ namespace ObvaVex.Communication
                     return result;
             }
 
-            result = master.SetRTOption(RTOptions.ReplyToBroadCast, true);
+            result = master.SetRTOption(RTOptions.ReplyToBroadCast, SetReset);
 
             //ok, return error, non-sense continue...
             if (!string.IsNullOrEmpty(result))

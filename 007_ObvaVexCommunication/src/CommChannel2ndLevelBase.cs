@@ -430,7 +430,7 @@ namespace ObvaVex.Communication
                             return ret;
 
                         //continue retry, not shared with sender because sender has control over onprogress...
-                        ret = onProgress?.Invoke(offset, offset) ?? Err.Ok;
+                        ret = onProgress?.Invoke(offset, (int)expectedMsgLen) ?? Err.Ok;
 
                         if (ret != Err.Ok)
                             return ret;
@@ -805,7 +805,7 @@ namespace ObvaVex.Communication
         public Err Receive(byte[] buffer, int count, Func<int, int, Err> onProgress)
         {
             //just repass the function
-            return channel.Receive(buffer, count, onProgress);
+            return Receive(buffer, 0, count, onProgress);
         }
         public Err Receive(byte[] buffer, int offset, int count, Func<int, int, Err> onProgress)
         {

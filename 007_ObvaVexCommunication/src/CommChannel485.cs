@@ -360,13 +360,14 @@ namespace ObvaVex.Communication
                 {
                     DirectoryUtils.CreateSafe(Constants.PathLogSerial);
                 }
-                // One log file per day, named from year, month and day without zero padding. Each
+                // One log file per day, named from zero-padded year, month and day. Each
                 // disconnect appends the buffered traffic and the current call stack.
-                string path = Path.Combine(Constants.PathLogSerial, "RS485-" + $"{DateTime.Now.Year}{DateTime.Now.Month}{DateTime.Now.Day}") + ".log";
+                string path = Path.Combine(Constants.PathLogSerial, "RS485-" + $"{DateTime.Now:yyyyMMdd}") + ".log";
                 LogCOM.Append(Environment.NewLine);
                 StackTrace stackTrace = new StackTrace();
                 LogCOM.Append($"{GetTimeStamp()}DISCONNECT {stackTrace.ToString()}{Environment.NewLine}");
                 File.AppendAllText(path, LogCOM.ToString());
+                LogCOM = null;
             }
             return Err.Ok;
         }

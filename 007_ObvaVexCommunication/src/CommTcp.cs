@@ -187,7 +187,8 @@ namespace ObvaVex.Communication
                 }
 
                 LogCOM.AppendLine(GetTimeStamp() + " DISCONNECT!");
-                File.AppendAllText(Path.Combine(Constants.PathLogSerial, "TCPIP-" + DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString() + DateTime.Now.Day.ToString()) + ".log", LogCOM.ToString());
+                File.AppendAllText(Path.Combine(Constants.PathLogSerial, "TCPIP-" + $"{DateTime.Now:yyyyMMdd}") + ".log", LogCOM.ToString());
+                LogCOM = null;
             }
 
             return Err.Ok;

@@ -156,6 +156,7 @@ namespace ObvaVex.Communication
                 }, cancellationTokenSearch.Token);
 
             cancellationTokenSearch.Token.WaitHandle.WaitOne();
+            cancellationTokenSearch.Dispose();
 
             return result;
         }
@@ -186,6 +187,7 @@ namespace ObvaVex.Communication
                 }, cancellationTokenSearch.Token);
 
             cancellationTokenSearch.Token.WaitHandle.WaitOne();
+            cancellationTokenSearch.Dispose();
 
             return result;
         }

@@ -229,6 +229,7 @@ namespace ObvaVex.Communication
                     }, cancellationTokenSearch.Token);
 
                 cancellationTokenSearch.Token.WaitHandle.WaitOne();
+                cancellationTokenSearch.Dispose();
 
                 if (result != null) break;
 
@@ -268,6 +269,7 @@ namespace ObvaVex.Communication
                     }, cancellationTokenSearch.Token);
 
                 cancellationTokenSearch.Token.WaitHandle.WaitOne();
+                cancellationTokenSearch.Dispose();
 
                 if (result != null) break;
 
@@ -308,6 +310,7 @@ namespace ObvaVex.Communication
                     }, cancellationTokenSearch.Token);
 
                 cancellationTokenSearch.Token.WaitHandle.WaitOne();
+                cancellationTokenSearch.Dispose();
 
                 if (result != null) break;
 
@@ -339,6 +342,7 @@ namespace ObvaVex.Communication
                 }, cancellationTokenSearch.Token);
 
             cancellationTokenSearch.Token.WaitHandle.WaitOne();
+            cancellationTokenSearch.Dispose();
 
             return result;
         }
@@ -372,6 +376,7 @@ namespace ObvaVex.Communication
             }
 
             cancellationTokenSearch.Token.WaitHandle.WaitOne();
+            cancellationTokenSearch.Dispose();
 
 
             return result;
@@ -491,7 +496,7 @@ namespace ObvaVex.Communication
         
         public Err Receive(byte[] buffer, int count, Func<int, int, Err> onProgress)
         {
-            return Receive(buffer, 0, buffer.Length, onProgress);
+            return Receive(buffer, 0, count, onProgress);
         }
 
         public Err Receive(byte[] buffer, int offset, int length, Func<int, int, Err> onProgress)

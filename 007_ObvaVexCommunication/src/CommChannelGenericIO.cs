@@ -175,7 +175,7 @@ namespace ObvaVex.Communication
                     if (probeResponse.Length != 12)
                         return Err.GeneriCIO_Receive;
                     var configuration = new CommConfiguration(probeResponse);
-                    Receive(configuration.TargetExtraData, configuration.TargetExtraData.Length, null);
+                    if ((err = Receive(configuration.TargetExtraData, configuration.TargetExtraData.Length, null)) == Err.Ok)
                     {
                         Config = configuration;
                         ReceiveBufferSize = configuration.TargetFrameSize;

@@ -132,6 +132,10 @@ namespace ObvaVex.Communication
 
             if ((frameSize == 0) && ((crcOffset + FOOTER_CRC_SIZE) == frame.Length))
             {
+                if (BitConverter.ToUInt16(frame, crcOffset) != CommUtils.Crc16Modbus.Crc16(crcOffset, frame))
+                {
+                    return null;
+                }
                 return new byte[0];
             }
 

@@ -62,6 +62,7 @@ namespace ObvaVex.Communication
                             if (unicastIPAddressInformation.Address.AddressFamily == AddressFamily.InterNetwork)
                             {
                                 var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                                sockets.Add(socket);
                                 var endPoint = new IPEndPoint(IPAddress.Broadcast, PORT);
                                 socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
                                 socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.IpTimeToLive, true);
@@ -70,8 +71,6 @@ namespace ObvaVex.Communication
 
                                 var buffer = Encoding.ASCII.GetBytes("Oi");
                                 socket.SendTo(buffer, endPoint);
-
-                                sockets.Add(socket);
                             }
                         }
                     }
@@ -118,6 +117,13 @@ namespace ObvaVex.Communication
             catch (Exception e)
             {
                 IoC.Instance.Resolve<ObvaVex.Services.ILoggerService>().Trace("DetectDevices is failed with following error: " + e.Message, null);
+            }
+            finally
+            {
+                foreach (var socket in sockets)
+                {
+                    socket.Close();
+                }
             }
 
             var distinctResults = new System.Collections.Generic.Dictionary<string, DeviceInfo>();

@@ -629,6 +629,7 @@ namespace ObvaVex.Communication
             //step 1 : get System Errors count
             string err_desc = null;
 
+            nrOfSystemErrors = -1;
             if (nrOfSystemErrors == -1)
             {
                 var reqBuf = new byte[1];
@@ -701,12 +702,12 @@ namespace ObvaVex.Communication
                 if (!string.IsNullOrEmpty(err_desc))
                     return (err_desc, null);
 
-                uint receivedReadSize = BitConverter.ToUInt32(readBuffer, 0);
+                uint receivedReadSize = Math.Min(BitConverter.ToUInt32(readBuffer, 0), (uint)readSize);
 
                 if (receivedReadSize == 0)
                     return (Resources.Resources.LogNotInitialized, null);
 
-                logBytes.AddRange(readBuffer.Skip(4));
+                logBytes.AddRange(readBuffer.Skip(4).Take((int)receivedReadSize));
                 totalSize -= receivedReadSize;
                 offset += receivedReadSize;
             }
@@ -1446,6 +1447,7 @@ namespace ObvaVex.Communication
                 if (!string.IsNullOrEmpty(err))
                     return err;
 
+                numtasksrsp = BitConverter.ToInt16(readBuffer, 0);
                 if (numtasksrsp != nTasks)
                     return CommErr.GetErrDescr(CommErr.SetErr(Err.Master_UnmatchedTaskCount, numtasksrsp, nTasks));
             }
@@ -1989,7 +1991,7 @@ namespace ObvaVex.Communication
                 return rspres;
             }
 
-            var numItems = breakpointIndexes.Length;
+            var numItems = breakpointIndexes?.Length ?? 0;
             var cmdPayload = new byte[2 + (numItems * 2)]; //16 bit <Num Elems> + numItems * BreakPoint
             var respPayload = new byte[numItems * 4]; // numItems * 32 bit response
 
@@ -2223,6 +2225,7 @@ namespace ObvaVex.Communication
                     if (!string.IsNullOrEmpty(err))
                     {
                         settings.DownloadProcess(new DownloadProcessInfo(DownloadStatus.Error, err));
+                        EndIDEEvent(Communication.CommMasterTypes.EventIds.Download);
                         return err;
                     }
 
@@ -2580,8 +2583,8 @@ namespace ObvaVex.Communication
                 return err;
             while (offset < filecontent.Length)
             {
-                UploadProcess(offset, filecontent.Length);
-                DownloadProcess(offset, filecontent.Length);
+                UploadProcess?.Invoke(offset, filecontent.Length);
+                DownloadProcess?.Invoke(offset, filecontent.Length);
                 if (NeedAbort())
                     return CommErr.GetErrDescr(Err.Master_UserAbort);
 
@@ -2593,8 +2596,8 @@ namespace ObvaVex.Communication
                     return err;
             }
 
-            UploadProcess(offset, filecontent.Length);
-            DownloadProcess(offset, filecontent.Length);
+            UploadProcess?.Invoke(offset, filecontent.Length);
+            DownloadProcess?.Invoke(offset, filecontent.Length);
 
             err = FullUploadEnd();
             return err;
@@ -2778,7 +2781,7 @@ namespace ObvaVex.Communication
             err = OnLineChangesBegin(changes.Count(item => item.Action == OnLineChangeAction.Add));
             if (!string.IsNullOrEmpty(err))
             {
-                err = OnLineChangesEnd(false, Guid.Empty, 0, 0);
+                OnLineChangesEnd(false, Guid.Empty, 0, 0);
                 return err;
             }
             foreach (var ch in changes.Where(item => item.Action == OnLineChangeAction.Remove))
@@ -2817,7 +2820,7 @@ namespace ObvaVex.Communication
             if (string.IsNullOrEmpty(err))
                 err = OnLineChangesEnd(true, compilationId, binaryCrc, sourcesCrc);
             else
-                err = OnLineChangesEnd(false, Guid.Empty, 0, 0);
+                OnLineChangesEnd(false, Guid.Empty, 0, 0);
             return err;
         }
 
@@ -3384,7 +3387,7 @@ namespace ObvaVex.Communication
         public string Disconnect()
         {
             memoryInfoIsValid = false;
-            Err err = Proto.Disconnect();
+            Err err = Proto != null ? Proto.Disconnect() : Err.Ok;
             if (OnConnectionClose != null)
                 OnConnectionClose(this, new EventArgs());
 

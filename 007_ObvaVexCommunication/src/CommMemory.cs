@@ -343,7 +343,10 @@ namespace ObvaVex.Communication
         /// </summary>
         public bool ReadSections()
         {
-            return this.ReadSections(this.readSections);
+            MemorySectionInfo[] sections;
+            lock (this.readSections)
+                sections = this.readSections.ToArray();
+            return this.ReadSections(sections);
         }
 
         /// <summary>
@@ -485,7 +488,7 @@ namespace ObvaVex.Communication
                 {
                     if (newSection.Address < section.Address)
                     {
-                        if (newSection.Address + newSection.Size > section.Address - maxHole)
+                        if (newSection.Address + newSection.Size + maxHole > section.Address)
                             section.AddSection(newSection);
                         else
                             sections.Insert(i, new CompositeSectionInfo(newSection));
@@ -507,7 +510,7 @@ namespace ObvaVex.Communication
                                     break;
                                 }
                             }
-                            if (nextSection != null && newSection.Address + newSection.Size > nextSection.Address - maxHole)
+                            if (nextSection != null && newSection.Address + newSection.Size + maxHole > nextSection.Address)
                             {
                                 section.AddSections(nextSection.Sections);
                                 sections.RemoveAt(j);
@@ -597,35 +600,39 @@ namespace ObvaVex.Communication
         /// </summary>
         protected virtual void DoMonitoring()
         {
+            CancellationToken token = this.cTokenDoMonitoring.Token;
             this.initializationCompletedEvent.Set();
-            while (!this.cTokenDoMonitoring.IsCancellationRequested)
+            while (!token.IsCancellationRequested)
             {
-                lock (this.readSections)
+                lock (this.monitorSections)
                 {
-                    if (this.monitorUpdate)
+                    lock (this.readSections)
                     {
-                        // AtualizaArea de leitura de memória
-                        this.monitorSections.Clear();
-                        foreach (var section in this.readSections)
-                            this.monitorSections.Add(section.Clone());
-                        this.monitorUpdate = false;
+                        if (this.monitorUpdate)
+                        {
+                            // AtualizaArea de leitura de memória
+                            this.monitorSections.Clear();
+                            foreach (var section in this.readSections)
+                                this.monitorSections.Add(section.Clone());
+                            this.monitorUpdate = false;
+                        }
                     }
-                }
 
-                // Leitura de áreas da CPU
-                if (this.monitorSections.Count > 0)
-                {
-                    string error = this.master.GetMemoryMulti(this.monitorSections, out List<byte[]> data);
+                    // Leitura de áreas da CPU
+                    if (this.monitorSections.Count > 0)
+                    {
+                        string error = this.master.GetMemoryMulti(this.monitorSections, out List<byte[]> data);
 
-                    DateTime readTime = DateTime.Now;
-                    if (string.IsNullOrEmpty(error))
-                        for (int i = 0; i < monitorSections.Count; i++)
-                            monitorSections[i].SetValue(data[i], readTime);
+                        DateTime readTime = DateTime.Now;
+                        if (string.IsNullOrEmpty(error))
+                            for (int i = 0; i < monitorSections.Count; i++)
+                                monitorSections[i].SetValue(data[i], readTime);
+                    }
                 }
 
                 this.OnFirstMonitoringCompleted();
 
-                TaskUtils.Delay(CommMemory.MONITORING_INTERVAL, this.cTokenDoMonitoring.Token);
+                TaskUtils.Delay(CommMemory.MONITORING_INTERVAL, token);
             }
         }
 
@@ -721,7 +728,7 @@ namespace ObvaVex.Communication
         /// <summary>
         /// Objeto de sincronização para aguardar o término da inicialização.
         /// </summary>
-        protected EventWaitHandle initializationCompletedEvent = new AutoResetEvent(false);
+        protected EventWaitHandle initializationCompletedEvent = new ManualResetEvent(false);
 
         #endregion
     }

@@ -146,8 +146,8 @@ namespace ObvaVex.Communication
                         sectionInfoPeriodicFrame = new List<MemorySectionInfo>();
                         sectionInfoPeriodicFrame.Add(section);
                         SendFrameSize += 8;
-                        ++iSendFrame;
                         initialPage = iSendFrame;
+                        ++iSendFrame;
                     }
                     else
                     {
@@ -190,7 +190,18 @@ namespace ObvaVex.Communication
                         ++totalPage;
                         currentPageInfo = new PageInfo(totalPage, pageIndex);
 
-                        currentPageInfo.AddSection(new MemorySectionInfo(section.Address, overloadSize, section.Mask));
+                        uint offset = 0;
+                        while (overloadSize > maxPageSize)
+                        {
+                            currentPageInfo.AddSection(new MemorySectionInfo(section.Address + offset, maxPageSize, section.Mask));
+                            ++pageIndex;
+                            pages.Add(currentPageInfo.Index, currentPageInfo);
+                            ++totalPage;
+                            currentPageInfo = new PageInfo(totalPage, pageIndex);
+                            offset += maxPageSize;
+                            overloadSize -= maxPageSize;
+                        }
+                        currentPageInfo.AddSection(new MemorySectionInfo(section.Address + offset, overloadSize, section.Mask));
                         ++pageIndex;
                         requestedSize = overloadSize;
                     }
@@ -201,8 +212,19 @@ namespace ObvaVex.Communication
                         pages.Add(currentPageInfo.Index, currentPageInfo);
                         ++totalPage;
                         currentPageInfo = new PageInfo(totalPage, pageIndex);
+                        uint offset = section.Size - overloadSize;
+                        while (overloadSize > maxPageSize)
+                        {
+                            currentPageInfo.AddSection(new MemorySectionInfo(section.Address + offset, maxPageSize, section.Mask));
+                            ++pageIndex;
+                            pages.Add(currentPageInfo.Index, currentPageInfo);
+                            ++totalPage;
+                            currentPageInfo = new PageInfo(totalPage, pageIndex);
+                            offset += maxPageSize;
+                            overloadSize -= maxPageSize;
+                        }
                         currentPageInfo.AddSection(new MemorySectionInfo(
-                            section.Address + section.Size - overloadSize, overloadSize, section.Mask));
+                            section.Address + offset, overloadSize, section.Mask));
                         ++pageIndex;
                         requestedSize = overloadSize;
                     }

@@ -72,7 +72,7 @@ namespace ObvaVex.Communication
         {
             ushort old = this.taskCounter;
             var error = this.master.GetMemoryStatusForPeriodic(out this.taskCounter);
-            if (this.taskCounter > old)
+            if (this.taskCounter != old)
                 ++this.InSync;
             return error;
         }
@@ -122,7 +122,7 @@ namespace ObvaVex.Communication
             }
             while (this.taskCounter == previousTaskCounter);
 
-            if (this.taskCounter - previousTaskCounter > 1)
+            if ((ushort)(this.taskCounter - previousTaskCounter) > 1)
                 ++this.InSync;
 
             return err;

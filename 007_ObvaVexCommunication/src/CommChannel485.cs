@@ -491,7 +491,7 @@ namespace ObvaVex.Communication
         /// into a CommConfiguration. It then reads that configuration's extra data block into its
         /// own TargetExtraData array. Only when every step returns zero are Config and both buffer
         /// sizes updated, and those sizes take effect on the next ConnectEx. The extraData out
-        /// parameter is set to an empty array.
+        /// parameter is then set to that extra data (else an empty array).
         /// </summary>
         public Err GetConfiguration(out byte[] extraData)
         {
@@ -527,6 +527,7 @@ namespace ObvaVex.Communication
                         Config = cfg;
                         ReceiveBufferSize = cfg.TargetFrameSize;
                         SendBufferSize = cfg.TargetFrameSize;
+                        extraData = cfg.TargetExtraData;
                     }
                 }
             }

@@ -550,6 +550,7 @@ namespace ObvaVex.Communication
                         Config = configuration;
                         ReceiveBufferSize = configuration.TargetFrameSize;
                         SendBufferSize = configuration.TargetFrameSize;
+                        extraData = configuration.TargetExtraData;
                     }
                 }
             }

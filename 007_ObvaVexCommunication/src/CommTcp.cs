@@ -119,6 +119,7 @@ namespace ObvaVex.Communication
         {
             try
             {
+                Tcp?.Close();
                 Tcp = new TcpClient();
                 Tcp.ReceiveTimeout = RECV_TIMEOUT;
                 Tcp.SendTimeout = SEND_TIMEOUT;
@@ -237,6 +238,10 @@ namespace ObvaVex.Communication
             {
                 return CommErr.SetErr(Err.Tcp_SendTimeout, Tcp.SendTimeout);
             }
+            catch (IOException e) when ((e.InnerException as SocketException)?.SocketErrorCode == SocketError.TimedOut)
+            {
+                return CommErr.SetErr(Err.Tcp_SendTimeout, Tcp.SendTimeout);
+            }
             catch (IOException)
             {
                 // Se a conexão TCP for fechada forçadamente no MASTER, é dropada a primeira mensagem do SLAVE, então
@@ -253,12 +258,14 @@ namespace ObvaVex.Communication
 
         public Err Receive(byte[] buffer, int count, Func<int, int, Err> onProgress)
         {
-            return Receive(buffer, 0, buffer.Length, onProgress);
+            return Receive(buffer, 0, count, onProgress);
         }
 
         public Err Receive(byte[] buffer, int offset, int count, Func<int, int, Err> onProgress)
         {
             if (Tcp == null) return Err.Tcp_NotConnected;
+
+            var total = count;
 
             try
             {
@@ -278,12 +285,16 @@ namespace ObvaVex.Communication
             {
                 return CommErr.SetErr(Err.Tcp_ReceiveTimeout, Tcp.ReceiveTimeout);
             }
+            catch (IOException e) when ((e.InnerException as SocketException)?.SocketErrorCode == SocketError.TimedOut)
+            {
+                return CommErr.SetErr(Err.Tcp_ReceiveTimeout, Tcp.ReceiveTimeout);
+            }
             catch (Exception e)
             {
                 return CommErr.SetErr(Err.Tcp_Receive, count, e.Message);
             }
 
-            return onProgress?.Invoke(count, count) ?? Err.Ok;
+            return onProgress?.Invoke(total, total) ?? Err.Ok;
         }
 
         /// <summary>
@@ -308,7 +319,9 @@ namespace ObvaVex.Communication
                     if (buffer.Length != configSize) return CommErr.SetErr(Err.Tcp_Receive, buffer.Length, "");
 
                     var cfg = new CommConfiguration(buffer);
-                    Receive(cfg.TargetExtraData, cfg.TargetExtraData.Length, null);
+                    err = Receive(cfg.TargetExtraData, cfg.TargetExtraData.Length, null);
+                    if (err != Err.Ok) return err;
+                    extraData = cfg.TargetExtraData;
 
                     Config = cfg;
 

@@ -127,6 +127,8 @@ namespace ObvaVex.Components.Services
 				.Select(site => site.Contains("://") ? site : string.Format("http://{0}", site)).ToArray();
 
 			var cts = new CancellationTokenSource(timeout);
+			try
+			{
 
 			// Firstly try DNS resolving and return false in case of failure
 			var dnsTaskResultSource = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
@@ -147,9 +149,9 @@ namespace ObvaVex.Components.Services
 						{
                             _ = t?.ContinueWith(t1 =>
                                                           {
-                                                              if (dnsTaskResultSource?.Task != null && dnsTaskResultSource.Task.Status == TaskStatus.Running)
+                                                              if (dnsTaskResultSource?.Task != null && !dnsTaskResultSource.Task.IsCompleted)
                                                               {
-                                                                  dnsTaskResultSource.SetResult(true);
+                                                                  dnsTaskResultSource.TrySetResult(true);
                                                               }
                                               });
                             return true;
@@ -214,9 +216,9 @@ namespace ObvaVex.Components.Services
 							{
                                 _ = t?.ContinueWith(t1 =>
                                                                       {
-                                                                          if (connectionTaskResultSource?.Task != null && connectionTaskResultSource.Task.Status == TaskStatus.Running)
+                                                                          if (connectionTaskResultSource?.Task != null && !connectionTaskResultSource.Task.IsCompleted)
                                                                           {
-                                                                              connectionTaskResultSource.SetResult(true);
+                                                                              connectionTaskResultSource.TrySetResult(true);
                                                                           }
                                                   });
                                 return true;
@@ -256,6 +258,13 @@ namespace ObvaVex.Components.Services
 			}
 
 			return resultValue;
+			}
+			finally
+			{
+				// Cancelled first, so the wait registered on its handle by ToTask ends before the handle is released.
+				cts.Cancel();
+				cts.Dispose();
+			}
 		}
 
 		/// <summary>

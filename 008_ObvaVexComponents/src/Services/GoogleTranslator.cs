@@ -56,9 +56,24 @@ namespace ObvaVex.Components.Services
 				return text;
 			}
 
-			result = result.Substring(result.IndexOf("<span title=\"") + "<span title=\"".Length);
-			result = result.Substring(result.IndexOf(">") + 1);
-			result = result.Substring(0, result.IndexOf("</span>"));
+			int index = result.IndexOf("<span title=\"");
+			if (index < 0)
+			{
+				return text;
+			}
+			result = result.Substring(index + "<span title=\"".Length);
+			index = result.IndexOf(">");
+			if (index < 0)
+			{
+				return text;
+			}
+			result = result.Substring(index + 1);
+			index = result.IndexOf("</span>");
+			if (index < 0)
+			{
+				return text;
+			}
+			result = result.Substring(0, index);
 
 			return WebUtility.HtmlDecode(result);
 		}

@@ -141,13 +141,14 @@ namespace ObvaVex.Mobile.NFC
         {
             try
             {
-                // The current contents must be read before the StreamWriter below is opened,
-                // because that constructor truncates an existing file. A missing file makes
-                // ReadAll fail, which raises SessionTerminated and returns null data; the branch
-                // below then treats the tag as empty.
-                var (_, tagData, _) = await ReadAll(progress: progress);
+                // The current contents are read first so the new bytes can be patched into them.
+                // A missing file is not read and leaves null data; the branch below then treats
+                // the tag as empty.
+                byte[] tagData = null;
+                if (File.Exists(sourcePath))
+                    (_, tagData, _) = await ReadAll(progress: progress);
 
-                using (BinaryWriter bw = new BinaryWriter(new StreamWriter(sourcePath).BaseStream))
+                using (BinaryWriter bw = new BinaryWriter(new FileStream(sourcePath, FileMode.OpenOrCreate, FileAccess.Write)))
                 {
                     //i the source does not exist, but it called the overwritting process, let's create a file with the time of the
                     //matrix

@@ -368,8 +368,7 @@ namespace ObvaVex.Mobile.NFC.NXP
             Command[5] = data[3];
 
             // Retries up to MAXIMUM_RETRY times, 100 ms apart, on an empty answer or an exception;
-            // when every attempt fails the method returns normally with an empty or null Answer
-            // and no exception.
+            // when every attempt fails the method throws an IOException.
             var retry = 0;
             while ((Answer is null || Answer.Length == 0) && retry < MAXIMUM_RETRY)
             {
@@ -389,6 +388,8 @@ namespace ObvaVex.Mobile.NFC.NXP
                     await Task.Delay(100);
                 }
             }
+            if (Answer is null || Answer.Length == 0)
+                throw new IOException(MobileStrings.PageFaultException);
         }
 
         async Task<byte[]> FastRead(byte startAddress, byte endAddress)
@@ -406,7 +407,7 @@ namespace ObvaVex.Mobile.NFC.NXP
             {
                 try
                 {
-                    Answer = await Transceive(Command);
+                    Answer = await Transceive(Command) ?? new byte[0];
                     if (Answer is null || Answer.Length == 0)
                     {
                         retry++;

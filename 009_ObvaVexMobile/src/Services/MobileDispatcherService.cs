@@ -62,6 +62,7 @@ namespace ObvaVex.Mobile.Services
 
                 // Blocks the calling thread until the posted action has finished.
                 handle.WaitOne();
+                handle.Dispose();
             }
         }
 
@@ -115,6 +116,7 @@ namespace ObvaVex.Mobile.Services
                 });
 
                 handle.WaitOne();
+                handle.Dispose();
             }
 
             return result;

@@ -48,7 +48,7 @@ namespace ObvaVex.Mobile.Activities.Utils {
             }
 
             Intent = intent;
-            RequestCode = (short)(intent.GetHashCode() >> 16);
+            RequestCode = (intent.GetHashCode() >> 16) & 0xFFFF;
         }
     }
 }

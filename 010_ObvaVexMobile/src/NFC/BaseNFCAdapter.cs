@@ -144,7 +144,7 @@ namespace ObvaVex.Mobile.NFC {
                 return (true, readed, null);
             } else {
                 string err = string.Format(MobileStrings.ByteReadError, 
-                    readed.Length, totBytes);
+                    readed?.Length ?? 0, totBytes);
                 return (false, null, err);
             }
         }
@@ -206,13 +206,13 @@ namespace ObvaVex.Mobile.NFC {
                 if (byteOffset % 4 != 0) {
                     var prepend = new byte[byteOffset % 4];
                     prepend.Fill((byte)0x00);
-                    data.Prepend(prepend);
+                    data = prepend.Concat(data).ToArray();
                 }
 
                 if (data.Length % 4 != 0) {
                     var append = new byte[4 - data.Length % 4];
                     append.Fill((byte)0x00);
-                    data.Append(append);
+                    data = data.Concat(append).ToArray();
                 }
 
                 int startBlock = NfcVExtensions.GetBlockNumber(byteOffset);
@@ -289,13 +289,13 @@ namespace ObvaVex.Mobile.NFC {
                 if (byteOffset % 4 != 0) {
                     var prepend = new byte[byteOffset % 4];
                     prepend.Fill((byte)0x00);
-                    data.Prepend(prepend);
+                    data = prepend.Concat(data).ToArray();
                 }
 
                 if (data.Length % 4 != 0) {
                     var append = new byte[4 - data.Length % 4];
                     append.Fill((byte)0x00);
-                    data.Append(append);
+                    data = data.Concat(append).ToArray();
                 }
 
                 int startBlock = BaseNTAGI2C.GetPageAddress(byteOffset);
@@ -357,7 +357,7 @@ namespace ObvaVex.Mobile.NFC {
                 Tech = SyteriaNFCTech.Unknown;
             }
 
-            TagId = Encoding.UTF8.GetString(tag.GetId());
+            TagId = BitConverter.ToString(tag.GetId()).Replace("-", "");
 
             Connect();
 

@@ -178,7 +178,8 @@ namespace ObvaVex.Targeting.BusinessModels
                     break;
                 case BinaryType.App:
                     this.applicationInfo = GetApplicationInfo(filePath);
-
+                    if (this.applicationInfo == null)
+                        return false;
                     break;
                 default:
                     return false;
@@ -506,6 +507,7 @@ namespace ObvaVex.Targeting.BusinessModels
             }
             catch
             {
+                this.application = null;
                 return null;
             }
             var result = application.GetBlock(955, 1);

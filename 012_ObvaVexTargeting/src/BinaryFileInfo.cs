@@ -51,7 +51,7 @@ namespace ObvaVex.Targeting
             success = DecodeHeader(binaryData);
 
             // Already generated OS with Commissioning info doesn't do header shifting and this code is for supporting already generated OS.
-            if (!success)
+            if (!success && binaryData.Length >= 1024 + 24)
             {
                 // If the first offset fails, we try shifting the offset.
                 var binaryWithoutCommissioningData = new byte[binaryData.Length - 1024];
@@ -114,7 +114,7 @@ namespace ObvaVex.Targeting
 
         public bool IsCompatible(BinarySignatureInfo binInfo)
         {
-            return BinaryFileInfo.IsCompatible(binInfo, SignatureInfo);
+            return SignatureInfo != null && BinaryFileInfo.IsCompatible(binInfo, SignatureInfo);
         }
 
         public bool IsSignatureCompatible(Signature signature)
@@ -186,7 +186,7 @@ namespace ObvaVex.Targeting
             }
             else if (File.Exists(FilePath))
             {
-                if (SignatureInfo.Type == osOrBoot)
+                if (SignatureInfo != null && SignatureInfo.Type == osOrBoot)
                 {
                     this.Error = BinaryFileInfoError.Ok;
                 }

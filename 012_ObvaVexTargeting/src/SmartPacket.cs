@@ -249,10 +249,11 @@ namespace ObvaVex.Targeting
                 if (binBlocks.Length == 1)
                 {
                     //Copy block to update smart packet
-                    smartPacket.RemoveBlock(binBlocks[0]);
-
                     // Add the new firmware
-                    updateSP.AddFwOrBoot(binBlocks[0].Data);
+                    if (updateSP.AddFwOrBoot(binBlocks[0].Data))
+                    {
+                        smartPacket.RemoveBlock(binBlocks[0]);
+                    }
                 }
             }
 
@@ -262,10 +263,11 @@ namespace ObvaVex.Targeting
                 if (binBlocks.Length == 1)
                 {
                     //Copy block to update smart packet
-                    smartPacket.RemoveBlock(binBlocks[0]);
-
                     // Add the new firmware
-                    updateSP.AddFwOrBoot(binBlocks[0].Data);
+                    if (updateSP.AddFwOrBoot(binBlocks[0].Data))
+                    {
+                        smartPacket.RemoveBlock(binBlocks[0]);
+                    }
                 }
             }
 

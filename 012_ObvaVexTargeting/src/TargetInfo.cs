@@ -66,7 +66,7 @@ namespace ObvaVex.Targeting
 
             if (items.Length == 1 || !core.HasValue)
             {
-                return items[0];
+                return items.FirstOrDefault();
             }
 
             return items.FirstOrDefault(item => item.Core == (int?)core);

@@ -25,6 +25,7 @@ namespace ObvaVex.Targeting
         [XmlIgnore]
         public Duration MinTime => minTime;
         /// <summary>Indicates whether the parameter has a specified minimum time.</summary>
+        [XmlIgnore]
         public bool MinTimeSpecified { get; set; }
         /// <summary>Gets or sets the minimum time in the XML schema format.</summary>
         [XmlElement("MinTime")]

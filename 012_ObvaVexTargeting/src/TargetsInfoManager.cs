@@ -178,7 +178,7 @@ namespace ObvaVex.Targeting
         public int Compare(TargetInfo x, TargetInfo y)
         {
             // Validate
-            if (x.ProductName == null || y.ProductName == null) return 0;
+            if (x.ProductName == null || y.ProductName == null) return string.Compare(x.ProductName, y.ProductName);
 
             // Compare
             return x.ProductName.CompareTo(y.ProductName);

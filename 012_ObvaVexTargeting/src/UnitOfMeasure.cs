@@ -318,7 +318,7 @@ namespace ObvaVex.Targeting
             foreach (var entry in unit.units)
             {
                 // Get the unit in the parameter list
-                BasicUnitOfMeasure list = units.FirstOrDefault(item => item.MatchBase(entry));
+                BasicUnitOfMeasure list = units.FirstOrDefault(item => item.Equals(entry));
                 if (list == null) return false;
             }
 
@@ -366,10 +366,11 @@ namespace ObvaVex.Targeting
                 if (other != null)
                 {
                     match = true;
-                    int degree = Math.Min(other.Degree, unit.Degree);
-                    if (degree != other.Degree)
+                    int common = Math.Sign(other.Degree) == Math.Sign(unit.Degree) ? Math.Sign(unit.Degree) * Math.Min(Math.Abs(other.Degree), Math.Abs(unit.Degree)) : 0;
+                    int degree = unit.Degree - common;
+                    if (degree != 0)
                     {
-                        var newUnit = (BasicUnitOfMeasure)other.Clone(degree);
+                        var newUnit = (BasicUnitOfMeasure)unit.Clone(degree);
                         list.Add(newUnit);
                     }
                 }

@@ -170,6 +170,15 @@ namespace ObvaVex.Tests.App
             Press(ShownMessage(), true);
             var invitation = Assert.Single(cloud.Server.Red.Data.Invitations);
             Assert.Equal(("P1", "north", "bob@example.com"), ((string)invitation["plant"], (string)invitation["community"], (string)invitation["email"]));
+
+            // Several users at once, as a list with spaces after its commas.
+            AppHost.Ui(() => detail.RegisterEnduser.Execute(null));
+            input = Until(() => app.Popups.LastOrDefault()?.BindingContext as RequestInputDialogViewModel);
+            AppHost.Ui(() => input.Value = "carol@example.com, dave@example.com");
+            app.Press(app.Popups.Last(), input.PositiveButtonText);
+            Assert.Equal(ApplicaStrings.OperationComplete, ShownMessage().Message);
+            Press(ShownMessage(), true);
+            Assert.Equal(new[] { "bob@example.com", "carol@example.com", "dave@example.com" }, cloud.Server.Red.Data.Invitations.Select(i => (string)i["email"]));
         }
 
         [Fact]

@@ -1,16 +1,37 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using ObvaVex.CloudServices;
+using ObvaVex.Tests.App;
 using Xunit;
 
 namespace ObvaVex.Tests.CloudServices
 {
+    [Collection("IoC")]
     public class ContentManagerApiTests
     {
+        [Fact]
+        public void AnExtraFileGoesUpAndComesBackUnderAPathWithQueryCharacters()
+        {
+            using (var cloud = new CloudStandIn())
+            {
+                string source = Path.Combine(cloud.Root, "CloudCache.zip");
+                CloudStandIn.WriteFile(source, "content");
+                const string path = "personal/BraneTor/tenant-dev+1&co/CloudCache.zip";
+
+                using (HttpResponseMessage upload = ContentManagerApi.ExtraUpload(source, path, cloud.Server.Tenant).Result)
+                    Assert.True(upload.IsSuccessStatusCode);
+                Assert.Equal("content", File.ReadAllText(cloud.Extra(path)));
+                using (HttpResponseMessage download = ContentManagerApi.ExtraDownload(path, cloud.Server.Tenant).Result)
+                    Assert.Equal("content", download.Content.ReadAsStringAsync().Result);
+            }
+        }
+
         [Fact]
         public void SignsEachRequestWithTheDeviceIdTimeStampAndFunction()
         {

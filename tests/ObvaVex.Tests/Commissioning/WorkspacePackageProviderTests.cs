@@ -37,6 +37,11 @@ namespace ObvaVex.Tests.Commissioning
             Assert.Equal("hello", File.ReadAllText(Path.Combine(paths.VersionFolder, "i18n", "en.sti18n")));
 
             Assert.Equal("invalid *.lzma file", Untar(paths, new MemoryStream()));
+
+            // A zip package that can't be read says so, and the version stays.
+            MethodInfo unzip = typeof(WorkspacePackageProvider).GetMethod("UnzipFile", BindingFlags.NonPublic | BindingFlags.Static);
+            Assert.NotNull(unzip.Invoke(null, new object[] { paths, new MemoryStream(Encoding.UTF8.GetBytes("not a zip")), CancellationToken.None }));
+            Assert.Equal("hello", File.ReadAllText(Path.Combine(paths.VersionFolder, "i18n", "en.sti18n")));
         }
 
         private static string Untar(WorkspacePathsProvider paths, Stream lzma)

@@ -87,7 +87,9 @@ namespace ObvaVex.Tests.Targeting
             Assert.Equal(BinaryType.OS, info.SignatureInfo.Type);
 
             File.WriteAllBytes(path, BuildBinary("UNKNOWN1", "v1.2.034", 200));
-            Assert.Equal(BinaryFileInfoError.HeaderInvalid, new BinaryFileInfo(path).Error);
+            info = new BinaryFileInfo(path);
+            Assert.Equal(BinaryFileInfoError.HeaderInvalid, info.Error);
+            Assert.Equal(BinaryFileInfoError.Invalid, info.Validate(BinaryType.OS));
         }
 
         /// <summary>A binary with the 24-byte header: CRC16-CCITT of all but these two bytes, days since 1970, length, signature, version.</summary>

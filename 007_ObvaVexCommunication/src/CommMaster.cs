@@ -1510,24 +1510,24 @@ namespace ObvaVex.Communication
             int lowID = 0;
 
             int headerSize = sizeof(Byte) + sizeof(UInt16);
-            int maxNumOfNethuns = (int)Math.Floor(((double)GetMaxReceiveSize() - headerSize) / 24.0);
+            int maxNumOfContexts = (int)Math.Floor(((double)GetMaxReceiveSize() - headerSize) / 24.0);
 
             int totalSize = 15;
             int sizeLast = totalSize;
-            int recMaxSize = (int)(maxNumOfNethuns);
-            int nethuns_received = 0;
-            var totalNethuns = new List<TaskContext>();
+            int recMaxSize = (int)(maxNumOfContexts);
+            int contexts_received = 0;
+            var totalContexts = new List<TaskContext>();
             do
             {
-                int nethuns_to_receive;
+                int contexts_to_receive;
                 if (recMaxSize < sizeLast)
-                    nethuns_to_receive = recMaxSize;
+                    contexts_to_receive = recMaxSize;
                 else
-                    nethuns_to_receive = sizeLast;
+                    contexts_to_receive = sizeLast;
                 var taskParameters = new WriteBuffer();
-                taskParameters.Write((UInt16)taskId, (UInt16)nethuns_to_receive, (UInt16)lowID);
+                taskParameters.Write((UInt16)taskId, (UInt16)contexts_to_receive, (UInt16)lowID);
                 byte[] req = taskParameters.GetBuffer();
-                int taskContextPacketSize = headerSize + nethuns_to_receive * 24; // 1 byte for TaskStatus + 16 bit total count + 24 bytes for each context
+                int taskContextPacketSize = headerSize + contexts_to_receive * 24; // 1 byte for TaskStatus + 16 bit total count + 24 bytes for each context
                 byte[] readBuffer = new byte[taskContextPacketSize];
 
                 string err = ExecuteCommand(Commands.GetContextInfo, req, true, readBuffer, ref taskContextPacketSize, GetTimeout());
@@ -1535,24 +1535,24 @@ namespace ObvaVex.Communication
                     return err;
 
                 var responseStream = new ReadBuffer(readBuffer);
-                //get how much processed nethuns by plc
+                //get how much processed contexts by plc
                 taskStatus = responseStream.ReadByte();
                 totalSize = responseStream.ReadUInt16();
-                if (nethuns_to_receive + lowID > totalSize)
-                    nethuns_to_receive = totalSize - lowID;
+                if (contexts_to_receive + lowID > totalSize)
+                    contexts_to_receive = totalSize - lowID;
 
-                for (int i = 0; i < nethuns_to_receive; i++)
+                for (int i = 0; i < contexts_to_receive; i++)
                 {
                     var taskContextBytes = responseStream.Read(24);
-                    totalNethuns.Add(new TaskContext(taskContextBytes));
+                    totalContexts.Add(new TaskContext(taskContextBytes));
                 }
 
-                nethuns_received += nethuns_to_receive;
-                sizeLast = totalSize - nethuns_received;
-                lowID += nethuns_to_receive;
+                contexts_received += contexts_to_receive;
+                sizeLast = totalSize - contexts_received;
+                lowID += contexts_to_receive;
 
-            } while (nethuns_received < totalSize);
-            taskContexts = totalNethuns.ToArray();
+            } while (contexts_received < totalSize);
+            taskContexts = totalContexts.ToArray();
             return null;
         }
 

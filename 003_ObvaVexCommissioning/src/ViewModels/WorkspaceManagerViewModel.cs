@@ -2101,34 +2101,34 @@ namespace ObvaVex.Commissioning.ViewModels
                 LoadingService.ExecuteOperationAsync(operation, () =>
                 {
                     var comparer = new ConfigurationComparer();
-                    Configuration B = ActiveConfiguration;
-                    Configuration A;
+                    Configuration A = ActiveConfiguration;
+                    Configuration B;
                     if (input.SelectedValue == liveValuesOption)
                     {
-                        A = new Configuration(new ConfigurationData() { Name = liveValuesOption, Type = GetDefaultConfigurationType() }, Workspace);
-                        foreach (ConfigurationParameter parameter in B.Parameters)
+                        B = new Configuration(new ConfigurationData() { Name = liveValuesOption, Type = GetDefaultConfigurationType() }, Workspace);
+                        foreach (ConfigurationParameter parameter in A.Parameters)
                         {
                             Parameter parameter1 = Workspace.GetParameter(parameter.Name);
                             ConfigurationParameter copy = new ConfigurationParameter(parameter1);
                             copy.Value = parameter1.Value;
-                            A.AddParameter(copy);
+                            B.AddParameter(copy);
                         }
                     }
                     else
                     {
-                        A = Workspace.Configurations.FirstOrDefault(c => c.Name == input.SelectedValue);
+                        B = Workspace.Configurations.FirstOrDefault(c => c.Name == input.SelectedValue);
                     }
 
-                    CompareCfgAName = B.Name;
-                    CompareCfgBName = A.Name;
+                    CompareCfgAName = A.Name;
+                    CompareCfgBName = B.Name;
 
                     var excludeAttributes = new ParameterAttributes[] { ParameterAttributes.ARTree, ParameterAttributes.Visibility };
                     if (IsPriberoUser)
                         excludeAttributes = Array.Empty<ParameterAttributes>();
 
-                    bool readOnlyA = B.Type == ConfigurationType.Cloned || IsConfigurationReadOnly(B);
-                    bool readOnlyB = A.Type == ConfigurationType.Cloned || IsConfigurationReadOnly(A);
-                    if (comparer.Compare(B, A, readOnlyA, readOnlyB, workspace, excludeAttributes))
+                    bool readOnlyA = A.Type == ConfigurationType.Cloned || IsConfigurationReadOnly(A);
+                    bool readOnlyB = B.Type == ConfigurationType.Cloned || IsConfigurationReadOnly(B);
+                    if (comparer.Compare(A, B, readOnlyA, readOnlyB, workspace, excludeAttributes))
                     {
                         ProcessParametersOperation(() =>
                         {

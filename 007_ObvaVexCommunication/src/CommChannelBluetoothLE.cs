@@ -421,15 +421,15 @@ namespace ObvaVex.Communication
 
             //ref: https://www.bluetooth.com/specifications/gatt/characteristics
             var manufacturer = GetKnownCharacteristicData(bleDeviceInformationService, "{00002a29-0000-1000-8000-00805f9b34fb}");
-            var model = GetKnownCharacteristicData(bleDeviceInformationService, "{00002a24-0000-1000-8000-00805f9b34fb}");
-            var modelNumber = GetKnownCharacteristicData(bleDeviceInformationService, "{00002a25-0000-1000-8000-00805f9b34fb}");
-            var serialNumber = GetKnownCharacteristicData(bleDeviceInformationService, "{00002a27-0000-1000-8000-00805f9b34fb}");
+            var modelNumber = GetKnownCharacteristicData(bleDeviceInformationService, "{00002a24-0000-1000-8000-00805f9b34fb}");
+            var serialNumber = GetKnownCharacteristicData(bleDeviceInformationService, "{00002a25-0000-1000-8000-00805f9b34fb}");
+            var hardwareRevision = GetKnownCharacteristicData(bleDeviceInformationService, "{00002a27-0000-1000-8000-00805f9b34fb}");
             var firmwareRevision = GetKnownCharacteristicData(bleDeviceInformationService, "{00002a26-0000-1000-8000-00805f9b34fb}");
 
-            if (manufacturer == null && model == null && modelNumber == null && serialNumber == null && firmwareRevision == null)
+            if (manufacturer == null && modelNumber == null && serialNumber == null && hardwareRevision == null && firmwareRevision == null)
                 return;
 
-            DeviceInformation = new BLEDeviceInformation(manufacturer, model, modelNumber, serialNumber, firmwareRevision);
+            DeviceInformation = new BLEDeviceInformation(manufacturer, modelNumber, serialNumber, hardwareRevision, firmwareRevision);
         }
 
         private void OnNotify(CharacteristicGattResult result)

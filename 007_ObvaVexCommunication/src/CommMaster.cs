@@ -2831,13 +2831,13 @@ namespace ObvaVex.Communication
                 return CommErr.GetErrDescr(Err.Master_NotConnected);
 
             int maxSize = sizeof(UInt32);
-            var writeBuffer = new byte[maxSize];
-            var res = new byte[sizeof(UInt16)]; //16 bit
-            Buffer.BlockCopy(BitConverter.GetBytes((UInt16)pouToAdd), 0, res, 0, sizeof(UInt16));
-            Err err = Proto.ExecuteCommand(Commands.OnLineChangesBegin, res, true, writeBuffer, ref maxSize, GetTimeout());
+            var readBuffer = new byte[maxSize];
+            var reqBuf = new byte[sizeof(UInt16)]; //16 bit
+            Buffer.BlockCopy(BitConverter.GetBytes((UInt16)pouToAdd), 0, reqBuf, 0, sizeof(UInt16));
+            Err err = Proto.ExecuteCommand(Commands.OnLineChangesBegin, reqBuf, true, readBuffer, ref maxSize, GetTimeout());
 
             if (err == Err.Ok)
-                return CommErrorCodes.ToString(BitConverter.ToInt32(writeBuffer, 0));
+                return CommErrorCodes.ToString(BitConverter.ToInt32(readBuffer, 0));
             return CommErr.GetErrDescr(err);
         }
 

@@ -2112,7 +2112,7 @@ namespace ObvaVex.Communication
             UInt16 numElemsToRequestPacket = (UInt16)numElemsToRequest;
             UInt16 numElemsStart = (UInt16)0;
 
-            var respBuffer = new byte[requestSize];
+            var reqBuf = new byte[requestSize];
             using (MemoryStream ms = new MemoryStream())
             {
                 using (BinaryWriter bw = new BinaryWriter(ms))
@@ -2120,12 +2120,12 @@ namespace ObvaVex.Communication
                     ProfilingGetProfilingStatus getProfilingStatus = ProfilingGetProfilingStatus.VM_PROFILING_NOT_AVAIL;
                     do
                     {
-                        Buffer.BlockCopy(BitConverter.GetBytes(numElemsToRequestPacket), 0, respBuffer, 0, sizeof(UInt16));
-                        Buffer.BlockCopy(BitConverter.GetBytes(numElemsStart), 0, respBuffer, sizeof(UInt16), sizeof(UInt16));
+                        Buffer.BlockCopy(BitConverter.GetBytes(numElemsToRequestPacket), 0, reqBuf, 0, sizeof(UInt16));
+                        Buffer.BlockCopy(BitConverter.GetBytes(numElemsStart), 0, reqBuf, sizeof(UInt16), sizeof(UInt16));
 
                         int sz = statusSize + (numElemsToRequest * oneElemSize);  //UInt16 ProfilingGetProfilingStatus + requested elements
                         var respBuffer2 = new byte[sz];
-                        err = ExecuteCommand(Commands.GetProfiling, respBuffer, true, respBuffer2, ref sz, GetTimeout());
+                        err = ExecuteCommand(Commands.GetProfiling, reqBuf, true, respBuffer2, ref sz, GetTimeout());
 
                         if (!string.IsNullOrEmpty(err))
                             return err;

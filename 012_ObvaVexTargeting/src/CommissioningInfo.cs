@@ -151,7 +151,7 @@ namespace ObvaVex.Targeting
 
         private string ValidateValue(string value, DataKind kind, out double val, out bool present)
         {
-            var value2 = string.Empty;
+            var error = string.Empty;
 
             present = false;
             val = double.NaN;
@@ -161,15 +161,15 @@ namespace ObvaVex.Targeting
                 if (GetParameter(value) == null)
                 {
                     ValueUnion vu;
-                    value2 = DataTypeConverter.TryParseValue(value, kind, out vu);
-                    if (string.IsNullOrEmpty(value2))
+                    error = DataTypeConverter.TryParseValue(value, kind, out vu);
+                    if (string.IsNullOrEmpty(error))
                     {
                         val = vu.ToValue<double>(kind);
                         present = true;
                     }
                 }
             }
-            return value2;
+            return error;
         }
 
         public static CommissioningInfo Load(string filePath)

@@ -318,8 +318,8 @@ namespace ObvaVex.Targeting
             foreach (var entry in unit.units)
             {
                 // Get the unit in the parameter list
-                BasicUnitOfMeasure list = units.FirstOrDefault(item => item.Equals(entry));
-                if (list == null) return false;
+                BasicUnitOfMeasure found = units.FirstOrDefault(item => item.Equals(entry));
+                if (found == null) return false;
             }
 
             return true;

@@ -112,8 +112,8 @@ namespace ObvaVex.Communication
         {
             uint maxFrameSize = (uint)this.master.GetMaxReceiveSize(CommFunction.READ_PERIODIC_MULTIVAR);
             this.pages = CreatePages(this.monitorSections, maxFrameSize);
-            long totalPages = pages.Sum(p => (long)p.Value.TotalSections);
-            string err = this.master.InitMemoryAreasForPeriodic((ushort)totalPages, maxFrameSize);
+            long totalSections = pages.Sum(p => (long)p.Value.TotalSections);
+            string err = this.master.InitMemoryAreasForPeriodic((ushort)totalSections, maxFrameSize);
 
             if (!string.IsNullOrEmpty(err))
                 return CommErr.GetErrDescr(Err.Memory_UnableSetMemoryAreasNotEnoughMemory);

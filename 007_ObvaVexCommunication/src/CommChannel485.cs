@@ -316,7 +316,7 @@ namespace ObvaVex.Communication
         /// <summary>
         /// Also the floor that SetReceiveTimeout enforces.
         /// </summary>
-        public int MinReceiveTimeout => (int)MIN_TIMEOUT;
+        public int MinReceiveTimeout => MIN_TIMEOUT;
 
         public int DevMaxFrameBufferSize { get; set; }
         public int ConnectionRetryCount { get; }
@@ -543,7 +543,7 @@ namespace ObvaVex.Communication
             {
                 try
                 {
-                    SerialPort.ReadTimeout = Math.Max((int)MIN_TIMEOUT, timeoutMs);
+                    SerialPort.ReadTimeout = Math.Max(MIN_TIMEOUT, timeoutMs);
 
                     if (LogCOM != null)
                     {

@@ -212,7 +212,7 @@ namespace ObvaVex.Communication
             {
                 var cancellationTokenSearch = timeout < 0 ?
                 new CancellationTokenSource() :
-                new CancellationTokenSource((int)timeout);
+                new CancellationTokenSource(timeout);
 
                 device.GetKnownService(Guid.Parse(guid))
                     .Subscribe(resultGattService =>
@@ -249,7 +249,7 @@ namespace ObvaVex.Communication
             {
                 var cancellationTokenSearch = timeout < 0 ?
                 new CancellationTokenSource() :
-                new CancellationTokenSource((int)timeout);
+                new CancellationTokenSource(timeout);
 
                 device.DiscoverServices()
                     .Subscribe(resultGattService =>
@@ -325,7 +325,7 @@ namespace ObvaVex.Communication
 
             var cancellationTokenSearch = timeout < 0 ?
                 new CancellationTokenSource() :
-                new CancellationTokenSource((int)timeout);
+                new CancellationTokenSource(timeout);
 
             characteristic.Read()
                 .Subscribe(c =>
@@ -353,7 +353,7 @@ namespace ObvaVex.Communication
 
             var cancellationTokenSearch = timeout < 0 ?
                 new CancellationTokenSource() :
-                new CancellationTokenSource((int)timeout);
+                new CancellationTokenSource(timeout);
 
             
             if (characteristic != null)

@@ -1309,7 +1309,7 @@ namespace ObvaVex.Communication
                     maxTasks = nTasks - tasksLeft;
                 reqBuf = new byte[4];
                 Buffer.BlockCopy(BitConverter.GetBytes((UInt16)maxTasks), 0, reqBuf, 0, 2);
-                Buffer.BlockCopy(BitConverter.GetBytes((UInt16)tasksLeft), 0, reqBuf, 2, 2);
+                Buffer.BlockCopy(BitConverter.GetBytes(tasksLeft), 0, reqBuf, 2, 2);
                 int len = 2 + maxTasks * 170; // 16 bit for sent tasks + (number of tasks * full info size)
                 readBuffer = new byte[len];
 
@@ -1514,7 +1514,7 @@ namespace ObvaVex.Communication
 
             int totalSize = 15;
             int sizeLast = totalSize;
-            int recMaxSize = (int)(maxNumOfContexts);
+            int recMaxSize = maxNumOfContexts;
             int contexts_received = 0;
             var totalContexts = new List<TaskContext>();
             do
@@ -1852,7 +1852,7 @@ namespace ObvaVex.Communication
             {
                 for (var i = 0; i < numItems; i++)
                 {
-                    Buffer.BlockCopy(BitConverter.GetBytes((UInt16)indexToRemove[i]), 0, cmdPayload, pos, sizeof(UInt16));
+                    Buffer.BlockCopy(BitConverter.GetBytes(indexToRemove[i]), 0, cmdPayload, pos, sizeof(UInt16));
                     pos += sizeof(UInt16);
                 }
             }
@@ -1932,7 +1932,7 @@ namespace ObvaVex.Communication
             {
                 for (var i = 0; i < numEnableItems; i++)
                 {
-                    Buffer.BlockCopy(BitConverter.GetBytes((UInt16)indexToEnable[i]), 0, cmdPayload, pos, sizeof(UInt16));
+                    Buffer.BlockCopy(BitConverter.GetBytes(indexToEnable[i]), 0, cmdPayload, pos, sizeof(UInt16));
                     pos += sizeof(UInt16);
                 }
             }
@@ -1943,7 +1943,7 @@ namespace ObvaVex.Communication
             {
                 for (var i = 0; i < numDisableItems; i++)
                 {
-                    Buffer.BlockCopy(BitConverter.GetBytes((UInt16)indexToDisable[i]), 0, cmdPayload, pos, sizeof(UInt16));
+                    Buffer.BlockCopy(BitConverter.GetBytes(indexToDisable[i]), 0, cmdPayload, pos, sizeof(UInt16));
                     pos += sizeof(UInt16);
                 }
             }
@@ -2138,7 +2138,7 @@ namespace ObvaVex.Communication
                                 return CommErr.GetErrDescr(Err.Master_ProfilingError);
 
                             case ProfilingGetProfilingStatus.VM_IS_NOT_LAST_PROFILING_PACKET:
-                                numElemsStart += (UInt16)numElemsToRequestPacket;
+                                numElemsStart += numElemsToRequestPacket;
                                 break;
 
                             case ProfilingGetProfilingStatus.VM_PROFILING_OK:

@@ -132,7 +132,7 @@ namespace ObvaVex.Targeting.DataLogs
                     }
                     for (uint i = 0; i < section.RecordsCount; i++)
                     {
-                        uint index = (uint)(section.StartRecordIndex + i);
+                        uint index = section.StartRecordIndex + i;
                         long logOffset = i * Header.SampleLength;
                         byte[] logData = data.Slice((int)logOffset, (int)this.Header.SampleLength);
                         DataLogRecord record = logRecords[index];

@@ -1316,7 +1316,7 @@ namespace ObvaVex.Communication
                 err = ExecuteCommand(Commands.GetTasksInfo, reqBuf, true, readBuffer, ref len, GetTimeout());
                 if (!string.IsNullOrEmpty(err))
                     return err;
-                int numtasksresp = (int)BitConverter.ToInt16(readBuffer, 0);
+                int numtasksresp = BitConverter.ToInt16(readBuffer, 0);
                 if (numtasksresp != nTasks)
                     return GetTasksInfo(numtasksresp, out tasksInfo);
                 int pos = 2;
@@ -1389,7 +1389,7 @@ namespace ObvaVex.Communication
                     done += howmany;
                 }
 
-                int numtasksresp = (int)BitConverter.ToInt16(response, 0);
+                int numtasksresp = BitConverter.ToInt16(response, 0);
                 if (numtasksresp != nTasks)
                     return CommErr.GetErrDescr(CommErr.SetErr(Err.Master_UnmatchedTaskCount, numtasksresp, nTasks));
 
@@ -2110,7 +2110,7 @@ namespace ObvaVex.Communication
 
             int requestSize = 4;
             UInt16 numElemsToRequestPacket = (UInt16)numElemsToRequest;
-            UInt16 numElemsStart = (UInt16)0;
+            UInt16 numElemsStart = 0;
 
             var reqBuf = new byte[requestSize];
             using (MemoryStream ms = new MemoryStream())

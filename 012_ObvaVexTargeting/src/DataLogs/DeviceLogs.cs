@@ -209,13 +209,13 @@ namespace ObvaVex.Targeting.DataLogs
             switch (header.Info.LogKind)
             {
                 case LogKind.Periodic:
-                    log = new PeriodicDataLog((PeriodicLogHeader)(object)header);
+                    log = new PeriodicDataLog((PeriodicLogHeader)header);
                     break;
                 case LogKind.Event:
-                    log = new EventDataLog((EventLogHeader)(object)header);
+                    log = new EventDataLog((EventLogHeader)header);
                     break;
                 case LogKind.Alarm:
-                    log = new AlarmDataLog((AlarmLogHeader)(object)header);
+                    log = new AlarmDataLog((AlarmLogHeader)header);
                     break;
                 default:
                     return null;

@@ -263,9 +263,7 @@ namespace ObvaVex.CloudServices
 
             var request = new HttpRequestMessage(method, url);
 
-            var message = GetAuthAppCookie(FUNCTION_GET_INFO);
-
-            cookieContainer.Add(url, new Cookie("AUTHAPP", message));
+            cookieContainer.Add(url, new Cookie("AUTHAPP", GetAuthAppCookie(FUNCTION_GET_INFO)));
             if (!(token is null))
             {
                 cookieContainer.Add(url, new Cookie("AUTHJWT", token));

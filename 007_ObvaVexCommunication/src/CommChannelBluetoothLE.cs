@@ -188,8 +188,7 @@ namespace ObvaVex.Communication
         {
             get
             {
-                var _devMaxFrameBufferSize = devMaxFrameBufferSize;
-                return Math.Min(_devMaxFrameBufferSize ?? (BLEConfig.Mtu - channelReservedBytes), BLEConfig.Mtu - channelReservedBytes);
+                return Math.Min(devMaxFrameBufferSize ?? (BLEConfig.Mtu - channelReservedBytes), BLEConfig.Mtu - channelReservedBytes);
             }
             set
             {

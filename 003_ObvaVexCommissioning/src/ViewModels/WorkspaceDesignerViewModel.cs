@@ -541,8 +541,7 @@ namespace ObvaVex.Commissioning.ViewModels
                 profile = dialog.SelectedProfile;
                 if (profile.Password is object)
                 {
-                    string result = dialog.Password;
-                    password = result;
+                    password = dialog.Password;
                 }
             }
 

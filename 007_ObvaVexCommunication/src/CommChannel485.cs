@@ -207,7 +207,7 @@ namespace ObvaVex.Communication
         /// Gap in microseconds that Send keeps after the last received block; it is recalculated
         /// from the baud rate on connect and in ChangeSetting.
         /// </summary>
-        private long interFrameDelayInMicroSeconds = 2000L * 1; // 2 miliseconds
+        private long interFrameDelayInMicroSeconds = MIN_INTERFRAME_DELAY; // 2 miliseconds
 
         /// <summary>
         /// Computes three and a half character times in microseconds. A character counts 10 bits,
@@ -312,7 +312,7 @@ namespace ObvaVex.Communication
             }
         }
 
-        public int SendRetries => 0;
+        public int SendRetries => SEND_RETRIES;
         /// <summary>
         /// Also the floor that SetReceiveTimeout enforces.
         /// </summary>

@@ -178,7 +178,7 @@ namespace ObvaVex.Communication
         {
             get
             {
-                return 1000 * 4;
+                return BLEConfiguration.MIN_TIMEOUT;
             }
         }
 
@@ -559,7 +559,7 @@ namespace ObvaVex.Communication
 
         public void SetReceiveTimeout(int timeoutMs)
         {
-            BLEConfig.ReceiveTimeout = Math.Max(4 * 1000, timeoutMs);
+            BLEConfig.ReceiveTimeout = Math.Max(BLEConfiguration.MIN_TIMEOUT, timeoutMs);
         }
 
         protected override void OnDispose()

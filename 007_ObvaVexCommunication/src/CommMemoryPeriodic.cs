@@ -41,7 +41,7 @@ namespace ObvaVex.Communication
 
         private const int DefaultInterval = 1000;
 
-        public int Interval { get; set; } = 1000;
+        public int Interval { get; set; } = DefaultInterval;
 
         private SortedDictionary<ushort, PageInfo> pages = null;
 

@@ -318,7 +318,7 @@ namespace ObvaVex.Targeting.DataLogs
         {
             header = null;
 
-            (string error, byte[] data) = readDataFunc(offset, 12, null, 0, 0);
+            (string error, byte[] data) = readDataFunc(offset, LogHeaderInfo.Size, null, 0, 0);
             if (!string.IsNullOrEmpty(error))
             {
                 return error;
@@ -329,8 +329,8 @@ namespace ObvaVex.Targeting.DataLogs
             {
                 return error;
             }
-            offset += 12;
-            (error, byte[] tmpData) = readDataFunc(offset, headerInfo.Length - 12, null, 0, 0);
+            offset += LogHeaderInfo.Size;
+            (error, byte[] tmpData) = readDataFunc(offset, headerInfo.Length - LogHeaderInfo.Size, null, 0, 0);
             if (!string.IsNullOrEmpty(error))
             {
                 return error;
@@ -378,9 +378,9 @@ namespace ObvaVex.Targeting.DataLogs
         private string TryParseLogHeaderInfo(byte[] data, out LogHeaderInfo headerInfo)
         {
             headerInfo = null;
-            if (data.Length < 12)
+            if (data.Length < LogHeaderInfo.Size)
             {
-                return string.Format(TargetingStrings.ReceivedNBytesInsteadOf, data.Length, 12);
+                return string.Format(TargetingStrings.ReceivedNBytesInsteadOf, data.Length, LogHeaderInfo.Size);
             }
 
             headerInfo = new LogHeaderInfo();
@@ -395,7 +395,7 @@ namespace ObvaVex.Targeting.DataLogs
             offset += 1;
             headerInfo.Length = BitConverter.ToUInt16(data, offset);
 
-            if (headerInfo.Length <= 12 || headerInfo.Length > MAX_HEADER_LENGTH)
+            if (headerInfo.Length <= LogHeaderInfo.Size || headerInfo.Length > MAX_HEADER_LENGTH)
             {
                 headerInfo = null;
                 return TargetingStrings.InvalidHeaderLength;

@@ -73,7 +73,7 @@ namespace ObvaVex.Targeting.DataLogs
                 return error;
             }
 
-            byte[] headerData = rawHeader.Slice(12, Header.Info.Length - 12);
+            byte[] headerData = rawHeader.Slice(LogHeaderInfo.Size, Header.Info.Length - LogHeaderInfo.Size);
             EventLogHeader newHeader = LogUtils.ParseEventLogHeader(headerData);
             if (Header.LastSampleIndex != newHeader.LastSampleIndex)
             {

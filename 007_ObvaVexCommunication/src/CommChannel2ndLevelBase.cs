@@ -134,7 +134,7 @@ namespace ObvaVex.Communication
             if (ret != Err.Ok)
                 return ret;
 
-            if (frameInfo.PayloadSize < 12)
+            if (frameInfo.PayloadSize < CommConfiguration.CommConfigurationSize)
                 return CommErr.SetErr(Err.Layer2ndLevel_InvalidResponse, frameInfo.PayloadSize);
 
             var config = new CommConfiguration(frameInfo.Payload);

@@ -508,12 +508,12 @@ namespace ObvaVex.Communication
             if (rc == 0)
             {
                 // Receive COMM_5
-                buffer = new byte[12];
-                rc = Receive(buffer, 0, 12, null);
+                buffer = new byte[CommConfiguration.CommConfigurationSize];
+                rc = Receive(buffer, 0, CommConfiguration.CommConfigurationSize, null);
 
                 if (rc == 0)
                 {
-                    if (buffer.Length != 12)
+                    if (buffer.Length != CommConfiguration.CommConfigurationSize)
                     {
                         return CommErr.SetErr(Err.Ser485_Receive, buffer.Length, "");
                     }

@@ -169,10 +169,10 @@ namespace ObvaVex.Communication
             var probeCommand = new byte[] { 0xFF, 0xFF, 0x00, 0x00 };
             if ((err = Send(probeCommand, 0, probeCommand.Length, null)) == Err.Ok)
             {
-                var probeResponse = new byte[12];
-                if ((err = Receive(probeResponse, 0, 12, null)) == Err.Ok)
+                var probeResponse = new byte[CommConfiguration.CommConfigurationSize];
+                if ((err = Receive(probeResponse, 0, CommConfiguration.CommConfigurationSize, null)) == Err.Ok)
                 {
-                    if (probeResponse.Length != 12)
+                    if (probeResponse.Length != CommConfiguration.CommConfigurationSize)
                         return Err.GeneriCIO_Receive;
                     var configuration = new CommConfiguration(probeResponse);
                     if ((err = Receive(configuration.TargetExtraData, configuration.TargetExtraData.Length, null)) == Err.Ok)

@@ -744,7 +744,7 @@ namespace ObvaVex.Communication
         /// <summary>
         /// Always zero, retries at this level are handled by the spec default retries.
         /// </summary>
-        public int SendRetries => 0;
+        public int SendRetries => SEND_RETRIES_MSG_LEVEL;
         public int MinReceiveTimeout => channel.MinReceiveTimeout;
         ///<summary>
         /// Possibility to change buffer size in runtime

@@ -2229,7 +2229,7 @@ namespace ObvaVex.Communication
                         return err;
                     }
 
-                    if ((uint)state == 0)
+                    if (state == SemaphoreStates.Allowed)
                     {
                         usrAllow = true;
                         settings.DownloadProcess(new DownloadProcessInfo(DownloadStatus.WaitingForDownloadPermissionAllowed));

@@ -737,12 +737,10 @@ namespace ObvaVex.Commissioning.ViewModels
 
         protected string ProfileMatch(ProfileData profile, ApplicationInfo info)
         {
-            /** PIXEL-2805 START */
             if (profile.Info is null || !profile.Info.Guid.Equals(info.Guid))
             {
                 return CommissioningStrings.ProfileInvalidForApplication;
             }
-            /** PIXEL-2805 END */
             return null;
         }
 

@@ -222,14 +222,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             }, "ExecuteSelectFilterName");
         }
 
-        internal static Dictionary<string, string> alk(Dictionary<string, string> variablesDictionary, List<string> source)
+        internal static Dictionary<string, string> GetElementsByIndex(Dictionary<string, string> variablesDictionary, List<string> source)
         {
-            IEnumerable<string> alk = source.Take(variablesDictionary.Count);
+            IEnumerable<string> elements = source.Take(variablesDictionary.Count);
 
             Dictionary<string, string> values = new Dictionary<string, string>();
-            for (int i = 0; i < alk.Count(); i++)
+            for (int i = 0; i < elements.Count(); i++)
             {
-                values.Add(variablesDictionary.ElementAt(i).Key, alk.ElementAt(i));
+                values.Add(variablesDictionary.ElementAt(i).Key, elements.ElementAt(i));
             }
 
             return values;

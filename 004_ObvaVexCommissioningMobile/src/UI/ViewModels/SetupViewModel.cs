@@ -280,7 +280,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     #endregion Log
 
                     #region Packet update
-                    var xbox = new List<ChoiceOptionViewModel.ChoiceOptionAdapter>();
+                    var advancedChoiceOptions = new List<ChoiceOptionViewModel.ChoiceOptionAdapter>();
 
                     if (ApplicationConstants.EnableAutoUpdatePackage)
                     {
@@ -290,7 +290,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                             boxOptions.Add(new CheckButtonAdapter(AutoUpdatePacketOptions[i], CmdSetAutoUpdatePackets, AutoUpdatePacketOptions[i].Invoke() == GetLocalizedStringFromIndex(AutoUpdatePacketOptions, (int)ApplicationConstants.AutoUpdatePackageDefaultValue)));
                         }
 
-                        xbox.Add(new ChoiceOptionViewModel.ChoiceOptionAdapter(
+                        advancedChoiceOptions.Add(new ChoiceOptionViewModel.ChoiceOptionAdapter(
                             () => ApplicaStrings.WizardPacketUpdateTitle,
                             () => ApplicaStrings.WizardAutoPacketUpdateDescription,
                             boxOptions
@@ -307,7 +307,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                                 AutoconnectOptions[i].Invoke() == CommissioningStrings.Disabled));
                         }
 
-                        xbox.Add(new ChoiceOptionViewModel.ChoiceOptionAdapter(
+                        advancedChoiceOptions.Add(new ChoiceOptionViewModel.ChoiceOptionAdapter(
                         () => ApplicaStrings.AutoConnect,
                         () => ApplicaStrings.AutoConnectSubtitle,
                         boxOptions
@@ -325,13 +325,13 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     if (ApplicationConstants.ShowMarketing)
                         boxOptions.Add(new CheckButtonAdapter(() => ApplicaStrings.NotificationKeyMarketing, CmdSetNotificationMarketing, false, true));
 
-                    xbox.Add(new ChoiceOptionViewModel.ChoiceOptionAdapter(
+                    advancedChoiceOptions.Add(new ChoiceOptionViewModel.ChoiceOptionAdapter(
                         () => ApplicaStrings.NotificationSettingsTitle,
                         () => string.Format(ApplicaStrings.NewsDescription, ApplicationConstants.AppName),
                         boxOptions
                     ));
 
-                    var advancedChoice = new ChoiceOptionViewModel(xbox);
+                    var advancedChoice = new ChoiceOptionViewModel(advancedChoiceOptions);
                     elements.Add(new SetupPageAdapter(() => ApplicaStrings.WizardAdvancedTitle, () => string.Empty,
                         GetView?.Invoke(SetupPageType.Choice, advancedChoice), advancedChoice, LayoutOptions.FillAndExpand));
                     #endregion

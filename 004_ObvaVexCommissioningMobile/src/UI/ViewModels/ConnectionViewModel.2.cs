@@ -228,7 +228,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     return;
                 }
 
-                ModbusReportSlaveResponse? xcp = MobileWorkspace.Current.GetReportSlaveID(BleChannel, nodeAutoconnect.Value);
+                ModbusReportSlaveResponse? slaveIDResponse = MobileWorkspace.Current.GetReportSlaveID(BleChannel, nodeAutoconnect.Value);
 
                 if(operation is not null && operation.IsCanceled)
                 {               
@@ -237,9 +237,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     return;
                 }
 
-                await UnlockBleDevice(xcp);
+                await UnlockBleDevice(slaveIDResponse);
 
-                if (xcp is null || MobileWorkspace.Current.ConnectedDeviceType == DeviceType.STONE)
+                if (slaveIDResponse is null || MobileWorkspace.Current.ConnectedDeviceType == DeviceType.STONE)
                 {  
                     MobileWorkspace.Current.LegacyTarget = false;
 
@@ -248,7 +248,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         BleChannel.BLEConfig.DeviceGuid,
                         bleDevice.Device,
                         bleDevice.AdvertisementData?.LocalName,
-                        xcp?.SlaveAddress ?? 0x01);
+                        slaveIDResponse?.SlaveAddress ?? 0x01);
 
                 }
                 else {
@@ -266,7 +266,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         manufacturerSpecificData.Type == PriberoBleDeviceType.PJ,
                         manufacturerSpecificData.Type == PriberoBleDeviceType.PJ,
                         bleDevice.AdvertisementData?.LocalName ?? string.Empty,
-                        xcp);
+                        slaveIDResponse);
 
 
                 }

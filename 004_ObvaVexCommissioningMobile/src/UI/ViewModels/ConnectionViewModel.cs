@@ -717,7 +717,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
             RegistryService.TryGetValue<string>(RegistryKeys.GetProductKey("ModbusNode", address), out string? savedNode, "1");
             byte node = byte.TryParse(savedNode, out byte parsedNode) ? parsedNode : (byte)LegacyManager.DEFAULT_MODBUS_SLAVE_ADDRESS;
-            ModbusReportSlaveResponse? xcp = await Task.Run(() => MobileWorkspace.Current.GetReportSlaveID(channel, node));
+            ModbusReportSlaveResponse? slaveIDResponse = await Task.Run(() => MobileWorkspace.Current.GetReportSlaveID(channel, node));
 
             if (operation is not null && operation.IsCanceled)
             {
@@ -726,18 +726,18 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 return;
             }
 
-            if (xcp is null || MobileWorkspace.Current.ConnectedDeviceType == Services.DeviceType.STONE)
+            if (slaveIDResponse is null || MobileWorkspace.Current.ConnectedDeviceType == Services.DeviceType.STONE)
             {
                 MobileWorkspace.Current.LegacyTarget = false;
                 // The runtime protocol opens its own connection to the device.
                 channel.Disconnect();
-                ManageStandardBranch(null, Guid.Empty, null, address, xcp?.SlaveAddress ?? 0x01, host, port);
+                ManageStandardBranch(null, Guid.Empty, null, address, slaveIDResponse?.SlaveAddress ?? 0x01, host, port);
             }
             else
             {
                 MobileWorkspace.Current.LegacyTarget = true;
                 MobileWorkspace.Current.ConnectedDeviceType = Services.DeviceType.PCO;
-                ManageLegacyBranch(channel, false, false, false, address, xcp);
+                ManageLegacyBranch(channel, false, false, false, address, slaveIDResponse);
             }
 
             AutoConnectCompletedEvent.Set();

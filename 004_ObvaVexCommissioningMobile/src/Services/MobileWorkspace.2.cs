@@ -166,12 +166,12 @@ namespace ObvaVex.Commissioning.Mobile.Services
         }
         public bool SetBleName(string name)
         {
-            bool bleName = false;
+            bool renamed = false;
             try
             {
                 StopMonitoring();
-                bleName = ((CommChannelBluetoothLE)Channel)?.SetDeviceName(name) ?? false;
-                if (bleName)
+                renamed = ((CommChannelBluetoothLE)Channel)?.SetDeviceName(name) ?? false;
+                if (renamed)
                 {
                     BleDeviceName = name;
                     using (HttpResponseMessage responseApi = WelsaliaAPI.PatchDevice(Convert.ToUInt64(DeviceInfo.SerialNumber, 16), BleDeviceName).Result)
@@ -195,7 +195,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             {
                 StartMonitoring();
             }
-            return bleName;
+            return renamed;
         }
         public bool? SetBlePassword(Func<string, bool> action)
         {

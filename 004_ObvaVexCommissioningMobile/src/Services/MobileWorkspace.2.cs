@@ -493,15 +493,15 @@ namespace ObvaVex.Commissioning.Mobile.Services
         {
             if (slaveIDResponse != null)
             {
-                if ((slaveIDResponse as ModbusReportSlaveResponse).Data.OptionalSections.Any(section => section.SectionType == OptionalSectionType.v3_STone))
+                if (slaveIDResponse.Data.OptionalSections.Any(section => section.SectionType == OptionalSectionType.v3_STone))
                 {
                     return DeviceType.STONE;
                 }
-                if ((slaveIDResponse as ModbusReportSlaveResponse).Data.MachineType == 312)
+                if (slaveIDResponse.Data.MachineType == 312)
                 {
                     return DeviceType.CPCO;
                 }
-                if ((slaveIDResponse as ModbusReportSlaveResponse).Data.OptionalSections.Any(option => option.SectionType == OptionalSectionType.v3_pCO))
+                if (slaveIDResponse.Data.OptionalSections.Any(option => option.SectionType == OptionalSectionType.v3_pCO))
                 {
                     return DeviceType.PCO;
                 }

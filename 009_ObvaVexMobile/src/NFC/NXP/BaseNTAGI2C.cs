@@ -394,7 +394,7 @@ namespace ObvaVex.Mobile.NFC.NXP
 
         async Task<byte[]> FastRead(byte startAddress, byte endAddress)
         {
-            Command = new byte[] { (byte)0x3A, startAddress, endAddress };
+            Command = new byte[] { 0x3A, startAddress, endAddress };
 
             // A longer timeout for the multi-page answer, set back to the default after the retry
             // loop.

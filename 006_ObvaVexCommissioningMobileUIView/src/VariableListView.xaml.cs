@@ -34,7 +34,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
 
         private const int DELAY_REFRESH_MILLISECONDS = 500;
 
-        private readonly TimeSpan DELAY_REFRESH = new TimeSpan(0, 0, 0, 0, 500);
+        private readonly TimeSpan DELAY_REFRESH = new TimeSpan(0, 0, 0, 0, DELAY_REFRESH_MILLISECONDS);
 
         ToolbarItem writeToolbarItem;
         ToolbarItem readToolbarItem;

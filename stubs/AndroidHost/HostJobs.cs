@@ -82,7 +82,7 @@ namespace AndroidHost
                     { "NotificationLandingPageKey", "PacketsManagerViewModel" },
                 };
                 ObvaVex.IoC.Instance.Resolve<INotificationService>()?.Notify(ApplicaStrings.UpdateAvailable,
-                    string.Empty, 2001, 2001, "Content update available", string.Empty, notificationData);
+                    string.Empty, ObvaVex.Commissioning.Mobile.Constants.ContentUpdateAvailableNotificationID, 2001, "Content update available", string.Empty, notificationData);
             }
         }
     }

@@ -83,10 +83,10 @@ namespace ObvaVex.Commissioning.Mobile.Legacy
 		{
 			ModbusReportSlaveResponse response = ModbusManager.ReportSlaveID(ModbusMaster, slaveAddress);
 
-			if(response == null || response.ByteCount < 21)
+			if(response == null || response.ByteCount < ModbusReportSlaveData.BasicSize)
 				return null;
 
-			IsInBootMode = response.Data.HWCode == 0x01E9;
+			IsInBootMode = response.Data.HWCode == BootLoaderManager.BootModeHWCode;
 
 			return response;
 		}
@@ -209,7 +209,7 @@ namespace ObvaVex.Commissioning.Mobile.Legacy
 					
 				if(i < index)
 				{
-					recordNumber += (ushort)((40 + compressionHeader.CompressedSize + compressionHeader.CompressedSize % 2) / 2);
+					recordNumber += (ushort)((CompressionHeader.MinSize + compressionHeader.CompressedSize + compressionHeader.CompressedSize % 2) / 2);
 				}
 				else
 				{
@@ -233,7 +233,7 @@ namespace ObvaVex.Commissioning.Mobile.Legacy
 						operation?.PushState();
 						try
 						{
-							result = ModbusManager.ReadFile(ModbusMaster, slaveAddress, fileID, recordNumber * 2, (int)compressionHeader.CompressedSize + 40, (progress, total) => { operation?.UpdateProgress(progress, total); } , operation).Take((int)compressionHeader.CompressedSize + 40).ToArray();
+							result = ModbusManager.ReadFile(ModbusMaster, slaveAddress, fileID, recordNumber * 2, (int)compressionHeader.CompressedSize + CompressionHeader.MinSize, (progress, total) => { operation?.UpdateProgress(progress, total); } , operation).Take((int)compressionHeader.CompressedSize + CompressionHeader.MinSize).ToArray();
 						}
 						catch
 						{

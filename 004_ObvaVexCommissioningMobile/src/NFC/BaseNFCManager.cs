@@ -183,7 +183,7 @@ namespace ObvaVex.Commissioning.Mobile.NFC
         /// </summary>
         private byte[] ComposeNfcDataMemory()
         {
-            byte[] data = new byte[this.DataSize + 2];
+            byte[] data = new byte[this.DataSize + (int)NFC_CRC_SIZE];
 
             //process byte parameters
             foreach (var section in this.MemorySections.Where(x => (x.BitSize % 8) == 0))
@@ -201,7 +201,7 @@ namespace ObvaVex.Commissioning.Mobile.NFC
 
             //calcular la nueva crc
             var crc = new Crc16().ComputeChecksumBytes(data.Take(this.DataSize).ToArray(), 0);
-            Array.Copy(crc, 0, data, this.DataSize, 2);
+            Array.Copy(crc, 0, data, this.DataSize, (int)NFC_CRC_SIZE);
 
             return data;
         }
@@ -227,9 +227,9 @@ namespace ObvaVex.Commissioning.Mobile.NFC
                 Array.Copy(fullData, data, fullData.Length);
 
                 //Agregar contorl en la posición de los dos últimso bytes
-                var CRC_ADDRESS = (uint)(fullData.Length - 2);
+                var CRC_ADDRESS = (uint)(fullData.Length - (int)NFC_CRC_SIZE);
                 var FRAM_FLAGS = new NFCMemorySection("Crc16", CRC_ADDRESS, 0, 16);
-                FRAM_FLAGS.Memory = data.Slice((int)CRC_ADDRESS, 2);
+                FRAM_FLAGS.Memory = data.Slice((int)CRC_ADDRESS, (int)NFC_CRC_SIZE);
                 this.AddWriteSection(FRAM_FLAGS);
 
                 //Convertir los offsets anchos de variables a bytes corresponidientes

@@ -497,7 +497,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 {
                     return DeviceType.STONE;
                 }
-                if (slaveIDResponse.Data.MachineType == 312)
+                if (slaveIDResponse.Data.MachineType == CPCO_MACHINE_TYPE)
                 {
                     return DeviceType.CPCO;
                 }

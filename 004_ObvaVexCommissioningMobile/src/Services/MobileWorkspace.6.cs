@@ -459,7 +459,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 			{
 				byte slaveAddress = CurrentSlaveIdResponse.SlaveAddress;
 
-				var data = LegacyManager.ReadLog((int)size, (int)offset, slaveAddress, 1000, operation, operationOffset, operationTot);
+				var data = LegacyManager.ReadLog((int)size, (int)offset, slaveAddress, LegacyManager.LOGS_FILE_NUBER, operation, operationOffset, operationTot);
 
                 return (data == null ? ApplicaStrings.CommunicationError : null, data);
 			}
@@ -475,7 +475,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 			{
 				byte slaveAddress = CurrentSlaveIdResponse.SlaveAddress;
 
-				var data = LegacyManager.ReadLog((int)size, (int)offset, slaveAddress, 3000, operation, operationOffset, operationTot);
+				var data = LegacyManager.ReadLog((int)size, (int)offset, slaveAddress, LegacyManager.ALARMS_HISTORY_FILE_NUBER, operation, operationOffset, operationTot);
 
                 return (data == null ? ApplicaStrings.CommunicationError : null, data);
 			}

@@ -171,7 +171,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         public void OnToggle()
         {
             var checkedVariables = LogCollection.SelectMany(g => g.Variables).Count(item => item.IsSelected);
-            var canBeToggled = checkedVariables < 7;
+            var canBeToggled = checkedVariables < Constants.PRESET_GRAPH_LIMIT;
             LogCollection.ForEach(g => g.ForEach(item => item.CanBeToggled = canBeToggled));
         }
         #endregion
@@ -388,11 +388,10 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 if (SelectedDataFilter.VisualizationType != VisualizationType.EVENT)
                 {
                     var checkedVariables = LogCollection.SelectMany(g => g.Variables).Count(item => item.IsSelected);
-                    var MAX_SELECTED_VARIABLES_IN_ONE_PRESET = 7;
 
-                    if (checkedVariables > MAX_SELECTED_VARIABLES_IN_ONE_PRESET)
+                    if (checkedVariables > Constants.PRESET_GRAPH_LIMIT)
                     {
-                        IoC.Instance.Resolve<IDialogService>().ShowMessage(new DialogMessageSettings(string.Format(ApplicaStrings.MaxPresetLimitExceeded_0, MAX_SELECTED_VARIABLES_IN_ONE_PRESET), ApplicaStrings.Warning));
+                        IoC.Instance.Resolve<IDialogService>().ShowMessage(new DialogMessageSettings(string.Format(ApplicaStrings.MaxPresetLimitExceeded_0, Constants.PRESET_GRAPH_LIMIT), ApplicaStrings.Warning));
                         return;
                     }
                 }

@@ -87,7 +87,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                             IoC
                                 .Instance
                                 .Resolve<IDialogService>()
-                                .ShowMessage(new DialogMessageSettings(string.Format(ApplicaStrings.MaxPresetLimitExceeded_0, 7), ApplicaStrings.Warning, DialogMessageType.Warning, DialogButton.OK));
+                                .ShowMessage(new DialogMessageSettings(string.Format(ApplicaStrings.MaxPresetLimitExceeded_0, Constants.PRESET_GRAPH_LIMIT), ApplicaStrings.Warning, DialogMessageType.Warning, DialogButton.OK));
                         });
                     }
                 

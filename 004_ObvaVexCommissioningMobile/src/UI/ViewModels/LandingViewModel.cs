@@ -117,7 +117,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 await ApplicationUtils.UploadCrashLogs(firebasePerformance);
 
                 if (await ApplicationUtils.CheckForCloudUpdates(IoC.Instance.Resolve<LanguageService>()))
-                    IoC.Instance.Resolve<INotificationService>()?.Notify(ApplicaStrings.UpdateAvailable, string.Empty, 2001, 2001, "Content update available", string.Empty, new Dictionary<string, string>() { { "NotificationLandingPageKey", "PacketsManagerViewModel" } });
+                    IoC.Instance.Resolve<INotificationService>()?.Notify(ApplicaStrings.UpdateAvailable, string.Empty, Constants.ContentUpdateAvailableNotificationID, 2001, "Content update available", string.Empty, new Dictionary<string, string>() { { "NotificationLandingPageKey", "PacketsManagerViewModel" } });
 
                 BackupViewModel.FailsaveBackupAndRestoreData();
                 

@@ -224,7 +224,7 @@ namespace ObvaVex.Mobile.NFC.NXP
         public const int S0_USER_MEMORY_END = 225;
 
         /// <summary>
-        /// Attempt limit for Write; FastRead uses its own literal 5.
+        /// Attempt limit for Write and FastRead.
         /// </summary>
         public const int MAXIMUM_RETRY = 5;
 
@@ -403,7 +403,7 @@ namespace ObvaVex.Mobile.NFC.NXP
             Answer = new byte[0];
             // Up to five attempts, 100 ms apart; after them the returned Answer may still be
             // empty, and ReadEEPROM then adds nothing for that chunk.
-            while ((Answer.Length == 0) && retry < 5)
+            while ((Answer.Length == 0) && retry < MAXIMUM_RETRY)
             {
                 try
                 {
@@ -445,7 +445,7 @@ namespace ObvaVex.Mobile.NFC.NXP
             // end page counts only whole pages because data.Length / 4 truncates: 10 bytes at page
             // 4 give end page 5.
             var startAbs = FixPageAddress(startPageAddr, true);
-            var endAbs = FixPageAddress(startPageAddr + (data.Length / 4) - 1, true);
+            var endAbs = FixPageAddress(startPageAddr + (data.Length / BLOCK_SIZE) - 1, true);
 
             // A high byte above 0x100 means sector 2 or higher, which is rejected.
             if ((startAbs & 0xFF00) > 0x100 || (endAbs & 0xFF00) > 0x100)
@@ -457,13 +457,13 @@ namespace ObvaVex.Mobile.NFC.NXP
             // Checks that the written span, counted in bytes from page 4, fits the product size:
             // page 4 with 1912 bytes gives 0 + 1912, exactly the NTAG_I2C_2k_Plus limit, which is
             // allowed.
-            if (((startPageAddr - 4) * 4 + data.Length) > (int)Product)
+            if (((startPageAddr - S0_USER_MEMORY_START) * BLOCK_SIZE + data.Length) > (int)Product)
                 throw new IOException(MobileStrings.PageFaultException);
 
             var currentPage = startAbs;
             for (var index = 0; index < data.Length;)
             {
-                var pieceData = data.Slice(index, 4);
+                var pieceData = data.Slice(index, BLOCK_SIZE);
 
                 // Splits the 16-bit page address into the sector for SectorSelect and the page
                 // byte for the write command.
@@ -472,13 +472,13 @@ namespace ObvaVex.Mobile.NFC.NXP
                 await SectorSelect(sector);
                 await Write(pieceData, page);
 
-                onProgress?.Invoke(index + 4); //send current overwrite position.
+                onProgress?.Invoke(index + BLOCK_SIZE); //send current overwrite position.
 
                 // Advancing from page 225 gives 226, which FixPageAddress moves to 256 (0x100),
                 // that is sector 1 page 0; addresses already in sector 1 pass through unchanged.
                 currentPage = FixPageAddress(currentPage + 1, false);
 
-                index += 4;
+                index += BLOCK_SIZE;
             }
             // Returns to sector 0 after every write, so the next operation starts from sector 0.
             await SectorSelect(0x00);

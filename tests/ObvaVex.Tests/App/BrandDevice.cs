@@ -100,7 +100,7 @@ namespace ObvaVex.Tests.App
             for (int page = 0; page < setup.Elements.Count; page++)
                 AppHost.Ui(() => setup.CmdButton.Execute(null));
             AppHost.WaitFor(() => App.ShownViewModel is ConnectionViewModel);
-            // The page finishes appearing 900 ms after it shows (leaving it earlier crashes the view: reported).
+            // The page finishes appearing 900 ms after it shows.
             Thread.Sleep(1000);
         }
 

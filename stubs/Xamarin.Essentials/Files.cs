@@ -110,7 +110,7 @@ namespace Xamarin.Essentials
     }
 
     /// <summary>
-    /// A mail message. Only named by a using alias of the app (MobileWorkspace.4.cs); the phone's mail goes through the
+    /// A mail message. Only named by a using alias of the app (MobileWorkspace.LogsAndAlarms.cs); the phone's mail goes through the
     /// host's mail sender.
     /// </summary>
     public class EmailMessage

@@ -350,7 +350,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             return result.OrderBy(a => a.AlarmName).ToList();
         }
 
-#if false // another version of GetDeviceAlarms_HistoryProfibus (MobileWorkspace.15.cs), which the callers use: it reads alarm items of a log model that doesn't exist here
+#if false // another version of GetDeviceAlarms_HistoryProfibus (MobileWorkspace.AlarmHistory.cs), which the callers use: it reads alarm items of a log model that doesn't exist here
         public async Task<List<AlarmInfoModel>> LoadAlarmsDataHistory(LoadingOperation operation)
         {
             List<AlarmInfoModel> ret = new List<AlarmInfoModel>();

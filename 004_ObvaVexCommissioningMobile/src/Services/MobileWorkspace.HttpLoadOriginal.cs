@@ -1,6 +1,6 @@
-// The body that MobileWorkspace.3.cs's LoadWorkspaceHttp held, moved here and kept out of the build: it comes from
+// The body that MobileWorkspace.LoadWorkspace.cs's LoadWorkspaceHttp held, moved here and kept out of the build: it comes from
 // another code base (a loading manager, remote configuration, priority caches and checksum services that exist
-// nowhere here). LoadWorkspaceHttp runs this code base's HTTP load, LoadAsync (MobileWorkspace.14.cs), instead.
+// nowhere here). LoadWorkspaceHttp runs this code base's HTTP load, LoadAsync (MobileWorkspace.HttpLoad.cs), instead.
 #if false
                 operation.Report(CommissioningStrings.RetrieveDevInfo, 30);
 

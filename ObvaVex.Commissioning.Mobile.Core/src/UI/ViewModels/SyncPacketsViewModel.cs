@@ -209,8 +209,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                                 {
                                     //Delete old folder
                                     operation.Message = DeletingOldFolder;
-                                    if (Directory.Exists(CommissioningConstants.CloudCacheDir))
-                                        Directory.Delete(CommissioningConstants.CloudCacheDir, true);
+                                    Directory.Delete(CommissioningConstants.CloudCacheDir, true);
 
                                     //Extract Zip file
                                     operation.Message = ExtractingFile;
@@ -292,25 +291,27 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
                     //Move old folder aside until extraction succeeds
                     operation.Message = DeletingOldFolder;
-                    string backupDir = CommissioningConstants.CloudCacheDir.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + ".bak";
+                    string backupDir = CommissioningConstants.CloudCacheDirPath + ".bak";
                     if (Directory.Exists(backupDir))
                         Directory.Delete(backupDir, true);
-                    if (Directory.Exists(CommissioningConstants.CloudCacheDir))
-                        Directory.Move(CommissioningConstants.CloudCacheDir, backupDir);
+                    if (Directory.Exists(CommissioningConstants.CloudCacheDirPath))
+                        Directory.Move(CommissioningConstants.CloudCacheDirPath, backupDir);
 
                     //Extract Zip file
                     operation.Message = ExtractingFile;
                     ZipExtract extractResult = null;
+                    bool extracted = false;
                     try
                     {
                         extractResult = ZipUtils.ExtractZipFile(zipStream, CommissioningConstants.ApplicationDataDir, CancellationToken.None, "CloudCache");
+                        extracted = extractResult != null && string.IsNullOrWhiteSpace(extractResult.Error) && extractResult.Success;
                     }
                     finally
                     {
-                        RestoreOrDiscardBackup(backupDir, extractResult != null && string.IsNullOrWhiteSpace(extractResult.Error) && extractResult.Success);
+                        RestoreOrDiscardBackup(backupDir, extracted);
                     }
 
-                    if (extractResult != null && string.IsNullOrWhiteSpace(extractResult.Error) && extractResult.Success)
+                    if (extracted)
                     {
                         return (DownloadFileSucceded, Info, DialogMessageType.Success);
                     }

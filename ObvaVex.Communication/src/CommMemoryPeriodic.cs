@@ -184,50 +184,31 @@ namespace ObvaVex.Communication
                 if (requestedSize + section.Size > maxPageSize)
                 {
                     uint overloadSize = (requestedSize + section.Size) - maxPageSize;
-                    if (overloadSize == section.Size)
-                    {
-                        pages.Add(currentPageInfo.Index, currentPageInfo);
-                        ++totalPage;
-                        currentPageInfo = new PageInfo(totalPage, pageIndex);
-
-                        uint offset = 0;
-                        while (overloadSize > maxPageSize)
-                        {
-                            currentPageInfo.AddSection(new MemorySectionInfo(section.Address + offset, maxPageSize, section.Mask));
-                            ++pageIndex;
-                            pages.Add(currentPageInfo.Index, currentPageInfo);
-                            ++totalPage;
-                            currentPageInfo = new PageInfo(totalPage, pageIndex);
-                            offset += maxPageSize;
-                            overloadSize -= maxPageSize;
-                        }
-                        currentPageInfo.AddSection(new MemorySectionInfo(section.Address + offset, overloadSize, section.Mask));
-                        ++pageIndex;
-                        requestedSize = overloadSize;
-                    }
-                    else
+                    if (overloadSize != section.Size)
                     {
                         currentPageInfo.AddSection(new MemorySectionInfo(section.Address, section.Size - overloadSize, section.Mask));
                         ++pageIndex;
+                    }
+                    pages.Add(currentPageInfo.Index, currentPageInfo);
+                    ++totalPage;
+                    currentPageInfo = new PageInfo(totalPage, pageIndex);
+
+                    // A section longer than a page fills whole pages first.
+                    uint offset = section.Size - overloadSize;
+                    while (overloadSize > maxPageSize)
+                    {
+                        currentPageInfo.AddSection(new MemorySectionInfo(section.Address + offset, maxPageSize, section.Mask));
+                        ++pageIndex;
                         pages.Add(currentPageInfo.Index, currentPageInfo);
                         ++totalPage;
                         currentPageInfo = new PageInfo(totalPage, pageIndex);
-                        uint offset = section.Size - overloadSize;
-                        while (overloadSize > maxPageSize)
-                        {
-                            currentPageInfo.AddSection(new MemorySectionInfo(section.Address + offset, maxPageSize, section.Mask));
-                            ++pageIndex;
-                            pages.Add(currentPageInfo.Index, currentPageInfo);
-                            ++totalPage;
-                            currentPageInfo = new PageInfo(totalPage, pageIndex);
-                            offset += maxPageSize;
-                            overloadSize -= maxPageSize;
-                        }
-                        currentPageInfo.AddSection(new MemorySectionInfo(
-                            section.Address + offset, overloadSize, section.Mask));
-                        ++pageIndex;
-                        requestedSize = overloadSize;
+                        offset += maxPageSize;
+                        overloadSize -= maxPageSize;
                     }
+                    currentPageInfo.AddSection(new MemorySectionInfo(
+                        section.Address + offset, overloadSize, section.Mask));
+                    ++pageIndex;
+                    requestedSize = overloadSize;
                 }
                 else
                 {

@@ -325,11 +325,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                             string redirect = ApplicationConstants.RedAuthRedirect + "://home";
 
                             // Builds an authorization-code request that forces a fresh login
-                            // prompt and asks for the openid and profile scopes.
+                            // prompt and asks for the openid and profile scopes; its state and
+                            // PKCE challenge bind the callback to this request.
+                            var login = Red.RedAPI.NewLoginRequest();
                             RedLoginViewModel loginViewModel = new RedLoginViewModel
                             {
-                                Url = Red.RedAPI.RED_Auth + "?response_type=code&state=&prompt=login&client_id=" + ApplicationConstants.RedClient + "&scope=openid%20profile&redirect_uri=" + System.Uri.EscapeDataString(redirect),
-                                Redirects = new List<string> { redirect }
+                                Url = Red.RedAPI.RED_Auth + "?response_type=code&state=" + login.state + "&prompt=login&client_id=" + ApplicationConstants.RedClient + "&scope=openid%20profile&redirect_uri=" + System.Uri.EscapeDataString(redirect) + "&code_challenge=" + login.codeChallenge + "&code_challenge_method=S256",
+                                Redirects = new List<string> { redirect },
+                                LoginRequest = login
                             };
 
                             loginViewModel.Appear();

@@ -1,12 +1,13 @@
 // Part of the stand-in for the cloud servers: the Red cloud, over the data it is given (RedData).
 // Identity under /red/auth (the app's INI [RED] BaseAuthURL): realms/{realm}/protocol/openid-connect/auth signs a user in
 // (the login page asks the browser for the user's name and password, as HTTP Basic) and redirects to redirect_uri with
-// a code, or with error=access_denied for a user it does not know; .../token takes the authorization_code and
-// refresh_token grants and gives JWTs (HS256, a key of this run) with their expiry.
+// a code, or with error=access_denied for a user it does not know; .../token takes the authorization_code (with the
+// PKCE code_verifier when the request sent an S256 code_challenge) and refresh_token grants and gives JWTs (HS256, a key of this run) with their expiry.
 // API under /red/api (INI [RED] BaseURL), with the access token as Bearer and the tenant in X-Tenant: gateways, a
 // gateway's devices, the communities tree, gateway registration, units, invitations, and a device's values (504 while
 // the device is offline). Refusals are JSON: timestamp, status, type, errors (field -> [{code, message}]).
 using System;
+using System.Buffers.Text;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
@@ -29,8 +30,8 @@ namespace Cloud
 
         private readonly CloudSettings settings;
         private readonly byte[] key = RandomNumberGenerator.GetBytes(32);
-        private readonly ConcurrentDictionary<string, (string user, string client, string redirect, DateTime expires)> codes =
-            new ConcurrentDictionary<string, (string, string, string, DateTime)>();
+        private readonly ConcurrentDictionary<string, (string user, string client, string redirect, string challenge, DateTime expires)> codes =
+            new ConcurrentDictionary<string, (string, string, string, string, DateTime)>();
 
         public RedCloud(CloudSettings settings)
         {
@@ -89,7 +90,7 @@ namespace Cloud
                 return Results.Redirect(redirect + separator + "error=access_denied" + stateParameter);
 
             string code = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
-            codes[code] = (user.Username, client, redirect, DateTime.UtcNow.AddMinutes(1));
+            codes[code] = (user.Username, client, redirect, query["code_challenge_method"] == "S256" ? query["code_challenge"].ToString() : null, DateTime.UtcNow.AddMinutes(1));
             return Results.Redirect(redirect + separator + "code=" + code + stateParameter);
         }
 
@@ -104,7 +105,8 @@ namespace Cloud
             switch (form["grant_type"].ToString())
             {
                 case "authorization_code":
-                    if (!codes.TryRemove(form["code"].ToString(), out var issued) || issued.client != client || issued.redirect != form["redirect_uri"] || issued.expires < DateTime.UtcNow)
+                    if (!codes.TryRemove(form["code"].ToString(), out var issued) || issued.client != client || issued.redirect != form["redirect_uri"] || issued.expires < DateTime.UtcNow ||
+                        (issued.challenge != null && issued.challenge != Base64Url.EncodeToString(SHA256.HashData(Encoding.ASCII.GetBytes(form["code_verifier"].ToString())))))
                         return Results.Json(new { error = "invalid_grant" }, statusCode: StatusCodes.Status400BadRequest);
                     username = issued.user;
                     break;

@@ -104,7 +104,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             {
                 MobileWorkspace.Current.IsAutoConnecting = autoConnect;
 
-                var auth = $"{RedAPI.RED_Auth}?response_type=code&state=&prompt=login&client_id={ApplicationConstants.RedClient}&scope=openid%20profile&redirect_uri={Uri.EscapeDataString(RedAuthRedirect)}";
+                redLoginRequest = RedAPI.NewLoginRequest();
+                var auth = $"{RedAPI.RED_Auth}?response_type=code&state={redLoginRequest.state}&prompt=login&client_id={ApplicationConstants.RedClient}&scope=openid%20profile&redirect_uri={Uri.EscapeDataString(RedAuthRedirect)}&code_challenge={redLoginRequest.codeChallenge}&code_challenge_method=S256";
                 URL = auth;
                 SubpageIndex = 2;
                 LoadRedLoginWebView?.Invoke();

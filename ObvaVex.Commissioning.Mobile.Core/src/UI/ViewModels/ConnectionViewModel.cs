@@ -248,6 +248,11 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         public string RedAuthRedirect => ApplicationConstants.RedAuthRedirect + "://home";
 
         /// <summary>
+        /// The state and PKCE code verifier of the login that the web view shows.
+        /// </summary>
+        private (string state, string codeVerifier, string codeChallenge) redLoginRequest;
+
+        /// <summary>
         /// Set by the view: adds the Red login web view.
         /// </summary>
         public Action? LoadRedLoginWebView { get; set; }
@@ -552,14 +557,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             {
                 IoC.Instance.Resolve<IFirebaseAnalyticsService>()?.LogEvent("Action_RedLogin");
 
-                if (values == null || !values.ContainsKey("code"))
+                if (values == null || !values.ContainsKey("code") || !values.TryGetValue("state", out string state) || state != redLoginRequest.state)
                 {
                     DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.LoginFail, DialogMessageType.Warning));
                     SubpageIndex = 0;
                     return;
                 }
 
-                var userResponse = await RedAPI.PriberoJsonTokenFromCode(values["code"], RedAuthRedirect);
+                var userResponse = await RedAPI.PriberoJsonTokenFromCode(values["code"], RedAuthRedirect, redLoginRequest.codeVerifier);
                 var authentication = string.IsNullOrWhiteSpace(userResponse.contentJson) ? null : JsonConvert.DeserializeObject<PriberoAuthenticationResponse>(userResponse.contentJson);
                 if (string.IsNullOrWhiteSpace(authentication?.AccessToken))
                 {

@@ -37,6 +37,11 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             set { SetProperty(ref redirects, value); }
         }
 
+        /// <summary>
+        /// The state and PKCE code verifier of the login that <see cref="Url"/> asks for.
+        /// </summary>
+        public (string state, string codeVerifier, string codeChallenge) LoginRequest { get; set; }
+
         #endregion
 
         public RedLoginViewModel() : base()
@@ -50,10 +55,10 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 IoC.Instance.Resolve<IFirebaseAnalyticsService>()?
                  .LogEvent("Action_RedLogin");
 
-                if (values == null || !values.ContainsKey("code"))
+                if (values == null || !values.ContainsKey("code") || !values.TryGetValue("state", out string state) || state != LoginRequest.state)
                     return ;
 
-                var userResponse = await RedAPI.PriberoJsonTokenFromCode(values["code"], Redirects.FirstOrDefault());
+                var userResponse = await RedAPI.PriberoJsonTokenFromCode(values["code"], Redirects.FirstOrDefault(), LoginRequest.codeVerifier);
                 var userResponseAdapter = JsonConvert.DeserializeObject<PriberoAuthenticationResponse>(userResponse.contentJson);
                 if(userResponseAdapter != null && !string.IsNullOrWhiteSpace(userResponseAdapter.AccessToken))
                 {

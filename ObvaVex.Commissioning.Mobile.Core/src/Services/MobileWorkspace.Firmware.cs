@@ -116,7 +116,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 				if (bootVersion2 is null)
 					return 1;
 
-				return bootVersion1.Value - bootVersion2.Value;
+				return (long)bootVersion1.Value - bootVersion2.Value;
 			}
 
 			if (firmwareAVersion1 != firmwareAVersion2)
@@ -126,7 +126,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 				if (firmwareAVersion2 is null)
 					return 1;
 
-				return firmwareAVersion1.Value - firmwareAVersion2.Value;
+				return (long)firmwareAVersion1.Value - firmwareAVersion2.Value;
 			}
 
 			return ApplicationUtils.CompareVersion(firmwareBVersion1, firmwareBVersion2);
@@ -148,7 +148,9 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
 			var version = GetVersions(packInfo);
 
-			return CompareVersions(currentBootVersion, currentFiwmareAVersion, currentFiwmareBVersion, version.bootVersion, version.firmwareAVersion, version.firmwareBVersion) > 0;
+			// Only the parts that the pack holds are compared; the pack is an update when it is newer than the device.
+			return version.error == null && CompareVersions(version.bootVersion.HasValue ? currentBootVersion : null, version.firmwareAVersion.HasValue ? currentFiwmareAVersion : null,
+				version.firmwareBVersion != null ? currentFiwmareBVersion : null, version.bootVersion, version.firmwareAVersion, version.firmwareBVersion) < 0;
 		}
 
 		#endregion

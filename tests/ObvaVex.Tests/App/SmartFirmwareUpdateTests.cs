@@ -67,6 +67,14 @@ namespace ObvaVex.Tests.App
             PopupPage confirm = WaitForPopup<ConfirmChangesDialogViewModel>();
             var changes = (ConfirmChangesDialogViewModel)confirm.BindingContext;
             Assert.Equal(new[] { ApplicaStrings.FirmwareA + ": 1.2.034" }, changes.Elements2);
+            // Beside the device's firmware 1.2.03, this pack is an update and an older one is not; the older sorts first.
+            var older = new CCFileManager();
+            older.AddBlock(new CCBlock(5, 0, Targeting.TargetsAndBinariesTests.BuildBinary("STUBFW01", "v1.0.001", 3000)));
+            older.Save(out byte[] olderPacket);
+            var workspace = ObvaVex.Commissioning.Mobile.Services.MobileWorkspace.Current;
+            Assert.True(workspace.CheckUpdatedPackVersion(new SmartPacket(packet)));
+            Assert.False(workspace.CheckUpdatedPackVersion(new SmartPacket(olderPacket)));
+            Assert.True(workspace.CompareVersions(new SmartPacket(olderPacket), new SmartPacket(packet)) < 0);
             app.Press(confirm, changes.PositiveButtonText);
 
             PopupPage success = WaitForPopup<ShowMessageViewModel>(m => m.Message == ApplicaStrings.UpdateSuccessfull, 30);

@@ -87,6 +87,15 @@ namespace ObvaVex.Tests.App
 
             Assert.True(registry.TryGetValue("ParametersListMaxDigits", out int digits) && digits == 3);
             Assert.Equal("content", File.ReadAllText(cached));
+
+            // Restored on a phone with no content cache folder: there is nothing to set aside.
+            Directory.Delete(CommissioningConstants.CloudCacheDirPath, true);
+            AppHost.Ui(() => backup.Settings[1].OnClick(backup.Settings[1]));
+            Press(ShownMessage(), positive: true);
+            done = ShownMessage();
+            Assert.Equal(ApplicaStrings.RestoreDataSucceded, done.Message);
+            Press(done, positive: true);
+            Assert.Equal("content", File.ReadAllText(cached));
         }
 
         [Fact]

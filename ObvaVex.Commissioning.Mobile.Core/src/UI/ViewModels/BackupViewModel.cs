@@ -210,6 +210,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             if (!string.IsNullOrWhiteSpace(result1))
             {
                 DialogService.ShowMessage(new DialogMessageSettings(result1, DialogMessageType.Error));
+                return;
             }
 
             //Add a "_" in front for HuaWei devices
@@ -337,8 +338,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
                         //Delete backups.
                         File.Delete(CommissioningConstants.RegistryPreFilePath);
-                        Directory.Delete(CommissioningConstants.CloudCachePreDir, true);
-                        Directory.Delete(CommissioningConstants.DatabasesPreDir, true);
+                        DirectoryUtils.DeleteSafe(CommissioningConstants.CloudCachePreDir, true);
+                        DirectoryUtils.DeleteSafe(CommissioningConstants.DatabasesPreDir, true);
 
                         result = (() => ApplicaStrings.RestoreDataSucceded, () => ApplicaStrings.Info, DialogMessageType.Information);
                     }

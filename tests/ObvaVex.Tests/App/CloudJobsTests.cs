@@ -94,6 +94,9 @@ namespace ObvaVex.Tests.App
                 app.Restart(settings => settings.HeadConstants = () => ApplicationConstants.ShowNews = true);
                 AtHome();
                 AppHost.WaitFor(() => NewsViewModel.ParseCachedNewsFeed(Container.Resolve<IRegistryService>()) != null);
+                // A recent item of a category the user is told of is notified.
+                string notified = Path.Combine(app.Host.NotificationsDirectory, $"{ObvaVex.Commissioning.Mobile.Constants.NewsFeedNotificationID}.txt");
+                AppHost.WaitFor(() => File.Exists(notified) && File.ReadAllText(notified).Contains($"Extra: NotificationIDKey={NewsId}"));
 
                 MasterPageViewModel menu = Menu();
                 AppHost.Ui(() => menu.SelectedPageItem(menu.MasterPageItems.Single(i => i.Title == ApplicaStrings.News)));

@@ -148,6 +148,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         var NotificationParams = new System.Collections.Generic.Dictionary<string, string>();
                         NotificationParams.Add("NotificationLandingPageKey", "NewsViewModel");
                         NotificationParams.Add("NotificationIDKey", item.Guid);
+                        IoC.Instance.Resolve<INotificationService>()?.Notify(item.Title, item.Preview ?? string.Empty, Constants.NewsFeedNotificationID, Constants.NewsFeedNotificationID, Constants.NewsFeedNotificationName, string.Empty, NotificationParams);
 
                         if (item.PubDate > lastFeedNotificationDate)
                             RegistryService.TrySetValue(@"NewsFeedLastNotificationDate", item.PubDate);

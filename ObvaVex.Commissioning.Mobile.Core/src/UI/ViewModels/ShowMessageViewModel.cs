@@ -46,9 +46,12 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     break;
                 case DialogButton.YesNo:
                 case DialogButton.YesNoCancel:
-                case DialogButton.RetryCancel:
                     PositiveButtonText = ApplicaStrings.Yes;
                     NegativeButtonText = ApplicaStrings.No;
+                    break;
+                case DialogButton.RetryCancel:
+                    PositiveButtonText = ApplicaStrings.Retry;
+                    NegativeButtonText = ApplicaStrings.Cancel;
                     break;
                 case DialogButton.OkHelp:
                     PositiveButtonText = ApplicaStrings.Ok;

@@ -67,7 +67,11 @@ namespace ObvaVex.Commissioning.Mobile.Utils
                 {
                     autoUpdatePackageStatus = ApplicationConstants.AutoUpdatePackageDefaultValue;
                 }
-                settingsService.TrySetValue("AutoPacketUpdate", AutoUpdatePackageStatus.Enabled);
+                else
+                {
+                    autoUpdatePackageStatus = AutoUpdatePackageStatus.Undefined;
+                }
+                settingsService.TrySetValue("AutoPacketUpdate", autoUpdatePackageStatus);
             }
             return autoUpdatePackageStatus;
         }

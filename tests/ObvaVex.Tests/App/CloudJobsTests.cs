@@ -114,6 +114,25 @@ namespace ObvaVex.Tests.App
         }
 
         [Fact]
+        public void AHeadWithoutContentAutoUpdateStoresItOffAtItsFirstStart()
+        {
+            app.Start();
+            AcceptFirstRun();
+            Container.Resolve<IRegistryService>().Remove("AutoPacketUpdate");
+            try
+            {
+                app.Restart(settings => settings.HeadConstants = () => ApplicationConstants.EnableAutoUpdatePackage = false);
+                AtHome();
+                AppHost.WaitFor(() => Container.Resolve<IRegistryService>().TryGetValue("AutoPacketUpdate", out AutoUpdatePackageStatus stored, AutoUpdatePackageStatus.Enabled)
+                    && stored == AutoUpdatePackageStatus.Undefined);
+            }
+            finally
+            {
+                ApplicationConstants.EnableAutoUpdatePackage = true;
+            }
+        }
+
+        [Fact]
         public void CrashLogsDeviceErrorsAndDiagnosticsLeaveTheirQueueForTheCloud()
         {
             app.Start();

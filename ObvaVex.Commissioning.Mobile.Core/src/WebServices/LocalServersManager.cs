@@ -51,6 +51,7 @@ namespace ObvaVex.Commissioning.Mobile.WebServices
 		}
 
 		private static int currentPort = -1;
+		private const int MAX_START_ATTEMPTS = 10;
 
 		public static int CurrentPort
 		{
@@ -178,6 +179,8 @@ namespace ObvaVex.Commissioning.Mobile.WebServices
 			RegisterRequestManagers(ObvaVex.IoC.Instance.Resolve<AtviseRequestManager>());
 			RegisterRequestManagers(ObvaVex.IoC.Instance.Resolve<PriberoCGIRequestManager>());
 
+			// A port taken meanwhile is left for another free one; a failure that lasts reaches the caller.
+			int attempts = 0;
 			while (!IsActive)
 			{
 				try
@@ -185,7 +188,7 @@ namespace ObvaVex.Commissioning.Mobile.WebServices
 					Listener.Start();
 					IsActive = true;
 				}
-				catch (Exception)
+				catch (Exception) when (++attempts < MAX_START_ATTEMPTS)
 				{
 					localIpAddress = null;
 					currentPort = -1;

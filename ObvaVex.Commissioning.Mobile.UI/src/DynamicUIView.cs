@@ -312,9 +312,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                     try
                     {
                         // Both conditions are needed: some watched parameter must be modified, and
-                        // the connection type must be Simulation; with any other connection type
-                        // the write item stays hidden.
-                        var showWrite = (MobileWorkspace.Current?.Workspace?.Parameters?.Any(parameter => parameter.IsModified && parameter.Watch != null) == true) && MobileWorkspace.Current?.ConnectionType == ConnectionType.SIMULATION;
+                        // there must be a device to write to; in a simulation the write item stays
+                        // hidden.
+                        var showWrite = (MobileWorkspace.Current?.Workspace?.Parameters?.Any(parameter => parameter.IsModified && parameter.Watch != null) == true) && MobileWorkspace.Current?.ConnectionType != ConnectionType.SIMULATION;
 
                         IoC.Instance.Resolve<IDispatcherService>().ExecuteOnUiThread(() =>
                         {

@@ -40,6 +40,11 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         /// <value>The connection view model.</value>
         private ConnectionViewModel ViewModel => BindingContext as ConnectionViewModel;
 
+        /// <summary>
+        /// Counts the page's appearances and disappearances, so that a delayed start knows the page was left meanwhile.
+        /// </summary>
+        private int appearances;
+
         #endregion
 
         #region [ Constructors ]
@@ -76,9 +81,10 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
             }
             // Everything after this await runs 900 ms later. The subscriptions below are made only
             // then, and they are all removed again in OnDisappearing.
+            int appearance = ++this.appearances;
             await Task.Delay(900);
-            // A page left meanwhile has lost its view model.
-            if (this.ViewModel == null)
+            // A page left meanwhile, or shown again, subscribes nothing here.
+            if (this.ViewModel == null || appearance != this.appearances)
                 return;
             await (this.ViewModel.PageIndex == 4 ? this.ViewModel.RefreshToken(showsLoading: false) : Task.CompletedTask);
             this.OnAppear();
@@ -148,6 +154,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         }
         protected override void OnDisappearing()
         {
+            this.appearances++;
             if (this.ViewModel != null)
             {
                 this.ViewModel.PropertyChanged -= this.ViewModel_PropertyChanged;

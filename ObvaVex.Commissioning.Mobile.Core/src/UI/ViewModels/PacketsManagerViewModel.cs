@@ -170,7 +170,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             }
             catch (Exception ex)
             {
-                var tmp = ex.StackTrace;
+                await RefreshBadgeVisibility(this, updatesAvailable);
+                DialogService.ShowMessage(new DialogMessageSettings(ex.Message, ApplicaStrings.Error, DialogMessageType.Warning, DialogButton.OK));
             }
 
             PackageList = new ObservableCollection<ManifestPackageAdapter>(results);

@@ -97,7 +97,8 @@ namespace ObvaVex.Commissioning.Mobile.Services
                         Cancelable = true
                     };
 
-                    operation.Cancelled += OperationCancelled;
+                    if (operation != null)
+                        operation.Cancelled += OperationCancelled;
 
                     void OperationCancelled(object sender, EventArgs e)
                     {
@@ -107,7 +108,8 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     errMsg = await WorkspacePackageProvider.EnsureWorkspacePackage(PlatformService, Paths, tmpOperation, IsEnabledAutoPacketUpdate(RegistryService, ConnectivityProfilesService),
                         GetDeviceIdiom(), GetCategoryTargetToDownload(), GetCategoriesToDownload(), GetLanguagesToDownload(), GetEnvironment(), GetTenant(), await GetToken());
 
-                    operation.Cancelled -= OperationCancelled;
+                    if (operation != null)
+                        operation.Cancelled -= OperationCancelled;
                 }
                 else
                 {

@@ -209,14 +209,19 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     }
                     else
                     {
+                        // The other file stays as it is; the name asked for again is saved by that rename.
+                        newPath = null;
                         RenameConfiguration(configurationPath);
                     }
                 }
                 finally
                 {
-                    ConfigurationData data = SecuredData<ConfigurationData>.Load(newPath);
-                    data.Name = newName;
-                    data.Save(newPath, force: true);
+                    if (newPath != null)
+                    {
+                        ConfigurationData data = SecuredData<ConfigurationData>.Load(newPath);
+                        data.Name = newName;
+                        data.Save(newPath, force: true);
+                    }
                 }
             }
         }

@@ -401,8 +401,8 @@ namespace ObvaVex.Mobile.NFC.NXP
             Timeout = 500;
             var retry = 0;
             Answer = new byte[0];
-            // Up to five attempts, 100 ms apart; after them the returned Answer may still be
-            // empty, and ReadEEPROM then adds nothing for that chunk.
+            // Up to five attempts, 100 ms apart; when every attempt fails the method throws an
+            // IOException.
             while ((Answer.Length == 0) && retry < MAXIMUM_RETRY)
             {
                 try
@@ -422,6 +422,8 @@ namespace ObvaVex.Mobile.NFC.NXP
                 }
             }
             Timeout = DEFAULT_COMMAND_TIMEOUT;
+            if (Answer.Length == 0)
+                throw new IOException(MobileStrings.PageFaultException);
 
             return Answer;
         }

@@ -127,6 +127,13 @@ namespace ObvaVex.Tests.App
             configurations.ShowInChildPage = false;
             configurations.Appear();
             AppHost.WaitFor(() => configurations.ListPersonal.ToArray().Any(e => e.Name.ToString() == "Summer"));
+            // A refresh while the factory tab is searched leaves the personal list as it is.
+            var refreshed = new ManualResetEventSlim();
+            configurations.RefreshEnd += (sender, e) => refreshed.Set();
+            AppHost.Ui(() => { configurations.CmdFactoryPage.Execute(null); configurations.FilterText = "Sum"; configurations.Refresh.Execute(null); });
+            Assert.True(refreshed.Wait(10000));
+            Assert.Contains(configurations.ListPersonal.ToArray(), e => e.Name.ToString() == "Summer");
+            AppHost.Ui(() => { configurations.FilterText = string.Empty; configurations.CmdConfigurationPage.Execute(null); });
             configurations.ExecuteApply(configurations.ListPersonal.Single(e => e.Name.ToString() == "Summer"));
             PopupPage confirm = device.WaitForPopup<ShowMessageViewModel>(m => m.DialogSettings.Buttons == DialogButton.OkCancel);
             app.Press(confirm, ((ShowMessageViewModel)confirm.BindingContext).PositiveButtonText);

@@ -282,7 +282,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels {
             var listNormal = ElementsList
                 .Where(element => !element.IsRootFolder)
                 .Where(element => type == ConfigurationType.Personal ? element.Type == ConfigurationType.Personal || element.Type == ConfigurationType.Factory : element.Type == type)
-                .Where(element => IsFactorySelected ? string.IsNullOrWhiteSpace(FilterText) ? PathIndex[(ConfigurationType)type].Contains(element.ParentPath) :
+                .Where(element => IsFactorySelected && type == ConfigurationType.Factory ? string.IsNullOrWhiteSpace(FilterText) ? PathIndex[(ConfigurationType)type].Contains(element.ParentPath) :
                 (element.Name.ToString().ToLower().Contains(FilterText.ToLower())) && element.ParentPath.StartsWith(MobileWorkspace.Current.Paths.ConfigurationsFolder) : PathIndex[(ConfigurationType)type].Contains(element.ParentPath))
                 .OrderByDescending(e => e.IsFolder).ThenBy(e => e.Name).ToList();
 

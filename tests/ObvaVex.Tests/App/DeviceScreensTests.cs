@@ -239,6 +239,9 @@ namespace ObvaVex.Tests.App
         {
             device.ConnectOverWifi();
             var info = Resolve<InfoViewModel>();
+            info.ShowInChildPage = false;
+            info.Appear();
+            AppHost.WaitFor(() => app.ShownViewModel == info);
             AppHost.Ui(() => info.ChangePage.Execute(info.DevicePageIndex));
 
             Assert.Contains((ApplicaStrings.SerialNumberAcu, "0000ABCD12345678"), info.DeviceInfos.Select(i => (i.Name, i.Value)));
@@ -247,6 +250,13 @@ namespace ObvaVex.Tests.App
             InfoViewModel.InfoAdapter date = info.DeviceInfos.Single(i => i.Name == ApplicaStrings.DeviceDate);
             AppHost.WaitFor(() => DateTime.TryParseExact(date.Value, DateUtils.DateTimeFormat, CultureInfo.DefaultThreadCurrentUICulture, DateTimeStyles.None, out DateTime shown)
                 && Math.Abs((shown - device.Server.Device.Now).TotalSeconds) < 5);
+
+            // The page left, the clock is no longer read.
+            AppHost.Ui(() => info.Disappear());
+            Thread.Sleep(500);
+            string left = date.Value;
+            Thread.Sleep(2000);
+            Assert.Equal(left, date.Value);
         }
 
         [Fact]

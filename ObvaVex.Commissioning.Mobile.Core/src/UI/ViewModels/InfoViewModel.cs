@@ -35,6 +35,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         ICommand cmdExportInfos;
         ICommand cmdExportAll;
         ICommand cmdExportDiagnostic;
+        private readonly Func<Task> readDeviceDate;
+        private volatile int deviceDateReadings;
         public class InfoAdapter : BaseViewModel
         {
             string value;
@@ -105,9 +107,11 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             AddDeviceInfo(ApplicaStrings.ProductionDate, MobileWorkspace.Current.TargetOemInfo.ProductionDate != DateTime.MinValue && MobileWorkspace.Current.TargetOemInfo.ProductionDate != DateAndTime.MinValue ? MobileWorkspace.Current.TargetOemInfo.ProductionDate.ToString("g", CultureInfo.DefaultThreadCurrentUICulture) : null);
             AddDeviceInfo(ApplicaStrings.DeviceDate, ApplicaStrings.Loading);
             var infoDateAdapter = DeviceInfos.FirstOrDefault(info => info.Name == ApplicaStrings.DeviceDate);
-            _ = Task.Run(async () =>
+            // The device's time is read while the page is shown: from Initialize until Release, or the next Initialize.
+            readDeviceDate = async () =>
             {
-                while (infoDateAdapter != null && DeviceInfos?.Contains(infoDateAdapter) == true)
+                int reading = deviceDateReadings;
+                while (reading == deviceDateReadings && infoDateAdapter != null && DeviceInfos?.Contains(infoDateAdapter) == true)
                 {
                     DeviceDateTime = await MobileWorkspace.Current.CanGetTimeAsync();
                     if (DeviceDateTime.HasValue == false)
@@ -124,7 +128,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     if (infoDateAdapter.Value.Equals(ApplicaStrings.Loading))
                         DeviceInfos.Remove(infoDateAdapter);
                 });
-            });
+            };
 
             if (MobileWorkspace.Current.DataLoaded && MobileWorkspace.Current.IsDeveloperUser)
             {
@@ -161,6 +165,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             }
             OnChangePage(AppPageIndex);
         }
+
+        public override void Initialize()
+        {
+            deviceDateReadings++;
+            Task.Run(readDeviceDate);
+        }
+
+        public override void Release() => deviceDateReadings++;
 
         public void OnChangePage(int index)
         {

@@ -291,7 +291,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
                     //Move old folder aside until extraction succeeds
                     operation.Message = DeletingOldFolder;
-                    string backupDir = CommissioningConstants.CloudCacheDirPath + ".bak";
+                    string backupDir = CommissioningConstants.CloudCachePreDir;
                     if (Directory.Exists(backupDir))
                         Directory.Delete(backupDir, true);
                     if (Directory.Exists(CommissioningConstants.CloudCacheDirPath))
